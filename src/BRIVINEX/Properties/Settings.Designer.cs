@@ -32,5 +32,15 @@ namespace BRIVINEX.Properties {
                 return ((string)(this["BRIVINEX_FENVOVEL_docs_docsFenvovel"]));
             }
         }
+            
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8091/servicios/cli/info_sammWeb.asmx")]
+        public string BRIVINEX_SAMM_info_info_sammWeb {
+            get {
+                return ((string)(this["BRIVINEX_SAMM_info_info_sammWeb"]));
+            }
+        }
     }
 }

@@ -229,4 +229,13 @@ namespace BRIVINEX.SAMM_info {
             }
         }
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.3062.0")]
+    public delegate void f_str_pathReporteCompletedEventHandler(object sender, f_str_pathReporteCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.3062.0")]
+    public delegate void f_str_pathReporteDocumentoCompletedEventHandler(object sender, f_str_pathReporteDocumentoCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.3062.0")]
+    public delegate void f_str_pathReporteGeneralCompletedEventHandler(object sender, f_str_pathReporteGeneralCompletedEventArgs e);
 }

@@ -1,0 +1,5 @@
+-- Only what a start needs. The superadministrator (id 1, eid "01") logs in as "admin" with password "admin"
+-- (stored as its SHA-256, as samcore.GestionUsuario checks it).
+INSERT INTO seg_perfil (id, perfil, perfil_codigo) VALUES (1, 'Superadministrador', 'SUPERADMIN');
+INSERT INTO seg_usuario (id, usuario, clave, nombre, id_perfil, uid, eid)
+VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, '', '01');

@@ -1,0 +1,65 @@
+#!/usr/bin/env bash
+# Builds the site, starts MariaDB (own data folder under var/), loads db/schema.sql and db/seed.sql into a new
+# database, starts the stand-in servers, fastcgi-mono-server4 and nginx on 127.0.0.1, and prints the base URL.
+# Stop everything with scripts/stop.sh.
+set -euo pipefail
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+SITE="$ROOT/src/BRIVINEX"
+VAR="$ROOT/var"
+PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525
+mkdir -p "$VAR/log" "$VAR/nginx"
+"$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
+
+dotnet build "$SITE/BRIVINEX.csproj" -nologo -v q -clp:ErrorsOnly
+
+# MariaDB with its own data folder
+if [ ! -d "$VAR/mysql/mysql" ]; then
+  mariadb-install-db --no-defaults --datadir="$VAR/mysql" --user=root --auth-root-authentication-method=normal >"$VAR/log/mariadb-install.log" 2>&1
+fi
+mariadbd --no-defaults --datadir="$VAR/mysql" --port=$PORT_DB --bind-address=127.0.0.1 --socket="$VAR/mysql.sock" \
+  --pid-file="$VAR/mysql.pid" --log-error="$VAR/log/mariadb.err" --lower-case-table-names=1 --user=root \
+  --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci >/dev/null 2>&1 &
+for i in $(seq 1 60); do mariadb-admin --no-defaults --socket="$VAR/mysql.sock" -uroot ping >/dev/null 2>&1 && break; sleep 0.5; done
+SQL="mariadb --no-defaults --socket=$VAR/mysql.sock -uroot"
+$SQL -e "DROP DATABASE IF EXISTS brivinex; CREATE DATABASE brivinex;
+  CREATE USER IF NOT EXISTS 'brivinex'@'127.0.0.1' IDENTIFIED BY 'brivinex';
+  GRANT ALL ON brivinex.* TO 'brivinex'@'127.0.0.1'; SET GLOBAL log_bin_trust_function_creators = 1;"
+$SQL brivinex < "$ROOT/db/schema.sql"
+$SQL brivinex < "$ROOT/db/seed.sql"
+
+# the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
+export MONO_IOMAP=all
+(cd "$SITE" && nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$PORT_FCGI \
+  >"$VAR/log/fastcgi.log" 2>&1 & echo $! >"$VAR/fastcgi.pid")
+cat >"$VAR/nginx/nginx.conf" <<NGINX
+worker_processes 1;
+pid $VAR/nginx/nginx.pid;
+error_log $VAR/log/nginx-error.log;
+events { worker_connections 256; }
+http {
+  access_log $VAR/log/nginx-access.log;
+  client_body_temp_path $VAR/nginx/body; fastcgi_temp_path $VAR/nginx/fastcgi;
+  proxy_temp_path $VAR/nginx/proxy; uwsgi_temp_path $VAR/nginx/uwsgi; scgi_temp_path $VAR/nginx/scgi;
+  client_max_body_size 100m;
+  fastcgi_read_timeout 300;
+  server {
+    listen 127.0.0.1:$PORT_WEB;
+    root $SITE;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$PORT_FCGI;
+    }
+  }
+}
+NGINX
+nginx -c "$VAR/nginx/nginx.conf"
+
+# first request compiles the application; wait until the API answers
+for i in $(seq 1 120); do
+  code=$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$PORT_WEB/swagger/docs/v1" || true)
+  [ "$code" = "200" ] && break; sleep 1
+done
+[ "$code" = "200" ] || { echo "site did not start (see $VAR/log)" >&2; exit 1; }
+echo "http://127.0.0.1:$PORT_WEB/"

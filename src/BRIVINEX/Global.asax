@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="BRIVINEX.WebApiApplication" Language="C#" %>

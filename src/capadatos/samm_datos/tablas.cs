@@ -1,0 +1,163 @@
+// Runs SQL against the MariaDB database of the connection string "samm". Each connection sets
+// sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
+// the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
+// "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
+// and CONVERT(type, value[, style]) (to CAST(value AS type)).
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using MySqlConnector;
+
+namespace capadatos.samm_datos
+{
+    public static class tablas
+    {
+        private static readonly Dictionary<string, List<string>> m_dic_columnas = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+
+        public static MySqlConnection f_con_abrir()
+        {
+            var conexion = new MySqlConnection(ConfigurationManager.ConnectionStrings["samm"].ConnectionString);
+            conexion.Open();
+            using (var modo = new MySqlCommand("SET sql_mode='MSSQL'", conexion))
+                modo.ExecuteNonQuery();
+            return conexion;
+        }
+
+        /// <summary>Runs a given SQL text and returns its first result.</summary>
+        public static DataTable f_dtt_ejecutarcomando(string p_str_sql)
+        {
+            return f_dtt_ejecutarParametros(f_str_adaptarSQL(p_str_sql));
+        }
+
+        /// <summary>Runs a stored procedure with named parameters and returns every result it gives.</summary>
+        public static DataSet f_dts_ejecutarDataSet(string p_str_procedimiento, string[] p_arr_parametros, string[] p_arr_valores)
+        {
+            using (var conexion = f_con_abrir())
+            using (var comando = new MySqlCommand(p_str_procedimiento, conexion) { CommandType = CommandType.StoredProcedure })
+            {
+                for (int i = 0; i < p_arr_parametros.Length; i++)
+                    comando.Parameters.AddWithValue(p_arr_parametros[i].TrimStart('@'), p_arr_valores[i]);
+                var datos = new DataSet();
+                new MySqlDataAdapter(comando).Fill(datos);
+                return datos;
+            }
+        }
+
+        /// <summary>Runs new SQL whose values go as parameters @p0, @p1, ...</summary>
+        public static DataTable f_dtt_ejecutarParametros(string p_str_sql, params object[] p_arr_valores)
+        {
+            using (var conexion = f_con_abrir())
+            using (var comando = new MySqlCommand(p_str_sql, conexion))
+            {
+                for (int i = 0; i < p_arr_valores.Length; i++)
+                    comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
+                var tabla = new DataTable();
+                using (var lector = comando.ExecuteReader())
+                {
+                    tabla.Load(lector);
+                    while (!lector.IsClosed && lector.NextResult()) { }
+                }
+                return tabla;
+            }
+        }
+
+        /// <summary>Runs new SQL whose values go as parameters and returns the id it inserted.</summary>
+        public static long f_lng_ejecutarNoConsulta(string p_str_sql, params object[] p_arr_valores)
+        {
+            using (var conexion = f_con_abrir())
+            using (var comando = new MySqlCommand(p_str_sql, conexion))
+            {
+                for (int i = 0; i < p_arr_valores.Length; i++)
+                    comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
+                comando.ExecuteNonQuery();
+                return comando.LastInsertedId;
+            }
+        }
+
+        /// <summary>
+        /// The generated lookups: columns (which may start with "top n"), the given where and order texts, over the
+        /// view view_tabla where it exists, else the table.
+        /// </summary>
+        public static DataTable f_dtt_consultar(string p_str_tabla, string p_str_where, string p_str_orden, string p_str_columnas)
+        {
+            string fuente = f_lst_columnas("view_" + p_str_tabla).Count > 0 ? "view_" + p_str_tabla : p_str_tabla;
+            string columnas = string.IsNullOrWhiteSpace(p_str_columnas) ? "*" : p_str_columnas;
+            string sql = "select " + columnas + " from " + fuente
+                + (string.IsNullOrWhiteSpace(p_str_where) ? "" : " where " + p_str_where)
+                + (string.IsNullOrWhiteSpace(p_str_orden) ? "" : " order by " + p_str_orden);
+            return f_dtt_ejecutarcomando(sql);
+        }
+
+        /// <summary>The columns of a table or view (empty when it does not exist), read once.</summary>
+        public static List<string> f_lst_columnas(string p_str_tabla)
+        {
+            lock (m_dic_columnas)
+            {
+                List<string> columnas;
+                if (!m_dic_columnas.TryGetValue(p_str_tabla, out columnas))
+                {
+                    columnas = f_dtt_ejecutarParametros("select column_name from information_schema.columns where table_schema = database() and table_name = @p0 order by ordinal_position", p_str_tabla)
+                        .Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToList();
+                    m_dic_columnas[p_str_tabla] = columnas;
+                }
+                return columnas;
+            }
+        }
+
+        private static readonly Regex m_rgx_top = new Regex(@"^(\s*select\s+(?:distinct\s+)?)top\s*\(?\s*(\d+)\s*\)?\s+", RegexOptions.IgnoreCase);
+        private static readonly Regex m_rgx_procedimiento = new Regex(@"^\s*(?:exec(?:ute)?\s+)?([A-Za-z_][\w.]*)(\s+.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex m_rgx_convert = new Regex(@"\bconvert\s*\(\s*([a-z]+(?:\s*\(\s*[\d,\s]+\))?)\s*,\s*((?:[^(),]|\((?:[^()]|\([^()]*\))*\))+?)\s*(?:,\s*\d+\s*)?\)", RegexOptions.IgnoreCase);
+        private static readonly string[] m_arr_sentencias = { "select", "insert", "update", "delete", "with", "call", "set", "create", "drop", "alter", "replace", "show" };
+
+        public static string f_str_adaptarSQL(string p_str_sql)
+        {
+            string sql = p_str_sql.Trim().TrimEnd(';');
+            Match procedimiento = m_rgx_procedimiento.Match(sql);
+            if (procedimiento.Success && !m_arr_sentencias.Contains(procedimiento.Groups[1].Value.ToLowerInvariant()))
+            {
+                var argumentos = f_lst_dividirArgumentos(procedimiento.Groups[2].Value)
+                    .Select(a => Regex.Replace(a, @"^@\w+\s*=\s*", "").Trim());
+                return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
+            }
+            sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
+            Match top = m_rgx_top.Match(sql);
+            if (top.Success)
+                sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
+            return sql;
+        }
+
+        private static string f_str_tipoCast(string p_str_tipo)
+        {
+            string tipo = p_str_tipo.ToLowerInvariant();
+            if (tipo.StartsWith("varchar") || tipo.StartsWith("nvarchar") || tipo.StartsWith("char") || tipo.StartsWith("nchar") || tipo.StartsWith("text"))
+                return "char";
+            if (tipo == "int" || tipo == "bigint" || tipo == "smallint" || tipo == "tinyint" || tipo == "bit")
+                return "signed";
+            if (tipo == "datetime" || tipo == "smalldatetime" || tipo == "datetime2")
+                return "datetime";
+            if (tipo == "float" || tipo == "real")
+                return "double";
+            return tipo;
+        }
+
+        private static List<string> f_lst_dividirArgumentos(string p_str_argumentos)
+        {
+            var partes = new List<string>();
+            if (string.IsNullOrWhiteSpace(p_str_argumentos))
+                return partes;
+            var actual = new System.Text.StringBuilder();
+            bool enTexto = false;
+            foreach (char c in p_str_argumentos)
+            {
+                if (c == '\'') enTexto = !enTexto;
+                if (c == ',' && !enTexto) { partes.Add(actual.ToString()); actual.Clear(); continue; }
+                actual.Append(c);
+            }
+            partes.Add(actual.ToString());
+            return partes.Where(p => p.Trim().Length > 0).ToList();
+        }
+    }
+}

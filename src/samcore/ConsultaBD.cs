@@ -1,0 +1,13 @@
+using System.Data;
+
+namespace samcore
+{
+    /// <summary>Reads rows of a table through its view (view_tabla) where the view exists.</summary>
+    public class ConsultaBD
+    {
+        public DataTable f_dtt_datosXtabla(string set_tabla, string p_str_condicion, string p_str_campos, string p_str_eid, string p_str_orden = "")
+        {
+            return capadatos.samm_datos.tablas.f_dtt_consultar(set_tabla, p_str_condicion, p_str_orden, p_str_campos);
+        }
+    }
+}
