@@ -23,6 +23,7 @@ CREATE TABLE seg_usuario (
   email VARCHAR(200),
   id_perfil INT,
   id_tercero INT,
+  esTecnico TINYINT(1) NOT NULL DEFAULT 0,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   active TINYINT(1) NOT NULL DEFAULT 1,
@@ -39,7 +40,64 @@ CREATE TABLE seg_sesion (
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
+CREATE TABLE seg_permiso (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_perfil INT NOT NULL,
+  aplicacion VARCHAR(50) NOT NULL,
+  permiso VARCHAR(200),
+  permiso_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 -- ---------------------------------------------------------------- nucleo (registro de peticiones, licencia, versiones)
+CREATE TABLE seg_registroPeticion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_usuario INT,
+  origen VARCHAR(1000),
+  ip VARCHAR(100),
+  url VARCHAR(1000),
+  modulo VARCHAR(50),
+  aplicacion VARCHAR(200),
+  registroPeticion LONGTEXT,
+  registroPeticion_codigo VARCHAR(200),
+  rutaJSON VARCHAR(1000),
+  esExitosa TINYINT(1),
+  mensajeRespuesta LONGTEXT,
+  reenviar TINYINT(1) NOT NULL DEFAULT 0,
+  detalle LONGTEXT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP,
+  fechaRespuesta DATETIME
+);
+CREATE VIEW view_seg_registroPeticion AS
+  SELECT r.*, u.nombre AS seg_usuario_nombre, u.usuario AS seg_usuario_usuario
+  FROM seg_registroPeticion r LEFT JOIN seg_usuario u ON u.id = r.id_usuario;
+
+CREATE TABLE lic_licencia (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  llave VARCHAR(100) NOT NULL,
+  horas VARCHAR(100),
+  fechaVencimiento DATE,
+  soporteActivo VARCHAR(10),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE act_version (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  version VARCHAR(50) NOT NULL,
+  versionCliente VARCHAR(50) NOT NULL,
+  liberada TINYINT(1) NOT NULL DEFAULT 0,
+  fechaLiberacion DATETIME
+);
+
+CREATE TABLE act_solicitudAcerca (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_version INT NOT NULL,
+  cambio VARCHAR(2000)
+);
 
 -- ---------------------------------------------------------------- maestros
 

@@ -10,7 +10,7 @@ PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 P
 mkdir -p "$VAR/log" "$VAR/nginx"
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 
-dotnet build "$SITE/BRIVINEX.csproj" -nologo -v q -clp:ErrorsOnly
+dotnet build "$SITE/BRIVINEX.csproj" -nologo -v q --disable-build-servers >"$VAR/log/build.log" 2>&1 || { cat "$VAR/log/build.log" >&2; exit 1; }
 
 # MariaDB with its own data folder
 if [ ! -d "$VAR/mysql/mysql" ]; then
@@ -29,8 +29,10 @@ $SQL brivinex < "$ROOT/db/seed.sql"
 
 # the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
 export MONO_IOMAP=all
-(cd "$SITE" && nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$PORT_FCGI \
-  >"$VAR/log/fastcgi.log" 2>&1 & echo $! >"$VAR/fastcgi.pid")
+cd "$SITE"
+nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$PORT_FCGI >"$VAR/log/fastcgi.log" 2>&1 </dev/null &
+echo $! >"$VAR/fastcgi.pid"
+cd "$ROOT"
 cat >"$VAR/nginx/nginx.conf" <<NGINX
 worker_processes 1;
 pid $VAR/nginx/nginx.pid;
@@ -54,7 +56,7 @@ http {
   }
 }
 NGINX
-nginx -c "$VAR/nginx/nginx.conf"
+nginx -c "$VAR/nginx/nginx.conf" >>"$VAR/log/nginx-start.log" 2>&1 </dev/null
 
 # first request compiles the application; wait until the API answers
 for i in $(seq 1 120); do

@@ -127,7 +127,7 @@ namespace Controllers.Miscelanea
         ///         "id": p_int_id
         ///     }       
         /// </returns>
-        public JObject f_job_armarRespuesta(string p_str_codigo,string p_str_descripcion, int p_int_id)
+        public JObject f_job_armarRespuesta(string p_str_codigo,string p_str_descripcion, int p_int_id = 0)
         {
             int intRespuesta = 0; //está es la respuesta que acompañará ese mensaje
             // Prefix matching ignores case, and the matched prefix is cut by its own length. For

@@ -13,6 +13,7 @@ namespace capadatos.samm_datos
         public string a_str_email { get { return f_str_valor("email"); } set { s_asignar("email", value); } }
         public int a_int_id_perfil { get { return f_int_valor("id_perfil"); } set { s_asignar("id_perfil", value); } }
         public int a_int_id_tercero { get { return f_int_valor("id_tercero"); } set { s_asignar("id_tercero", value); } }
+        public bool a_bol_esTecnico { get { return f_bol_valor("esTecnico"); } set { s_asignar("esTecnico", value); } }
 
         public static DataTable f_dttseg_usuarios(string where, string orden, string columnas, string codExec)
         {
