@@ -27,6 +27,10 @@ $SQL -e "DROP DATABASE IF EXISTS brivinex; CREATE DATABASE brivinex;
 $SQL brivinex < "$ROOT/db/schema.sql"
 $SQL brivinex < "$ROOT/db/seed.sql"
 
+# stand-in servers: mail goes to Python's debugging SMTP server, which prints each message to var/log/smtp.log
+nohup python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/log/smtp.log" 2>&1 </dev/null &
+echo $! >"$VAR/smtp.pid"
+
 # the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
 export MONO_IOMAP=all
 cd "$SITE"
