@@ -102,14 +102,65 @@ CREATE TABLE act_solicitudAcerca (
 -- ---------------------------------------------------------------- maestros
 
 -- ---------------------------------------------------------------- catalogo, inventario y activos
+CREATE TABLE gen_archivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  idObjeto INT,
+  tabla VARCHAR(100),
+  archivo VARCHAR(500),
+  archivo_codigo VARCHAR(200),
+  descripcion VARCHAR(1000),
+  esPrincipal TINYINT(1) NOT NULL DEFAULT 0,
+  id_tipoArchivo INT,
+  tamano BIGINT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fechaCreacion DATETIME DEFAULT CURRENT_TIMESTAMP,
+  fechaModificacion DATETIME
+);
 
 -- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
 
 -- ---------------------------------------------------------------- documentos e indicadores
+CREATE TABLE rep_reporte (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporte VARCHAR(200),
+  reporte_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE gen_moneda (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  moneda VARCHAR(100),
+  moneda_codigo VARCHAR(20),
+  valor DECIMAL(18,4),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_modifico INT,
+  fechaModificacion DATETIME
+);
 
 -- ---------------------------------------------------------------- utilitario
+CREATE TABLE gen_config (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  config VARCHAR(100) NOT NULL,
+  modulo VARCHAR(50) NOT NULL,
+  valor VARCHAR(2000),
+  descripcion VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- the logged requests marked to be sent again (s_marcarRespuestaPeticion with reenviar) that have not worked yet
+CREATE VIEW v_peticionesReenviar AS
+  SELECT id, url AS URLlimpia, rutaJSON
+  FROM seg_registroPeticion
+  WHERE reenviar = 1 AND (esExitosa = 0 OR esExitosa IS NULL) AND active = 1 AND url IS NOT NULL AND rutaJSON IS NOT NULL;
 
 -- ---------------------------------------------------------------- sincronizacion
 

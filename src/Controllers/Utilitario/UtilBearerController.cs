@@ -7,6 +7,7 @@ using samcore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Controllers.Miscelanea;
 using enu_respuesta = samcore.respuesta;
 
@@ -46,11 +47,9 @@ namespace Controllers.Utilitario
             }
             catch (Exception ex)
             {
-                respuesta = objMisc.f_job_armarRespuesta(null, ex.Message, 0).ToString();
+                respuesta = new JArray(objMisc.f_job_armarRespuesta(null, ex.Message, 0)).ToString();
                 objPeticiones.s_marcarRespuestaPeticion(idPeticion, false, enu_respuesta.error.ToString() + "|" + ex.Message + "|" + ex.StackTrace);
             }
-            // The error reply has no brackets while the route returns an array, so parsing depends
-            // on the shape that f_job_armarRespuesta produces.
             return JArray.Parse(respuesta);
         }
         #endregion

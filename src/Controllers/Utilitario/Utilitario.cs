@@ -388,7 +388,7 @@ namespace Controllers.Utilitario
                 tmp.ReadXml(srTmp);
                 if (!string.IsNullOrEmpty(fp_str_obtenerValorParametroReporteMasivo(tmp, "filtro")))
                 {
-                    psFiltro = fp_str_obtenerValorParametroReporteMasivo(tmp, "filtro") +
+                    psFiltro = HttpUtility.UrlDecode(fp_str_obtenerValorParametroReporteMasivo(tmp, "filtro")) +
                                " and " + psFiltro;
                 }
 
@@ -689,9 +689,9 @@ namespace Controllers.Utilitario
             var tmp = new DataTable();
             try
             {
-                if (!Directory.Exists(strPath.Substring(0, strPath.Length - 4)))
+                if (!Directory.Exists(Path.GetDirectoryName(strPath)))
                 {
-                    Directory.CreateDirectory(strPath.Substring(0, strPath.Length - 4));
+                    Directory.CreateDirectory(Path.GetDirectoryName(strPath));
                 }
 
                 if (!File.Exists(strPath))
@@ -984,7 +984,8 @@ namespace Controllers.Utilitario
                         if (Directory.GetLastWriteTime(subFileLog) > fechaComp)
                         {
                             pathLogs = dateTimePath + "\\" + parentFolder;
-                            var filePath = pathLogs + fileName;
+                            Directory.CreateDirectory(pathLogs);
+                            var filePath = pathLogs + "\\" + fileName;
                             File.Move(subFileLog, filePath);
 
                         }
@@ -1004,7 +1005,7 @@ namespace Controllers.Utilitario
                     }
                 }
 
-                ZipFile.CreateFromDirectory(pathLogs, namePath);
+                ZipFile.CreateFromDirectory(dateTimePath, namePath);
 
                 eliminarLogs(dateTimePath);
             }
@@ -1028,7 +1029,7 @@ namespace Controllers.Utilitario
 
             foreach (string folder in directoryList)
             {
-                File.Delete(folder);
+                Directory.Delete(folder, true);
             }
         }
 

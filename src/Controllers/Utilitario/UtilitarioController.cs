@@ -8,6 +8,7 @@ using Controllers.Parametros;
 using Controllers.Parametros.ConsumoServicios;
 using Controllers.Parametros.OCS;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Newtonsoft.Json.Linq;
 using samcore;
 
@@ -68,9 +69,7 @@ namespace Controllers.Utilitario {
             IUsuario t_usuario = new Usuario();
             int t_int_idUsuario = t_usuario.f_int_obtenerIdUsuario();
             Controllers.Miscelanea.MiscelaneaWS t_miscelanea = new Controllers.Miscelanea.MiscelaneaWS();
-            // This registers under the same action name as the PDF report endpoint, so audit
-            // entries for the two routes cannot be told apart by that field.
-            int t_int_idRpeticion = t_us_instancia.f_int_registrarPeticion(t_int_idUsuario, "[" + t_miscelanea.GetUserIP() + "] [" + t_str_ruta + "]", "util", "f_job_obtenerReportePDF", t_str_parametro);
+            int t_int_idRpeticion = t_us_instancia.f_int_registrarPeticion(t_int_idUsuario, "[" + t_miscelanea.GetUserIP() + "] [" + t_str_ruta + "]", "util", "f_job_obteneDocumentoPDF", t_str_parametro);
             string t_str_resultado;
             try
             {
@@ -307,9 +306,8 @@ namespace Controllers.Utilitario {
             IUtilizacionServicios t_us_instancia = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
             string t_str_ruta = HttpContext.Current.Request.Url.AbsoluteUri;
             Usuario t_usuario = new Usuario();
-            // Registers under the attachments action name and never marks the request row, so
-            // compression runs show up in the audit log as attachment lookups.
-            int t_int_idRpeticion = t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_obtenerAdjuntosXtabla", string.Empty);
+            // Never marks the request row.
+            int t_int_idRpeticion = t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_logComprimir", string.Empty);
 
             try {
                 // The application root path is resolved here and handed down; the date string goes
@@ -333,9 +331,8 @@ namespace Controllers.Utilitario {
             IUtilizacionServicios t_us_instancia = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
             string t_str_ruta = HttpContext.Current.Request.Url.AbsoluteUri;
             Usuario t_usuario = new Usuario();
-            // The request id is discarded, so this call's outcome is never recorded; it is also
-            // logged under the attachments action name.
-            t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_obtenerAdjuntosXtabla", string.Empty);
+            // The request id is discarded, so this call's outcome is never recorded.
+            t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_eliminarTemp", string.Empty);
 
             try {
                 // Deletes temporary files for the whole service with no arguments, so any user

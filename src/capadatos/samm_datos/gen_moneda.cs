@@ -1,0 +1,15 @@
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    public class gen_moneda : registro
+    {
+        public gen_moneda(int idUsuario) : base("gen_moneda", idUsuario) { }
+        public gen_moneda(int id, int idUsuario) : base("gen_moneda", id, idUsuario) { }
+
+        public static DataTable f_dttgen_monedas(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("gen_moneda", where, orden, columnas);
+        }
+    }
+}
