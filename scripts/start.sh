@@ -28,7 +28,8 @@ $SQL brivinex < "$ROOT/db/schema.sql"
 $SQL brivinex < "$ROOT/db/seed.sql"
 
 # stand-in servers: mail goes to Python's debugging SMTP server, which prints each message to var/log/smtp.log
-nohup python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/log/smtp.log" 2>&1 </dev/null &
+# (-d also prints the envelope: sender and "recips:", the bcc among them)
+nohup python3 -u -m smtpd -n -d -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/log/smtp.log" 2>&1 </dev/null &
 echo $! >"$VAR/smtp.pid"
 
 # the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
