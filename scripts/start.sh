@@ -8,6 +8,8 @@ SITE="$ROOT/src/BRIVINEX"
 VAR="$ROOT/var"
 PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525
 mkdir -p "$VAR/log" "$VAR/nginx"
+# the code names one folder both archivos\temp and Archivos\Temp (the same folder on Windows): links make it one here
+mkdir -p "$SITE/archivos/temp"; [ -e "$SITE/Archivos" ] || ln -s archivos "$SITE/Archivos"; [ -e "$SITE/archivos/Temp" ] || ln -s temp "$SITE/archivos/Temp"
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 
 dotnet build "$SITE/BRIVINEX.csproj" -nologo -v q --disable-build-servers >"$VAR/log/build.log" 2>&1 || { cat "$VAR/log/build.log" >&2; exit 1; }

@@ -9,7 +9,16 @@ namespace samm_logica
         /// <summary>The given columns of the rows of a table (through its view view_tabla where it exists) that meet the where text.</summary>
         public static DataTable f_dtt_datosXtabla(string p_str_tabla, string p_str_where, string p_str_columnas, string p_str_eid)
         {
-            return tablas.f_dtt_consultar(p_str_tabla, p_str_where, "", p_str_columnas);
+            DataTable dtt = tablas.f_dtt_consultar(p_str_tabla, p_str_where, "", p_str_columnas);
+            // the callers fill the rows' cells afterwards: the lengths and flags read with the schema don't bind them
+            foreach (DataColumn columna in dtt.Columns)
+            {
+                columna.ReadOnly = false;
+                columna.AllowDBNull = true;
+                if (columna.DataType == typeof(string))
+                    columna.MaxLength = -1;
+            }
+            return dtt;
         }
 
         public static string f_str_textoRecurso(string p_str_archivo, string p_str_key)
