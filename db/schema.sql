@@ -100,6 +100,93 @@ CREATE TABLE act_solicitudAcerca (
 );
 
 -- ---------------------------------------------------------------- maestros
+CREATE TABLE gen_familia (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  familia VARCHAR(200),
+  familia_codigo VARCHAR(50),
+  id_familia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_archivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  archivo VARCHAR(500),
+  archivo_codigo VARCHAR(200),
+  tabla VARCHAR(100),
+  idObjeto INT,
+  descripcion VARCHAR(500),
+  esPrincipal TINYINT(1) NOT NULL DEFAULT 0,
+  id_tipoArchivo INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechaCreacion DATETIME DEFAULT CURRENT_TIMESTAMP,
+  fechaModificacion DATETIME
+);
+
+CREATE TABLE ter_tercero (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tercero VARCHAR(200),
+  tercero_nit VARCHAR(50),
+  tercero_codigo VARCHAR(50),
+  tercero_nombreCorto VARCHAR(100),
+  telefono VARCHAR(100),
+  direccion VARCHAR(300),
+  contacto VARCHAR(200),
+  escliente TINYINT(1) NOT NULL DEFAULT 0,
+  esProveedor TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTercero INT,
+  id_naturalezaTercero INT,
+  id_zona INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ter_sucursal (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  sucursal VARCHAR(200),
+  sucursal_codigo VARCHAR(50),
+  id_tercero INT,
+  direccion VARCHAR(300),
+  telefono VARCHAR(100),
+  contacto VARCHAR(200),
+  id_zona INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_ter_sucursal AS
+  SELECT s.*, t.tercero AS ter_tercero_tercero, t.tercero_nit AS ter_tercero_tercero_nit,
+    t.tercero_nombreCorto AS ter_tercero_tercero_nombreCorto
+  FROM ter_sucursal s LEFT JOIN ter_tercero t ON t.id = s.id_tercero;
+
+CREATE TABLE cat_listaPrecio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  listaPrecio VARCHAR(200),
+  listaPrecio_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE cat_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  atributo VARCHAR(200),
+  atributo_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
 
 -- ---------------------------------------------------------------- catalogo, inventario y activos
 

@@ -3,6 +3,7 @@ using samcore;
 using System;
 using System.Web;
 using capadatos;
+using Controllers.Miscelanea;
 
 namespace Controllers.Maestros
 {
@@ -52,7 +53,7 @@ namespace Controllers.Maestros
                 if (jsonHijo.SelectToken(campoUnico) != null && jsonHijo.SelectToken(campoUnico).ToString() != "")
                 {
                     aJsonFinalAux = jsonHijo.SelectToken(campoUnico) == null ? null : jsonHijo.SelectToken(campoUnico).ToString();
-                    IAtributo oObjeto = FabricaAtributo.f_obj_obtenerAtributo(m_int_idUsuario, m_str_eid, m_str_uid);
+                    samcore.IAtributo oObjeto = FabricaAtributo.f_obj_obtenerAtributo(m_int_idUsuario, m_str_eid, m_str_uid);
 
                     // Single quotes are doubled because the code is embedded in a SQL filter
                     // string. For example, O'B becomes 'O''B'.

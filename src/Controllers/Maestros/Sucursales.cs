@@ -65,7 +65,7 @@ namespace Controllers.Maestros
                 {
                     l_str_sucursal = l_jso_item.SelectToken(l_str_idSucursal).ToString() == null ? null : l_jso_item.SelectToken(l_str_idSucursal).ToString();
 
-                    Isucursal l_sucursal = Fabricasucursal.obtenerSucursal(this.m_int_idUsuario, this.m_str_eid);
+                    samcore.Isucursal l_sucursal = Fabricasucursal.obtenerSucursal(this.m_int_idUsuario, this.m_str_eid);
 
                     if (a_consultaBD.f_dtt_datosXtabla("ter_sucursal",
                         "sucursal_codigo = '" + l_jso_item.SelectToken(l_str_idSucursal).ToString().Replace("'", "''") + "'", "id", this.m_str_eid).Rows.Count == 0)
@@ -114,7 +114,7 @@ namespace Controllers.Maestros
                 {
                     l_str_sucursal = l_jso_item.SelectToken(l_str_idSucursal).ToString() == null ? null : l_jso_item.SelectToken(l_str_idSucursal).ToString();
 
-                    Isucursal l_sucursal = Fabricasucursal.obtenerSucursal(this.m_int_idUsuario, this.m_str_eid);
+                    samcore.Isucursal l_sucursal = Fabricasucursal.obtenerSucursal(this.m_int_idUsuario, this.m_str_eid);
 
 
                     l_str_respuesta = l_sucursal.f_str_actualizarSucursal(l_jso_item, ref l_ter_sucursal);

@@ -5,6 +5,7 @@ using samcore;
 using capadatos;
 
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Controllers.Miscelanea;
 using System.Web;
 

@@ -7,6 +7,7 @@ using capadatos;
 using samm_logica;
 using Controllers;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Controllers.Miscelanea;
 using Newtonsoft.Json.Linq;
 using samcore;

@@ -1,0 +1,7 @@
+namespace Controllers.Maestros
+{
+    public interface IAtributo
+    {
+        string f_str_crearAtributo(string p_str_request);
+    }
+}

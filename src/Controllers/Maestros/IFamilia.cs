@@ -1,0 +1,7 @@
+namespace Controllers.Maestros
+{
+    public interface IFamilia
+    {
+        string f_str_obtenerFamilias();
+    }
+}
