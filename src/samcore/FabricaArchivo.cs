@@ -10,7 +10,7 @@ using samcore.Modelos.Utilitario;
 
 namespace samcore
 {
-    /// <summary>Attached files: kept under {PathSammweb}\archivos\{tabla}\{idObjeto}\ with a gen_archivo row each.</summary>
+    /// <summary>Attached files: kept under {PathSammweb}\archivos\{tabla}\{idObjeto}\ (the main one in principal\) with a gen_archivo row each.</summary>
     public interface IArchivo
     {
         string PathSammweb { set; }
@@ -24,36 +24,28 @@ namespace samcore
     {
         public static IArchivo f_obj_obtenerArchivo()
         {
-            return new Archivo(0, "", "");
+            return f_obj_obtenerArchivo(0, "", "");
         }
 
         public static IArchivo f_obj_obtenerArchivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
         {
-            return new Archivo(p_int_idUsuario, p_str_eid, p_str_uid);
+            return new Archivo(p_int_idUsuario, p_str_eid, p_str_uid)
+            {
+                PathSammweb = ConfigurationManager.AppSettings["ubicacionSitioPrincipal"],
+                UriSammweb = ConfigurationManager.AppSettings["sitioSammWeb"]
+            };
         }
     }
 
-    public class Archivo : IArchivo
+    public partial class Archivo : IArchivo
     {
-        private readonly int m_int_idUsuario;
-        private readonly string m_str_eid;
-        private readonly string m_str_uid;
-
-        public string PathSammweb { get; set; }
+        /// <summary>The address the SAMM web site serves its folder at (appSetting sitioSammWeb).</summary>
         public string UriSammweb { get; set; }
-
-        public Archivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            m_int_idUsuario = p_int_idUsuario;
-            m_str_eid = p_str_eid;
-            m_str_uid = p_str_uid;
-            PathSammweb = ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
-            UriSammweb = ConfigurationManager.AppSettings["sitioSammWeb"];
-        }
 
         private string f_str_ruta(DataRow p_dtr_archivo)
         {
-            return Path.Combine(PathSammweb ?? "", "archivos", p_dtr_archivo["tabla"].ToString(), p_dtr_archivo["idObjeto"].ToString(), p_dtr_archivo["archivo"].ToString());
+            return Path.Combine(PathSammweb ?? "", "archivos", p_dtr_archivo["tabla"].ToString(), p_dtr_archivo["idObjeto"].ToString(),
+                Convert.ToBoolean(p_dtr_archivo["esPrincipal"]) ? "principal" : "", p_dtr_archivo["archivo"].ToString());
         }
 
         /// <summary>Writes the file into the folder and adds its gen_archivo row; "" when it worked, else the error.</summary>
@@ -61,8 +53,9 @@ namespace samcore
         {
             try
             {
-                Directory.CreateDirectory(p_str_carpeta);
-                File.WriteAllBytes(Path.Combine(p_str_carpeta, p_str_nombre), Convert.FromBase64String(p_str_base64));
+                string carpeta = p_bol_principal ? Path.Combine(p_str_carpeta, "principal") : p_str_carpeta;
+                Directory.CreateDirectory(carpeta);
+                File.WriteAllBytes(Path.Combine(carpeta, p_str_nombre), Convert.FromBase64String(p_str_base64));
             }
             catch (Exception ex)
             {
@@ -81,7 +74,7 @@ namespace samcore
         /// <summary>Stores in each active gen_archivo row the size in bytes of its file (null when the file is missing).</summary>
         public void f_calcularTamanoArchivos()
         {
-            foreach (DataRow archivo in gen_archivo.f_dttgen_archivos("active = 1", "id", "id, tabla, idObjeto, archivo", m_str_eid).Rows)
+            foreach (DataRow archivo in gen_archivo.f_dttgen_archivos("active = 1", "id", "id, tabla, idObjeto, archivo, esPrincipal", m_str_eid).Rows)
             {
                 var info = new FileInfo(f_str_ruta(archivo));
                 tablas.f_lng_ejecutarNoConsulta("update gen_archivo set tamano = @p0 where id = @p1", info.Exists ? (object)info.Length : null, archivo["id"]);
@@ -92,11 +85,11 @@ namespace samcore
         public Task<IEnumerable<Adjunto>> f_lst_obtenerArchivosXTablaAsync(string p_str_tabla, string p_str_id)
         {
             DataTable archivos = tablas.f_dtt_ejecutarParametros(
-                "select id, tabla, idObjeto, archivo, descripcion from gen_archivo where tabla = @p0 and idObjeto = @p1 and active = 1 order by id", p_str_tabla, p_str_id);
+                "select id, tabla, idObjeto, archivo, descripcion, esPrincipal from gen_archivo where tabla = @p0 and idObjeto = @p1 and active = 1 order by id", p_str_tabla, p_str_id);
             IEnumerable<Adjunto> lista = archivos.Rows.Cast<DataRow>().Select(a => new Adjunto
             {
                 Nombre = a["archivo"].ToString(),
-                Url = (UriSammweb ?? "") + "archivos/" + a["tabla"] + "/" + a["idObjeto"] + "/" + Uri.EscapeDataString(a["archivo"].ToString()),
+                Url = (UriSammweb ?? "") + "archivos/" + a["tabla"] + "/" + a["idObjeto"] + "/" + (Convert.ToBoolean(a["esPrincipal"]) ? "principal/" : "") + Uri.EscapeDataString(a["archivo"].ToString()),
                 Descripcion = a["descripcion"].ToString(),
                 TipoArchivo = Path.GetExtension(a["archivo"].ToString()).TrimStart('.').ToLowerInvariant()
             }).ToList();

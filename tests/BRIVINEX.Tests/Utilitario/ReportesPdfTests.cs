@@ -29,7 +29,7 @@ namespace BRIVINEX.Tests.Utilitario
             ids = new[] { primero, primero + 1, primero + 2 };
             m_sitio.Sql($"insert into rep_reporte (reporte, reporte_codigo) values ('Orden de trabajo', '{codigo}');"
                 + "create table if not exists rep_masivo (id int primary key, rep_masivo_prefijo varchar(10), rep_masivo_documento_numero int);"
-                + string.Concat(ids.Select(i => $"insert into doc_documento (id) values ({i}); insert into rep_masivo values ({i}, 'OT', {i % 1000});")));
+                + string.Concat(ids.Select(i => $"insert into doc_documento (id, id_subtipoDocumento) values ({i}, 1); insert into rep_masivo values ({i}, 'OT', {i % 1000});")));
             return codigo;
         }
 

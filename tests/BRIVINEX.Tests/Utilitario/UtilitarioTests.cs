@@ -25,7 +25,7 @@ namespace BRIVINEX.Tests.Utilitario
                 { "id", 4101 }, { "codigo", "PRINCIPAL" }, { "descripcion", "acta firmada" }, { "base64", Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5 }) }, { "nombre", nombre } }) } }, m_sitio.Token());
             Assert.Equal(200, (int)r.Json[0]["respuesta"]);
             Assert.Equal("acta firmada", (string)r.Json[0]["descripcion"]);
-            Assert.Equal(5, File.ReadAllBytes(Path.Combine(m_str_sitio, "archivos", "doc_documento_ot", "4101", nombre)).Length);
+            Assert.Equal(5, File.ReadAllBytes(Path.Combine(m_str_sitio, "archivos", "doc_documento_ot", "4101", "principal", nombre)).Length);
             Assert.Equal("4101\tdoc_documento_ot\t1", m_sitio.Sql($"select idObjeto, tabla, esPrincipal from gen_archivo where archivo = '{nombre}'"));
         }
 
