@@ -108,6 +108,192 @@ CREATE TABLE act_solicitudAcerca (
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
 
 -- ---------------------------------------------------------------- documentos e indicadores
+-- A document's kind (enu_tipoDocumento: fixed ids, seeded) comes from its subtype; each kind is a view of
+-- doc_documento (insertable), numbered per subtype from doc_subtipoDocumento.consecutivo.
+CREATE TABLE doc_tipoDocumento (
+  id INT PRIMARY KEY,
+  tipoDocumento VARCHAR(100),
+  tipoDocumento_codigo VARCHAR(20),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_subtipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tipoDocumento INT NOT NULL,
+  subtipoDocumento VARCHAR(200),
+  subtipoDocumento_codigo VARCHAR(50),
+  prefijo VARCHAR(20),
+  consecutivo INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE doc_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tipoDocumento INT NOT NULL,
+  estadoTipoDocumento VARCHAR(200),
+  estadoTipoDocumento_codigo VARCHAR(50),
+  orden INT NOT NULL DEFAULT 0,
+  esFinal TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE doc_documento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  id_estadoTipoDocumento INT,
+  prefijo VARCHAR(20),
+  documento_numero INT,
+  documento_codigo VARCHAR(100),
+  id_documento_origen INT,
+  id_tercero_cliente INT,
+  id_equipo INT,
+  id_sucursal INT,
+  id_usuario_responsable INT,
+  motivoServicio VARCHAR(2000),
+  observaciones VARCHAR(4000),
+  mensajeEstado VARCHAR(2000),
+  fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
+  valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+CREATE VIEW view_doc_documento AS
+  SELECT d.*, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
+    t.tipoDocumento_codigo AS doc_tipoDocumento_tipoDocumento_codigo, e.id_tipoDocumento AS doc_estadoTipoDocumento_id_tipoDocumento,
+    e.estadoTipoDocumento_codigo AS doc_estadoTipoDocumento_estadoTipoDocumento_codigo, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento
+  FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento JOIN doc_tipoDocumento t ON t.id = s.id_tipoDocumento
+  LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
+CREATE VIEW doc_documento_solicitud AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 1);
+CREATE VIEW doc_documento_ot AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 2);
+CREATE VIEW doc_documento_cotizacion AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 3);
+CREATE VIEW doc_documento_entrada AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 4);
+CREATE VIEW doc_documento_salida AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 5);
+CREATE VIEW doc_documento_gasto AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 6);
+CREATE VIEW doc_documento_alquiler AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 7);
+
+CREATE TABLE doc_itemDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  item_codigo VARCHAR(100),
+  item VARCHAR(500),
+  cantidad DECIMAL(18,4) NOT NULL DEFAULT 0,
+  valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
+  valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The states a document went through.
+CREATE TABLE doc_documento_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_estadoTipoDocumento INT,
+  mensaje VARCHAR(2000),
+  motivoEstado_codigo VARCHAR(100),
+  email VARCHAR(2000),
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE cat_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  atributo VARCHAR(200),
+  atributo_codigo VARCHAR(100),
+  tipo INT NOT NULL DEFAULT 1,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- The fields (attributes) a subtype's documents carry; an OT's checklist.
+CREATE TABLE doc_subtipoDocumento_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  id_atributo INT NOT NULL,
+  orden INT NOT NULL DEFAULT 0,
+  obligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_documentoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_atributo INT NOT NULL,
+  valor VARCHAR(2000),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE equ_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_atributo INT NOT NULL,
+  opcionAtributo VARCHAR(200),
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The attributes an option of a value list makes show.
+CREATE TABLE cat_atributo_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_opcionAtributo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  evaluacion VARCHAR(200),
+  evaluacion_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_pregunta (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_evaluacion INT NOT NULL,
+  pregunta VARCHAR(1000),
+  pregunta_codigo VARCHAR(100),
+  orden INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_opcionRespuesta (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pregunta INT NOT NULL,
+  opcionRespuesta VARCHAR(500),
+  opcionRespuesta_codigo VARCHAR(100),
+  orden INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The spare parts suggested for an OT: those issued (stock-out documents) for the same equipment before.
+DELIMITER //
+CREATE PROCEDURE mob_repuestosSugeridos(IN p_idOt INT)
+BEGIN
+  SELECT i.item_codigo, MAX(i.item) AS item, SUM(i.cantidad) AS cantidad, COUNT(DISTINCT d.id) AS veces
+  FROM doc_itemDocumento i JOIN doc_documento_salida d ON d.id = i.id_documento AND d.active = 1
+  WHERE i.active = 1 AND d.id <> p_idOt AND d.id_equipo = (SELECT id_equipo FROM doc_documento WHERE id = p_idOt)
+  GROUP BY i.item_codigo ORDER BY veces DESC, i.item_codigo;
+END //
+DELIMITER ;
+
+-- Reports; those with esIndicador run their consulta (named parameters @nombre) as indicators.
+CREATE TABLE rep_reporte (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporte VARCHAR(200),
+  reporte_codigo VARCHAR(100),
+  descripcion VARCHAR(1000),
+  consulta TEXT,
+  esIndicador TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
 
 -- ---------------------------------------------------------------- utilitario
 

@@ -266,11 +266,8 @@ namespace Controllers.Documentos {
             JArray array_correctas = new JArray();
             JArray array_incorrectas = new JArray();
             JArray documentos = JArray.Parse(requestObj.SelectToken("documentos").ToString());
-            // This table is declared outside the loop. An item without an email therefore reuses
-            // the table built for an earlier item in the same request.
-            DataTable tablaEmail = null;
-
             foreach (JObject item in documentos) {
+                DataTable tablaEmail = null;
                 string _documento_samm = null;
                 string _documento_codigo = null;
                 string resultado = null;

@@ -10,6 +10,7 @@ using samcore;
 using Models.Miscelanea;
 using Controllers.Miscelanea;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using enu_respuesta = samcore.respuesta;
 
 namespace Controllers.Documentos
@@ -407,17 +408,15 @@ namespace Controllers.Documentos
                     // with an empty stack trace slot.
                     var idError = idOT.ToString() + " no es un valor de id_ot válido";
                     // An invalid id is reported as a missing-data response and does not throw.
-                    respuesta = objMisc.f_job_armarRespuesta(enu_tipoRespuestaWS.datoNoExistente.ToString(), idError, 0).ToString();
+                    respuesta = "[" + objMisc.f_job_armarRespuesta(enu_tipoRespuestaWS.datoNoExistente.ToString(), idError, 0) + "]";
                     objPeticiones.s_marcarRespuestaPeticion(idPeticion, false, enu_respuesta.error.ToString() + "|" + idError + "|");
                 }
             }
             catch (Exception ex)
             {
-                respuesta = objMisc.f_job_armarRespuesta(null, ex.Message, 0).ToString();
+                respuesta = "[" + objMisc.f_job_armarRespuesta(null, ex.Message, 0) + "]";
                 objPeticiones.s_marcarRespuestaPeticion(idPeticion, false, enu_respuesta.error.ToString() + "|" + ex.Message + "|" + ex.StackTrace);
             }
-            // Both error replies here are built with ToString and no brackets, yet they are parsed
-            // as an array.
             return JArray.Parse(respuesta);
         }       
 
@@ -458,9 +457,7 @@ namespace Controllers.Documentos
             IUsuario objUsuario = new Usuario();
             int idUsuario = objUsuario.f_int_obtenerIdUsuario();
             IMiscelaneaWS objMisc = new MiscelaneaWS();
-            // This entry is logged under the name f_str_listaServicio, so the service list and
-            // quote lookups share one name in the log.
-            int idPeticion = objPeticiones.f_int_registrarPeticion(idUsuario, "[" + objMisc.GetUserIP() + "] [" + url + "]", "doc", "f_str_listaServicio", idCot);
+            int idPeticion = objPeticiones.f_int_registrarPeticion(idUsuario, "[" + objMisc.GetUserIP() + "] [" + url + "]", "doc", "f_str_infoCotizacion", idCot);
             try
             {
                 IDocumentos docs = new Documentos(idUsuario, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());

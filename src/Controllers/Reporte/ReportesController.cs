@@ -38,7 +38,7 @@ namespace Controllers.Reporte
             {
                 str_error = (obj_miscelaneaSL.f_job_armarRespuesta(null, e.Message, 0)).ToString();
                 obj_utilizacion.s_marcarRespuestaPeticion(int_idUtilizacionServicio, false, respuesta.error.ToString() + "|" + e.ToString());
-                jar_arg = Newtonsoft.Json.Linq.JArray.Parse(str_error);
+                jar_arg = Newtonsoft.Json.Linq.JArray.Parse("[" + str_error + "]");
             }
 
             return jar_arg;

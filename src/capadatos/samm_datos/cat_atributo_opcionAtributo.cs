@@ -1,0 +1,15 @@
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    /// <summary>An attribute that an option of a value list makes show.</summary>
+    public class cat_atributo_opcionAtributo : registro
+    {
+        public cat_atributo_opcionAtributo(int idUsuario) : base("cat_atributo_opcionAtributo", idUsuario) { }
+
+        public static DataTable f_dttcat_atributo_opcionAtributos(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("cat_atributo_opcionAtributo", where, orden, columnas);
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Mail;
+using capadatos.samm_datos;
+
+namespace samm_logica
+{
+    /// <summary>The states of the documents: finding a state by code and moving a document to it.</summary>
+    public class Documento
+    {
+        /// <summary>The id of the active state of that code for a document kind (0 when there is none).</summary>
+        public static int f_int_estadoDocumento(string p_str_codigo, int p_int_idTipoDocumento, string p_str_eid)
+        {
+            DataTable estado = tablas.f_dtt_ejecutarParametros("select id from doc_estadoTipoDocumento where estadoTipoDocumento_codigo = @p0 and id_tipoDocumento = @p1 and active = 1 order by id limit 1",
+                p_str_codigo, p_int_idTipoDocumento);
+            return estado.Rows.Count == 0 ? 0 : Convert.ToInt32(estado.Rows[0][0]);
+        }
+
+        /// <summary>
+        /// Moves the document to the state, keeps the message on it and in its history (with the date given, else now),
+        /// and mails the recipients of p_dtt_email (column email) when p_bol_notificar, with the files attached.
+        /// "" when done, else the error.
+        /// </summary>
+        public string f_str_cambiarEstadoDocumento(ref doc_documento p_doc_documento, int p_int_idEstado, string p_str_eid, string p_str_uid, int p_int_idUsuario,
+            string p_str_eidOrigen, string p_str_eidDestino, string p_str_mensaje, DateTime? p_dat_fecha = null, bool p_bol_notificar = false,
+            DataTable p_dtt_email = null, string[] p_arr_adjuntos = null, string p_str_motivoEstadoCodigo = null)
+        {
+            p_doc_documento.a_int_id_estadoTipoDocumento = p_int_idEstado;
+            p_doc_documento.a_str_mensajeEstado = p_str_mensaje;
+            string error = p_doc_documento.f_strActualizar();
+            if (error != "")
+                return error;
+            string[] correos = p_dtt_email == null ? new string[0] : p_dtt_email.Rows.Cast<DataRow>().Select(r => r["email"].ToString()).Where(c => c != "").ToArray();
+            var historia = new doc_documento_estadoTipoDocumento(p_int_idUsuario)
+            {
+                a_int_id_documento = p_doc_documento.a_int_id,
+                a_int_id_estadoTipoDocumento = p_int_idEstado,
+                a_str_mensaje = p_str_mensaje,
+                a_str_motivoEstado_codigo = p_str_motivoEstadoCodigo,
+                a_str_email = string.Join(",", correos)
+            };
+            if (p_dat_fecha.HasValue && p_dat_fecha.Value.Year > 1900)
+                historia.a_dat_fecha_creo = p_dat_fecha.Value;
+            error = historia.f_strInsertar(p_str_uid, p_str_eid);
+            if (error != "" || !p_bol_notificar || correos.Length == 0)
+                return error;
+            try
+            {
+                DataTable estado = tablas.f_dtt_ejecutarParametros("select estadoTipoDocumento from doc_estadoTipoDocumento where id = @p0", p_int_idEstado);
+                using (var correo = new MailMessage { From = new MailAddress(ConfigurationManager.AppSettings["smtpRemitente"] ?? "samm@localhost") })
+                using (var cliente = new SmtpClient(ConfigurationManager.AppSettings["smtpServidor"], int.Parse(ConfigurationManager.AppSettings["smtpPuerto"] ?? "25")))
+                {
+                    foreach (string c in correos)
+                        correo.To.Add(c);
+                    correo.Subject = "Documento " + p_doc_documento.a_str_prefijo + "-" + p_doc_documento.a_int_documento_numero + ": " + (estado.Rows.Count > 0 ? estado.Rows[0][0] : "");
+                    correo.Body = p_str_mensaje;
+                    foreach (string adjunto in (p_arr_adjuntos ?? new string[0]).Where(File.Exists))
+                        correo.Attachments.Add(new Attachment(adjunto));
+                    cliente.Send(correo);
+                }
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return "No se pudo enviar el correo del cambio de estado: " + ex.Message;
+            }
+        }
+    }
+}
