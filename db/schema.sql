@@ -375,6 +375,17 @@ CREATE TABLE rep_reporte (
 
 
 -- ---------------------------------------------------------------- utilitario
+CREATE TABLE gen_moneda (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  moneda VARCHAR(100),
+  moneda_codigo VARCHAR(10),
+  trm DECIMAL(18,4) NOT NULL DEFAULT 1,
+  fechaModificacion DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_modifico INT
+);
+
 
 -- ---------------------------------------------------------------- sincronizacion
 

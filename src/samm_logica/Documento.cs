@@ -20,6 +20,28 @@ namespace samm_logica
         }
 
         /// <summary>
+        /// Moves the document to the state set on it and, when it has no lines of its own, copies the active lines of
+        /// the document it comes from (id_documento_origen). "" when done, else the error.
+        /// </summary>
+        public static string f_str_cambiarEstadoDocumentoyReplicarItems(doc_documento p_doc_documento, string p_str_eid, string p_str_eidOrigen, string p_str_eidDestino, string p_str_uid, int p_int_idUsuario)
+        {
+            string error = new Documento().f_str_cambiarEstadoDocumento(ref p_doc_documento, p_doc_documento.a_int_id_estadoTipoDocumento, p_str_eid, p_str_uid, p_int_idUsuario, p_str_eidOrigen, p_str_eidDestino, "Cambio de estado");
+            if (error != "" || p_doc_documento.a_int_id_documento_origen <= 0
+                || tablas.f_dtt_ejecutarParametros("select id from doc_itemDocumento where id_documento = @p0 and active = 1", p_doc_documento.a_int_id).Rows.Count > 0)
+                return error;
+            foreach (DataRow linea in tablas.f_dtt_ejecutarParametros("select id from doc_itemDocumento where id_documento = @p0 and active = 1 order by id", p_doc_documento.a_int_id_documento_origen).Rows)
+            {
+                var origen = new doc_itemDocumento(Convert.ToInt32(linea["id"]), p_int_idUsuario);
+                error += new doc_itemDocumento(p_int_idUsuario)
+                {
+                    a_int_id_documento = p_doc_documento.a_int_id, a_str_item_codigo = origen.a_str_item_codigo, a_str_item = origen.a_str_item,
+                    a_dec_cantidad = origen.a_dec_cantidad, a_dec_valorUnitario = origen.a_dec_valorUnitario, a_dec_valorTotal = origen.a_dec_valorTotal
+                }.f_strInsertar(p_str_uid, p_str_eid);
+            }
+            return error;
+        }
+
+        /// <summary>
         /// Moves the document to the state, keeps the message on it and in its history (with the date given, else now),
         /// and mails the recipients of p_dtt_email (column email) when p_bol_notificar, with the files attached.
         /// "" when done, else the error.
