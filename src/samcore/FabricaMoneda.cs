@@ -1,23 +1,17 @@
 using System;
+using System.Data;
+using System.Globalization;
 using capadatos.samm_datos;
 
 namespace samcore
 {
-    /// <summary>Currencies and their exchange rate.</summary>
-    public interface IMoneda
-    {
-        string f_str_cambioTrm(string p_str_trm);
-    }
-
+    /// <summary>The currencies, for the caller (idUsuario, eid) they are made for.</summary>
     public static class FabricaMoneda
     {
-        public static IMoneda obtenerMoneda(int p_int_idUsuario, string p_str_eid)
-        {
-            return new Moneda(p_int_idUsuario, p_str_eid);
-        }
+        public static Moneda obtenerMoneda(int idUsuario, string eid) { return new Moneda(idUsuario, eid); }
     }
 
-    public class Moneda : IMoneda
+    public class Moneda
     {
         private readonly int m_int_idUsuario;
         private readonly string m_str_eid;
@@ -28,19 +22,27 @@ namespace samcore
             m_str_eid = p_str_eid;
         }
 
-        /// <summary>Stores today's exchange rate in the currency that gen_config superfinancieraTrm names; "" when it worked.</summary>
+        /// <summary>
+        /// Stores the day's exchange rate on the currency the general setting superfinancieraTrm names, dated now.
+        /// "" when done, else the error.
+        /// </summary>
         public string f_str_cambioTrm(string p_str_trm)
         {
             try
             {
-                int id = Convert.ToInt32(Aplicacion.f_str_parametroGeneral("superfinancieraTrm", "general", m_str_eid));
-                tablas.f_lng_ejecutarNoConsulta("update gen_moneda set valor = @p0, fechaModificacion = now(), id_usuario_modifico = @p1 where id = @p2",
-                    Convert.ToDecimal(p_str_trm, System.Globalization.CultureInfo.CurrentCulture), m_int_idUsuario, id);
-                return "";
+                DataTable config = tablas.f_dtt_ejecutarParametros("select valor from gen_config where config = 'superfinancieraTrm' and modulo = 'general' and active = 1");
+                if (config.Rows.Count == 0)
+                    return "No está configurada la moneda de la TRM (superfinancieraTrm)";
+                var moneda = new gen_moneda(Convert.ToInt32(config.Rows[0]["valor"]), m_int_idUsuario)
+                {
+                    a_dec_trm = decimal.Parse(p_str_trm, NumberStyles.Number, CultureInfo.InvariantCulture),
+                    a_dat_fechaModificacion = DateTime.Now
+                };
+                return moneda.f_strActualizar();
             }
             catch (Exception ex)
             {
-                return "error|" + ex.Message;
+                return ex.Message;
             }
         }
     }
