@@ -100,16 +100,386 @@ CREATE TABLE act_solicitudAcerca (
 );
 
 -- ---------------------------------------------------------------- maestros
+CREATE TABLE gen_familia (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  familia VARCHAR(200),
+  familia_codigo VARCHAR(50),
+  id_familia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ter_tercero (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tercero VARCHAR(200),
+  tercero_nit VARCHAR(50),
+  tercero_codigo VARCHAR(50),
+  tercero_nombreCorto VARCHAR(100),
+  telefono VARCHAR(100),
+  direccion VARCHAR(300),
+  contacto VARCHAR(200),
+  escliente TINYINT(1) NOT NULL DEFAULT 0,
+  esProveedor TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTercero INT,
+  id_naturalezaTercero INT,
+  id_zona INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ter_sucursal (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  sucursal VARCHAR(200),
+  sucursal_codigo VARCHAR(50),
+  id_tercero INT,
+  direccion VARCHAR(300),
+  telefono VARCHAR(100),
+  contacto VARCHAR(200),
+  fax VARCHAR(100),
+  email VARCHAR(200),
+  id_zona INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_ter_sucursal AS
+  SELECT s.*, t.tercero AS ter_tercero_tercero, t.tercero_nit AS ter_tercero_tercero_nit,
+    t.tercero_nombreCorto AS ter_tercero_tercero_nombreCorto, t.tercero_codigo AS ter_tercero_tercero_codigo
+  FROM ter_sucursal s LEFT JOIN ter_tercero t ON t.id = s.id_tercero;
+
+CREATE TABLE gen_unidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  unidad VARCHAR(100),
+  unidad_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- sections of attributes: the first three letters of the code say where they go (suc branch, equ main
+-- equipment, cpt components); a component section names the family its models come from
+CREATE TABLE cat_seccionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  seccionAtributo VARCHAR(200),
+  seccionAtributo_codigo VARCHAR(50) NOT NULL,
+  id_familia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE cat_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  atributo VARCHAR(200),
+  atributo_codigo VARCHAR(100) NOT NULL DEFAULT '',
+  id_tipoAtributo INT NOT NULL DEFAULT 1,
+  id_seccionAtributo INT,
+  esVariable TINYINT(1) NOT NULL DEFAULT 0,
+  esObligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  valorMinimo DOUBLE NOT NULL DEFAULT 0,
+  ValorMaximo DOUBLE NOT NULL DEFAULT 0,
+  id_unidad INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_cat_atributo AS
+  SELECT a.*, s.seccionAtributo AS cat_seccionAtributo_seccionAtributo,
+    s.seccionAtributo_codigo AS cat_seccionAtributo_seccionAtributo_codigo, u.unidad AS gen_unidad_unidad
+  FROM cat_atributo a LEFT JOIN cat_seccionAtributo s ON s.id = a.id_seccionAtributo LEFT JOIN gen_unidad u ON u.id = a.id_unidad;
+
+-- the options of a list attribute; cat_atributo_opcionAtributo: the attributes shown when an option is chosen
+CREATE TABLE equ_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_atributo INT NOT NULL,
+  opcionAtributo VARCHAR(200),
+  opcionAtributo_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE cat_atributo_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_atributo INT NOT NULL,
+  id_opcionAtributo INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
 
 -- ---------------------------------------------------------------- catalogo, inventario y activos
+-- the catalogue: one table; each kind (repuesto, equipo, actividad, tempario, producto, otro) is the set of
+-- subtypes of one id_tipoCatalogo, read through its view view_cat_catalogo_<kind>
+CREATE TABLE cat_subtipoCatalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  subtipoCatalogo VARCHAR(100),
+  subtipoCatalogo_codigo VARCHAR(50),
+  id_tipoCatalogo INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE cat_catalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  catalogo VARCHAR(300),
+  catalogo_codigo VARCHAR(100),
+  codigoInventario VARCHAR(100) NOT NULL UNIQUE,
+  descripcion VARCHAR(1000),
+  id_subTipoCatalogo INT NOT NULL,
+  id_familia INT NOT NULL DEFAULT 0,
+  id_unidad INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,4) NOT NULL DEFAULT 0,
+  costo DECIMAL(18,4) NOT NULL DEFAULT 0,
+  tiempo DECIMAL(18,4) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_cat_catalogo AS
+  SELECT c.*, s.subtipoCatalogo AS cat_subtipoCatalogo_subtipoCatalogo, s.id_tipoCatalogo AS cat_subtipoCatalogo_id_tipoCatalogo
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo;
+CREATE VIEW view_cat_catalogo_repuesto AS
+  SELECT c.*, c.catalogo AS `catalogo.repuesto`, c.id_familia AS cat_catalogo_repuesto_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 1;
+CREATE VIEW view_cat_catalogo_equipo AS
+  SELECT c.*, c.catalogo AS `catalogo.equipo`, c.id_familia AS cat_catalogo_equipo_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 2;
+CREATE VIEW view_cat_catalogo_actividad AS
+  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 3;
+CREATE VIEW view_cat_catalogo_tempario AS
+  SELECT c.*, c.catalogo AS `catalogo.tempario`, c.id_familia AS cat_catalogo_tempario_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 4;
+CREATE VIEW view_cat_catalogo_producto AS
+  SELECT c.*, c.catalogo AS `catalogo.producto`, c.id_familia AS cat_catalogo_producto_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 5;
+CREATE VIEW view_cat_catalogo_otro AS
+  SELECT c.*, c.catalogo AS `catalogo.otro`, c.id_familia AS cat_catalogo_otro_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 6;
+
+-- stock of a catalogue item in a warehouse
+CREATE TABLE cat_catalogo_bodega (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_catalogo INT NOT NULL,
+  id_bodega INT NOT NULL,
+  catalogo_bodega VARCHAR(300),
+  existencia DECIMAL(18,4) NOT NULL DEFAULT 0,
+  existenciaMinima DECIMAL(18,4) NOT NULL DEFAULT 0,
+  existenciaMaxima DECIMAL(18,4) NOT NULL DEFAULT 0,
+  disponible DECIMAL(18,4) NOT NULL DEFAULT 0,
+  enOrdenes DECIMAL(18,4) NOT NULL DEFAULT 0,
+  reservado DECIMAL(18,4) NOT NULL DEFAULT 0,
+  costo DECIMAL(18,4) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  UNIQUE (id_catalogo, id_bodega)
+);
+
+-- asset survey checklists: a branch's list has the code PLA-<tercero_codigo> of its third party
+CREATE TABLE cat_pruebaCheckList (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  pruebaCheckList VARCHAR(200),
+  pruebaCheckList_codigo VARCHAR(100),
+  activo TINYINT(1) NOT NULL DEFAULT 1,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- pruebaCheckList_atributo: the attribute's default value in the list
+CREATE TABLE cat_pruebaCheckList_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pruebaCheckList INT NOT NULL,
+  id_atributo INT NOT NULL,
+  pruebaCheckList_atributo VARCHAR(500) NOT NULL DEFAULT '',
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE gen_archivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  idObjeto INT,
+  tabla VARCHAR(100),
+  archivo VARCHAR(500),
+  archivo_codigo VARCHAR(200),
+  descripcion VARCHAR(1000),
+  esPrincipal TINYINT(1) NOT NULL DEFAULT 0,
+  id_tipoArchivo INT,
+  tamano BIGINT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fechaCreacion DATETIME DEFAULT CURRENT_TIMESTAMP,
+  fechaModificacion DATETIME
+);
+
+DELIMITER //
+-- the items of the checklist of a branch (that of its third party), by section and order
+CREATE PROCEDURE cat_pruebaCheckList_itemsListaAllenar_sucursal(IN p_idSucursal INT)
+BEGIN
+  SELECT l.id AS id_lista, a.id, sa.seccionAtributo_codigo AS seccion_codigo, sa.id AS id_seccionAtributo,
+    sa.id_familia, COALESCE(f.familia, '') AS familia
+  FROM cat_pruebaCheckList l
+  JOIN cat_pruebaCheckList_atributo la ON la.id_pruebaCheckList = l.id AND la.active = 1
+  JOIN cat_atributo a ON a.id = la.id_atributo
+  JOIN cat_seccionAtributo sa ON sa.id = a.id_seccionAtributo
+  LEFT JOIN gen_familia f ON f.id = sa.id_familia
+  WHERE l.activo = 1 AND l.active = 1 AND l.pruebaCheckList_codigo = CONCAT('PLA-',
+    (SELECT t.tercero_codigo FROM ter_sucursal s JOIN ter_tercero t ON t.id = s.id_tercero WHERE s.id = p_idSucursal))
+  ORDER BY sa.id, la.orden, la.id;
+END //
+-- the same for the branch of a work order
+CREATE PROCEDURE cat_pruebaCheckList_itemsListaAllenar_ot(IN p_idOT INT)
+BEGIN
+  DECLARE v_idSucursal INT;
+  SELECT id_sucursal INTO v_idSucursal FROM doc_documento_ot WHERE id = p_idOT;
+  CALL cat_pruebaCheckList_itemsListaAllenar_sucursal(v_idSucursal);
+END //
+DELIMITER ;
 
 -- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
+CREATE TABLE equ_estadoEquipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  estadoEquipo VARCHAR(100),
+  estadoEquipo_codigo VARCHAR(50),
+  activo TINYINT(1) NOT NULL DEFAULT 1,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- id_equipo: the parent (0 for the main equipment of a branch, whose components point at it)
+CREATE TABLE equ_equipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  equipo VARCHAR(300),
+  equipo_serial VARCHAR(100),
+  id_equipo INT NOT NULL DEFAULT 0,
+  id_sucursal INT,
+  id_tercero INT,
+  id_zona INT,
+  id_estadoEquipo INT NOT NULL DEFAULT 0,
+  id_catalogo_equipo INT NOT NULL DEFAULT 0,
+  ubicacion VARCHAR(300),
+  nombreContacto VARCHAR(200),
+  telefonoContacto VARCHAR(100),
+  fechaPuestaMarcha_fh DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_equ_equipo AS
+  SELECT e.*, s.sucursal AS ter_sucursal_sucursal, c.catalogo AS cat_catalogo_equipo_catalogo,
+    es.estadoEquipo AS equ_estadoEquipo_estadoEquipo
+  FROM equ_equipo e LEFT JOIN ter_sucursal s ON s.id = e.id_sucursal LEFT JOIN cat_catalogo c ON c.id = e.id_catalogo_equipo
+    LEFT JOIN equ_estadoEquipo es ON es.id = e.id_estadoEquipo;
+
+-- the values of the attributes of an equipment: the inventory (id_documento.ot = 0 and id_reporteTecnico = 0) and
+-- the copies a work order keeps; equipoAtributo holds the text, comment or file name, id_opcionAtributo the option
+CREATE TABLE equ_equipoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  equipoAtributo VARCHAR(2000),
+  id_opcionAtributo INT NOT NULL DEFAULT 0,
+  id_pruebaCheckList INT NOT NULL DEFAULT 0,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  fecha_ff DATETIME DEFAULT CURRENT_TIMESTAMP,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fechaModificacion DATETIME
+);
+CREATE VIEW view_equ_equipoAtributo AS
+  SELECT ea.*, e.id_sucursal AS equ_equipo_id_sucursal, e.equipo AS equ_equipo_equipo, a.atributo AS cat_atributo_atributo
+  FROM equ_equipoAtributo ea LEFT JOIN equ_equipo e ON e.id = ea.id_equipo LEFT JOIN cat_atributo a ON a.id = ea.id_atributo;
+
+DELIMITER //
+-- inactivates an equipment and, for a main one, its components
+CREATE PROCEDURE equ_equipo_inactivarEquipo(IN p_idEquipo INT)
+BEGIN
+  UPDATE equ_equipo SET active = 0 WHERE id = p_idEquipo OR id_equipo = p_idEquipo;
+  SELECT ROW_COUNT() AS inactivados;
+END //
+-- the checklist attributes of an equipment for the survey, by section (and for components by component):
+-- suc/equ: those of the list's sections with that code, for the main equipment p_idEquipo; cpt: for each active
+-- component of p_idEquipo, those of the cpt sections it has inventory values in
+CREATE PROCEDURE equ_equipoAtributo_levantamientoActivos(IN p_idEquipo INT, IN p_idCheckList INT, IN p_codSeccion VARCHAR(10), IN p_eid VARCHAR(10), IN p_idSucursal INT)
+BEGIN
+  IF p_codSeccion = 'cpt' THEN
+    SELECT la.id_atributo, e.id AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
+      sa.id_familia, sa.id AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
+    FROM equ_equipo e
+    JOIN cat_seccionAtributo sa ON sa.id IN (SELECT a2.id_seccionAtributo FROM equ_equipoAtributo ea JOIN cat_atributo a2 ON a2.id = ea.id_atributo
+      WHERE ea.id_equipo = e.id AND ea.active = 1 AND ea.`id_documento.ot` = 0 AND ea.id_reporteTecnico = 0)
+    JOIN cat_atributo a ON a.id_seccionAtributo = sa.id
+    JOIN cat_pruebaCheckList_atributo la ON la.id_atributo = a.id AND la.id_pruebaCheckList = p_idCheckList AND la.active = 1
+    LEFT JOIN gen_familia f ON f.id = sa.id_familia
+    WHERE e.id_equipo = p_idEquipo AND e.active = 1 AND sa.seccionAtributo_codigo LIKE 'cpt%'
+    ORDER BY sa.id, e.id, la.orden, la.id;
+  ELSE
+    SELECT la.id_atributo, e.id AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
+      sa.id_familia, sa.id AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
+    FROM equ_equipo e
+    JOIN cat_pruebaCheckList_atributo la ON la.id_pruebaCheckList = p_idCheckList AND la.active = 1
+    JOIN cat_atributo a ON a.id = la.id_atributo
+    JOIN cat_seccionAtributo sa ON sa.id = a.id_seccionAtributo
+    LEFT JOIN gen_familia f ON f.id = sa.id_familia
+    WHERE e.id = p_idEquipo AND sa.seccionAtributo_codigo LIKE CONCAT(p_codSeccion, '%')
+    ORDER BY sa.id, la.orden, la.id;
+  END IF;
+END //
+-- keeps for a work order (and its technical report) a copy of the inventory values of the equipments listed
+-- (comma separated), replacing an earlier copy; answers the text to add to the reply
+CREATE PROCEDURE equ_equipoAtributo_generarHistoria(IN p_idsEquipos VARCHAR(4000), IN p_idOT INT, IN p_idReporteTecnico INT, IN p_idUsuario INT)
+BEGIN
+  UPDATE equ_equipoAtributo SET active = 0, id_usuario_modifico = p_idUsuario, fechaModificacion = NOW()
+  WHERE FIND_IN_SET(id_equipo, p_idsEquipos) AND `id_documento.ot` = p_idOT AND id_reporteTecnico = p_idReporteTecnico;
+  INSERT INTO equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, id_opcionAtributo, id_pruebaCheckList,
+    id_reporteTecnico, `id_documento.ot`, fecha_ff, active, uid, eid, id_usuario_creo)
+  SELECT id_equipo, id_atributo, equipoAtributo, id_opcionAtributo, id_pruebaCheckList, p_idReporteTecnico, p_idOT, NOW(), 1, uid, eid, p_idUsuario
+  FROM equ_equipoAtributo
+  WHERE FIND_IN_SET(id_equipo, p_idsEquipos) AND `id_documento.ot` = 0 AND id_reporteTecnico = 0 AND active = 1;
+  SELECT '' AS historia;
+END //
+DELIMITER ;
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
+CREATE TABLE doc_documento_ot (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_sucursal INT,
+  id_equipo INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
 
 -- ---------------------------------------------------------------- documentos e indicadores
 
 -- ---------------------------------------------------------------- utilitario
+CREATE TABLE gen_config (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  config VARCHAR(100) NOT NULL,
+  modulo VARCHAR(50) NOT NULL,
+  valor VARCHAR(2000),
+  descripcion VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
 
 -- ---------------------------------------------------------------- sincronizacion
 

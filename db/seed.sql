@@ -3,3 +3,10 @@
 INSERT INTO seg_perfil (id, perfil, perfil_codigo) VALUES (1, 'Superadministrador', 'SUPERADMIN');
 INSERT INTO seg_usuario (id, usuario, clave, nombre, id_perfil, uid, eid)
 VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, '', '01');
+
+-- the default subtype of each kind of catalogue item (samcore.GestionCatalogo)
+INSERT INTO cat_subtipoCatalogo (id, subtipoCatalogo, subtipoCatalogo_codigo, id_tipoCatalogo) VALUES
+  (1, 'Repuesto', 'REP', 1), (2, 'Equipo', 'EQU', 2), (3, 'Tempario', 'TEM', 4), (4, 'Producto', 'PRO', 5),
+  (5, 'Actividad', 'ACT', 3), (6, 'Otro', 'OTR', 6);
+-- files are kept in folders (gen_archivo rows name them), not in the database
+INSERT INTO gen_config (config, modulo, valor) VALUES ('archivosEnBD', 'general', '0');

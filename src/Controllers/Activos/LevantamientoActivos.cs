@@ -7,6 +7,7 @@ using System.Collections;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using Controllers.Seguridad;
 
 namespace Controllers.Activos
 {
@@ -1255,7 +1256,7 @@ namespace Controllers.Activos
                 {
                     string tabla = "equ_equipo";
                     string rutaServidor = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] + "\\archivos\\" + tabla + "\\" + p_int_idEquipo.ToString();
-                    string rutaMueve = rutaServidor + "\\historico_" + string.Format("{0:yyyyMMddH0507ffff}", a_dat_fechaPeticion);
+                    string rutaMueve = rutaServidor + "\\historico_" + string.Format("{0:yyyyMMddHHmmssffff}", a_dat_fechaPeticion);
                     string elNombre = p_dtt_atributo.Rows[0]["atributo"].ToString() + ".png";
                     string rutaOrigen = FabricaArchivo.f_obj_obtenerArchivo().f_str_moverArchivo(elNombre, rutaServidor, rutaMueve);
 

@@ -1,4 +1,4 @@
-using capadatos;
+using samm_datos = capadatos.samm_datos;
 using Controllers.Miscelanea;
 using Newtonsoft.Json.Linq;
 using System;

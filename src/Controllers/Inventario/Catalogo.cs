@@ -47,15 +47,16 @@ namespace Controllers.Inventario
                 {
                     if (l_job_item.SelectToken("codigoInventario") != null && l_job_item.SelectToken("codigoInventario").ToString() != "")
                     {
-                        ICatalogo l_obj_catalogoRepuesto = FabricaCatalogo.f_obj_crearcata(
+                        samcore.ICatalogo l_obj_catalogoRepuesto = FabricaCatalogo.f_obj_crearcata(
                             m_int_idUsuario,
                             m_str_eid,
                             m_str_uid
                         );
 
+                        cat_catalogo_repuesto l_obj_catalogo;
                         if (a_consultaBD.f_dtt_datosXtabla("cat_catalogo", "codigoInventario = '" + l_job_item.SelectToken("codigoInventario").ToString().Replace("'", "''") + "'", "id", m_str_eid).Rows.Count == 0)
                         {
-                            l_str_respuesta = l_obj_catalogoRepuesto.f_str_agregarRepuesto(l_job_item, out cat_catalogo_repuesto l_obj_catalogo);
+                            l_str_respuesta = l_obj_catalogoRepuesto.f_str_agregarRepuesto(l_job_item, out l_obj_catalogo);
                         }
                         else
                         {
@@ -72,7 +73,7 @@ namespace Controllers.Inventario
                     }
                     else
                     {
-                        l_str_respuesta = "Es requerido el campo codigoInventario";
+                        l_str_respuesta = "schema|Es requerido el campo codigoInventario";
                     }
                 }
                 catch (Exception ex)
@@ -171,15 +172,16 @@ namespace Controllers.Inventario
                 {
                     if (l_job_item.SelectToken("codigoInventario") != null && l_job_item.SelectToken("codigoInventario").ToString() != "")
                     {
-                        ICatalogo l_obj_catalogoEquipo = FabricaCatalogo.f_obj_crearcata(
+                        samcore.ICatalogo l_obj_catalogoEquipo = FabricaCatalogo.f_obj_crearcata(
                             m_int_idUsuario,
                             m_str_eid,
                             m_str_uid
                         );
 
+                        cat_catalogo_equipo l_obj_catalogo;
                         if (a_consultaBD.f_dtt_datosXtabla("cat_catalogo", "codigoInventario = '" + l_job_item.SelectToken("codigoInventario").ToString().Replace("'", "''") + "'", "id", m_str_eid).Rows.Count == 0)
                         {
-                            l_str_respuesta = l_obj_catalogoEquipo.f_str_agregarEquipo(l_job_item, out cat_catalogo_equipo l_obj_catalogo);
+                            l_str_respuesta = l_obj_catalogoEquipo.f_str_agregarEquipo(l_job_item, out l_obj_catalogo);
                         }
                         else
                         {
@@ -196,7 +198,7 @@ namespace Controllers.Inventario
                     }
                     else
                     {
-                        l_str_respuesta = "Es requerido el campo codigoInventario";
+                        l_str_respuesta = "schema|Es requerido el campo codigoInventario";
                     }
                 }
                 catch (Exception ex)
@@ -295,15 +297,16 @@ namespace Controllers.Inventario
                 {
                     if (l_job_item.SelectToken("codigoInventario") != null && l_job_item.SelectToken("codigoInventario").ToString() != "")
                     {
-                        ICatalogo l_obj_catalogoActividad = FabricaCatalogo.f_obj_crearcata(
+                        samcore.ICatalogo l_obj_catalogoActividad = FabricaCatalogo.f_obj_crearcata(
                             m_int_idUsuario,
                             m_str_eid,
                             m_str_uid
                         );
 
+                        cat_catalogo_actividad l_obj_catalogo;
                         if (a_consultaBD.f_dtt_datosXtabla("cat_catalogo", "codigoInventario = '" + l_job_item.SelectToken("codigoInventario").ToString().Replace("'", "''") + "'", "id", m_str_eid).Rows.Count == 0)
                         {
-                            l_str_respuesta = l_obj_catalogoActividad.f_str_agregarActividad(l_job_item, out cat_catalogo_actividad l_obj_catalogo);
+                            l_str_respuesta = l_obj_catalogoActividad.f_str_agregarActividad(l_job_item, out l_obj_catalogo);
                         }
                         else
                         {
@@ -320,7 +323,7 @@ namespace Controllers.Inventario
                     }
                     else
                     {
-                        l_str_respuesta = "Es requerido el campo codigoInventario";
+                        l_str_respuesta = "schema|Es requerido el campo codigoInventario";
                     }
                 }
                 catch (Exception ex)
@@ -420,15 +423,16 @@ namespace Controllers.Inventario
                 {
                     if (l_job_item.SelectToken("codigoInventario") != null && l_job_item.SelectToken("codigoInventario").ToString() != "")
                     {
-                        ICatalogo l_obj_catalogoTempario = FabricaCatalogo.f_obj_crearcata(
+                        samcore.ICatalogo l_obj_catalogoTempario = FabricaCatalogo.f_obj_crearcata(
                             m_int_idUsuario,
                             m_str_eid,
                             m_str_uid
                         );
 
+                        cat_catalogo_tempario l_obj_catalogo;
                         if (a_consultaBD.f_dtt_datosXtabla("cat_catalogo", "codigoInventario = '" + l_job_item.SelectToken("codigoInventario").ToString().Replace("'", "''") + "'", "id", m_str_eid).Rows.Count == 0)
                         {
-                            l_str_respuesta = l_obj_catalogoTempario.f_str_agregarTempario(l_job_item, out cat_catalogo_tempario l_obj_catalogo);
+                            l_str_respuesta = l_obj_catalogoTempario.f_str_agregarTempario(l_job_item, out l_obj_catalogo);
                         }
                         else
                         {
@@ -445,7 +449,7 @@ namespace Controllers.Inventario
                     }
                     else
                     {
-                        l_str_respuesta = "Es requerido el campo codigoInventario";
+                        l_str_respuesta = "schema|Es requerido el campo codigoInventario";
                     }
                 }
                 catch (Exception ex)
@@ -545,15 +549,16 @@ namespace Controllers.Inventario
                 {
                     if (l_job_item.SelectToken("codigoInventario") != null && l_job_item.SelectToken("codigoInventario").ToString() != "")
                     {
-                        ICatalogo l_obj_catalogoProducto = FabricaCatalogo.f_obj_crearcata(
+                        samcore.ICatalogo l_obj_catalogoProducto = FabricaCatalogo.f_obj_crearcata(
                             m_int_idUsuario,
                             m_str_eid,
                             m_str_uid
                         );
 
+                        cat_catalogo_producto l_obj_catalogo;
                         if (a_consultaBD.f_dtt_datosXtabla("cat_catalogo", "codigoInventario = '" + l_job_item.SelectToken("codigoInventario").ToString().Replace("'", "''") + "'", "id", m_str_eid).Rows.Count == 0)
                         {
-                            l_str_respuesta = l_obj_catalogoProducto.f_str_agregarProducto(l_job_item, out cat_catalogo_producto l_obj_catalogo);
+                            l_str_respuesta = l_obj_catalogoProducto.f_str_agregarProducto(l_job_item, out l_obj_catalogo);
                         }
                         else
                         {
@@ -570,7 +575,7 @@ namespace Controllers.Inventario
                     }
                     else
                     {
-                        l_str_respuesta = "Es requerido el campo codigoInventario";
+                        l_str_respuesta = "schema|Es requerido el campo codigoInventario";
                     }
                 }
                 catch (Exception ex)
@@ -670,15 +675,16 @@ namespace Controllers.Inventario
                 {
                     if (l_job_item.SelectToken("codigoInventario") != null && l_job_item.SelectToken("codigoInventario").ToString() != "")
                     {
-                        ICatalogo l_obj_catalogoOtro = FabricaCatalogo.f_obj_crearcata(
+                        samcore.ICatalogo l_obj_catalogoOtro = FabricaCatalogo.f_obj_crearcata(
                             m_int_idUsuario,
                             m_str_eid,
                             m_str_uid
                         );
 
+                        cat_catalogo_otro l_obj_catalogo;
                         if (a_consultaBD.f_dtt_datosXtabla("cat_catalogo", "codigoInventario = '" + l_job_item.SelectToken("codigoInventario").ToString().Replace("'", "''") + "'", "id", m_str_eid).Rows.Count == 0)
                         {
-                            l_str_respuesta = l_obj_catalogoOtro.f_str_agregarOtro(l_job_item, out cat_catalogo_otro l_obj_catalogo);
+                            l_str_respuesta = l_obj_catalogoOtro.f_str_agregarOtro(l_job_item, out l_obj_catalogo);
                         }
                         else
                         {
@@ -695,7 +701,7 @@ namespace Controllers.Inventario
                     }
                     else
                     {
-                        l_str_respuesta = "Es requerido el campo codigoInventario";
+                        l_str_respuesta = "schema|Es requerido el campo codigoInventario";
                     }
                 }
                 catch (Exception ex)

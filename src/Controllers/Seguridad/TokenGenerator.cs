@@ -58,13 +58,13 @@ namespace Controllers.Seguridad
             }
         }
 
-        /// <summary>The value of a claim of the current bearer principal, or null.</summary>
+        /// <summary>The value of a claim of the current bearer principal, or "" when it has none.</summary>
         public static string f_str_getClaimValue(string p_str_claim)
         {
             var principal = Thread.CurrentPrincipal as ClaimsPrincipal;
             if ((principal == null || !principal.Identity.IsAuthenticated) && HttpContext.Current != null)
                 principal = HttpContext.Current.User as ClaimsPrincipal;
-            return principal?.FindFirst(p_str_claim)?.Value;
+            return principal?.FindFirst(p_str_claim)?.Value ?? "";
         }
     }
 }

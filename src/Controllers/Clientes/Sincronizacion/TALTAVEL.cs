@@ -176,7 +176,7 @@ namespace Controllers.Clientes.Sincronizacion
                         // l_obj_catalogo_bodega is reused across items and filled by reference; if
                         // the call leaves it null, the next line throws and the item is logged as
                         // an exception.
-                        l_str_rta = l_ibo_bodega.f_str_agregarInventario (l_job_inventario, ref l_obj_catalogo_bodega);
+                        l_str_rta = l_ibo_bodega.f_str_agregarInventario (l_job_inventario, out l_obj_catalogo_bodega);
                         l_str_manejoRespuesta += l_str_rta + "|" + l_obj_catalogo_bodega.a_int_id + "|" + Environment.NewLine;
                     }
                     catch (Exception l_exc_excepcion)

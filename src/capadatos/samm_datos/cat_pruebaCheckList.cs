@@ -1,0 +1,33 @@
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    /// <summary>An asset survey checklist (a branch's list has the code PLA-&lt;tercero_codigo&gt;).</summary>
+    public class cat_pruebaCheckList : registro
+    {
+        public cat_pruebaCheckList(int idUsuario) : base("cat_pruebaCheckList", idUsuario) { }
+        public cat_pruebaCheckList(int id, int idUsuario) : base("cat_pruebaCheckList", id, idUsuario) { }
+
+        public string a_str_pruebaCheckList { get { return f_str_valor("pruebaCheckList"); } set { s_asignar("pruebaCheckList", value); } }
+        public string a_str_pruebaCheckList_codigo { get { return f_str_valor("pruebaCheckList_codigo"); } set { s_asignar("pruebaCheckList_codigo", value); } }
+        public bool a_bol_activo { get { return f_bol_valor("activo"); } set { s_asignar("activo", value); } }
+
+        public static DataTable f_dttcat_pruebaCheckListes(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("cat_pruebaCheckList", where, orden, columnas);
+        }
+
+        /// <summary>The items of the checklist of the branch of a work order: id_lista, id (attribute), seccion_codigo,
+        /// id_seccionAtributo, id_familia, familia.</summary>
+        public static DataTable f_dtt_itemsListaAllenar_ot(int idOT)
+        {
+            return tablas.f_dtt_ejecutarParametros("call cat_pruebaCheckList_itemsListaAllenar_ot(@p0)", idOT);
+        }
+
+        /// <summary>The items of the checklist of a branch (same columns).</summary>
+        public static DataTable f_dtt_itemsListaAllenar_sucursal(int idSucursal)
+        {
+            return tablas.f_dtt_ejecutarParametros("call cat_pruebaCheckList_itemsListaAllenar_sucursal(@p0)", idSucursal);
+        }
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using capadatos.samm_datos;
+using samcore.Modelos.Utilitario;
+
+namespace samcore
+{
+    /// <summary>Attached files: kept under {PathSammweb}\archivos\{tabla}\{idObjeto}\ with a gen_archivo row each.</summary>
+    public interface IArchivo
+    {
+        string PathSammweb { set; }
+        string UriSammweb { set; }
+        string f_str_cargarArchivo(int p_int_idObjeto, string p_str_tabla, string p_str_descripcion, string p_str_base64, string p_str_nombre, string p_str_carpeta, bool p_bol_principal, int p_int_idUsuario, string p_str_uid, string p_str_eid);
+        void f_calcularTamanoArchivos();
+        Task<IEnumerable<Adjunto>> f_lst_obtenerArchivosXTablaAsync(string p_str_tabla, string p_str_id);
+        DataTable f_dtt_obtenerArchivoBase64(string p_str_carpeta, string p_str_tabla, int p_int_idObjeto, bool p_bol_principal);
+        string f_str_moverArchivo(string p_str_nombreArchivo, string p_str_carpetaOrigen, string p_str_carpetaDestino);
+    }
+
+    public static class FabricaArchivo
+    {
+        public static IArchivo f_obj_obtenerArchivo()
+        {
+            return new Archivo(0, "", "");
+        }
+
+        public static IArchivo f_obj_obtenerArchivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
+        {
+            return new Archivo(p_int_idUsuario, p_str_eid, p_str_uid);
+        }
+    }
+
+    public class Archivo : IArchivo
+    {
+        private readonly int m_int_idUsuario;
+        private readonly string m_str_eid;
+        private readonly string m_str_uid;
+
+        public string PathSammweb { get; set; }
+        public string UriSammweb { get; set; }
+
+        public Archivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
+        {
+            m_int_idUsuario = p_int_idUsuario;
+            m_str_eid = p_str_eid;
+            m_str_uid = p_str_uid;
+            PathSammweb = ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
+            UriSammweb = ConfigurationManager.AppSettings["sitioSammWeb"];
+        }
+
+        private string f_str_ruta(DataRow p_dtr_archivo)
+        {
+            return Path.Combine(PathSammweb ?? "", "archivos", p_dtr_archivo["tabla"].ToString(), p_dtr_archivo["idObjeto"].ToString(), p_dtr_archivo["archivo"].ToString());
+        }
+
+        /// <summary>Writes the file into the folder and adds its gen_archivo row; "" when it worked, else the error.</summary>
+        public string f_str_cargarArchivo(int p_int_idObjeto, string p_str_tabla, string p_str_descripcion, string p_str_base64, string p_str_nombre, string p_str_carpeta, bool p_bol_principal, int p_int_idUsuario, string p_str_uid, string p_str_eid)
+        {
+            try
+            {
+                Directory.CreateDirectory(p_str_carpeta);
+                File.WriteAllBytes(Path.Combine(p_str_carpeta, p_str_nombre), Convert.FromBase64String(p_str_base64));
+            }
+            catch (Exception ex)
+            {
+                return "error|" + ex.Message;
+            }
+            return new gen_archivo(p_int_idUsuario)
+            {
+                a_int_idObjeto = p_int_idObjeto,
+                a_str_tabla = p_str_tabla,
+                a_str_archivo = p_str_nombre,
+                a_str_descripcion = p_str_descripcion,
+                a_bol_esPrincipal = p_bol_principal
+            }.f_strInsertar(p_str_uid, p_str_eid);
+        }
+
+        /// <summary>Stores in each active gen_archivo row the size in bytes of its file (null when the file is missing).</summary>
+        public void f_calcularTamanoArchivos()
+        {
+            foreach (DataRow archivo in gen_archivo.f_dttgen_archivos("active = 1", "id", "id, tabla, idObjeto, archivo", m_str_eid).Rows)
+            {
+                var info = new FileInfo(f_str_ruta(archivo));
+                tablas.f_lng_ejecutarNoConsulta("update gen_archivo set tamano = @p0 where id = @p1", info.Exists ? (object)info.Length : null, archivo["id"]);
+            }
+        }
+
+        /// <summary>The active files of one record of a table, with the address the SAMM web site serves them at.</summary>
+        public Task<IEnumerable<Adjunto>> f_lst_obtenerArchivosXTablaAsync(string p_str_tabla, string p_str_id)
+        {
+            DataTable archivos = tablas.f_dtt_ejecutarParametros(
+                "select id, tabla, idObjeto, archivo, descripcion from gen_archivo where tabla = @p0 and idObjeto = @p1 and active = 1 order by id", p_str_tabla, p_str_id);
+            IEnumerable<Adjunto> lista = archivos.Rows.Cast<DataRow>().Select(a => new Adjunto
+            {
+                Nombre = a["archivo"].ToString(),
+                Url = (UriSammweb ?? "") + "archivos/" + a["tabla"] + "/" + a["idObjeto"] + "/" + Uri.EscapeDataString(a["archivo"].ToString()),
+                Descripcion = a["descripcion"].ToString(),
+                TipoArchivo = Path.GetExtension(a["archivo"].ToString()).TrimStart('.').ToLowerInvariant()
+            }).ToList();
+            return Task.FromResult(lista);
+        }
+
+        /// <summary>The files of the folder of a record (only its main ones, the active gen_archivo rows marked
+        /// esPrincipal, when p_bol_principal): columns nombreArchivo and archivo (the content as base64).</summary>
+        public DataTable f_dtt_obtenerArchivoBase64(string p_str_carpeta, string p_str_tabla, int p_int_idObjeto, bool p_bol_principal)
+        {
+            var archivos = new DataTable();
+            archivos.Columns.Add("nombreArchivo", typeof(string));
+            archivos.Columns.Add("archivo", typeof(string));
+            string carpeta = f_str_rutaLocal(p_str_carpeta);
+            if (!Directory.Exists(carpeta))
+                return archivos;
+            HashSet<string> principales = null;
+            if (p_bol_principal)
+                principales = new HashSet<string>(tablas.f_dtt_ejecutarParametros(
+                    "select archivo from gen_archivo where tabla = @p0 and idObjeto = @p1 and esPrincipal = 1 and active = 1", p_str_tabla, p_int_idObjeto)
+                    .Rows.Cast<DataRow>().Select(r => r[0].ToString()), StringComparer.OrdinalIgnoreCase);
+            foreach (string ruta in Directory.GetFiles(carpeta).OrderBy(r => r))
+            {
+                string nombre = Path.GetFileName(ruta);
+                if (principales == null || principales.Contains(nombre))
+                    archivos.Rows.Add(nombre, Convert.ToBase64String(File.ReadAllBytes(ruta)));
+            }
+            return archivos;
+        }
+
+        /// <summary>Moves a file of a folder into another one (created when missing); "" when it worked or there is
+        /// no such file, else the error.</summary>
+        public string f_str_moverArchivo(string p_str_nombreArchivo, string p_str_carpetaOrigen, string p_str_carpetaDestino)
+        {
+            try
+            {
+                string origen = Path.Combine(f_str_rutaLocal(p_str_carpetaOrigen), p_str_nombreArchivo);
+                if (!File.Exists(origen))
+                    return "";
+                string destino = f_str_rutaLocal(p_str_carpetaDestino);
+                Directory.CreateDirectory(destino);
+                File.Move(origen, Path.Combine(destino, p_str_nombreArchivo));
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return "error|" + ex.Message;
+            }
+        }
+
+        /// <summary>A folder the callers write with Windows separators, on this machine.</summary>
+        private static string f_str_rutaLocal(string p_str_ruta)
+        {
+            return p_str_ruta.Replace('\\', Path.DirectorySeparatorChar);
+        }
+    }
+}
