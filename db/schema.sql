@@ -211,6 +211,16 @@ CREATE TABLE cat_atributo_opcionAtributo (
   eid VARCHAR(10) DEFAULT '01'
 );
 
+CREATE TABLE cat_listaPrecio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  listaPrecio VARCHAR(200),
+  listaPrecio_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
 -- ---------------------------------------------------------------- catalogo, inventario y activos
 -- the catalogue: one table; each kind (repuesto, equipo, actividad, tempario, producto, otro) is the set of
 -- subtypes of one id_tipoCatalogo, read through its view view_cat_catalogo_<kind>

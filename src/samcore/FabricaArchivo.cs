@@ -26,32 +26,23 @@ namespace samcore
     {
         public static IArchivo f_obj_obtenerArchivo()
         {
-            return new Archivo(0, "", "");
+            return f_obj_obtenerArchivo(0, "", "");
         }
 
         public static IArchivo f_obj_obtenerArchivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
         {
-            return new Archivo(p_int_idUsuario, p_str_eid, p_str_uid);
+            return new Archivo(p_int_idUsuario, p_str_eid, p_str_uid)
+            {
+                PathSammweb = ConfigurationManager.AppSettings["ubicacionSitioPrincipal"],
+                UriSammweb = ConfigurationManager.AppSettings["sitioSammWeb"]
+            };
         }
     }
 
-    public class Archivo : IArchivo
+    /// <summary>The file service (fields, PathSammweb and constructor in Archivo.cs).</summary>
+    public partial class Archivo : IArchivo
     {
-        private readonly int m_int_idUsuario;
-        private readonly string m_str_eid;
-        private readonly string m_str_uid;
-
-        public string PathSammweb { get; set; }
         public string UriSammweb { get; set; }
-
-        public Archivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            m_int_idUsuario = p_int_idUsuario;
-            m_str_eid = p_str_eid;
-            m_str_uid = p_str_uid;
-            PathSammweb = ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
-            UriSammweb = ConfigurationManager.AppSettings["sitioSammWeb"];
-        }
 
         private string f_str_ruta(DataRow p_dtr_archivo)
         {
