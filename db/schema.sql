@@ -338,7 +338,7 @@ DELIMITER //
 -- the items of the checklist of a branch (that of its third party), by section and order
 CREATE PROCEDURE cat_pruebaCheckList_itemsListaAllenar_sucursal(IN p_idSucursal INT)
 BEGIN
-  SELECT l.id AS id_lista, a.id, sa.seccionAtributo_codigo AS seccion_codigo, sa.id AS id_seccionAtributo,
+  SELECT l.id + 0 AS id_lista, a.id + 0 AS id, sa.seccionAtributo_codigo AS seccion_codigo, sa.id + 0 AS id_seccionAtributo,
     sa.id_familia, COALESCE(f.familia, '') AS familia
   FROM cat_pruebaCheckList l
   JOIN cat_pruebaCheckList_atributo la ON la.id_pruebaCheckList = l.id AND la.active = 1
@@ -428,12 +428,13 @@ BEGIN
 END //
 -- the checklist attributes of an equipment for the survey, by section (and for components by component):
 -- suc/equ: those of the list's sections with that code, for the main equipment p_idEquipo; cpt: for each active
--- component of p_idEquipo, those of the cpt sections it has inventory values in
+-- component of p_idEquipo, those of the cpt sections it has inventory values in (ids as expressions: a reader
+-- marks primary key columns, and DataTable.Load would keep one row per key)
 CREATE PROCEDURE equ_equipoAtributo_levantamientoActivos(IN p_idEquipo INT, IN p_idCheckList INT, IN p_codSeccion VARCHAR(10), IN p_eid VARCHAR(10), IN p_idSucursal INT)
 BEGIN
   IF p_codSeccion = 'cpt' THEN
-    SELECT la.id_atributo, e.id AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
-      sa.id_familia, sa.id AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
+    SELECT la.id_atributo, e.id + 0 AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
+      sa.id_familia, sa.id + 0 AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
     FROM equ_equipo e
     JOIN cat_seccionAtributo sa ON sa.id IN (SELECT a2.id_seccionAtributo FROM equ_equipoAtributo ea JOIN cat_atributo a2 ON a2.id = ea.id_atributo
       WHERE ea.id_equipo = e.id AND ea.active = 1 AND ea.`id_documento.ot` = 0 AND ea.id_reporteTecnico = 0)
@@ -443,8 +444,8 @@ BEGIN
     WHERE e.id_equipo = p_idEquipo AND e.active = 1 AND sa.seccionAtributo_codigo LIKE 'cpt%'
     ORDER BY sa.id, e.id, la.orden, la.id;
   ELSE
-    SELECT la.id_atributo, e.id AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
-      sa.id_familia, sa.id AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
+    SELECT la.id_atributo, e.id + 0 AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
+      sa.id_familia, sa.id + 0 AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
     FROM equ_equipo e
     JOIN cat_pruebaCheckList_atributo la ON la.id_pruebaCheckList = p_idCheckList AND la.active = 1
     JOIN cat_atributo a ON a.id = la.id_atributo
