@@ -10,3 +10,7 @@ INSERT INTO cat_subtipoCatalogo (id, subtipoCatalogo, subtipoCatalogo_codigo, id
   (5, 'Actividad', 'ACT', 3), (6, 'Otro', 'OTR', 6);
 -- files are kept in folders (gen_archivo rows name them), not in the database
 INSERT INTO gen_config (config, modulo, valor) VALUES ('archivosEnBD', 'general', '0');
+-- The document kinds, by the fixed ids of samcore.enu_tipoDocumento.
+INSERT INTO doc_tipoDocumento (id, tipoDocumento, tipoDocumento_codigo) VALUES
+  (1, 'Solicitud', 'SOL'), (2, 'Orden de trabajo', 'OT'), (3, 'Cotización', 'COT'), (4, 'Entrada', 'ENT'),
+  (5, 'Salida', 'SAL'), (6, 'Gasto', 'GAS'), (7, 'Alquiler', 'ALQ');

@@ -2,6 +2,7 @@ using System.Data;
 
 namespace capadatos.samm_datos
 {
+    /// <summary>An attribute that an option of a value list makes show.</summary>
     public class cat_atributo_opcionAtributo : registro
     {
         public cat_atributo_opcionAtributo(int idUsuario) : base("cat_atributo_opcionAtributo", idUsuario) { }

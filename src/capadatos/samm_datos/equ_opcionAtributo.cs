@@ -2,6 +2,7 @@ using System.Data;
 
 namespace capadatos.samm_datos
 {
+    /// <summary>An option of a value-list attribute.</summary>
     public class equ_opcionAtributo : registro
     {
         public equ_opcionAtributo(int idUsuario) : base("equ_opcionAtributo", idUsuario) { }
