@@ -1,8 +1,9 @@
 -- Only what a start needs. The superadministrator (id 1, eid "01") logs in as "admin" with password "admin"
--- (stored as its SHA-256, as samcore.GestionUsuario checks it).
+-- (stored as its SHA-256, as samcore.GestionUsuario checks it); the asset survey jobs stamp the first 17 characters
+-- of a user's uid.
 INSERT INTO seg_perfil (id, perfil, perfil_codigo) VALUES (1, 'Superadministrador', 'SUPERADMIN');
 INSERT INTO seg_usuario (id, usuario, clave, nombre, id_perfil, uid, eid)
-VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, '', '01');
+VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, 'ADMIN-UID-0000001', '01');
 
 -- the default subtype of each kind of catalogue item (samcore.GestionCatalogo)
 INSERT INTO cat_subtipoCatalogo (id, subtipoCatalogo, subtipoCatalogo_codigo, id_tipoCatalogo) VALUES
