@@ -1,5 +1,6 @@
 using capadatos;
 using capadatos.samm_datos;
+using samm_datos = capadatos.samm_datos;
 using Controllers.Seguridad;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,6 @@
 using Controllers.Miscelanea;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using samcore;
@@ -9,7 +10,7 @@ using System.Web;
 using System.Web.Http;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
-using static capadatos.samm_datos;
+using capadatos.samm_datos;
 using capadatos;
 using BRIVINEX.Models.Request;
 

@@ -7,7 +7,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using static capadatos.samm_datos;
+using capadatos.samm_datos;
 
 namespace Controllers.Mantenimiento
 {
@@ -46,7 +46,7 @@ namespace Controllers.Mantenimiento
                 if (l_equipo.SelectToken("equipo_serial") != null
                     && l_equipo.SelectToken("equipo_serial").ToString() != "")
                 {
-                    IEquipo o_equipo = FabricaEquipo.f_str_CrearEquipo(m_int_idUsuario, m_str_eid, m_str_uid);
+                    samcore.IEquipo o_equipo = FabricaEquipo.f_str_CrearEquipo(m_int_idUsuario, m_str_eid, m_str_uid);
                     if (new ConsultaBD().f_dtt_datosXtabla("equ_equipo", "equipo_serial = "
                         + "'" + l_equipo.SelectToken("equipo_serial").ToString().Replace("'", "''") + "'",
                         "id", m_str_eid).Rows.Count == 0)
@@ -135,7 +135,7 @@ namespace Controllers.Mantenimiento
             List<string> principales = new List<string>();
             List<string> auxiliares = new List<string>();
 
-            IEquipo equipo = FabricaEquipo.f_str_CrearEquipo(m_int_idUsuario, m_str_eid);
+            samcore.IEquipo equipo = FabricaEquipo.f_str_CrearEquipo(m_int_idUsuario, m_str_eid);
 
             JObject l_jsonEqu = equipo.f_job_obtenerEquipo_CamposMostrarApi(p_str_serial);
 

@@ -1,0 +1,35 @@
+using System;
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    public class doc_documento_solicitud : registro
+    {
+        public doc_documento_solicitud(int idUsuario) : base("doc_documento_solicitud", idUsuario) { }
+        public doc_documento_solicitud(int id, int idUsuario) : base("doc_documento_solicitud", id, idUsuario) { }
+
+        public int a_int_id_tipoDocumento { get { return f_int_valor("id_tipoDocumento"); } set { s_asignar("id_tipoDocumento", value); } }
+        public int a_int_id_subtipoDocumento { get { return f_int_valor("id_subtipoDocumento"); } set { s_asignar("id_subtipoDocumento", value); } }
+        public int a_int_id_estadoTipoDocumento { get { return f_int_valor("id_estadoTipoDocumento"); } set { s_asignar("id_estadoTipoDocumento", value); } }
+        public string a_str_prefijo { get { return f_str_valor("prefijo"); } set { s_asignar("prefijo", value); } }
+        public int a_int_documento_numero { get { return f_int_valor("documento_numero"); } set { s_asignar("documento_numero", value); } }
+        public DateTime a_dat_fecha_fh { get { return f_dat_valor("fecha_fh"); } set { s_asignar("fecha_fh", value); } }
+        public DateTime a_dat_fechaSugerida_fh { get { return f_dat_valor("fechaSugerida_fh"); } set { s_asignar("fechaSugerida_fh", value); } }
+        public DateTime a_dat_fechaLimite_fh { get { return f_dat_valor("fechaLimite_fh"); } set { s_asignar("fechaLimite_fh", value); } }
+        public int a_int_id_equipo { get { return f_int_valor("id_equipo"); } set { s_asignar("id_equipo", value); } }
+        public int a_int_id_sucursal { get { return f_int_valor("id_sucursal"); } set { s_asignar("id_sucursal", value); } }
+        public int a_int_id_tercero_cliente { get { return f_int_valor("id_tercero_cliente"); } set { s_asignar("id_tercero_cliente", value); } }
+        public int a_int_id_zona { get { return f_int_valor("id_zona"); } set { s_asignar("id_zona", value); } }
+        public int a_int_id_sistema { get { return f_int_valor("id_sistema"); } set { s_asignar("id_sistema", value); } }
+        public int a_int_id_prioridadDocumento { get { return f_int_valor("id_prioridadDocumento"); } set { s_asignar("id_prioridadDocumento", value); } }
+        public string a_str_telefono { get { return f_str_valor("telefono"); } set { s_asignar("telefono", value); } }
+        public string a_str_direccionUbicacion { get { return f_str_valor("direccionUbicacion"); } set { s_asignar("direccionUbicacion", value); } }
+        public string a_str_contacto { get { return f_str_valor("contacto"); } set { s_asignar("contacto", value); } }
+        public string a_str_motivoServicio { get { return f_str_valor("motivoServicio"); } set { s_asignar("motivoServicio", value); } }
+
+        public static DataTable f_dttdoc_documento_solicituds(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("doc_documento_solicitud", where, orden, columnas);
+        }
+    }
+}
