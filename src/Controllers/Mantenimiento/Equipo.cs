@@ -299,7 +299,7 @@ namespace Controllers.Mantenimiento
             }
             else
             {
-                return "schema|No existe el id_catalogo.equipo " + p_idCatalogoEquipo;
+                return new Miscelanea.MiscelaneaWS(m_int_idUsuario, m_str_eid, m_str_uid).f_job_armarRespuesta(null, "schema|No existe el id_catalogo.equipo " + p_idCatalogoEquipo).ToString();
             }
         }
 
