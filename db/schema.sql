@@ -100,14 +100,77 @@ CREATE TABLE act_solicitudAcerca (
 );
 
 -- ---------------------------------------------------------------- maestros
-
--- ---------------------------------------------------------------- catalogo, inventario y activos
-
--- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
-CREATE TABLE cat_catalogo (
+CREATE TABLE gen_familia (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  catalogo VARCHAR(300),
-  codigoInventario VARCHAR(100),
+  familia VARCHAR(200),
+  familia_codigo VARCHAR(50),
+  id_familia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_archivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  archivo VARCHAR(500),
+  archivo_codigo VARCHAR(200),
+  tabla VARCHAR(100),
+  idObjeto INT,
+  descripcion VARCHAR(500),
+  esPrincipal TINYINT(1) NOT NULL DEFAULT 0,
+  id_tipoArchivo INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechaCreacion DATETIME DEFAULT CURRENT_TIMESTAMP,
+  fechaModificacion DATETIME
+);
+
+CREATE TABLE ter_tercero (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tercero VARCHAR(200),
+  tercero_nit VARCHAR(50),
+  tercero_codigo VARCHAR(50),
+  tercero_nombreCorto VARCHAR(100),
+  telefono VARCHAR(100),
+  direccion VARCHAR(300),
+  contacto VARCHAR(200),
+  escliente TINYINT(1) NOT NULL DEFAULT 0,
+  esProveedor TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTercero INT,
+  id_naturalezaTercero INT,
+  id_zona INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ter_sucursal (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  sucursal VARCHAR(200),
+  sucursal_codigo VARCHAR(50),
+  id_tercero INT,
+  direccion VARCHAR(300),
+  telefono VARCHAR(100),
+  contacto VARCHAR(200),
+  id_zona INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_ter_sucursal AS
+  SELECT s.*, t.tercero AS ter_tercero_tercero, t.tercero_nit AS ter_tercero_tercero_nit,
+    t.tercero_nombreCorto AS ter_tercero_tercero_nombreCorto
+  FROM ter_sucursal s LEFT JOIN ter_tercero t ON t.id = s.id_tercero;
+
+CREATE TABLE cat_listaPrecio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  listaPrecio VARCHAR(200),
+  listaPrecio_codigo VARCHAR(50),
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -116,13 +179,27 @@ CREATE TABLE cat_catalogo (
 
 CREATE TABLE cat_atributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  atributo VARCHAR(300),
+  atributo VARCHAR(200),
   atributo_codigo VARCHAR(100),
-  id_tipoAtributo INT NOT NULL DEFAULT 0,
+  tipo INT NOT NULL DEFAULT 1,
   esVariable TINYINT(1) NOT NULL DEFAULT 0,
   esObligatorio TINYINT(1) NOT NULL DEFAULT 0,
   valorMinimo DOUBLE,
   ValorMaximo DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+
+-- ---------------------------------------------------------------- catalogo, inventario y activos
+
+-- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
+CREATE TABLE cat_catalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  catalogo VARCHAR(300),
+  codigoInventario VARCHAR(100),
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -266,14 +343,35 @@ CREATE TABLE gen_parametroGeneral (
   eid VARCHAR(10) DEFAULT '01'
 );
 
+-- the contract path of planearOTpreventivaConSP: the items of an OT from the contract equipment of its visits
+DELIMITER //
+CREATE PROCEDURE cnt_planearOT(IN p_idOT INT)
+BEGIN
+  INSERT INTO doc_itemDocumento (id_documento, item_codigo, item, cantidad, valorUnitario, valorTotal)
+  SELECT p_idOT, c.codigoInventario, CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')), 1, ce.valor, ce.valor
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo LEFT JOIN cat_catalogo c ON c.id = ce.id_catalogo
+  WHERE v.`id_documento.ot` = p_idOT AND v.active = 1
+    AND NOT EXISTS (SELECT 1 FROM doc_itemDocumento i WHERE i.id_documento = p_idOT AND i.active = 1 AND i.item = CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')));
+END //
+DELIMITER ;
+
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
 
 -- ---------------------------------------------------------------- documentos e indicadores
+-- A document's kind (enu_tipoDocumento: fixed ids, seeded) comes from its subtype; each kind is a view of
+-- doc_documento (insertable), numbered per subtype from doc_subtipoDocumento.consecutivo.
+CREATE TABLE doc_tipoDocumento (
+  id INT PRIMARY KEY,
+  tipoDocumento VARCHAR(100),
+  tipoDocumento_codigo VARCHAR(20),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 CREATE TABLE doc_subtipoDocumento (
   id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tipoDocumento INT NOT NULL,
   subtipoDocumento VARCHAR(200),
   subtipoDocumento_codigo VARCHAR(50),
-  id_tipoDocumento INT NOT NULL,
   prefijo VARCHAR(20),
   consecutivo INT NOT NULL DEFAULT 0,
   active TINYINT(1) NOT NULL DEFAULT 1,
@@ -282,73 +380,181 @@ CREATE TABLE doc_subtipoDocumento (
 
 CREATE TABLE doc_estadoTipoDocumento (
   id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tipoDocumento INT NOT NULL,
   estadoTipoDocumento VARCHAR(200),
   estadoTipoDocumento_codigo VARCHAR(50),
-  id_tipoDocumento INT NOT NULL,
   orden INT NOT NULL DEFAULT 0,
-  active TINYINT(1) NOT NULL DEFAULT 1
+  esFinal TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
 );
 
--- every document kind in one table; doc_documento_ot and doc_documento_solicitud are its rows of type 2 and 1
 CREATE TABLE doc_documento (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  id_tipoDocumento INT NOT NULL DEFAULT 0,
-  id_subtipoDocumento INT NOT NULL DEFAULT 0,
-  id_estadoTipoDocumento INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT NOT NULL,
+  id_estadoTipoDocumento INT,
   prefijo VARCHAR(20),
-  documento_numero INT NOT NULL DEFAULT 0,
-  documento_ot VARCHAR(1000),
-  fecha_fh DATETIME,
-  fechaSugerida_fh DATETIME,
-  fechaLimite_fh DATETIME,
-  fechaEstado_fh DATETIME,
-  id_equipo INT NOT NULL DEFAULT 0,
-  id_sucursal INT NOT NULL DEFAULT 0,
-  id_tercero_cliente INT NOT NULL DEFAULT 0,
-  id_zona INT NOT NULL DEFAULT 0,
-  id_sistema INT NOT NULL DEFAULT 0,
-  id_prioridadDocumento INT NOT NULL DEFAULT 0,
+  documento_numero INT,
+  documento_codigo VARCHAR(100),
+  id_documento_origen INT,
+  id_tercero_cliente INT,
+  id_equipo INT,
+  id_sucursal INT,
+  id_usuario_responsable INT,
+  motivoServicio VARCHAR(2000),
+  id_zona INT,
+  id_sistema INT,
   telefono VARCHAR(100),
   direccionUbicacion VARCHAR(500),
   contacto VARCHAR(200),
-  motivoServicio VARCHAR(2000),
-  total DECIMAL(18,2) NOT NULL DEFAULT 0,
-  active TINYINT(1) NOT NULL DEFAULT 1,
+  documento_ot VARCHAR(1000),
+  fechaSugerida_fh DATETIME,
+  observaciones VARCHAR(4000),
+  mensajeEstado VARCHAR(2000),
+  fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
+  valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
+  active TINYINT(1) NOT NULL DEFAULT 1,
   id_usuario_creo INT,
-  id_usuario_modifico INT
+  id_usuario_modifico INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
-CREATE VIEW doc_documento_ot AS SELECT * FROM doc_documento WHERE id_tipoDocumento = 2;
-CREATE VIEW doc_documento_solicitud AS SELECT * FROM doc_documento WHERE id_tipoDocumento = 1;
+CREATE VIEW view_doc_documento AS
+  SELECT d.*, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
+    t.tipoDocumento_codigo AS doc_tipoDocumento_tipoDocumento_codigo, e.id_tipoDocumento AS doc_estadoTipoDocumento_id_tipoDocumento,
+    e.estadoTipoDocumento_codigo AS doc_estadoTipoDocumento_estadoTipoDocumento_codigo, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento
+  FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento JOIN doc_tipoDocumento t ON t.id = s.id_tipoDocumento
+  LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
+CREATE VIEW doc_documento_solicitud AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 1);
+CREATE VIEW doc_documento_ot AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 2);
+CREATE VIEW doc_documento_cotizacion AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 3);
+CREATE VIEW doc_documento_entrada AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 4);
+CREATE VIEW doc_documento_salida AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 5);
+CREATE VIEW doc_documento_gasto AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 6);
+CREATE VIEW doc_documento_alquiler AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 7);
 
 CREATE TABLE doc_itemDocumento (
   id INT AUTO_INCREMENT PRIMARY KEY,
   id_documento INT NOT NULL,
-  id_catalogo INT NOT NULL DEFAULT 0,
-  itemDocumento VARCHAR(1000),
-  cantidad DOUBLE NOT NULL DEFAULT 1,
+  item_codigo VARCHAR(100),
+  item VARCHAR(500),
+  cantidad DECIMAL(18,4) NOT NULL DEFAULT 0,
   valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
+  active TINYINT(1) NOT NULL DEFAULT 1
 );
 
--- the contract path of planearOTpreventivaConSP: the items of an OT from the contract equipment of its visits
+-- The states a document went through.
+CREATE TABLE doc_documento_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_estadoTipoDocumento INT,
+  mensaje VARCHAR(2000),
+  motivoEstado_codigo VARCHAR(100),
+  email VARCHAR(2000),
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+-- The fields (attributes) a subtype's documents carry; an OT's checklist.
+CREATE TABLE doc_subtipoDocumento_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  id_atributo INT NOT NULL,
+  orden INT NOT NULL DEFAULT 0,
+  obligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_documentoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_atributo INT NOT NULL,
+  valor VARCHAR(2000),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE equ_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_atributo INT NOT NULL,
+  opcionAtributo VARCHAR(200),
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The attributes an option of a value list makes show.
+CREATE TABLE cat_atributo_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_opcionAtributo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  evaluacion VARCHAR(200),
+  evaluacion_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_pregunta (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_evaluacion INT NOT NULL,
+  pregunta VARCHAR(1000),
+  pregunta_codigo VARCHAR(100),
+  orden INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_opcionRespuesta (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pregunta INT NOT NULL,
+  opcionRespuesta VARCHAR(500),
+  opcionRespuesta_codigo VARCHAR(100),
+  orden INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The spare parts suggested for an OT: those issued (stock-out documents) for the same equipment before.
 DELIMITER //
-CREATE PROCEDURE cnt_planearOT(IN p_idOT INT)
+CREATE PROCEDURE mob_repuestosSugeridos(IN p_idOt INT)
 BEGIN
-  INSERT INTO doc_itemDocumento (id_documento, id_catalogo, itemDocumento, cantidad, valorUnitario, valorTotal)
-  SELECT p_idOT, ce.id_catalogo, CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')), 1, ce.valor, ce.valor
-  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo
-  WHERE v.`id_documento.ot` = p_idOT AND v.active = 1
-    AND NOT EXISTS (SELECT 1 FROM doc_itemDocumento i WHERE i.id_documento = p_idOT AND i.active = 1 AND i.itemDocumento = CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')));
+  SELECT i.item_codigo, MAX(i.item) AS item, SUM(i.cantidad) AS cantidad, COUNT(DISTINCT d.id) AS veces
+  FROM doc_itemDocumento i JOIN doc_documento_salida d ON d.id = i.id_documento AND d.active = 1
+  WHERE i.active = 1 AND d.id <> p_idOt AND d.id_equipo = (SELECT id_equipo FROM doc_documento WHERE id = p_idOt)
+  GROUP BY i.item_codigo ORDER BY veces DESC, i.item_codigo;
 END //
 DELIMITER ;
 
+-- Reports; those with esIndicador run their consulta (named parameters @nombre) as indicators.
+CREATE TABLE rep_reporte (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporte VARCHAR(200),
+  reporte_codigo VARCHAR(100),
+  descripcion VARCHAR(1000),
+  consulta TEXT,
+  esIndicador TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+
 -- ---------------------------------------------------------------- utilitario
+CREATE TABLE gen_moneda (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  moneda VARCHAR(100),
+  moneda_codigo VARCHAR(10),
+  trm DECIMAL(18,4) NOT NULL DEFAULT 1,
+  fechaModificacion DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_modifico INT
+);
+
 
 -- ---------------------------------------------------------------- sincronizacion
 

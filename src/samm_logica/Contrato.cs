@@ -67,7 +67,7 @@ namespace samm_logica
         }
 
         /// <summary>Type, subtype, prefix, next number, first state, dates and the equipment's data of a new document.</summary>
-        private static bool f_bol_llenarDocumento(dynamic p_doc, enu_tipoDocumento p_enu_tipo, int p_int_idSubtipo, cnt_visitaFija p_cnt_visita, cnt_contratoEquipo p_cnt_contratoEquipo)
+        private static bool f_bol_llenarDocumento(doc_documento p_doc, enu_tipoDocumento p_enu_tipo, int p_int_idSubtipo, cnt_visitaFija p_cnt_visita, cnt_contratoEquipo p_cnt_contratoEquipo)
         {
             DataTable subtipo = tablas.f_dtt_ejecutarParametros("select prefijo from doc_subtipoDocumento where id = @p0 and id_tipoDocumento = @p1", p_int_idSubtipo, (int)p_enu_tipo);
             if (subtipo.Rows.Count == 0)
@@ -75,7 +75,6 @@ namespace samm_logica
             tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = consecutivo + 1 where id = @p0", p_int_idSubtipo);
             DataTable estado = tablas.f_dtt_ejecutarParametros("select id from doc_estadoTipoDocumento where id_tipoDocumento = @p0 and active = 1 order by orden, id limit 1", (int)p_enu_tipo);
             var equipo = new equ_equipo(p_cnt_contratoEquipo.a_int_id_equipo, -1);
-            p_doc.a_int_id_tipoDocumento = (int)p_enu_tipo;
             p_doc.a_int_id_subtipoDocumento = p_int_idSubtipo;
             p_doc.a_str_prefijo = subtipo.Rows[0]["prefijo"].ToString();
             p_doc.a_int_documento_numero = Convert.ToInt32(tablas.f_dtt_ejecutarParametros("select consecutivo from doc_subtipoDocumento where id = @p0", p_int_idSubtipo).Rows[0][0]);

@@ -87,7 +87,7 @@ namespace BRIVINEX.Tests.Mantenimiento
             Assert.Equal(new[] { numero + " - 1", numero + " - 2" }, ots.Select(o => (string)o["codigo"]).ToArray());
             int ot = (int)ots[0]["id"];
             Assert.Equal(ot.ToString(), m_sitio.Sql($"select `id_documento.ot` from cnt_visitaFija where id = {visitas[0]}"));
-            Assert.Equal("2\t7\tPiso 2\t2027-01-15 00:00:00", m_sitio.Sql($"select id_tipoDocumento, id_sucursal, direccionUbicacion, fecha_fh from doc_documento where id = {ot}"));
+            Assert.Equal("2\t7\tPiso 2\t2027-01-15 00:00:00", m_sitio.Sql($"select doc_subtipoDocumento_id_tipoDocumento, id_sucursal, direccionUbicacion, fecha_fh from view_doc_documento where id = {ot}"));
 
             var otraVez = f_jtk_crearOTs(false, new int[0], visitas[0])["ots"][0];
             Assert.Equal(201, (int)otraVez["respuesta"]);
@@ -124,12 +124,12 @@ namespace BRIVINEX.Tests.Mantenimiento
             m_sitio.Sql("delete from gen_parametroGeneral where parametroGeneral = 'planearOTpreventivaConSP'");
             var r = m_sitio.Enviar("POST", "api/cnt/postCrearOt", new JObject { { "visitas", new JArray(visitas[0]) }, { "ots", new JArray(ot1) } }, Sitio.Basic()).Json;
             Assert.Equal(200, (int)r["respuesta"]);
-            Assert.Equal("150.00\tMantenimiento preventivo del contrato " + numero + ", visitas: 2027-01-15", m_sitio.Sql($"select total, motivoServicio from doc_documento where id = {ot1}"));
+            Assert.Equal("150.00\tMantenimiento preventivo del contrato " + numero + ", visitas: 2027-01-15", m_sitio.Sql($"select valorTotal, motivoServicio from doc_documento where id = {ot1}"));
 
             m_sitio.Sql("insert into gen_parametroGeneral (parametroGeneral, modulo, valor) values ('planearOTpreventivaConSP', 'cnt', '1')");
             m_sitio.Enviar("POST", "api/cnt/postCrearOt", new JObject { { "visitas", new JArray() }, { "ots", new JArray(ot2) } }, Sitio.Basic());
             m_sitio.Sql("delete from gen_parametroGeneral where parametroGeneral = 'planearOTpreventivaConSP'");
-            Assert.Equal("300.00", m_sitio.Sql($"select total from doc_documento where id = {ot2}"));
+            Assert.Equal("300.00", m_sitio.Sql($"select valorTotal from doc_documento where id = {ot2}"));
             Assert.Equal("2", m_sitio.Sql($"select count(*) from doc_itemDocumento where id_documento = {ot2}"));
         }
 
@@ -141,7 +141,7 @@ namespace BRIVINEX.Tests.Mantenimiento
             int ot = (int)f_jtk_crearOTs(false, new int[0], f_arr_visitas(numero)[0])["ots"][0]["id"];
             var r = m_sitio.Enviar("POST", "api/cnt/cambiarEstado", new JObject { { "id_doc", ot } }, Sitio.Basic()).Json;
             Assert.Equal(200, (int)r["respuesta"]);
-            Assert.Equal("1", m_sitio.Sql($"select count(*) from doc_documento where id = {ot} and fechaEstado_fh is not null"));
+            Assert.Equal("1", m_sitio.Sql($"select count(*) from doc_documento_estadoTipoDocumento where id_documento = {ot}"));
 
             var desconocido = m_sitio.Enviar("POST", "api/cnt/cambiarEstado", new JObject { { "id_doc", 0 } }, Sitio.Basic()).Json;
             Assert.Equal("noexist|No existe el documento", (string)desconocido["descripcion"]);
@@ -159,7 +159,7 @@ namespace BRIVINEX.Tests.Mantenimiento
             var r = m_sitio.Enviar("POST", "api/cnt/otXSol", new JArray(ot1, ot2), Sitio.Basic()).Json;
             Assert.Equal("Ok", (string)r["descripcion"]);
             string solicitud = m_sitio.Sql($"select distinct `id_documento.solicitud` from cnt_visitaFija where id in ({visitas[0]}, {visitas[1]})");
-            Assert.Equal("1\tS" + numero + "\t1", m_sitio.Sql($"select id_tipoDocumento, prefijo, documento_numero from doc_documento where id = {solicitud}"));
+            Assert.Equal("1\tS" + numero + "\t1", m_sitio.Sql($"select doc_subtipoDocumento_id_tipoDocumento, prefijo, documento_numero from view_doc_documento where id = {solicitud}"));
             Assert.Equal(System.Net.HttpStatusCode.Unauthorized, m_sitio.Enviar("POST", "api/cnt/otXSol", new JArray(ot1), m_sitio.Token()).Estado);
         }
     }
