@@ -334,6 +334,33 @@ CREATE VIEW view_cnt_visitaFija AS
   SELECT v.*, ce.id_equipo AS cnt_contratoEquipo_id_equipo, ce.id_contrato AS cnt_contratoEquipo_id_contrato
   FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo;
 
+-- the systems (parts grouped by function) of an equipment
+CREATE TABLE equ_sistema (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL,
+  sistema VARCHAR(200),
+  sistema_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- the time scheduled on an OT; rows of a technical report carry its id
+CREATE TABLE ort_programacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  id_reporteTecnico_origen INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  id_catalogo_actividad INT NOT NULL DEFAULT 0,
+  desde_fh DATETIME,
+  duracion DOUBLE NOT NULL DEFAULT 0,
+  programacion VARCHAR(200),
+  id_tipoProgramacion INT NOT NULL DEFAULT 0,
+  id_usuario INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
 -- the general parameters (gen_parametroGeneral) the code reads by name and module
 CREATE TABLE gen_parametroGeneral (
   id INT AUTO_INCREMENT PRIMARY KEY,
