@@ -31,9 +31,9 @@ namespace BRIVINEX.Tests.Mantenimiento
             return m_sitio.Enviar("POST", "api/cnt/proyectarVisitasPeriodicas", new JArray(p_arr_items), Sitio.Basic()).Json;
         }
 
-        private static JObject f_job_item(string numero, string serial, string fecha = "2027-01-10", string tipo = "M", double periodo = 1)
+        private static JObject f_job_item(string numero, string serial, string fecha = "2027-01-10", string tipo = "M", double periodo = 1, string dia = "15")
         {
-            return new JObject { { "NumeroContrato", numero }, { "SerialEquipo", serial }, { "TipoPeriodo", tipo }, { "Periodo", periodo }, { "FechaInicial", fecha }, { "DiaHabil", "S" }, { "Dia", "15" }, { "Estrategia", 1 } };
+            return new JObject { { "NumeroContrato", numero }, { "SerialEquipo", serial }, { "TipoPeriodo", tipo }, { "Periodo", periodo }, { "FechaInicial", fecha }, { "DiaHabil", "S" }, { "Dia", dia }, { "Estrategia", 1 } };
         }
 
         private int[] f_arr_visitas(string numero)
@@ -69,8 +69,10 @@ namespace BRIVINEX.Tests.Mantenimiento
             int conOT = f_arr_visitas(numero)[0];
             f_jtk_crearOTs(false, new int[0], conOT);
 
-            var r = f_jtk_proyectar(f_job_item(numero, serial, "2027-01-01", "S", 8));
+            // every 8 weeks from Friday 2027-01-01, on Mondays
+            var r = f_jtk_proyectar(f_job_item(numero, serial, "2027-01-01", "S", 8, "lunes"));
             Assert.Equal("ok|4 visitas proyectadas", (string)r["log"][0]["Resultado"]);
+            Assert.Equal(new DateTime(2027, 1, 4), (DateTime)r["log"][0]["Visitas"][0]);
             Assert.Equal(5, f_arr_visitas(numero).Length);
             Assert.Contains(conOT, f_arr_visitas(numero));
             Assert.Equal("1", m_sitio.Sql($"select count(distinct ce.id) from cnt_contratoEquipo ce join cnt_contrato c on c.id = ce.id_contrato where c.contrato = '{numero}'"));
