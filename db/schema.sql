@@ -239,9 +239,9 @@ CREATE TABLE cat_catalogo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   catalogo VARCHAR(300),
   catalogo_codigo VARCHAR(100),
-  codigoInventario VARCHAR(100) NOT NULL UNIQUE,
+  codigoInventario VARCHAR(100) UNIQUE,
   descripcion VARCHAR(1000),
-  id_subTipoCatalogo INT NOT NULL,
+  id_subTipoCatalogo INT NOT NULL DEFAULT 0,
   id_familia INT NOT NULL DEFAULT 0,
   id_unidad INT NOT NULL DEFAULT 0,
   valor DECIMAL(18,4) NOT NULL DEFAULT 0,
@@ -256,7 +256,7 @@ CREATE TABLE cat_catalogo (
 );
 CREATE VIEW view_cat_catalogo AS
   SELECT c.*, s.subtipoCatalogo AS cat_subtipoCatalogo_subtipoCatalogo, s.id_tipoCatalogo AS cat_subtipoCatalogo_id_tipoCatalogo
-  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo;
+  FROM cat_catalogo c LEFT JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo;
 CREATE VIEW view_cat_catalogo_repuesto AS
   SELECT c.*, c.catalogo AS `catalogo.repuesto`, c.id_familia AS cat_catalogo_repuesto_id_familia
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 1;
@@ -344,29 +344,32 @@ DELIMITER ;
 
 
 -- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
-CREATE TABLE equ_estadoEquipo (
+-- the attributes of an equipment catalogue (its technical sheet, checklist and variables)
+CREATE TABLE cat_catalogo_atributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  estadoEquipo VARCHAR(100),
-  estadoEquipo_codigo VARCHAR(50),
-  activo TINYINT(1) NOT NULL DEFAULT 1,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  eid VARCHAR(10) DEFAULT '01'
+  id_catalogo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
 );
 
--- id_equipo: the parent (0 for the main equipment of a branch, whose components point at it)
 CREATE TABLE equ_equipo (
   id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL DEFAULT 0,
   equipo VARCHAR(300),
   equipo_serial VARCHAR(100),
-  id_equipo INT NOT NULL DEFAULT 0,
-  id_sucursal INT,
-  id_tercero INT,
-  id_zona INT,
-  id_estadoEquipo INT NOT NULL DEFAULT 0,
+  equipo_codigo VARCHAR(100),
   id_catalogo_equipo INT NOT NULL DEFAULT 0,
-  ubicacion VARCHAR(300),
+  id_sucursal INT NOT NULL DEFAULT 0,
+  id_tercero INT NOT NULL DEFAULT 0,
+  id_zona INT NOT NULL DEFAULT 0,
+  id_sistema INT NOT NULL DEFAULT 0,
+  id_estadoEquipo INT NOT NULL DEFAULT 0,
+  ubicacion VARCHAR(500),
   nombreContacto VARCHAR(200),
   telefonoContacto VARCHAR(100),
+  horometroActual DOUBLE NOT NULL DEFAULT 0,
+  ultimaLectura_fh DATETIME,
   fechaPuestaMarcha_fh DATETIME,
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
@@ -375,19 +378,12 @@ CREATE TABLE equ_equipo (
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP,
   id_usuario_modifico INT
 );
-CREATE VIEW view_equ_equipo AS
-  SELECT e.*, s.sucursal AS ter_sucursal_sucursal, c.catalogo AS cat_catalogo_equipo_catalogo,
-    es.estadoEquipo AS equ_estadoEquipo_estadoEquipo
-  FROM equ_equipo e LEFT JOIN ter_sucursal s ON s.id = e.id_sucursal LEFT JOIN cat_catalogo c ON c.id = e.id_catalogo_equipo
-    LEFT JOIN equ_estadoEquipo es ON es.id = e.id_estadoEquipo;
 
--- the values of the attributes of an equipment: the inventory (id_documento.ot = 0 and id_reporteTecnico = 0) and
--- the copies a work order keeps; equipoAtributo holds the text, comment or file name, id_opcionAtributo the option
 CREATE TABLE equ_equipoAtributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  id_equipo INT NOT NULL,
-  id_atributo INT NOT NULL,
-  equipoAtributo VARCHAR(2000),
+  id_equipo INT NOT NULL DEFAULT 0,
+  id_atributo INT NOT NULL DEFAULT 0,
+  equipoAtributo TEXT,
   id_opcionAtributo INT NOT NULL DEFAULT 0,
   id_pruebaCheckList INT NOT NULL DEFAULT 0,
   id_reporteTecnico INT NOT NULL DEFAULT 0,
@@ -401,8 +397,24 @@ CREATE TABLE equ_equipoAtributo (
   fechaModificacion DATETIME
 );
 CREATE VIEW view_equ_equipoAtributo AS
-  SELECT ea.*, e.id_sucursal AS equ_equipo_id_sucursal, e.equipo AS equ_equipo_equipo, a.atributo AS cat_atributo_atributo
-  FROM equ_equipoAtributo ea LEFT JOIN equ_equipo e ON e.id = ea.id_equipo LEFT JOIN cat_atributo a ON a.id = ea.id_atributo;
+  SELECT ea.*, a.atributo AS cat_atributo_atributo, e.id_sucursal AS equ_equipo_id_sucursal, e.equipo_serial AS equ_equipo_equipo_serial,
+    e.equipo AS equ_equipo_equipo
+  FROM equ_equipoAtributo ea LEFT JOIN cat_atributo a ON a.id = ea.id_atributo LEFT JOIN equ_equipo e ON e.id = ea.id_equipo;
+
+CREATE TABLE equ_estadoEquipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  estadoEquipo VARCHAR(100),
+  estadoEquipo_codigo VARCHAR(50),
+  activo TINYINT(1) NOT NULL DEFAULT 1,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE VIEW view_equ_equipo AS
+  SELECT e.*, s.sucursal AS ter_sucursal_sucursal, c.catalogo AS cat_catalogo_equipo_catalogo,
+    es.estadoEquipo AS equ_estadoEquipo_estadoEquipo
+  FROM equ_equipo e LEFT JOIN ter_sucursal s ON s.id = e.id_sucursal LEFT JOIN cat_catalogo c ON c.id = e.id_catalogo_equipo
+    LEFT JOIN equ_estadoEquipo es ON es.id = e.id_estadoEquipo;
 
 DELIMITER //
 -- inactivates an equipment and, for a main one, its components
@@ -455,6 +467,128 @@ BEGIN
 END //
 DELIMITER ;
 
+-- events sent by devices
+CREATE TABLE dis_evento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  codigo VARCHAR(100),
+  evento VARCHAR(1000),
+  fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
+  detalle TEXT,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the equipment a user sees: a client user (with a third party) only its own
+DELIMITER //
+CREATE PROCEDURE mob_consultarEquipos(IN p_idUsuario INT)
+BEGIN
+  SELECT e.id, e.equipo, e.equipo_serial, e.equipo_codigo, e.ubicacion, e.id_sucursal, e.id_tercero, e.id_catalogo_equipo
+  FROM equ_equipo e
+  WHERE e.active = 1
+    AND (COALESCE((SELECT u.id_tercero FROM seg_usuario u WHERE u.id = p_idUsuario), 0) = 0
+         OR e.id_tercero = (SELECT u.id_tercero FROM seg_usuario u WHERE u.id = p_idUsuario))
+  ORDER BY e.equipo;
+END //
+DELIMITER ;
+
+CREATE TABLE cnt_contrato (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  contrato VARCHAR(100) NOT NULL,
+  id_tercero INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento_solicitud INT NOT NULL DEFAULT 0,
+  fechaInicio_ff DATETIME,
+  fechaFin_ff DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE cnt_contratoEquipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_contrato INT NOT NULL,
+  id_equipo INT NOT NULL,
+  id_catalogo INT NOT NULL DEFAULT 0,
+  tipoPeriodo CHAR(1),
+  periodo DOUBLE NOT NULL DEFAULT 0,
+  diaHabil CHAR(1),
+  dia VARCHAR(20),
+  estrategia INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_cnt_contratoEquipo AS
+  SELECT ce.*, c.contrato AS cnt_contrato_contrato, e.equipo AS equ_equipo_equipo, e.equipo_serial AS equ_equipo_equipo_serial
+  FROM cnt_contratoEquipo ce JOIN cnt_contrato c ON c.id = ce.id_contrato LEFT JOIN equ_equipo e ON e.id = ce.id_equipo;
+
+CREATE TABLE cnt_visitaFija (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_contratoEquipo INT NOT NULL,
+  fecha_ff DATETIME NOT NULL,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  `id_documento.solicitud` INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_cnt_visitaFija AS
+  SELECT v.*, ce.id_equipo AS cnt_contratoEquipo_id_equipo, ce.id_contrato AS cnt_contratoEquipo_id_contrato
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo;
+
+-- the systems (parts grouped by function) of an equipment
+CREATE TABLE equ_sistema (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL,
+  sistema VARCHAR(200),
+  sistema_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- the time scheduled on an OT; rows of a technical report carry its id
+CREATE TABLE ort_programacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  id_reporteTecnico_origen INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  id_catalogo_actividad INT NOT NULL DEFAULT 0,
+  desde_fh DATETIME,
+  duracion DOUBLE NOT NULL DEFAULT 0,
+  programacion VARCHAR(200),
+  id_tipoProgramacion INT NOT NULL DEFAULT 0,
+  id_usuario INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the general parameters (gen_parametroGeneral) the code reads by name and module
+CREATE TABLE gen_parametroGeneral (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  parametroGeneral VARCHAR(100) NOT NULL,
+  modulo VARCHAR(50) NOT NULL,
+  valor VARCHAR(1000),
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- the contract path of planearOTpreventivaConSP: the items of an OT from the contract equipment of its visits
+DELIMITER //
+CREATE PROCEDURE cnt_planearOT(IN p_idOT INT)
+BEGIN
+  INSERT INTO doc_itemDocumento (id_documento, item_codigo, item, cantidad, valorUnitario, valorTotal)
+  SELECT p_idOT, c.codigoInventario, CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')), 1, ce.valor, ce.valor
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo LEFT JOIN cat_catalogo c ON c.id = ce.id_catalogo
+  WHERE v.`id_documento.ot` = p_idOT AND v.active = 1
+    AND NOT EXISTS (SELECT 1 FROM doc_itemDocumento i WHERE i.id_documento = p_idOT AND i.active = 1 AND i.item = CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')));
+END //
+DELIMITER ;
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
 
@@ -503,6 +637,13 @@ CREATE TABLE doc_documento (
   id_sucursal INT,
   id_usuario_responsable INT,
   motivoServicio VARCHAR(2000),
+  id_zona INT,
+  id_sistema INT,
+  telefono VARCHAR(100),
+  direccionUbicacion VARCHAR(500),
+  contacto VARCHAR(200),
+  documento_ot VARCHAR(1000),
+  fechaSugerida_fh DATETIME,
   observaciones VARCHAR(4000),
   mensajeEstado VARCHAR(2000),
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,

@@ -46,4 +46,21 @@ namespace samcore
             return GestionRegistro.f_str_actualizar(p_cat_atributo, p_job_atributo);
         }
     }
+
+    public partial interface IAtributo
+    {
+        JArray f_jar_listarAtributosEquipo(int p_int_idCatalogo);
+    }
+
+    public partial class GestionAtributo
+    {
+        /// <summary>The attributes of an equipment catalogue (its technical sheet), in their order.</summary>
+        public JArray f_jar_listarAtributosEquipo(int p_int_idCatalogo)
+        {
+            return JArray.FromObject(tablas.f_dtt_ejecutarParametros(
+                "select a.id, a.atributo, a.atributo_codigo, a.tipo, a.esVariable, a.esObligatorio, a.valorMinimo, a.ValorMaximo, ca.orden "
+                + "from cat_catalogo_atributo ca join cat_atributo a on a.id = ca.id_atributo "
+                + "where ca.id_catalogo = @p0 and ca.active = 1 and a.active = 1 order by ca.orden, a.id", p_int_idCatalogo));
+        }
+    }
 }

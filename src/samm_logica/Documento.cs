@@ -90,5 +90,50 @@ namespace samm_logica
                 return "No se pudo enviar el correo del cambio de estado: " + ex.Message;
             }
         }
+
+        /// <summary>The state change the API asks for: the state must be one of the document's kind. "" when done, else the error.</summary>
+        public string f_str_cambiarEstadoDocumentoAPI(ref doc_documento p_doc_documento, int p_int_idEstado, string p_str_eid, string p_str_uid, int p_int_idUsuario,
+            string p_str_eidOrigen, string p_str_eidDestino, bool p_bol_notificar, string p_str_mensaje, DateTime p_dat_fecha, bool p_bol_api = false, DataTable p_dtt_email = null,
+            string[] p_arr_adjuntos = null, object p_obj_otro = null, bool p_bol_validar = false, string p_str_motivoEstadoCodigo = null, string p_str_sesion = "")
+        {
+            if (p_doc_documento == null || p_doc_documento.a_int_id == 0)
+                return "noexist|No existe el documento";
+            if (tablas.f_dtt_ejecutarParametros("select id from doc_estadoTipoDocumento where id = @p0 and id_tipoDocumento = @p1 and active = 1",
+                p_int_idEstado, p_doc_documento.a_int_id_tipodocumento()).Rows.Count == 0)
+                return "error|El estado " + p_int_idEstado + " no es del tipo del documento " + p_doc_documento.a_int_id;
+            return f_str_cambiarEstadoDocumento(ref p_doc_documento, p_int_idEstado, p_str_eid, p_str_uid, p_int_idUsuario, p_str_eidOrigen, p_str_eidDestino, p_str_mensaje,
+                p_dat_fecha, p_bol_notificar, p_dtt_email, p_arr_adjuntos, string.IsNullOrEmpty(p_str_motivoEstadoCodigo) ? null : p_str_motivoEstadoCodigo);
+        }
+
+        /// <summary>Adds to the OT the contract line of the visit (its catalogue's code and the contract value).</summary>
+        public string f_str_insertarItemContrato(cnt_visitaFija p_cnt_visita, doc_documento_ot p_doc_ot, string p_str_uid, string p_str_eid, int p_int_idUsuario)
+        {
+            if (p_doc_ot.a_int_id == 0)
+                return "error|La visita " + p_cnt_visita.a_int_id + " no tiene OT. ";
+            var contratoEquipo = new cnt_contratoEquipo(p_cnt_visita.a_int_id_contratoEquipo, p_int_idUsuario);
+            DataTable catalogo = tablas.f_dtt_ejecutarParametros("select codigoInventario from cat_catalogo where id = @p0", contratoEquipo.a_int_id_catalogo);
+            return new doc_itemDocumento(p_int_idUsuario)
+            {
+                a_int_id_documento = p_doc_ot.a_int_id, a_str_item_codigo = catalogo.Rows.Count == 0 ? null : catalogo.Rows[0][0].ToString(),
+                a_str_item = "Visita " + p_cnt_visita.a_dat_fecha_ff.ToString("yyyy-MM-dd"), a_dec_cantidad = 1, a_dec_valorUnitario = contratoEquipo.a_dec_valor, a_dec_valorTotal = contratoEquipo.a_dec_valor
+            }.f_strInsertar(p_str_uid, p_str_eid);
+        }
+
+        /// <summary>Recomputes the value of each line of the document, which must be of that kind.</summary>
+        public static string f_str_guardarDetalleDocumento(int p_int_idDocumento, string p_str_uid, string p_str_eid, int p_int_idUsuario, samcore.enu_tipoDocumento p_enu_tipo)
+        {
+            if (tablas.f_dtt_ejecutarParametros("select d.id from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento where d.id = @p0 and s.id_tipoDocumento = @p1",
+                p_int_idDocumento, (int)p_enu_tipo).Rows.Count == 0)
+                return "error|No existe el documento " + p_int_idDocumento + " de tipo " + p_enu_tipo + ". ";
+            tablas.f_lng_ejecutarNoConsulta("update doc_itemDocumento set valorTotal = cantidad * valorUnitario where id_documento = @p0 and active = 1", p_int_idDocumento);
+            return "";
+        }
+
+        /// <summary>Writes in the document the total of its active lines.</summary>
+        public static string f_str_totalizarDocumento(int p_int_idDocumento, bool trigger, string p_str_eid, int p_int_idUsuario)
+        {
+            tablas.f_lng_ejecutarNoConsulta("update doc_documento set valorTotal = (select coalesce(sum(valorTotal), 0) from doc_itemDocumento where id_documento = @p0 and active = 1) where id = @p0", p_int_idDocumento);
+            return "";
+        }
     }
 }

@@ -10,9 +10,9 @@ namespace capadatos.samm_datos
         public equ_equipoAtributo(int idUsuario) : base("equ_equipoAtributo", idUsuario) { }
         public equ_equipoAtributo(int id, int idUsuario) : base("equ_equipoAtributo", id, idUsuario) { }
 
-        public string a_str_equipoAtributo { get { return f_str_valor("equipoAtributo"); } set { s_asignar("equipoAtributo", value); } }
         public int a_int_id_equipo { get { return f_int_valor("id_equipo"); } set { s_asignar("id_equipo", value); } }
         public int a_int_id_atributo { get { return f_int_valor("id_atributo"); } set { s_asignar("id_atributo", value); } }
+        public string a_str_equipoAtributo { get { return f_str_valor("equipoAtributo"); } set { s_asignar("equipoAtributo", value); } }
         public int a_int_id_opcionAtributo { get { return f_int_valor("id_opcionAtributo"); } set { s_asignar("id_opcionAtributo", value); } }
         public int a_int_id_pruebaCheckList { get { return f_int_valor("id_pruebaCheckList"); } set { s_asignar("id_pruebaCheckList", value); } }
         public int a_int_id_reporteTecnico { get { return f_int_valor("id_reporteTecnico"); } set { s_asignar("id_reporteTecnico", value); } }
