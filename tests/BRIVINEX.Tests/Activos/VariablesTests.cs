@@ -23,6 +23,7 @@ namespace BRIVINEX.Tests.Activos
 insert into cat_catalogo (catalogo, codigoInventario, id_subTipoCatalogo) values ('Modelo {k}', 'V{k}', 2); set @m = last_insert_id();
 insert into equ_equipo (equipo, equipo_serial, id_catalogo_equipo) values ('Equipo {k}', 'S{k}', @m); set @e = last_insert_id();
 insert into cat_atributo (atributo, atributo_codigo, esVariable) values ('Temperatura {k}', 'T{k}', 1); set @a = last_insert_id();
+insert into cat_catalogo_atributo (id_catalogo, id_atributo, orden) values (@m, @a, 1);
 insert into equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, fecha_ff) values (@e, @a, '10', now() - interval 10 day); set @v1 = last_insert_id();
 insert into equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, fecha_ff) values (@e, @a, '20', now() - interval 2 day); set @v2 = last_insert_id();
 insert into equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, fecha_ff) values (@e, @a, '30', now() - interval 1 hour); set @v3 = last_insert_id();
@@ -43,6 +44,14 @@ select @e, @a, @v1, @v2, @v3;").Split('\t').Select(int.Parse).ToArray();
             var fila = Get("").First(v => (int)v["id"] == variable);
             Assert.Equal("Temperatura " + k, (string)fila["atributo"]);
             Assert.Equal("T" + k, (string)fila["atributo_codigo"]);
+        }
+
+        [Fact]
+        public void ConfiguracionDeEquipo_DaLasVariablesDeSuModeloConSuUltimoValor()
+        {
+            var fila = Get($"/{equipo}").Single();
+            Assert.Equal(variable, (int)fila["id_atributo"]);
+            Assert.Equal("30", (string)fila["valorActual"]);
         }
 
         [Fact]
