@@ -89,6 +89,11 @@ select @s, @l, @a1, @a2, @a3, @a4, @a5, @sc, @o1, @o2, @e1, @e2, @m, @f;").Split
         [Fact]
         public void GetChecklist_ArmaLaPlantillaYLosValoresDeSucursalEquipoYComponentes()
         {
+            // before the survey: the template, the branch's name and no equipment
+            var antes = m_sitio.Enviar("GET", "api/activos/" + suc, null, m_token).Json["checklist"];
+            Assert.Equal(7, antes["plantilla_atributos"].Count());
+            Assert.Equal("Sucursal " + k, (string)antes["sucursal"]["sucursal"]);
+            Assert.Equal(0, (int)antes["equipo"]["id_equipo"]);
             Levantar();
             var r = m_sitio.Enviar("GET", "api/activos/" + suc, null, m_token);
             Assert.Equal(HttpStatusCode.OK, r.Estado);
