@@ -55,12 +55,9 @@ namespace capadatos.samm_datos
             {
                 for (int i = 0; i < p_arr_valores.Length; i++)
                     comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
+                // the adapter adds no key from the result's schema, so joined rows that repeat a key all stay
                 var tabla = new DataTable();
-                using (var lector = comando.ExecuteReader())
-                {
-                    tabla.Load(lector);
-                    while (!lector.IsClosed && lector.NextResult()) { }
-                }
+                new MySqlDataAdapter(comando).Fill(tabla);
                 return tabla;
             }
         }
