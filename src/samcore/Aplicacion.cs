@@ -10,14 +10,14 @@ using samcore.Modelos.Utilitario;
 
 namespace samcore
 {
-    /// <summary>Application-wide values: general parameters (gen_config rows) and the resource texts (samcore/Recursos/*.resx).</summary>
+    /// <summary>Application-wide values: general parameters (gen_parametroGeneral rows) and the resource texts (samcore/Recursos/*.resx).</summary>
     public static class Aplicacion
     {
-        /// <summary>The value of the active general parameter of that name and module; "" when there is none.</summary>
+        /// <summary>The value of a general parameter of a module (gen_parametroGeneral, as samm_logica reads it); "" when it is not set.</summary>
         public static string f_str_parametroGeneral(string p_str_nombre, string p_str_modulo, string p_str_eid)
         {
             DataTable dtt = tablas.f_dtt_ejecutarParametros(
-                "select valor from gen_config where config = @p0 and modulo = @p1 and active = 1 order by id", p_str_nombre, p_str_modulo);
+                "select valor from gen_parametroGeneral where parametroGeneral = @p0 and modulo = @p1 order by id", p_str_nombre, p_str_modulo);
             return dtt.Rows.Count == 0 ? "" : dtt.Rows[0]["valor"].ToString();
         }
 

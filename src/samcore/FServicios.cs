@@ -15,6 +15,8 @@ namespace samcore
         DataTable bandejaServicios();
         /// <summary>The checklist of a work order: its subtype's attributes (tipo 9 = value list) with the values recorded.</summary>
         DataTable listaChequeo(int idOT);
+        /// <summary>The checklist of an equipment: the attributes of its catalogue that are not variables, with their current value.</summary>
+        Newtonsoft.Json.Linq.JArray f_jar_obtenerListaChequeoXEquipo(int p_int_idEquipo);
     }
 
     public class Servicios : IServicios
@@ -48,6 +50,17 @@ namespace samcore
                 + " ifnull((select max(da.valor) from doc_documentoAtributo da where da.id_documento = d.id and da.id_atributo = a.id and da.active = 1), '') as valor"
                 + " from doc_documento_ot d join doc_subtipoDocumento_atributo sa on sa.id_subtipoDocumento = d.id_subtipoDocumento and sa.active = 1"
                 + " join cat_atributo a on a.id = sa.id_atributo and a.active = 1 where d.id = @p0 order by sa.orden, a.id", idOT);
+        }
+
+        public Newtonsoft.Json.Linq.JArray f_jar_obtenerListaChequeoXEquipo(int p_int_idEquipo)
+        {
+            if (tablas.f_dtt_ejecutarParametros("select id from equ_equipo where id = @p0", p_int_idEquipo).Rows.Count == 0)
+                throw new System.ApplicationException("noexist|No existe el equipo " + p_int_idEquipo);
+            return Newtonsoft.Json.Linq.JArray.FromObject(tablas.f_dtt_ejecutarParametros(
+                "select a.id, a.atributo item, a.tipo, a.esObligatorio obligatorio, "
+                + "(select x.equipoAtributo from equ_equipoAtributo x where x.id_equipo = e.id and x.id_atributo = a.id and x.active = 1 order by x.id desc limit 1) valorActual "
+                + "from equ_equipo e join cat_catalogo_atributo ca on ca.id_catalogo = e.id_catalogo_equipo and ca.active = 1 "
+                + "join cat_atributo a on a.id = ca.id_atributo and a.active = 1 and a.esVariable = 0 where e.id = @p0 order by ca.orden, a.id", p_int_idEquipo));
         }
     }
 }

@@ -18,6 +18,8 @@ namespace samcore
         string f_str_cargarArchivo(int p_int_idObjeto, string p_str_tabla, string p_str_descripcion, string p_str_base64, string p_str_nombre, string p_str_carpeta, bool p_bol_principal, int p_int_idUsuario, string p_str_uid, string p_str_eid);
         void f_calcularTamanoArchivos();
         Task<IEnumerable<Adjunto>> f_lst_obtenerArchivosXTablaAsync(string p_str_tabla, string p_str_id);
+        DataTable f_dtt_obtenerArchivoBase64(string p_str_carpeta, string p_str_tabla, int p_int_idObjeto, bool p_bol_principal);
+        string f_str_moverArchivo(string p_str_nombreArchivo, string p_str_carpetaOrigen, string p_str_carpetaDestino);
     }
 
     public static class FabricaArchivo
@@ -37,9 +39,9 @@ namespace samcore
         }
     }
 
+    /// <summary>The file service (fields, PathSammweb and constructor in Archivo.cs).</summary>
     public partial class Archivo : IArchivo
     {
-        /// <summary>The address the SAMM web site serves its folder at (appSetting sitioSammWeb).</summary>
         public string UriSammweb { get; set; }
 
         private string f_str_ruta(DataRow p_dtr_archivo)
@@ -94,6 +96,56 @@ namespace samcore
                 TipoArchivo = Path.GetExtension(a["archivo"].ToString()).TrimStart('.').ToLowerInvariant()
             }).ToList();
             return Task.FromResult(lista);
+        }
+
+        /// <summary>The files of the folder of a record (only its main ones, the active gen_archivo rows marked
+        /// esPrincipal, when p_bol_principal): columns nombreArchivo and archivo (the content as base64).</summary>
+        public DataTable f_dtt_obtenerArchivoBase64(string p_str_carpeta, string p_str_tabla, int p_int_idObjeto, bool p_bol_principal)
+        {
+            var archivos = new DataTable();
+            archivos.Columns.Add("nombreArchivo", typeof(string));
+            archivos.Columns.Add("archivo", typeof(string));
+            string carpeta = f_str_rutaLocal(p_str_carpeta);
+            if (!Directory.Exists(carpeta))
+                return archivos;
+            HashSet<string> principales = null;
+            if (p_bol_principal)
+                principales = new HashSet<string>(tablas.f_dtt_ejecutarParametros(
+                    "select archivo from gen_archivo where tabla = @p0 and idObjeto = @p1 and esPrincipal = 1 and active = 1", p_str_tabla, p_int_idObjeto)
+                    .Rows.Cast<DataRow>().Select(r => r[0].ToString()), StringComparer.OrdinalIgnoreCase);
+            foreach (string ruta in Directory.GetFiles(carpeta).OrderBy(r => r))
+            {
+                string nombre = Path.GetFileName(ruta);
+                if (principales == null || principales.Contains(nombre))
+                    archivos.Rows.Add(nombre, Convert.ToBase64String(File.ReadAllBytes(ruta)));
+            }
+            return archivos;
+        }
+
+        /// <summary>Moves a file of a folder into another one (created when missing); "" when it worked or there is
+        /// no such file, else the error.</summary>
+        public string f_str_moverArchivo(string p_str_nombreArchivo, string p_str_carpetaOrigen, string p_str_carpetaDestino)
+        {
+            try
+            {
+                string origen = Path.Combine(f_str_rutaLocal(p_str_carpetaOrigen), p_str_nombreArchivo);
+                if (!File.Exists(origen))
+                    return "";
+                string destino = f_str_rutaLocal(p_str_carpetaDestino);
+                Directory.CreateDirectory(destino);
+                File.Move(origen, Path.Combine(destino, p_str_nombreArchivo));
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return "error|" + ex.Message;
+            }
+        }
+
+        /// <summary>A folder the callers write with Windows separators, on this machine.</summary>
+        private static string f_str_rutaLocal(string p_str_ruta)
+        {
+            return p_str_ruta.Replace('\\', Path.DirectorySeparatorChar);
         }
     }
 }

@@ -5,5 +5,7 @@ namespace capadatos.samm_datos
     {
         public doc_documento_ot(int idUsuario) : base("doc_documento_ot", idUsuario) { }
         public doc_documento_ot(int id, int idUsuario) : base("doc_documento_ot", id, idUsuario) { }
+
+        public string a_str_documento_ot { get { return f_str_valor("documento_ot"); } set { s_asignar("documento_ot", value); } }
     }
 }

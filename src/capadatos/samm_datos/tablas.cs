@@ -2,7 +2,8 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// and CONVERT(type, value[, style]) (to CAST(value AS type)).
+// CONVERT(type, value[, style]) (to CAST(value AS type)), and the unseparated date literal 'yyyyMMdd HH:mm:ss'
+// (to 'yyyy-MM-dd HH:mm:ss').
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -54,12 +55,9 @@ namespace capadatos.samm_datos
             {
                 for (int i = 0; i < p_arr_valores.Length; i++)
                     comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
+                // the adapter adds no key from the result's schema, so joined rows that repeat a key all stay
                 var tabla = new DataTable();
-                using (var lector = comando.ExecuteReader())
-                {
-                    tabla.Load(lector);
-                    while (!lector.IsClosed && lector.NextResult()) { }
-                }
+                new MySqlDataAdapter(comando).Fill(tabla);
                 return tabla;
             }
         }
@@ -110,6 +108,7 @@ namespace capadatos.samm_datos
         private static readonly Regex m_rgx_top = new Regex(@"^(\s*select\s+(?:distinct\s+)?)top\s*\(?\s*(\d+)\s*\)?\s+", RegexOptions.IgnoreCase);
         private static readonly Regex m_rgx_procedimiento = new Regex(@"^\s*(?:exec(?:ute)?\s+)?([A-Za-z_][\w.]*)(\s+.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex m_rgx_convert = new Regex(@"\bconvert\s*\(\s*([a-z]+(?:\s*\(\s*[\d,\s]+\))?)\s*,\s*((?:[^(),]|\((?:[^()]|\([^()]*\))*\))+?)\s*(?:,\s*\d+\s*)?\)", RegexOptions.IgnoreCase);
+        private static readonly Regex m_rgx_fecha = new Regex(@"'(\d{4})(\d{2})(\d{2}) (\d{2}:\d{2}(?::\d{2}(?:\.\d+)?)?)'");
         private static readonly string[] m_arr_sentencias = { "select", "insert", "update", "delete", "with", "call", "set", "create", "drop", "alter", "replace", "show" };
 
         public static string f_str_adaptarSQL(string p_str_sql)
@@ -123,6 +122,7 @@ namespace capadatos.samm_datos
                 return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
+            sql = m_rgx_fecha.Replace(sql, "'$1-$2-$3 $4'");
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;

@@ -14,6 +14,9 @@ namespace capadatos.samm_datos
         public string a_str_telefono { get { return f_str_valor("telefono"); } set { s_asignar("telefono", value); } }
         public string a_str_contacto { get { return f_str_valor("contacto"); } set { s_asignar("contacto", value); } }
         public int a_int_id_zona { get { return f_int_valor("id_zona"); } set { s_asignar("id_zona", value); } }
+        public string a_str_Direccion { get { return f_str_valor("direccion"); } set { s_asignar("direccion", value); } }
+        public string a_str_Fax { get { return f_str_valor("fax"); } set { s_asignar("fax", value); } }
+        public string a_str_Email { get { return f_str_valor("email"); } set { s_asignar("email", value); } }
 
         public static DataTable f_dttter_sucursales(string where, string orden, string columnas, string codExec)
         {

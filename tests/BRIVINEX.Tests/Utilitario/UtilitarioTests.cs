@@ -75,9 +75,9 @@ namespace BRIVINEX.Tests.Utilitario
         {
             string codigo = Unico("RPT");
             m_sitio.Sql($"insert into rep_reporte (reporte, reporte_codigo) values ('Formato OT', '{codigo}');"
-                + "delete from gen_config where config in ('formatoOT', 'seccionesReporte');"
-                + $"insert into gen_config (config, modulo, valor) select 'formatoOT', 'mobile', id from rep_reporte where reporte_codigo = '{codigo}';"
-                + "insert into gen_config (config, modulo, valor) values ('seccionesReporte', 'mobile', 'actividades,firmas');");
+                + "delete from gen_parametroGeneral where parametroGeneral in ('formatoOT', 'seccionesReporte');"
+                + $"insert into gen_parametroGeneral (parametroGeneral, modulo, valor) select 'formatoOT', 'mobile', id from rep_reporte where reporte_codigo = '{codigo}';"
+                + "insert into gen_parametroGeneral (parametroGeneral, modulo, valor) values ('seccionesReporte', 'mobile', 'actividades,firmas');");
             Assert.Equal(codigo, (string)m_sitio.Enviar("GET", "api/util/def/appcliente", null, m_sitio.Token()).Json["pdfReporte"]);
             var logistica = m_sitio.Enviar("GET", "api/util/def/sammapplogistica", null, m_sitio.Token()).Json;
             Assert.Equal(codigo, (string)logistica["pdfReporte"]);
