@@ -2,7 +2,8 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// and CONVERT(type, value[, style]) (to CAST(value AS type)).
+// CONVERT(type, value[, style]) (to CAST(value AS type)), and DATEADD(part, n, date) / DATEDIFF(part, a, b) (to
+// TIMESTAMPADD / TIMESTAMPDIFF, the date 0 being 1900-01-01 as in SQL Server).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -88,7 +89,9 @@ namespace capadatos.samm_datos
             string sql = "select " + columnas + " from " + fuente
                 + (string.IsNullOrWhiteSpace(p_str_where) ? "" : " where " + p_str_where)
                 + (string.IsNullOrWhiteSpace(p_str_orden) ? "" : " order by " + p_str_orden);
-            return f_dtt_ejecutarcomando(sql);
+            DataTable tabla = f_dtt_ejecutarcomando(sql);
+            tabla.TableName = p_str_tabla;
+            return tabla;
         }
 
         /// <summary>The columns of a table or view (empty when it does not exist), read once.</summary>
@@ -123,10 +126,42 @@ namespace capadatos.samm_datos
                 return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
+            sql = f_str_adaptarFechas(sql);
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
             return sql;
+        }
+
+        private static readonly Regex m_rgx_fecha = new Regex(@"\b(dateadd|datediff)\s*\(\s*(year|quarter|month|week|day|hour|minute|second)\s*,", RegexOptions.IgnoreCase);
+
+        /// <summary>DATEADD(part, n, date) and DATEDIFF(part, a, b) to TIMESTAMPADD / TIMESTAMPDIFF, with the date 0 as '1900-01-01'.</summary>
+        private static string f_str_adaptarFechas(string p_str_sql)
+        {
+            Match m;
+            while ((m = m_rgx_fecha.Match(p_str_sql)).Success)
+            {
+                // the arguments after the part, up to the closing parenthesis of the call
+                int nivel = 0, fin = m.Index + m.Length;
+                var argumentos = new List<string>();
+                var actual = new System.Text.StringBuilder();
+                for (; fin < p_str_sql.Length; fin++)
+                {
+                    char c = p_str_sql[fin];
+                    if (c == '(') nivel++;
+                    if (c == ')' && nivel-- == 0) break;
+                    if (c == ',' && nivel == 0) { argumentos.Add(actual.ToString().Trim()); actual.Clear(); continue; }
+                    actual.Append(c);
+                }
+                argumentos.Add(actual.ToString().Trim());
+                bool suma = m.Groups[1].Value.Equals("dateadd", StringComparison.OrdinalIgnoreCase);
+                int posicionFecha = suma ? 1 : 0;
+                for (int i = posicionFecha; i < argumentos.Count; i++)
+                    if (argumentos[i] == "0") argumentos[i] = "'1900-01-01'";
+                p_str_sql = p_str_sql.Substring(0, m.Index) + (suma ? "timestampadd(" : "timestampdiff(") + m.Groups[2].Value + ", "
+                    + string.Join(", ", argumentos) + ")" + p_str_sql.Substring(Math.Min(fin + 1, p_str_sql.Length));
+            }
+            return p_str_sql;
         }
 
         private static string f_str_tipoCast(string p_str_tipo)

@@ -80,7 +80,7 @@ namespace Controllers.Servicios.Asisb
             {
                 if (dataEquipojoin.Rows.Count == 0)
                 {
-                    return "[]";
+                    return new Serializar().Serialize(new DataTable("equ_equipo"));
                 }
                 p_str_filtro += " and id in (" + samm_logica.Miscelanea.f_str_campoToComas(dataEquipojoin, "id", ",") + ")";
             }
@@ -222,7 +222,7 @@ namespace Controllers.Servicios.Asisb
                         p_str_respuestaSELVIRO = jsonRes["message"].ToString();
                     }
                 }
-                else if (jsonRes["objectResponse"].ToString() != null)
+                else if (jsonRes["objectResponse"] != null)
                 {
                     foreach (JObject json in JArray.Parse(jsonRes["objectResponse"].ToString()))
                     {
@@ -367,7 +367,7 @@ namespace Controllers.Servicios.Asisb
             {
                 if (dtArchivo.Rows[0]["archivo"].GetType().ToString() == "System.DBNull")
                 {
-                    return null;
+                    return string.Empty;
                 }
                 return dtArchivo.Rows[0]["archivo"].ToString();
             }

@@ -441,7 +441,7 @@ namespace Controllers.Servicios.AsistenciaWelvelio
             int idRegistro = a_utilizacion.f_int_registrarPeticion(a_int_idUsuario, "[" + a_miscelanea.GetUserIP() + "] [" + url + "]", "ort", "ingresoCallAsistencia", idOT);
             try
             {
-                respuesta = a_ingresoCall.f_str_obtenerCasoSELVIRO(idOT);
+                respuesta = a_miscelanea.f_job_armarRespuesta(null, "ok|" + a_ingresoCall.f_str_obtenerCasoSELVIRO(idOT)).ToString();
                 a_utilizacion.s_marcarRespuestaPeticion(idRegistro, true, string.Format("{0}|{1}", samcore.respuesta.exitosa, respuesta));
             }
             catch (Exception ex)

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Controllers.Miscelanea;
 
 namespace Controllers.Servicios.FENROFEN

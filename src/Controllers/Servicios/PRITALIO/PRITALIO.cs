@@ -81,6 +81,8 @@ namespace Controllers.Servicios.PRITALIO
                         } else
                             throw new ApplicationException("error|Fecha fin invalida");
                     }
+                    else if (t_dtt_solicituRegistrada.Rows.Count > 0)
+                        objSolicitud = new doc_documento_solicitud(Int32.Parse(t_dtt_solicituRegistrada.Rows[0]["id"].ToString()), m_int_idUsuario);
                     //Caso contrario crear la solicitud e inserta los atributos necesarios.
                     else
                     {

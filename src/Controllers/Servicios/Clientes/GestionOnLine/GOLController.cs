@@ -39,6 +39,7 @@ namespace Controllers.Servicios.Clientes.GestionOnLine
             {
                 respuesta = ws.f_job_armarRespuesta(null, ex.Message, 0).ToString();
                 objUS.s_marcarRespuestaPeticion(p_int_idPeticion, false, samcore.respuesta.Ninguna.ToString() + "|" + ex.Message + "|" + ex.StackTrace, false);
+                return JObject.Parse(respuesta);
             }
 
             if (respuesta != null && respuesta != "") // todo bien
@@ -78,6 +79,7 @@ namespace Controllers.Servicios.Clientes.GestionOnLine
             {
                 respuesta = ws.f_job_armarRespuesta(null, ex.Message, 0).ToString();
                 objUS.s_marcarRespuestaPeticion(p_int_idPeticion, false, samcore.respuesta.Ninguna.ToString() + "|" + ex.Message + "|" + ex.StackTrace, false);
+                return JObject.Parse(respuesta);
             }
 
             if (respuesta != null && respuesta != "") // todo bien

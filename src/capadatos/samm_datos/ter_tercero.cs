@@ -1,0 +1,22 @@
+using System;
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    public class ter_tercero : registro
+    {
+        public ter_tercero(int idUsuario) : base("ter_tercero", idUsuario) { }
+        public ter_tercero(int id, int idUsuario) : base("ter_tercero", id, idUsuario) { }
+
+        public string a_str_tercero { get { return f_str_valor("tercero"); } set { s_asignar("tercero", value); } }
+        public string a_str_tercero_nit { get { return f_str_valor("tercero_nit"); } set { s_asignar("tercero_nit", value); } }
+        public string a_str_telefono { get { return f_str_valor("telefono"); } set { s_asignar("telefono", value); } }
+        public string a_str_direccion { get { return f_str_valor("direccion"); } set { s_asignar("direccion", value); } }
+        public string a_str_contacto { get { return f_str_valor("contacto"); } set { s_asignar("contacto", value); } }
+
+        public static DataTable f_dttter_terceros(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("ter_tercero", where, orden, columnas);
+        }
+    }
+}
