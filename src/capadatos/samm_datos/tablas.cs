@@ -3,7 +3,7 @@
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
 // CONVERT(type, value[, style]) (to CAST(value AS type)), and DATEADD(part, n, date) / DATEDIFF(part, a, b) (to
-// TIMESTAMPADD / TIMESTAMPDIFF, the date 0 being 1900-01-01 as in SQL Server).
+// TIMESTAMPADD / TIMESTAMPDIFF, the date 0 being 1900-01-01 as in SQL Server); the schema prefix dbo. / [dbo]. is dropped.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -122,11 +122,11 @@ namespace capadatos.samm_datos
             if (procedimiento.Success && !m_arr_sentencias.Contains(procedimiento.Groups[1].Value.ToLowerInvariant()))
             {
                 var argumentos = f_lst_dividirArgumentos(procedimiento.Groups[2].Value)
-                    .Select(a => Regex.Replace(a, @"^@\w+\s*=\s*", "").Trim());
+                    .Select(a => Regex.Replace(a.Trim(), @"^@\w+\s*=\s*", "").Trim());
                 return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
-            sql = f_str_adaptarFechas(sql);
+            sql = f_str_adaptarFechas(Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", RegexOptions.IgnoreCase));
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
