@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace capadatos.samm_datos

@@ -21,7 +21,7 @@ INSERT INTO cat_atributo (atributo, atributo_codigo) SELECT 'Duración', 'PT_DUR
 INSERT INTO ort_departamentoSolicitud (departamentoSolicitud, departamentoSolicitud_codigo) SELECT 'Verificar', 'VERIFICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ort_departamentoSolicitud WHERE departamentoSolicitud_codigo = 'VERIFICA');
 INSERT INTO ter_tercero (tercero, tercero_nit, telefono, direccion, contacto) SELECT 'Pivote', 'PIVOT', '000', 'Sin dirección', 'Nadie' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ter_tercero WHERE tercero_nit = 'PIVOT');
 INSERT INTO equ_estadoEquipo (estadoEquipo, activo) VALUES ('Operativo " + u + @"', 1);
-INSERT INTO ter_tercero (tercero, tercero_nit, telefono, direccion, contacto) VALUES ('Cliente " + u + "', '" + nit + @"', '555', 'Calle 1', 'Ana');
+INSERT INTO ter_tercero (tercero, tercero_nit, telefono, direccion, contacto, escliente) VALUES ('Cliente " + u + "', '" + nit + @"', '555', 'Calle 1', 'Ana', 1);
 INSERT INTO ter_sucursal (id_tercero, sucursal, sucursal_codigo, telefono, direccion, contacto) VALUES (LAST_INSERT_ID(), 'Oficina " + u + "', '" + oficina + @"', 'T" + u + @"', 'Norte 12', 'Beto');
 INSERT INTO equ_equipo (equipo, equipo_codigo, equipo_serial, id_tercero, id_sucursal, id_zona, id_estadoEquipo, ubicacion, nombreContacto, telefonoContacto)
   SELECT 'Ascensor " + u + "', 'EQ" + u + "', 'SER" + u + @"', s.id_tercero, s.id, 3, (SELECT MAX(id) FROM equ_estadoEquipo), 'Piso 1', 'Carla', '777'
