@@ -76,7 +76,7 @@ namespace samm_logica
         }
 
         /// <summary>Writes the document's total: the sum of the values of its items. "" when it worked, else the error text.</summary>
-        public static string f_str_totalizarDocumento(int p_int_idDocumento, bool p_bol_disparador, string p_str_eid, int p_int_idUsuario)
+        public static string f_str_totalizarDocumento(int p_int_idDocumento, bool trigger, string p_str_eid, int p_int_idUsuario)
         {
             try
             {

@@ -253,5 +253,30 @@ namespace BRIVINEX.Tests.Servicios
             Assert.False((bool)Post("inactof/" + d.equipo, new { motivo = "baja" })["equipo"][0]["active"]);
             Assert.Equal("0", s.Sql("SELECT active FROM equ_equipo WHERE id = " + d.equipo));
         }
+
+        [Fact]
+        public void Insot_CreaLaOTConLosDatosDelEquipo_YLaHallaBusOT()
+        {
+            var d = new Datos(s);
+            int sub = Datos.Id(s, "INSERT INTO doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento, prefijo) VALUES (2, 'OT', 'I" + d.u + "')");
+            var r = s.Enviar("POST", "api/cli/ingresoCall/insot", new { doc_documento_ot = new[] { new { id_equipo = d.equipo, subtipodocumento = sub.ToString(), motivoServicio = "Ruido" } } }, token).Json[0];
+            int id = (int)r["id"];
+            Assert.Equal(d.tercero + "\t" + d.sucursal + "\t3\tPiso 1\t" + System.DateTime.Today.ToString("yyyy-MM-dd"),
+                s.Sql("SELECT id_tercero_cliente, id_sucursal, id_zona, direccionUbicacion, DATE(fecha_fh) FROM doc_documento WHERE id = " + id));
+            Assert.Equal(id, (int)Post("busOT", new { ot = "1", documento_codigo = "I" + d.u })["documentoOT"].Single()["id"]);
+        }
+
+        [Fact]
+        public void Inssol_CreaLaSolicitudConLosDatosDelEquipo_YLaHallaInfosol()
+        {
+            var d = new Datos(s);
+            int sub = int.Parse(s.Sql("SELECT MIN(id) FROM doc_subtipoDocumento WHERE prefijo = 'SOL'"));
+            var r = s.Enviar("POST", "api/cli/ingresoCall/inssol", new { doc_documento_solicitud = new[] { new { id_equipo = d.equipo, subtipodocumento = sub.ToString(), motivoServicio = "Gotea " + d.u } } }, token).Json[0];
+            int id = (int)r["id"];
+            Assert.Equal(d.tercero + "\t777\tPiso 1\t0", s.Sql("SELECT id_tercero_cliente, telefono, direccion, solucionTelefonica FROM doc_documento WHERE id = " + id));
+            var fila = Get("infosol/" + d.equipo)["solicitudesEquipo"].Single();
+            Assert.Equal(id, (int)fila["idSol"]);
+            Assert.Equal("Gotea " + d.u, (string)fila["observacion"]);
+        }
     }
 }
