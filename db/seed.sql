@@ -1,8 +1,16 @@
 -- Only what a start needs. The superadministrator (id 1, eid "01") logs in as "admin" with password "admin"
--- (stored as its SHA-256, as samcore.GestionUsuario checks it).
+-- (stored as its SHA-256, as samcore.GestionUsuario checks it); the asset survey jobs stamp the first 17 characters
+-- of a user's uid.
 INSERT INTO seg_perfil (id, perfil, perfil_codigo) VALUES (1, 'Superadministrador', 'SUPERADMIN');
 INSERT INTO seg_usuario (id, usuario, clave, nombre, id_perfil, uid, eid)
-VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, '', '01');
+VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, 'ADMIN-UID-0000001', '01');
+
+-- the default subtype of each kind of catalogue item (samcore.GestionCatalogo)
+INSERT INTO cat_subtipoCatalogo (id, subtipoCatalogo, subtipoCatalogo_codigo, id_tipoCatalogo) VALUES
+  (1, 'Repuesto', 'REP', 1), (2, 'Equipo', 'EQU', 2), (3, 'Tempario', 'TEM', 4), (4, 'Producto', 'PRO', 5),
+  (5, 'Actividad', 'ACT', 3), (6, 'Otro', 'OTR', 6);
+-- files are kept in folders (gen_archivo rows name them), not in the database
+INSERT INTO gen_config (config, modulo, valor) VALUES ('archivosEnBD', 'general', '0');
 -- The document kinds, by the fixed ids of samcore.enu_tipoDocumento.
 INSERT INTO doc_tipoDocumento (id, tipoDocumento, tipoDocumento_codigo) VALUES
   (1, 'Solicitud', 'SOL'), (2, 'Orden de trabajo', 'OT'), (3, 'Cotización', 'COT'), (4, 'Entrada', 'ENT'),

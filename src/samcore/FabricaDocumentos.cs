@@ -1,119 +1,41 @@
-using System;
 using System.Data;
-using capadatos.samm_datos;
 using Newtonsoft.Json.Linq;
 
 namespace samcore
 {
-    public interface ISolicitud
+    /// <summary>The documents' services, each for the caller (idUsuario, eid, uid) it is made for.</summary>
+    public static class FabricaDocumentos
     {
-        DataTable f_dtt_consultarSolicitud(string p_str_where, string p_str_orden, string p_str_campos, string p_str_eid);
+        public static DocumentoServicio obtenerSolicitud(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static DocumentoServicio obtenerOrdenTrabajo(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static DocumentoServicio obtenerCotizacion2(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static DocumentoServicio obtenerEntrada(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static DocumentoServicio obtenerDocumentoSalida(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static DocumentoServicio obtenerDocumentoGasto(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static DocumentoServicio obtenerAlquiler(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static IDocumentoCotizable obtenerCotizacion(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
+        public static IDocumentoServicio obtenerDocumentoServicio(int idUsuario, string eid, string uid) { return new DocumentoServicio(idUsuario, eid, uid); }
     }
 
-    public interface IOrdenTrabajo
+    public interface IDocumentoServicio
     {
-        string f_str_crearReaperturaOT(string p_str_json);
+        /// <summary>The documents of a subtype in a state (codes), with their items: tables doc_documento and doc_itemDocumento.</summary>
+        DataSet f_dts_documentosAEnviar(string p_str_subtipo, string p_str_estado);
+        /// <summary>The docSAMM of the one document with that code; "" when none or several have it.</summary>
+        string f_str_buscarDocumentoXcod(string p_str_codigo);
+        /// <summary>Moves the document (docSAMM parts) to the state of that code; "" when done, else the error.</summary>
+        string f_str_cambiarEstadoDocumento(string p_str_tipo, string p_str_subtipo, string p_str_numero, string p_str_mensaje, string p_str_codigoEstado, string p_str_documentoCodigo, string p_str_motivoEstadoCodigo, DataTable p_dtt_email);
+        /// <summary>The id of the document of those docSAMM parts; "" when found, else the error.</summary>
+        string f_str_buscarDocumento(out int p_int_idDocumento, string p_str_tipo, string p_str_subtipo, string p_str_numero);
+        /// <summary>The fields (attributes) of a subtype's documents.</summary>
+        JObject f_job_listarCamposXSubtipo(int p_int_subtipo);
     }
 
-    public static partial class FabricaDocumentos
+    public interface IDocumentoCotizable
     {
-        public static ISolicitud obtenerSolicitud(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            return new Solicitud(p_int_idUsuario, p_str_eid, p_str_uid);
-        }
-
-        public static IOrdenTrabajo obtenerOrdenTrabajo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            return new OrdenTrabajo(p_int_idUsuario, p_str_eid, p_str_uid);
-        }
-    }
-
-    /// <summary>The requests (solicitudes), read through view_doc_documento_solicitud.</summary>
-    public partial class Solicitud : ISolicitud
-    {
-        private readonly int m_int_idUsuario;
-        private readonly string m_str_eid, m_str_uid;
-
-        public Solicitud(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            m_int_idUsuario = p_int_idUsuario;
-            m_str_eid = p_str_eid;
-            m_str_uid = p_str_uid;
-        }
-
-        public DataTable f_dtt_consultarSolicitud(string p_str_where, string p_str_orden, string p_str_campos, string p_str_eid)
-        {
-            return doc_documento_solicitud.f_dttdoc_documento_solicitudes(p_str_where, p_str_orden, p_str_campos, p_str_eid);
-        }
-    }
-
-    /// <summary>The work orders (OT).</summary>
-    public partial class OrdenTrabajo : IOrdenTrabajo
-    {
-        private readonly int m_int_idUsuario;
-        private readonly string m_str_eid, m_str_uid;
-
-        public OrdenTrabajo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            m_int_idUsuario = p_int_idUsuario;
-            m_str_eid = p_str_eid;
-            m_str_uid = p_str_uid;
-        }
-
-        /// <summary>
-        /// Reopens a work order: {idOT, doc_documento_ot:{departamentoSolicitud (code), motivoServicio?, contacto?, telefono?},
-        /// doc_itemDocumento:{catalogo (code), cantidad}} makes a new OT of the same subtype, equipment, client and branch, in state NUE,
-        /// with that item. Returns "ok|codigo|id", or the error text.
-        /// </summary>
-        public string f_str_crearReaperturaOT(string p_str_json)
-        {
-            try
-            {
-                JObject json = JObject.Parse(p_str_json);
-                var original = new doc_documento_ot((int)json["idOT"], m_int_idUsuario);
-                if (original.a_int_id == 0)
-                    return "error|No existe la OT " + json["idOT"];
-                JObject datos = (JObject)json["doc_documento_ot"];
-                DataTable departamento = tablas.f_dtt_ejecutarParametros("select id from ort_departamentoSolicitud where departamentoSolicitud_codigo = @p0",
-                    datos.Value<string>("departamentoSolicitud") ?? "");
-                int numero = samm_logica.Documento.f_int_siguienteNumero(original.a_int_id_subtipoDocumento);
-                var ot = new doc_documento_ot(m_int_idUsuario)
-                {
-                    a_int_id_subtipoDocumento = original.a_int_id_subtipoDocumento,
-                    a_str_prefijo = original.a_str_prefijo,
-                    a_int_documento_numero = numero,
-                    a_str_documento_codigo = original.a_str_prefijo + "-" + numero,
-                    a_dat_fecha_fh = DateTime.Now,
-                    a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento("NUE", (int)enu_tipoDocumento.OT, m_str_eid),
-                    a_int_id_prioridadDocumento = original.a_int_id_prioridadDocumento,
-                    a_int_id_tercero_cliente = original.a_int_id_tercero_cliente,
-                    a_int_id_sucursal = original.a_int_id_sucursal,
-                    a_int_id_equipo = original.a_int_id_equipo,
-                    a_int_id_tipoServicio = original.a_int_id_tipoServicio,
-                    a_int_id_departamentoSolicitud = departamento.Rows.Count > 0 ? Convert.ToInt32(departamento.Rows[0]["id"]) : original.a_int_id_departamentoSolicitud,
-                    a_str_telefono = datos.Value<string>("telefono") ?? original.a_str_telefono,
-                    a_str_direccion = original.a_str_direccion,
-                    a_str_motivoServicio = datos.Value<string>("motivoServicio") ?? original.a_str_motivoServicio,
-                    a_int_id_documento_origen = original.a_int_id
-                };
-                string error = ot.f_strInsertar(m_str_uid, m_str_eid);
-                if (error != "")
-                    return error;
-                JObject item = json["doc_itemDocumento"] as JObject;
-                if (item != null)
-                {
-                    DataTable catalogo = tablas.f_dtt_ejecutarParametros("select catalogo_codigo, catalogo from cat_catalogo where catalogo_codigo = @p0", item.Value<string>("catalogo") ?? "");
-                    if (catalogo.Rows.Count == 0)
-                        return "error|No existe el catálogo " + item["catalogo"] + "|" + ot.a_int_id;
-                    tablas.f_lng_ejecutarNoConsulta("insert into doc_itemDocumento (id_documento, item_codigo, item, cantidad) values (@p0, @p1, @p2, @p3)",
-                        ot.a_int_id, catalogo.Rows[0]["catalogo_codigo"], catalogo.Rows[0]["catalogo"], item.Value<decimal?>("cantidad") ?? 1);
-                }
-                return "ok|" + ot.a_str_documento_codigo + "|" + ot.a_int_id;
-            }
-            catch (Exception ex)
-            {
-                return ex.Message;
-            }
-        }
+        /// <summary>The quote's fields shown by the API; empty when there is no such quote.</summary>
+        JObject f_job_obtenerDocumento_CamposMostrarApi(string p_str_id);
+        /// <summary>The quote's attributes under doc_documentoAtributo.</summary>
+        JObject f_job_atributosCotizacion(string p_str_id);
     }
 }

@@ -1,14 +1,13 @@
 using System.Data;
-using System.Linq;
 
 namespace samm_logica
 {
     public static partial class Miscelanea
     {
-        /// <summary>The values of one column joined by the separator ("1,2,3").</summary>
-        public static string f_str_campoToComas(DataTable p_dtt_datos, string p_str_columna, string p_str_separador)
+        /// <summary>The values of one column of a table joined with the separator ("" when there are no rows).</summary>
+        public static string f_str_campoToComas(DataTable p_dtt_tabla, string p_str_campo, string p_str_separador)
         {
-            return string.Join(p_str_separador, p_dtt_datos.Rows.Cast<DataRow>().Select(r => r[p_str_columna].ToString()));
+            return samcore.Miscelanea.f_str_campoToComas(p_dtt_tabla, p_str_campo, p_str_separador);
         }
     }
 }

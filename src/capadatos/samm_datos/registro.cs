@@ -48,6 +48,11 @@ namespace capadatos.samm_datos
 
         protected void s_asignar(string p_str_columna, object p_obj_valor)
         {
+            // dates (columns _fh/_ff) sent as text day first (dd/MM/yyyy), as the database of the callers read them
+            DateTime fecha;
+            if (p_obj_valor is string && (p_str_columna.EndsWith("_fh") || p_str_columna.EndsWith("_ff")) && DateTime.TryParseExact((string)p_obj_valor,
+                new[] { "dd/MM/yyyy", "dd/MM/yyyy HH:mm:ss" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out fecha))
+                p_obj_valor = fecha;
             m_dic_valores[p_str_columna] = p_obj_valor;
             m_hst_cambios.Add(p_str_columna);
         }

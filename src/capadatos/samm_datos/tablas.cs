@@ -2,8 +2,9 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// CONVERT(type, value[, style]) (to CAST(value AS type)), and DATEADD(part, n, date) / DATEDIFF(part, a, b) (to
-// TIMESTAMPADD / TIMESTAMPDIFF, the date 0 being 1900-01-01 as in SQL Server); the schema prefix dbo. / [dbo]. is dropped.
+// CONVERT(type, value[, style]) (to CAST(value AS type)), and the unseparated date literal 'yyyyMMdd HH:mm:ss'
+// (to 'yyyy-MM-dd HH:mm:ss'), DATEADD(part, n, date) / DATEDIFF(part, a, b) (to TIMESTAMPADD / TIMESTAMPDIFF, the
+// date 0 being 1900-01-01 as in SQL Server), and the schema prefix dbo. / [dbo]. (dropped).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -55,12 +56,9 @@ namespace capadatos.samm_datos
             {
                 for (int i = 0; i < p_arr_valores.Length; i++)
                     comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
+                // the adapter adds no key from the result's schema, so joined rows that repeat a key all stay
                 var tabla = new DataTable();
-                using (var lector = comando.ExecuteReader())
-                {
-                    tabla.Load(lector);
-                    while (!lector.IsClosed && lector.NextResult()) { }
-                }
+                new MySqlDataAdapter(comando).Fill(tabla);
                 return tabla;
             }
         }
@@ -113,6 +111,7 @@ namespace capadatos.samm_datos
         private static readonly Regex m_rgx_top = new Regex(@"^(\s*select\s+(?:distinct\s+)?)top\s*\(?\s*(\d+)\s*\)?\s+", RegexOptions.IgnoreCase);
         private static readonly Regex m_rgx_procedimiento = new Regex(@"^\s*(?:exec(?:ute)?\s+)?([A-Za-z_][\w.]*)(\s+.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex m_rgx_convert = new Regex(@"\bconvert\s*\(\s*([a-z]+(?:\s*\(\s*[\d,\s]+\))?)\s*,\s*((?:[^(),]|\((?:[^()]|\([^()]*\))*\))+?)\s*(?:,\s*\d+\s*)?\)", RegexOptions.IgnoreCase);
+        private static readonly Regex m_rgx_fecha = new Regex(@"'(\d{4})(\d{2})(\d{2}) (\d{2}:\d{2}(?::\d{2}(?:\.\d+)?)?)'");
         private static readonly string[] m_arr_sentencias = { "select", "insert", "update", "delete", "with", "call", "set", "create", "drop", "alter", "replace", "show" };
 
         public static string f_str_adaptarSQL(string p_str_sql)
@@ -126,6 +125,7 @@ namespace capadatos.samm_datos
                 return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
+            sql = m_rgx_fecha.Replace(sql, "'$1-$2-$3 $4'");
             sql = f_str_adaptarFechas(Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", RegexOptions.IgnoreCase));
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
@@ -133,13 +133,13 @@ namespace capadatos.samm_datos
             return sql;
         }
 
-        private static readonly Regex m_rgx_fecha = new Regex(@"\b(dateadd|datediff)\s*\(\s*(year|quarter|month|week|day|hour|minute|second)\s*,", RegexOptions.IgnoreCase);
+        private static readonly Regex m_rgx_funcionFecha = new Regex(@"\b(dateadd|datediff)\s*\(\s*(year|quarter|month|week|day|hour|minute|second)\s*,", RegexOptions.IgnoreCase);
 
         /// <summary>DATEADD(part, n, date) and DATEDIFF(part, a, b) to TIMESTAMPADD / TIMESTAMPDIFF, with the date 0 as '1900-01-01'.</summary>
         private static string f_str_adaptarFechas(string p_str_sql)
         {
             Match m;
-            while ((m = m_rgx_fecha.Match(p_str_sql)).Success)
+            while ((m = m_rgx_funcionFecha.Match(p_str_sql)).Success)
             {
                 // the arguments after the part, up to the closing parenthesis of the call
                 int nivel = 0, fin = m.Index + m.Length;

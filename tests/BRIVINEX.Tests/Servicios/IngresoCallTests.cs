@@ -52,6 +52,7 @@ namespace BRIVINEX.Tests.Servicios
             string carpeta = Path.Combine(Sitio.Raiz, "src/BRIVINEX/archivos/equ_equipo", d.equipo.ToString(), "principal");
             Directory.CreateDirectory(carpeta);
             File.WriteAllBytes(Path.Combine(carpeta, "foto.png"), new byte[] { 1, 2, 3 });
+            s.Sql("INSERT INTO gen_archivo (idObjeto, tabla, archivo, esPrincipal) VALUES (" + d.equipo + ", 'equ_equipo', 'foto.png', 1)");
             try
             {
                 var fila = Get("cab/" + d.equipo)["equ_equipo"][0];
@@ -99,12 +100,13 @@ namespace BRIVINEX.Tests.Servicios
         public void Infosol_DaLasSolicitudesDelEquipo()
         {
             var d = new Datos(s);
+            int estado = Datos.Id(s, "INSERT INTO doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo) VALUES (1, 'Abierta " + d.u + "', 'A" + d.u + "')");
             int sol = Datos.Id(s, "INSERT INTO doc_documento (id_subtipoDocumento, documento_codigo, id_equipo, motivoServicio, id_estadoTipoDocumento) SELECT MIN(s.id), 'S" + d.u + "', " + d.equipo
-                + ", 'No arranca', (SELECT MIN(id) FROM doc_estadoTipoDocumento WHERE id_tipoDocumento = 1 AND estadoTipoDocumento_codigo = 'NUE') FROM doc_subtipoDocumento s WHERE s.prefijo = 'SOL'");
+                + ", 'No arranca', " + estado + " FROM doc_subtipoDocumento s WHERE s.prefijo = 'SOL'");
             var fila = Get("infosol/" + d.equipo)["solicitudesEquipo"].Single();
             Assert.Equal(sol, (int)fila["idSol"]);
             Assert.Equal("No arranca", (string)fila["observacion"]);
-            Assert.Equal("Nuevo", (string)fila["estado"]);
+            Assert.Equal("Abierta " + d.u, (string)fila["estado"]);
         }
 
         [Fact]
@@ -174,8 +176,12 @@ namespace BRIVINEX.Tests.Servicios
         [Fact]
         public void Catact_DaLasActividadesActivas()
         {
-            s.Sql("INSERT INTO cat_catalogo_actividad (id_catalogo, actividad) VALUES (0, 'Lubricar ACT-1')");
-            Assert.Contains("Lubricar ACT-1", Get("catact").ToString());
+            int sub = Datos.Id(s, "INSERT INTO cat_subtipoCatalogo (id_tipoCatalogo, subtipoCatalogo) VALUES (3, 'Actividades')");
+            s.Sql("INSERT INTO cat_catalogo (id_subTipoCatalogo, catalogo, catalogo_codigo) VALUES (" + sub + ", 'Lubricar', 'ACT-1'), (" + sub + ", 'Pintar', 'ACT-2');"
+                + "UPDATE cat_catalogo SET active = 0 WHERE catalogo_codigo = 'ACT-2'");
+            string r = Get("catact").ToString();
+            Assert.Contains("ACT-1", r);
+            Assert.DoesNotContain("ACT-2", r);
         }
 
         [Fact]
@@ -211,8 +217,7 @@ namespace BRIVINEX.Tests.Servicios
         public void SistemasXEquipo_DaLosSistemasDelEquipo()
         {
             var d = new Datos(s);
-            int sis = Datos.Id(s, "INSERT INTO gen_sistema (sistema, sistema_codigo) VALUES ('Eléctrico', 'SI" + d.u + "')");
-            s.Sql("UPDATE equ_equipo SET id_sistema = " + sis + " WHERE id = " + d.equipo);
+            s.Sql("INSERT INTO equ_sistema (id_equipo, sistema, sistema_codigo) VALUES (" + d.equipo + ", 'Eléctrico', 'SI" + d.u + "')");
             Assert.Equal("SI" + d.u, (string)Get("sistemasXEquipo/" + d.equipo).Single()["sistema_codigo"]);
         }
 
@@ -222,7 +227,7 @@ namespace BRIVINEX.Tests.Servicios
             var d = new Datos(s);
             int ot = d.Ot(s);
             int cat = Datos.Id(s, "INSERT INTO cat_catalogo (catalogo, catalogo_codigo) VALUES ('Garantía', 'G" + d.u + "')");
-            s.Sql("INSERT INTO cat_catalogo_actividad (id_catalogo, actividad, id_tipoServicio, esGarantia) SELECT " + cat + ", 'Garantía', id_tipoServicio, 1 FROM doc_documento WHERE id = " + ot);
+            s.Sql("INSERT INTO cat_catalogo_tipoServicio (id_catalogo, id_tipoServicio, esGarantia) SELECT " + cat + ", id_tipoServicio, 1 FROM doc_documento WHERE id = " + ot);
             var r = Post("reaot", new { idOT = ot, doc_documento_ot = new { motivoServicio = "Volvió a fallar" } });
             Assert.Equal("OT" + d.u + "-1", (string)r["codigo"]);
             int nueva = (int)r["id"];
@@ -241,7 +246,7 @@ namespace BRIVINEX.Tests.Servicios
                 + "INSERT INTO seg_sesion (sesion, id_usuario_creo) SELECT 'S-1', 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM seg_sesion WHERE id_usuario_creo = 1 AND sesion <> 'ok')");
             var r = Post("aprot", new { id = ot, estado = "APR", notas = "Aprobada por " + d.u });
             Assert.Equal(200, (int)r["respuesta"]);
-            Assert.Equal("APR\tAprobada por " + d.u, s.Sql("SELECT e.estadoTipoDocumento_codigo, h.notas FROM doc_documento d JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento "
+            Assert.Equal("APR\tAprobada por " + d.u, s.Sql("SELECT e.estadoTipoDocumento_codigo, h.mensaje FROM doc_documento d JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento "
                 + "JOIN doc_documento_estadoTipoDocumento h ON h.id_documento = d.id WHERE d.id = " + ot));
             Assert.Equal("No llega ID", (string)Post("aprot", new { id = "x", estado = "APR", notas = "" })["descripcion"]);
         }

@@ -37,7 +37,7 @@ namespace BRIVINEX.Tests.Servicios
             Assert.Equal(id, (int)Llamada(new { id = "L" + d.u, nit = d.nit, origen = "", extension = "", inicio = "2026-12-01 10:00:00", fin = "2026-12-01 10:12:30" })["id"]);
             Llamada(new { id = "L" + d.u, nit = d.nit, origen = "", extension = "", inicio = "2026-12-01 10:00:00", fin = "2026-12-01 10:20:00" });
             Assert.Equal("1", s.Sql("SELECT COUNT(*) FROM doc_documento WHERE documento_codigo = 'L" + d.u + "'"));
-            Assert.Equal("20", s.Sql("SELECT a.documentoAtributo FROM doc_documentoAtributo a JOIN cat_atributo c ON c.id = a.id_atributo AND c.atributo_codigo = 'PT_DURACION' WHERE a.id_documento = " + id));
+            Assert.Equal("20", s.Sql("SELECT a.valor FROM doc_documentoAtributo a JOIN cat_atributo c ON c.id = a.id_atributo AND c.atributo_codigo = 'PT_DURACION' WHERE a.id_documento = " + id));
             Assert.Contains("Fecha fin invalida", (string)Llamada(new { id = "L" + d.u, nit = d.nit, origen = "", extension = "", inicio = "", fin = "nunca" })["descripcion"]);
         }
 
@@ -47,15 +47,13 @@ namespace BRIVINEX.Tests.Servicios
             var d = new Datos(s);
             int sub = Datos.Id(s, "INSERT INTO doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento, prefijo) VALUES (2, 'OT preventiva', 'P" + d.u + "')");
             int contrato = Datos.Id(s, "INSERT INTO cnt_contrato (contrato, id_tercero, id_subtipoDocumento) VALUES ('Contrato " + d.u + "', " + d.tercero + ", " + sub + ")");
-            int ce = Datos.Id(s, "INSERT INTO cnt_contratoEquipo (id_contrato, id_equipo) VALUES (" + contrato + ", " + d.equipo + ")");
-            int cat = Datos.Id(s, "INSERT INTO cat_catalogo (catalogo, catalogo_codigo) VALUES ('Revisión', 'R" + d.u + "')");
-            s.Sql("INSERT INTO cnt_contratoCatalogo (id_contrato, id_catalogo, cantidad, valor) VALUES (" + contrato + ", " + cat + ", 2, 50);"
-                + "INSERT INTO cnt_visitaFija (id_contratoEquipo, fecha_ff) VALUES (" + ce + ", NOW()), (" + ce + ", NOW())");
+            int ce = Datos.Id(s, "INSERT INTO cnt_contratoEquipo (id_contrato, id_equipo, valor) VALUES (" + contrato + ", " + d.equipo + ", 50)");
+            s.Sql("INSERT INTO cnt_visitaFija (id_contratoEquipo, fecha_ff) VALUES (" + ce + ", NOW()), (" + ce + ", DATE_FORMAT(NOW(), '%Y-%m-01'))");
             var r = s.Enviar("GET", "api/cli/fenrofen/otsMensuales").Json;
             Assert.Equal("Creación exitosa", (string)r["descripcion"]);
-            Assert.Equal("P" + d.u + "-1\t" + d.equipo + "\t100.00\t2", s.Sql("SELECT d.documento_codigo, d.id_equipo, d.valorTotal, COUNT(v.id) FROM doc_documento d "
+            Assert.Equal("P" + d.u + "-1\t" + d.equipo + "\t100.00\t2", s.Sql("SELECT CONCAT(d.prefijo, '-', d.documento_numero), d.id_equipo, d.valorTotal, COUNT(v.id) FROM doc_documento d "
                 + "JOIN cnt_visitaFija v ON v.`id_documento.ot` = d.id WHERE d.id_subtipoDocumento = " + sub + " GROUP BY d.id"));
-            Assert.StartsWith("Mantenimiento preventivo contrato Contrato " + d.u, s.Sql("SELECT motivoServicio FROM doc_documento WHERE id_subtipoDocumento = " + sub));
+            Assert.StartsWith("Mantenimiento preventivo del contrato Contrato " + d.u, s.Sql("SELECT motivoServicio FROM doc_documento WHERE id_subtipoDocumento = " + sub));
             Assert.Equal(401, (int)s.Enviar("GET", "api/cli/fenrofen/otsMensuales").Json["respuesta"]);
         }
 
