@@ -36,6 +36,13 @@ export MONO_IOMAP=all
 cd "$SITE"
 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$PORT_FCGI >"$VAR/log/fastcgi.log" 2>&1 </dev/null &
 echo $! >"$VAR/fastcgi.pid"
+# the SAMM web SOAP stand-in (stubs/servicios, served as /servicios on its own port); its bin/ is the main site's
+# package assemblies
+mkdir -p "$ROOT/stubs/servicios/bin"
+cp "$SITE"/bin/*.dll "$ROOT/stubs/servicios/bin/" && rm -f "$ROOT/stubs/servicios/bin/BRIVINEX.dll"
+nohup fastcgi-mono-server4 /applications=/servicios:"$ROOT/stubs/servicios"/ /socket=tcp:127.0.0.1:$PORT_FCGI_STUBS \
+  >"$VAR/log/fastcgi-stubs.log" 2>&1 </dev/null &
+echo $! >"$VAR/fastcgi-stubs.pid"
 cd "$ROOT"
 cat >"$VAR/nginx/nginx.conf" <<NGINX
 worker_processes 1;
@@ -56,6 +63,16 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_pass 127.0.0.1:$PORT_FCGI;
+    }
+  }
+  server {
+    listen 127.0.0.1:$PORT_STUBS;
+    root $ROOT/stubs;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$PORT_FCGI_STUBS;
     }
   }
 }
