@@ -106,6 +106,305 @@ CREATE TABLE act_solicitudAcerca (
 -- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
+CREATE TABLE doc_subtipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  subtipoDocumento VARCHAR(200),
+  subtipoDocumento_codigo VARCHAR(50),
+  prefijo VARCHAR(20),
+  id_tipoDocumento INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  estadoTipoDocumento VARCHAR(200),
+  estadoTipoDocumento_codigo VARCHAR(50),
+  id_tipoDocumento INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_prioridadDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  prioridadDocumento VARCHAR(100),
+  prioridadDocumento_codigo VARCHAR(50),
+  id_tipoDocumento INT,
+  tiempoRespuesta INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_documento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  documento_codigo VARCHAR(100),
+  documento VARCHAR(500),
+  prefijo VARCHAR(20),
+  documento_numero INT,
+  fecha_fh DATETIME,
+  fecha_ff DATETIME,
+  fechaSugerida_fh DATETIME,
+  fechaLimite_fh DATETIME,
+  id_subtipoDocumento INT,
+  id_estadoTipoDocumento INT,
+  id_prioridadDocumento INT,
+  id_tercero_cliente INT,
+  id_sucursal INT,
+  id_equipo INT,
+  id_zona INT,
+  id_sistema INT,
+  telefono VARCHAR(100),
+  direccion VARCHAR(500),
+  direccionUbicacion VARCHAR(500),
+  contacto VARCHAR(200),
+  motivoServicio VARCHAR(2000),
+  documento_ot VARCHAR(500),
+  id_moneda INT,
+  id_usuario_solicitante INT,
+  concepto VARCHAR(2000),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE doc_documento_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_estadoTipoDocumento INT NOT NULL,
+  notas VARCHAR(2000),
+  fecha_fh DATETIME,
+  id_usuario_creo INT
+);
+
+CREATE TABLE doc_pendienteDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_tipoDocumento INT,
+  id_catalogo INT,
+  id_reporteTecnico INT,
+  cantidad DOUBLE,
+  pendienteDocumento VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE doc_itemDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_catalogo INT,
+  itemDocumento VARCHAR(500),
+  cantidad DOUBLE,
+  valor DOUBLE,
+  cantidadEjecutado DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gas_detalleGasto (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_catalogo INT,
+  cantidad DOUBLE,
+  valor DOUBLE,
+  detalleGasto VARCHAR(1000),
+  id_usuario_creo INT
+);
+
+CREATE TABLE cat_catalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  catalogo VARCHAR(300),
+  codigoInventario VARCHAR(100),
+  esGasto TINYINT(1) NOT NULL DEFAULT 0,
+  manejaHorometro TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTipoDocumento INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE cat_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  atributo VARCHAR(300),
+  atributo_codigo VARCHAR(100),
+  id_tipoAtributo INT NOT NULL DEFAULT 1,
+  esObligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE equ_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_atributo INT NOT NULL,
+  opcionAtributo VARCHAR(300),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE cat_pruebaCheckList (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  pruebaCheckList VARCHAR(300),
+  pruebaCheckList_codigo VARCHAR(100),
+  esInicio TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE mob_plantillaListaChequeo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pruebaCheckList INT NOT NULL,
+  id_atributo INT NOT NULL,
+  id_subtipoDocumento INT,
+  orden INT NOT NULL DEFAULT 0,
+  esDependiente TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE [doc_documento.ot_pruebaCheckList] (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  [id_documento.ot] INT NOT NULL,
+  id_pruebaCheckList INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE equ_equipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  equipo VARCHAR(300),
+  equipo_serial VARCHAR(100),
+  [id_catalogo.equipo] INT,
+  id_sucursal INT,
+  id_tercero INT,
+  id_zona INT,
+  id_sistema INT,
+  telefonoContacto VARCHAR(100),
+  ubicacion VARCHAR(500),
+  nombreContacto VARCHAR(200),
+  id_estadoEquipo INT,
+  horometroActual DOUBLE NOT NULL DEFAULT 0,
+  ultimaLectura_fh DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE equ_equipoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  equipoAtributo VARCHAR(4000),
+  id_atributo INT NOT NULL DEFAULT 0,
+  [id_documento.ot] INT,
+  id_reporteTecnico INT,
+  id_pruebaCheckList INT,
+  id_equipo INT,
+  id_opcionAtributo INT,
+  fecha_ff DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE equ_trazabilidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_reporteTecnico INT,
+  horometro DOUBLE,
+  id_equipo INT,
+  id_estadoEquipo INT,
+  id_tipoTrazabilidad INT,
+  id_tercero INT,
+  id_sucursal INT,
+  fecha_ff DATETIME,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ort_reporteTecnico (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporteTecnico_codigo VARCHAR(50),
+  [id_documento.ot] INT,
+  id_documento_gasto INT,
+  trabajos TEXT,
+  recomendaciones TEXT,
+  compromisos TEXT,
+  comentario TEXT,
+  numero VARCHAR(50),
+  idmob VARCHAR(50),
+  latitud VARCHAR(50),
+  longitud VARCHAR(50),
+  desde_fh DATETIME,
+  horas DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE ort_programacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_reportetecnico INT,
+  [id_documento.ot] INT,
+  [id_catalogo.actividad] INT,
+  desde_fh DATETIME,
+  duracion DOUBLE,
+  hasta_h VARCHAR(5),
+  programacion VARCHAR(100),
+  id_tipoProgramacion INT,
+  id_usuario INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ort_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  [id_documento.ot] INT NOT NULL,
+  fecha DATETIME,
+  calificacion INT,
+  observacion VARCHAR(2000),
+  evaluacion TEXT,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_archivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  idObjeto INT,
+  tabla VARCHAR(100),
+  archivo VARCHAR(500),
+  descripcion VARCHAR(1000),
+  esPrincipal TINYINT(1) NOT NULL DEFAULT 0,
+  tamano BIGINT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechaCreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE gen_firma (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tabla VARCHAR(100) NOT NULL,
+  idObjeto INT NOT NULL,
+  archivo VARCHAR(500),
+  origen VARCHAR(100),
+  formato VARCHAR(50),
+  fecha DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_envioCorreo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  envioCorreo_codigo VARCHAR(50),
+  estrategia INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT,
+  id_estadoTipoDocumento INT,
+  id_reporte INT NOT NULL DEFAULT 0,
+  destinatarios VARCHAR(2000),
+  asunto VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 
 -- ---------------------------------------------------------------- documentos e indicadores
 

@@ -3,3 +3,9 @@
 INSERT INTO seg_perfil (id, perfil, perfil_codigo) VALUES (1, 'Superadministrador', 'SUPERADMIN');
 INSERT INTO seg_usuario (id, usuario, clave, nombre, id_perfil, uid, eid)
 VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, '', '01');
+
+-- Codes the technical report looks up: the OT state "CUR", the OT priority "MEDIA", and the expense document's subtype
+-- "GIC_REG" (document type 3) with its priority "ALTA".
+INSERT INTO doc_estadoTipoDocumento (estadoTipoDocumento, estadoTipoDocumento_codigo, id_tipoDocumento) VALUES ('En curso', 'CUR', 2);
+INSERT INTO doc_prioridadDocumento (prioridadDocumento, prioridadDocumento_codigo, id_tipoDocumento, tiempoRespuesta) VALUES ('Media', 'MEDIA', 2, 24), ('Alta', 'ALTA', 3, 8);
+INSERT INTO doc_subtipoDocumento (subtipoDocumento, subtipoDocumento_codigo, prefijo, id_tipoDocumento) VALUES ('Gasto registrado', 'GIC_REG', 'GIC', 3);

@@ -9,5 +9,13 @@ namespace samcore
         {
             return capadatos.samm_datos.tablas.f_dtt_consultar(set_tabla, p_str_condicion, p_str_orden, p_str_campos);
         }
+
+        /// <summary>The id of the first row where {campo} = valor (campo may carry more conditions before the column); 0 when there is none.</summary>
+        public int f_int_buscarValor(string p_str_campo, string p_str_valor, string p_str_tabla)
+        {
+            DataTable dtt = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros(
+                "select id from " + p_str_tabla + " where " + p_str_campo + " = @p0 order by id", p_str_valor);
+            return dtt.Rows.Count == 0 ? 0 : System.Convert.ToInt32(dtt.Rows[0]["id"]);
+        }
     }
 }

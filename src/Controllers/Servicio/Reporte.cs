@@ -8,6 +8,7 @@ namespace Controllers.Servicio
     using System.Web;
     using capadatos.samm_datos;
     using Controllers.Miscelanea;
+    using Miscelanea = Controllers.Miscelanea;
     using Newtonsoft.Json.Linq;
     using samcore;
     using samm_logica;
@@ -197,7 +198,7 @@ namespace Controllers.Servicio
 
             var l_calArchivo = FabricaArchivo.f_obj_obtenerArchivo();
 
-            if (ort_programacion.f_dttort_programaciones("id_reportetecnico=" + a_int_idReporte.ToString() + " and [id_documento.ot]=" + a_int_idOT.ToString(), "", "id", m_str_eid).Rows.Count >= 0)
+            if (ort_programacion.f_dttort_programaciones("id_reportetecnico=" + a_int_idReporte.ToString() + " and [id_documento.ot]=" + a_int_idOT.ToString(), "", "id", m_str_eid).Rows.Count > 0)
             {
                 l_str_out = l_calArchivo.f_str_cargarArchivo(a_int_idOT, l_tabla, p_strDescripcion, p_strImagen, l_strNombrearchivo, l_str_rutaArchivo, false, m_int_idUsuario, m_str_uid, m_str_eid);
             }
@@ -569,7 +570,7 @@ namespace Controllers.Servicio
 
                 if (l_job_elementoFaltante.SelectToken("cantidad") == null)
                 {
-                    l_str_out = "schema|Se requiere el campo id en repuestosPendientes";
+                    l_str_out = "schema|Se requiere el campo cantidad en repuestosPendientes";
                 }
 
                 if (!int.TryParse(l_job_elementoFaltante.SelectToken("cantidad").ToString(), out int l_int_cantidad))
@@ -1155,7 +1156,7 @@ namespace Controllers.Servicio
                         return "schema|No existe el campo orden en actividades";
                     }
 
-                    l_int_duracionParcial = Math.Round(double.Parse(l_job_actividad.SelectToken("duracion").ToString().Replace('.', ',')), 7); // los decimales en erp, no se aplica coma sino punto
+                    l_int_duracionParcial = Math.Round(double.Parse(l_job_actividad.SelectToken("duracion").ToString()), 7);
                     ort_programacion l_obj_programacion = new ort_programacion(m_int_idUsuario)
                     {
                         a_int_id_catalogo_actividad = int.Parse(l_job_actividad.SelectToken("id").ToString()),
@@ -1173,7 +1174,7 @@ namespace Controllers.Servicio
                     l_arrayidActividadesCatalogo.Add(l_obj_programacion.a_int_id_catalogo_actividad);
                 }
 
-                if (l_dat_desde.AddHours(l_int_duracionParcial) <= DateTime.Now)
+                if (l_dat_desde.AddHours(l_int_duracionTotal) <= DateTime.Now)
                 {
                     // hace un reporte técnico
                     l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividadesCatalogo, l_arrayidTecnicos, l_dat_desde, l_int_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
@@ -1458,7 +1459,7 @@ namespace Controllers.Servicio
 
                 l_str_out = capadatos.samm_datos.doc_documento_gasto.f_str_crearGasto(l_job_gasto, m_str_eid, m_str_uid, m_int_idUsuario, 0);
 
-                if (l_str_out != "" && l_str_out.Split('|').Length > 1)
+                if (l_str_out.StartsWith("ok|") && l_str_out.Split('|').Length > 1)
                 {
                     var l_respuesta = l_str_out.Split('|');
                     string l_idDocumento = l_respuesta[1];

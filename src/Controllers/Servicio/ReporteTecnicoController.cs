@@ -1,9 +1,7 @@
 using capadatos;
-using Controllers.Forms;
-using Controllers.Forms.OT;
 using Controllers.Miscelanea;
 using Controllers.Seguridad;
-using Microsoft.SharePoint.Client;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using samcore;

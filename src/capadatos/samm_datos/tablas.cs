@@ -85,7 +85,7 @@ namespace capadatos.samm_datos
         {
             string fuente = f_lst_columnas("view_" + p_str_tabla).Count > 0 ? "view_" + p_str_tabla : p_str_tabla;
             string columnas = string.IsNullOrWhiteSpace(p_str_columnas) ? "*" : p_str_columnas;
-            string sql = "select " + columnas + " from " + fuente
+            string sql = "select " + columnas + " from " + (fuente.Contains(".") ? "[" + fuente + "]" : fuente)
                 + (string.IsNullOrWhiteSpace(p_str_where) ? "" : " where " + p_str_where)
                 + (string.IsNullOrWhiteSpace(p_str_orden) ? "" : " order by " + p_str_orden);
             return f_dtt_ejecutarcomando(sql);

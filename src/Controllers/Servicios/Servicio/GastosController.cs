@@ -5,6 +5,7 @@ using System.Web;
 using System.Web.Http;
 using Controllers.Miscelanea;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Controllers.Servicio;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

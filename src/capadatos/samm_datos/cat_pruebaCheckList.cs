@@ -1,0 +1,30 @@
+using System;
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    public class cat_pruebaCheckList : registro
+    {
+        public cat_pruebaCheckList(int idUsuario) : base("cat_pruebaCheckList", idUsuario) { }
+        public cat_pruebaCheckList(int id, int idUsuario) : base("cat_pruebaCheckList", id, idUsuario) { }
+
+        /// <summary>
+        /// The checklist items a work order's report fills: the rows of mob_plantillaListaChequeo for the OT's subtype (or for every
+        /// subtype), as id (the attribute), id_lista (the checklist) and esDependiente.
+        /// </summary>
+        public static DataTable f_dtt_itemsListaALlenar(int p_int_idOT)
+        {
+            return tablas.f_dtt_ejecutarParametros("select p.id_atributo id, p.id_pruebaCheckList id_lista, p.esDependiente from mob_plantillaListaChequeo p "
+                + "join doc_documento d on d.id = @p0 where p.active = 1 and (p.id_subtipoDocumento is null or p.id_subtipoDocumento = d.id_subtipoDocumento) order by p.orden, p.id", p_int_idOT);
+        }
+
+        public string a_str_pruebaCheckList { get { return f_str_valor("pruebaCheckList"); } set { s_asignar("pruebaCheckList", value); } }
+        public string a_str_pruebaCheckList_codigo { get { return f_str_valor("pruebaCheckList_codigo"); } set { s_asignar("pruebaCheckList_codigo", value); } }
+        public bool a_bol_esInicio { get { return f_bol_valor("esInicio"); } set { s_asignar("esInicio", value); } }
+
+        public static DataTable f_dttcat_pruebaCheckListes(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("cat_pruebaCheckList", where, orden, columnas);
+        }
+    }
+}
