@@ -256,9 +256,9 @@ CREATE TABLE mob_plantillaListaChequeo (
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
-CREATE TABLE [doc_documento.ot_pruebaCheckList] (
+CREATE TABLE `doc_documento.ot_pruebaCheckList` (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  [id_documento.ot] INT NOT NULL,
+  `id_documento.ot` INT NOT NULL,
   id_pruebaCheckList INT NOT NULL,
   active TINYINT(1) NOT NULL DEFAULT 1,
   id_usuario_creo INT
@@ -268,7 +268,7 @@ CREATE TABLE equ_equipo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   equipo VARCHAR(300),
   equipo_serial VARCHAR(100),
-  [id_catalogo.equipo] INT,
+  `id_catalogo.equipo` INT,
   id_sucursal INT,
   id_tercero INT,
   id_zona INT,
@@ -289,7 +289,7 @@ CREATE TABLE equ_equipoAtributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   equipoAtributo VARCHAR(4000),
   id_atributo INT NOT NULL DEFAULT 0,
-  [id_documento.ot] INT,
+  `id_documento.ot` INT,
   id_reporteTecnico INT,
   id_pruebaCheckList INT,
   id_equipo INT,
@@ -320,7 +320,7 @@ CREATE TABLE equ_trazabilidad (
 CREATE TABLE ort_reporteTecnico (
   id INT AUTO_INCREMENT PRIMARY KEY,
   reporteTecnico_codigo VARCHAR(50),
-  [id_documento.ot] INT,
+  `id_documento.ot` INT,
   id_documento_gasto INT,
   trabajos TEXT,
   recomendaciones TEXT,
@@ -342,8 +342,8 @@ CREATE TABLE ort_reporteTecnico (
 CREATE TABLE ort_programacion (
   id INT AUTO_INCREMENT PRIMARY KEY,
   id_reportetecnico INT,
-  [id_documento.ot] INT,
-  [id_catalogo.actividad] INT,
+  `id_documento.ot` INT,
+  `id_catalogo.actividad` INT,
   desde_fh DATETIME,
   duracion DOUBLE,
   hasta_h VARCHAR(5),
@@ -358,7 +358,7 @@ CREATE TABLE ort_programacion (
 
 CREATE TABLE ort_evaluacion (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  [id_documento.ot] INT NOT NULL,
+  `id_documento.ot` INT NOT NULL,
   fecha DATETIME,
   calificacion INT,
   observacion VARCHAR(2000),

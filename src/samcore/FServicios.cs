@@ -82,11 +82,12 @@ namespace samcore
                 if (r == null || (string.IsNullOrEmpty((string)r["texto"]) && !((r["seleccionados"] as JArray)?.Count > 0)))
                     return "Es requerido el atributo " + item["atributo"] + " con id = " + item["id"];
             }
+            JObject ajeno = respuestas.OfType<JObject>().FirstOrDefault(r => !items.Any(i => (string)i["id"] == (string)r["id"]));
+            if (ajeno != null)
+                return "El atributo " + ajeno["id"] + " no pertenece a la lista " + lista["pruebaCheckList"];
             DateTime fecha = DateTime.Now;
             foreach (JObject r in respuestas)
             {
-                if (!items.Any(i => (string)i["id"] == (string)r["id"]))
-                    return "El atributo " + r["id"] + " no pertenece a la lista " + lista["pruebaCheckList"];
                 JArray seleccionados = r["seleccionados"] as JArray ?? new JArray(0);
                 if (seleccionados.Count == 0)
                     seleccionados.Add(0);
