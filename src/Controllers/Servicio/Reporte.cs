@@ -875,7 +875,8 @@ namespace Controllers.Servicio
 
                     if (!string.IsNullOrEmpty(l_reporteArchivo) && string.IsNullOrEmpty(l_mensaje))
                     {
-                        l_mensaje += f_str_actualizarArchivoServicio(l_reporteArchivo);
+                        string l_str_respuesta = f_str_actualizarArchivoServicio(l_reporteArchivo);
+                        l_mensaje += (int)JObject.Parse(l_str_respuesta)["respuesta"] == 200 ? "" : l_str_respuesta;
                     }
                 }
             }

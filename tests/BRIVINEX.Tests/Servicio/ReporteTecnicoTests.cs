@@ -114,6 +114,29 @@ namespace BRIVINEX.Tests.Servicio
         }
 
         [Fact]
+        public void ReporteConCheckList_GuardaRespuestasEImagenesAutoguardadasDeAtributos()
+        {
+            Ot ot = NuevaOT();
+            string[] ids = m_sitio.Sql($@"insert into cat_pruebaCheckList (pruebaCheckList) values ('Servicio'); set @l = last_insert_id();
+                insert into cat_atributo (atributo, id_tipoAtributo, esObligatorio) values ('Estado', 1, 1); set @a = last_insert_id();
+                insert into cat_atributo (atributo, id_tipoAtributo) values ('Foto placa', 1); set @f = last_insert_id();
+                insert into mob_plantillaListaChequeo (id_pruebaCheckList, id_atributo, id_subtipoDocumento) values (@l, @a, {ot.Subtipo}), (@l, @f, {ot.Subtipo});
+                select concat_ws(',', @l, @a, @f);").Split(',');
+            string idmob = m_azar.Next(100000000, 999999999).ToString();
+            var r = m_sitio.Enviar("POST", "api/servicio/actArcSer", JObject.Parse($@"{{""reporteServicioArchivo"":{{""id_ot"":{ot.Id},""id_reporte"":0,""id_atributo"":{ids[2]},""id_lista"":{ids[0]},""descripcion"":""placa"",""imagen"":{{""base64"":""{Png}""}},""id_programacion"":{idmob}}}}}"), m_sitio.Token());
+            Assert.Equal(200, (int)r.Json["respuesta"]);
+            JObject pedido = Reporte(ot, idmob);
+            pedido["checkList"] = JArray.Parse($@"[{{""id"":{ids[1]},""texto"":""Bueno""}}]");
+            r = m_sitio.Enviar("POST", "api/servicio/reporte", pedido, m_sitio.Token());
+            Assert.Equal(200, (int)r.Json["respuesta"]);
+            int id = (int)r.Json["id"];
+            Assert.Equal("Bueno", m_sitio.Sql($"select equipoAtributo from equ_equipoAtributo where id_reporteTecnico = {id} and id_atributo = {ids[1]} and id_pruebaCheckList = {ids[0]}"));
+            Assert.Equal("placa", m_sitio.Sql($"select equipoAtributo from equ_equipoAtributo where id_reporteTecnico = {id} and id_atributo = {ids[2]}"));
+            Assert.Equal("Foto placa.png", m_sitio.Sql($"select archivo from gen_archivo where tabla = 'ort_reporteTecnico' and idObjeto = {id}"));
+            Assert.Equal("1", m_sitio.Sql($"select count(*) from `doc_documento.ot_pruebaCheckList` where `id_documento.ot` = {ot.Id} and id_pruebaCheckList = {ids[0]}"));
+        }
+
+        [Fact]
         public void DetalleCli_DevuelveElReporteGuardadoYSusArchivos()
         {
             Ot ot = NuevaOT();
