@@ -22,19 +22,8 @@ namespace samcore
         }
     }
 
-    public class Archivo : IArchivo
+    public partial class Archivo : IArchivo
     {
-        private readonly int m_int_idUsuario;
-        private readonly string m_str_eid;
-        private readonly string m_str_uid;
-
-        public Archivo(int p_int_idUsuario, string p_str_eid, string p_str_uid)
-        {
-            m_int_idUsuario = p_int_idUsuario;
-            m_str_eid = p_str_eid;
-            m_str_uid = p_str_uid;
-        }
-
         private static string f_str_ruta(string p_str_ruta)
         {
             return p_str_ruta.Replace('\\', Path.DirectorySeparatorChar);

@@ -105,7 +105,7 @@ namespace samcore
             {
                 if (elemento["id"] == null || elemento["cantidad"] == null)
                     return "schema|Se requieren los campos id y cantidad en repuestosEjecutados";
-                tablas.f_lng_ejecutarNoConsulta("insert into doc_itemDocumento (id_documento, id_catalogo, itemDocumento, cantidadEjecutado, id_usuario_creo) values (@p0, @p1, @p2, @p3, @p4)",
+                tablas.f_lng_ejecutarNoConsulta("insert into doc_itemDocumento (id_documento, id_catalogo, item, cantidadEjecutado, id_usuario_creo) values (@p0, @p1, @p2, @p3, @p4)",
                     p_int_idOT, (int)elemento["id"], (string)elemento["elemento"], (double)elemento["cantidad"], m_int_idUsuario);
             }
             return "";

@@ -1,33 +1,93 @@
 using System;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Mail;
 using capadatos.samm_datos;
 
 namespace samm_logica
 {
-    /// <summary>The rules of documents: their states and the state history (doc_documento_estadoTipoDocumento).</summary>
-    public partial class Documento
+    /// <summary>The states of the documents: finding a state by code and moving a document to it.</summary>
+    public class Documento
     {
+        /// <summary>The id of the active state of that code for a document kind (0 when there is none).</summary>
+        public static int f_int_estadoDocumento(string p_str_codigo, int p_int_idTipoDocumento, string p_str_eid)
+        {
+            DataTable estado = tablas.f_dtt_ejecutarParametros("select id from doc_estadoTipoDocumento where estadoTipoDocumento_codigo = @p0 and id_tipoDocumento = @p1 and active = 1 order by id limit 1",
+                p_str_codigo, p_int_idTipoDocumento);
+            return estado.Rows.Count == 0 ? 0 : Convert.ToInt32(estado.Rows[0][0]);
+        }
+
         /// <summary>
-        /// Puts the document in that state and records it, with its notes and date (now when none is given), in the state history.
-        /// "" when it worked, else the error text.
+        /// Moves the document to the state set on it and, when it has no lines of its own, copies the active lines of
+        /// the document it comes from (id_documento_origen). "" when done, else the error.
+        /// </summary>
+        public static string f_str_cambiarEstadoDocumentoyReplicarItems(doc_documento p_doc_documento, string p_str_eid, string p_str_eidOrigen, string p_str_eidDestino, string p_str_uid, int p_int_idUsuario)
+        {
+            string error = new Documento().f_str_cambiarEstadoDocumento(ref p_doc_documento, p_doc_documento.a_int_id_estadoTipoDocumento, p_str_eid, p_str_uid, p_int_idUsuario, p_str_eidOrigen, p_str_eidDestino, "Cambio de estado");
+            if (error != "" || p_doc_documento.a_int_id_documento_origen <= 0
+                || tablas.f_dtt_ejecutarParametros("select id from doc_itemDocumento where id_documento = @p0 and active = 1", p_doc_documento.a_int_id).Rows.Count > 0)
+                return error;
+            foreach (DataRow linea in tablas.f_dtt_ejecutarParametros("select id from doc_itemDocumento where id_documento = @p0 and active = 1 order by id", p_doc_documento.a_int_id_documento_origen).Rows)
+            {
+                var origen = new doc_itemDocumento(Convert.ToInt32(linea["id"]), p_int_idUsuario);
+                error += new doc_itemDocumento(p_int_idUsuario)
+                {
+                    a_int_id_documento = p_doc_documento.a_int_id, a_str_item_codigo = origen.a_str_item_codigo, a_str_item = origen.a_str_item,
+                    a_dec_cantidad = origen.a_dec_cantidad, a_dec_valorUnitario = origen.a_dec_valorUnitario, a_dec_valorTotal = origen.a_dec_valorTotal
+                }.f_strInsertar(p_str_uid, p_str_eid);
+            }
+            return error;
+        }
+
+        /// <summary>
+        /// Moves the document to the state, keeps the message on it and in its history (with the date given, else now),
+        /// and mails the recipients of p_dtt_email (column email) when p_bol_notificar, with the files attached.
+        /// "" when done, else the error.
         /// </summary>
         public string f_str_cambiarEstadoDocumento(ref doc_documento p_doc_documento, int p_int_idEstado, string p_str_eid, string p_str_uid, int p_int_idUsuario,
-            string p_str_eidOrigen, string p_str_eidDestino, string p_str_notas, DateTime p_dat_fecha, bool p_bol_notificar, object p_obj_referencia)
+            string p_str_eidOrigen, string p_str_eidDestino, string p_str_mensaje, DateTime? p_dat_fecha = null, bool p_bol_notificar = false,
+            DataTable p_dtt_email = null, string[] p_arr_adjuntos = null, string p_str_motivoEstadoCodigo = null)
         {
-            if (p_doc_documento.a_int_id == 0)
-                return "error|No existe el documento";
             p_doc_documento.a_int_id_estadoTipoDocumento = p_int_idEstado;
+            p_doc_documento.a_str_mensajeEstado = p_str_mensaje;
             string error = p_doc_documento.f_strActualizar();
             if (error != "")
                 return error;
+            string[] correos = p_dtt_email == null ? new string[0] : p_dtt_email.Rows.Cast<DataRow>().Select(r => r["email"].ToString()).Where(c => c != "").ToArray();
+            var historia = new doc_documento_estadoTipoDocumento(p_int_idUsuario)
+            {
+                a_int_id_documento = p_doc_documento.a_int_id,
+                a_int_id_estadoTipoDocumento = p_int_idEstado,
+                a_str_mensaje = p_str_mensaje,
+                a_str_motivoEstado_codigo = p_str_motivoEstadoCodigo,
+                a_str_email = string.Join(",", correos)
+            };
+            if (p_dat_fecha.HasValue && p_dat_fecha.Value.Year > 1900)
+                historia.a_dat_fecha_creo = p_dat_fecha.Value;
+            error = historia.f_strInsertar(p_str_uid, p_str_eid);
+            if (error != "" || !p_bol_notificar || correos.Length == 0)
+                return error;
             try
             {
-                tablas.f_lng_ejecutarNoConsulta("insert into doc_documento_estadoTipoDocumento (id_documento, id_estadoTipoDocumento, notas, fecha_fh, id_usuario_creo) values (@p0, @p1, @p2, @p3, @p4)",
-                    p_doc_documento.a_int_id, p_int_idEstado, p_str_notas, p_dat_fecha.Year <= 1900 ? DateTime.Now : p_dat_fecha, p_int_idUsuario);
+                DataTable estado = tablas.f_dtt_ejecutarParametros("select estadoTipoDocumento from doc_estadoTipoDocumento where id = @p0", p_int_idEstado);
+                using (var correo = new MailMessage { From = new MailAddress(ConfigurationManager.AppSettings["smtpRemitente"] ?? "samm@localhost") })
+                using (var cliente = new SmtpClient(ConfigurationManager.AppSettings["smtpServidor"], int.Parse(ConfigurationManager.AppSettings["smtpPuerto"] ?? "25")))
+                {
+                    foreach (string c in correos)
+                        correo.To.Add(c);
+                    correo.Subject = "Documento " + p_doc_documento.a_str_prefijo + "-" + p_doc_documento.a_int_documento_numero + ": " + (estado.Rows.Count > 0 ? estado.Rows[0][0] : "");
+                    correo.Body = p_str_mensaje;
+                    foreach (string adjunto in (p_arr_adjuntos ?? new string[0]).Where(File.Exists))
+                        correo.Attachments.Add(new Attachment(adjunto));
+                    cliente.Send(correo);
+                }
                 return "";
             }
             catch (Exception ex)
             {
-                return ex.Message;
+                return "No se pudo enviar el correo del cambio de estado: " + ex.Message;
             }
         }
     }

@@ -4,19 +4,14 @@ using Newtonsoft.Json.Linq;
 
 namespace capadatos.samm_datos
 {
-    /// <summary>An expense document (gasto): a row of doc_documento with its lines in gas_detalleGasto.</summary>
-    public class doc_documento_gasto : registro
+    /// <summary>The documents of kind gasto (view doc_documento_gasto of doc_documento).</summary>
+    public class doc_documento_gasto : doc_documento
     {
-        public doc_documento_gasto(int idUsuario) : base("doc_documento", idUsuario) { }
-        public doc_documento_gasto(int id, int idUsuario) : base("doc_documento", id, idUsuario) { }
+        public doc_documento_gasto(int idUsuario) : base("doc_documento_gasto", idUsuario) { }
+        public doc_documento_gasto(int id, int idUsuario) : base("doc_documento_gasto", id, idUsuario) { }
 
-        public string a_str_prefijo { get { return f_str_valor("prefijo"); } set { s_asignar("prefijo", value); } }
-        public int a_int_documento_numero { get { return f_int_valor("documento_numero"); } set { s_asignar("documento_numero", value); } }
         public string a_str_documento_gasto { get { return f_str_valor("documento"); } set { s_asignar("documento", value); } }
-        public DateTime a_dat_fecha_fh { get { return f_dat_valor("fecha_fh"); } set { s_asignar("fecha_fh", value); } }
         public DateTime a_dat_fecha_ff { get { return f_dat_valor("fecha_ff"); } set { s_asignar("fecha_ff", value); } }
-        public int a_int_id_subtipoDocumento { get { return f_int_valor("id_subtipoDocumento"); } set { s_asignar("id_subtipoDocumento", value); } }
-        public int a_int_id_prioridadDocumento { get { return f_int_valor("id_prioridadDocumento"); } set { s_asignar("id_prioridadDocumento", value); } }
         public int a_int_id_moneda { get { return f_int_valor("id_moneda"); } set { s_asignar("id_moneda", value); } }
         public int a_int_id_usuario_solicitante { get { return f_int_valor("id_usuario_solicitante"); } set { s_asignar("id_usuario_solicitante", value); } }
         public string a_str_concepto { get { return f_str_valor("concepto"); } set { s_asignar("concepto", value); } }

@@ -29,7 +29,6 @@ public class info_sammWeb : WebService
         if (!f_bol_agregarFilas(lineas, "Documento", "select * from doc_documento where id = @p", p_int_id))
             return "error|El documento " + p_int_id + " no existe";
         lineas.InsertRange(0, f_lst_titulo(p_int_idReporte));
-        f_bol_agregarFilas(lineas, "Orden de trabajo", "select * from [doc_documento.ot] where id = @p", p_int_id);
         f_bol_agregarFilas(lineas, "Reporte tecnico", "select * from ort_reporteTecnico where id in (select id_reportetecnico from ort_programacion where [id_documento.ot] = @p)", p_int_id);
         return f_str_escribir("reporte_" + p_int_idReporte + "_" + p_int_id, lineas);
     }
