@@ -83,7 +83,7 @@ namespace samcore
                             return error;
                         error = new ort_programacion(m_int_idUsuario)
                         {
-                            a_int_id_reportetecnico = reporte.a_int_id,
+                            a_int_id_reporteTecnico = reporte.a_int_id,
                             a_int_id_documento_ot = Convert.ToInt32(ot),
                             a_int_id_catalogo_actividad = Convert.ToInt32(actividad.ToString()),
                             a_dat_desde_fh = desde,
@@ -116,7 +116,7 @@ namespace samcore
         {
             return tablas.f_dtt_ejecutarParametros("select d.id, coalesce(d.prefijo, '') prefijo, coalesce(d.documento_numero, 0) documento_numero, coalesce(d.id_equipo, 0) id_equipo, "
                 + "coalesce(e.equipo, '') equipo, coalesce(d.motivoServicio, '') motivoServicio, coalesce(d.id_estadoTipoDocumento, 0) id_estadoTipoDocumento, p.id id_programacion, "
-                + "p.desde_fh, coalesce(p.duracion, 0) duracion, coalesce(p.[id_catalogo.actividad], 0) id_catalogo_actividad "
+                + "p.desde_fh, coalesce(p.duracion, 0) duracion, coalesce(p.id_catalogo_actividad, 0) id_catalogo_actividad "
                 + "from ort_programacion p join doc_documento d on d.id = p.[id_documento.ot] left join equ_equipo e on e.id = d.id_equipo "
                 + "where p.id_usuario = @p0 and coalesce(p.id_reportetecnico, 0) = 0 and p.active = 1 order by p.desde_fh, p.id", m_int_idUsuario);
         }
@@ -130,7 +130,7 @@ namespace samcore
             var resultado = new JObject
             {
                 { "reporte", JObject.FromObject(reporte.Rows[0].Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => reporte.Rows[0][c] == DBNull.Value ? null : reporte.Rows[0][c])) },
-                { "programacion", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select p.id, p.[id_catalogo.actividad] id_catalogo_actividad, p.desde_fh, p.duracion, p.hasta_h, p.id_usuario, u.nombre tecnico from ort_programacion p left join seg_usuario u on u.id = p.id_usuario where p.id_reportetecnico = @p0 order by p.id", p_int_idReporte))) },
+                { "programacion", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select p.id, p.id_catalogo_actividad id_catalogo_actividad, p.desde_fh, p.duracion, p.hasta_h, p.id_usuario, u.nombre tecnico from ort_programacion p left join seg_usuario u on u.id = p.id_usuario where p.id_reportetecnico = @p0 order by p.id", p_int_idReporte))) },
                 { "atributos", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select id, id_atributo, equipoAtributo, id_opcionAtributo, id_pruebaCheckList from equ_equipoAtributo where id_reporteTecnico = @p0 and id_atributo <> 0 order by id", p_int_idReporte))) },
                 { "firmas", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select id, archivo, origen, formato, fecha from gen_firma where tabla = 'ort_reporteTecnico' and idObjeto = @p0 order by id", p_int_idReporte))) },
             };

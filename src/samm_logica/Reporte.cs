@@ -30,7 +30,7 @@ namespace samm_logica
             if (p_dtt_grilla.Rows.Count == 0)
                 return "No hay tiempos para guardar";
             DataTable filas = p_bol_todosTecnicos
-                ? tablas.f_dtt_ejecutarParametros("select id from ort_programacion where id_reportetecnico = @p0 order by id", p_obj_primera.a_int_id_reportetecnico)
+                ? tablas.f_dtt_ejecutarParametros("select id from ort_programacion where id_reportetecnico = @p0 order by id", p_obj_primera.a_int_id_reporteTecnico)
                 : p_dtt_grilla;
             DateTime desde = p_dat_desde;
             for (int i = 0; i < filas.Rows.Count; i++)

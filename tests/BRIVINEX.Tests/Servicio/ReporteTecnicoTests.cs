@@ -25,7 +25,7 @@ namespace BRIVINEX.Tests.Servicio
             string[] ids = m_sitio.Sql($@"insert into doc_subtipoDocumento (subtipoDocumento, subtipoDocumento_codigo, prefijo, id_tipoDocumento) values ('OT {clave}', '{clave}', 'OT{clave.Substring(0, 3)}', 2);
                 set @s = last_insert_id();
                 insert into cat_catalogo (catalogo, codigoInventario, manejaHorometro) values ('Preventivo {clave}', '{clave}', 1); set @c = last_insert_id();
-                insert into equ_equipo (equipo, `id_catalogo.equipo`, horometroActual) values ('Compresor {clave}', @c, 100); set @e = last_insert_id();
+                insert into equ_equipo (equipo, id_catalogo_equipo, horometroActual) values ('Compresor {clave}', @c, 100); set @e = last_insert_id();
                 insert into doc_documento (prefijo, documento_numero, id_subtipoDocumento, id_equipo) values ('OT', 7, @s, @e); set @d = last_insert_id();
                 insert into gen_envioCorreo (envioCorreo_codigo, estrategia, id_subtipoDocumento, id_reporte, destinatarios) values ('9_REP', 1, @s, 4, '{clave}@cliente.local');
                 select concat_ws(',', @d, @c, @e, @s);").Split(',');
@@ -57,7 +57,7 @@ namespace BRIVINEX.Tests.Servicio
             Assert.Equal(200, (int)r.Json["respuesta"]);
             int id = (int)r.Json["id"];
             Assert.Equal("RT-" + id, (string)r.Json["codigo"]);
-            Assert.Equal($"{ot.Id}\t{ot.Actividad}\t1.5\t09:30\t1", m_sitio.Sql($"select `id_documento.ot`, `id_catalogo.actividad`, duracion, hasta_h, id_usuario from ort_programacion where id_reportetecnico = {id}"));
+            Assert.Equal($"{ot.Id}\t{ot.Actividad}\t1.5\t09:30\t1", m_sitio.Sql($"select `id_documento.ot`, id_catalogo_actividad, duracion, hasta_h, id_usuario from ort_programacion where id_reportetecnico = {id}"));
             Assert.Equal("1", m_sitio.Sql($"select count(*) from gen_firma where tabla = 'ort_reporteTecnico' and idObjeto = {id} and origen = 'appsamm'"));
             Assert.Equal("1", m_sitio.Sql($"select count(*) from equ_equipoAtributo where id_reporteTecnico = {id} and id_atributo = 0"));
             Assert.Equal("120.5", m_sitio.Sql($"select horometroActual from equ_equipo where id = {ot.Equipo}"));
@@ -98,7 +98,7 @@ namespace BRIVINEX.Tests.Servicio
             pedido["nuevaProgramacion"] = JObject.Parse($@"{{""inicio"":""2026-02-01T10:00:00"",""duracion"":3,""idot"":{ot.Id}}}");
             var r = m_sitio.Enviar("POST", "api/servicio/reporte", pedido, m_sitio.Token());
             Assert.Equal(200, (int)r.Json["respuesta"]);
-            Assert.Equal("2026-02-01 10:00:00\t3\t13:00", m_sitio.Sql($"select desde_fh, duracion, hasta_h from ort_programacion where `id_documento.ot` = {ot.Id} and id_reportetecnico is null"));
+            Assert.Equal($"2026-02-01 10:00:00\t3\t{r.Json["id"]}", m_sitio.Sql($"select desde_fh, duracion, id_reporteTecnico_origen from ort_programacion where `id_documento.ot` = {ot.Id} and id_reporteTecnico = 0"));
         }
 
         [Fact]
