@@ -73,8 +73,8 @@ namespace BRIVINEX.Tests.Servicio
         public void CatalogoGasto_DevuelveLosItemsDeGasto()
         {
             string clave = Guid.NewGuid().ToString("N").Substring(0, 10);
-            string id = m_sitio.Sql($"insert into cat_catalogo (catalogo, codigoInventario, esGasto) values ('Peaje {clave}', '{clave}', 1); select last_insert_id();");
-            m_sitio.Sql($"insert into cat_catalogo (catalogo, codigoInventario, esGasto) values ('Filtro {clave}', 'no-{clave}', 0);");
+            string id = m_sitio.Sql($"insert into cat_catalogo (catalogo, codigoInventario, id_subTipoCatalogo) values ('Peaje {clave}', '{clave}', 6); select last_insert_id();");
+            m_sitio.Sql($"insert into cat_catalogo (catalogo, codigoInventario, id_subTipoCatalogo) values ('Filtro {clave}', 'no-{clave}', 1);");
             JArray gastos = (JArray)m_sitio.Enviar("GET", "api/gas/catalogo", null, m_sitio.Token()).Json["cat_catalogo_gasto"];
             JToken gasto = gastos.Single(g => (string)g["codigoInventario"] == clave);
             Assert.Equal("Peaje " + clave, (string)gasto["gasto"]);
