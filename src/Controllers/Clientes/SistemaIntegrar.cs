@@ -1,6 +1,5 @@
 using capadatos.samm_datos;
 using Controllers.Miscelanea;
-using Controllers.Validaciones;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -270,7 +269,7 @@ namespace Controllers.Clientes
 
         public virtual void f_generarLog(string p_str_nombre, string p_str_contenido)
         {
-            String l_str_fecha = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString();
+            String l_str_fecha = DateTime.Now.ToString("yyyyMMdd");
             String l_str_hora = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==>";
             String l_str_nombArchLog = p_str_nombre + "_" + l_str_fecha + "_" + this.m_int_idUsuario.ToString() + ".txt";
             String l_str_pathFile = HttpContext.Current.Server.MapPath("~/") + "plantillas\\logs\\Sincronizacion\\";
@@ -292,7 +291,7 @@ namespace Controllers.Clientes
         {
             var l_str_valor = p_dtr_valor[p_dtc_dato.ColumnName].ToString();
 
-            switch (Type.GetTypeCode(p_dtc_dato.GetType()))
+            switch (Type.GetTypeCode(p_dtc_dato.DataType))
             {
                 case TypeCode.Boolean:
                     return new JProperty(p_dtc_dato.ColumnName, bool.Parse(l_str_valor));
@@ -307,7 +306,7 @@ namespace Controllers.Clientes
             }
         }
 
-        public virtual JObject f_job_armarObject(DataTable p_dtt_datos, int p_int_item)
+        public virtual JObject f_job_armarObject(DataTable p_dtt_datos, int p_int_item = 0)
         {
             JObject l_jsb_object = new JObject();
             // Carga elementos relacionados a las demas tablas

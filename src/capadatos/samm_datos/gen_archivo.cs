@@ -11,5 +11,16 @@ namespace capadatos.samm_datos
         {
             return tablas.f_dtt_consultar("gen_archivo", where, orden, columnas);
         }
+        /// <summary>The files of a document attached while it was in the state of that code, with their path under the
+        /// main site (column ruta: \archivos\&lt;tabla&gt;\&lt;id&gt;\&lt;archivo&gt;).</summary>
+        public static DataTable f_dtt_obtenerArchivosXEstadoDocumento(int p_int_idDocumento, string p_str_estadoCodigo, int p_int_idUsuario)
+        {
+            DataTable l_dtt = tablas.f_dtt_ejecutarParametros("select concat('\\\\archivos\\\\', a.tabla, '\\\\', a.idObjeto, '\\\\', a.archivo) as ruta from gen_archivo a"
+                + " join doc_documento_estadoTipoDocumento h on h.id_documento = a.idObjeto join doc_estadoTipoDocumento e on e.id = h.id_estadoTipoDocumento"
+                + " where a.tabla = 'doc_documento_ot' and a.idObjeto = @p0 and e.estadoTipoDocumento_codigo = @p1 and a.active = 1"
+                + " and a.fechaCreacion >= h.fecha group by a.id, a.tabla, a.idObjeto, a.archivo", p_int_idDocumento, p_str_estadoCodigo);
+            foreach (DataColumn l_dtc in l_dtt.Columns) l_dtc.ReadOnly = false;
+            return l_dtt;
+        }
     }
 }

@@ -1,12 +1,11 @@
 using capadatos.samm_datos;
-using capadatos.aux;
-using samm_tablas;
 using Microsoft.SharePoint.Client;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Security;
 using System.Threading;
@@ -14,7 +13,6 @@ using BRIVINEX.SAMM_info;
 using System.Web.Configuration;
 using samcore;
 using System.Net.Http;
-using BRIVINEX.Models.ShareT;
 using System.Web.Http;
 using Newtonsoft.Json;
 
@@ -87,7 +85,7 @@ namespace Controllers.Clientes.Sincronizacion
                         // containing { or } throws a FormatException.
                         CamlQuery query = new CamlQuery
                         {
-                            ViewXml = string.Format(s_qry, s_estado)
+                            ViewXml = s_qry
                         };
                         ListItemCollection item = list.GetItems(query);
                         ctx.Load(item);
@@ -268,7 +266,7 @@ namespace Controllers.Clientes.Sincronizacion
                     List list = ctx.Web.Lists.GetByTitle(p_str_listaSharePoint);
                     CamlQuery query = new CamlQuery
                     {
-                        ViewXml = string.Format(s_query, "")
+                        ViewXml = s_query
                     };
                     ListItemCollection item = list.GetItems(query);
                     ctx.Load(item);
@@ -282,7 +280,7 @@ namespace Controllers.Clientes.Sincronizacion
                         {
                             AttachmentCreationInformation attInfo = new AttachmentCreationInformation();
                             // FileName receives the full local path, not just the file name.
-                            attInfo.FileName = s_ar;
+                            attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar??""));
                             listItem.AttachmentFiles.Add(attInfo);
                             AttachmentCollection a = listItem.AttachmentFiles;
@@ -359,7 +357,7 @@ namespace Controllers.Clientes.Sincronizacion
                     List list = ctx.Web.Lists.GetByTitle(p_str_listaSharePoint);
                     CamlQuery query = new CamlQuery
                     {
-                        ViewXml = string.Format(s_query, "")
+                        ViewXml = s_query
                     };
                     ListItemCollection item = list.GetItems(query);
                     ctx.Load(item);
@@ -370,7 +368,7 @@ namespace Controllers.Clientes.Sincronizacion
                         foreach (string s_ar in s_adjuntos)
                         {
                             AttachmentCreationInformation attInfo = new AttachmentCreationInformation();
-                            attInfo.FileName = s_ar;
+                            attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar ?? ""));
                             listItem.AttachmentFiles.Add(attInfo);
                             AttachmentCollection a = listItem.AttachmentFiles;

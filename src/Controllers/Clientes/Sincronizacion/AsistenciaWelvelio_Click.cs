@@ -1,5 +1,4 @@
 using capadatos.samm_datos;
-using samm_tablas;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Data;

@@ -11,7 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using static capadatos.samm_datos;
+using capadatos.samm_datos;
 
 namespace Controllers.Clientes.Sincronizacion
 {
@@ -133,7 +133,7 @@ namespace Controllers.Clientes.Sincronizacion
                         t_str_respActualizacionCaso.IndexOf("[") + 1,
                         t_str_respActualizacionCaso.Length - t_str_respActualizacionCaso.IndexOf("[") - 1);
 
-                    t_str_respActualizacionCaso = t_str_respActualizacionCaso.Substring(0, m_str_resultadoEnvioDatos.LastIndexOf("]") - 1);
+                    t_str_respActualizacionCaso = t_str_respActualizacionCaso.Substring(0, t_str_respActualizacionCaso.LastIndexOf("]"));
                     t_obj_respuesta = JObject.Parse(t_str_respActualizacionCaso);
                 }
             }
@@ -219,7 +219,7 @@ namespace Controllers.Clientes.Sincronizacion
                 // The counter goes up before the resend, so the nested f_manejarRespuesta cannot
                 // retry again.
                 a_int_reintetos++;
-                int? t_int_contratoPadre = (int?)doc_documento_ot.f_dttdoc_documento_otes($"id = {p_obj_documento.a_int_id}", "", "id_contrato", m_str_eid)?.Rows[0]["id_contrato"];
+                int? t_int_contratoPadre = doc_documento_ot.f_dttdoc_documento_otes($"id = {p_obj_documento.a_int_id}", "", "id_contrato", m_str_eid)?.Rows[0]["id_contrato"] as int?;
 
                 if (t_int_contratoPadre.GetValueOrDefault() == 0)
                 {
@@ -384,7 +384,7 @@ namespace Controllers.Clientes.Sincronizacion
             // A DBNull value turns into an empty string here.
             string t_str_valorDato = p_dtr_valor[p_dtc_dato.ColumnName].ToString();
 
-            switch (Type.GetTypeCode(p_dtc_dato.GetType()))
+            switch (Type.GetTypeCode(p_dtc_dato.DataType))
             {
                 case TypeCode.Boolean: return new JProperty(p_dtc_dato.ColumnName, bool.Parse(t_str_valorDato));
                 case TypeCode.Double: return new JProperty(p_dtc_dato.ColumnName, double.Parse(t_str_valorDato));

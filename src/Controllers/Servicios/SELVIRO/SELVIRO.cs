@@ -154,7 +154,7 @@ namespace Controllers.Servicios.SELVIRO
                                     l_int_idConfiguracion = int.Parse(l_conf.Rows[0]["id"].ToString());
                                 }
                             }
-                            else
+                            else if (l_str_result == "")
                             {
                                 l_str_result = $"error|El tipo servicio '{l_str_causaText}' con codigo {l_str_causa} no puede ser modificado";
                             }

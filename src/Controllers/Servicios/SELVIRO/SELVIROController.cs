@@ -1,5 +1,6 @@
 using Controllers.Miscelanea;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using samcore;

@@ -50,7 +50,7 @@ namespace Controllers.Servicios.SELVIRO
         {
             var _l_str_request = await Request.Content.ReadAsStringAsync();
 
-            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()} [{a_str_url}]", "syn", nameof(f_job_cambiarEstado), _l_str_request);
+            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()}] [{a_str_url}]", "syn", nameof(f_job_cambiarEstado), _l_str_request);
             string l_str_result;
 
             try
@@ -78,7 +78,7 @@ namespace Controllers.Servicios.SELVIRO
         {
             var _l_str_request = await Request.Content.ReadAsStringAsync();
 
-            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()} [{a_str_url}]", "syn", nameof(f_jar_sincronizar), _l_str_request);
+            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()}] [{a_str_url}]", "syn", nameof(f_jar_sincronizar), _l_str_request);
             string l_str_result;
             // Initialised before the try so any partial error text set before an exception still
             // gets logged.
@@ -108,7 +108,7 @@ namespace Controllers.Servicios.SELVIRO
         {
             var _l_str_request = await Request.Content.ReadAsStringAsync();
 
-            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()} [{a_str_url}]", "syn", nameof(f_jar_sincronizar), _l_str_request);
+            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()}] [{a_str_url}]", "syn", nameof(f_jar_sincronizar), _l_str_request);
             string l_str_result;
             string l_str_error = string.Empty;
 
@@ -131,7 +131,7 @@ namespace Controllers.Servicios.SELVIRO
         public IHttpActionResult f_sincronizarDocumentos()
         {
             // No body is read, so the log records an empty request.
-            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()} [{a_str_url}]", "syn", nameof(f_sincronizarDocumentos), string.Empty);
+            var l_int_idPeticion = a_utilizacion.f_int_registrarPeticion(a_usuario.m_int_idUsuario, $"[{MiscelaneaWS.f_str_getUserIP()}] [{a_str_url}]", "syn", nameof(f_sincronizarDocumentos), string.Empty);
             JObject l_job_result;
 
             try

@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Controllers.Miscelanea;
 using Controllers.Seguridad;
-using Controllers.Mantenimiento.Actualizar;
 
 namespace Controllers.Clientes.Sincronizacion.CiberModels
 {
