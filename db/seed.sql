@@ -3,3 +3,8 @@
 INSERT INTO seg_perfil (id, perfil, perfil_codigo) VALUES (1, 'Superadministrador', 'SUPERADMIN');
 INSERT INTO seg_usuario (id, usuario, clave, nombre, id_perfil, uid, eid)
 VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, '', '01');
+
+-- document states the synchronisation looks up by code (SELVIRO: NUEXITOSO sent, FALLOCSIAB failed), for solicitudes (1) and OTs (2)
+INSERT INTO doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo) VALUES
+  (1, 'Enviado a SELVIRO', 'NUEXITOSO'), (1, 'Falla en SELVIRO', 'FALLOCSIAB'),
+  (2, 'Enviado a SELVIRO', 'NUEXITOSO'), (2, 'Falla en SELVIRO', 'FALLOCSIAB');

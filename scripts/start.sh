@@ -6,7 +6,7 @@ set -euo pipefail
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 SITE="$ROOT/src/BRIVINEX"
 VAR="$ROOT/var"
-PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525
+PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525 PORT_SOCIOS=8093
 mkdir -p "$VAR/log" "$VAR/nginx"
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 
@@ -31,6 +31,10 @@ $SQL brivinex < "$ROOT/db/seed.sql"
 # (-d also prints the envelope: sender and "recips:", the bcc among them)
 nohup python3 -u -m smtpd -n -d -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/log/smtp.log" 2>&1 </dev/null &
 echo $! >"$VAR/smtp.pid"
+# partner systems of the synchronisation and SELVIRO (stubs/socios/socios.py): stores what it gets in var/socios
+rm -rf "$VAR/socios" "$VAR/sharepoint"; mkdir -p "$VAR/sharepoint"
+nohup python3 -u "$ROOT/stubs/socios/socios.py" 127.0.0.1 $PORT_SOCIOS "$VAR/socios" >"$VAR/log/socios.log" 2>&1 </dev/null &
+echo $! >"$VAR/socios.pid"
 
 # the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
 export MONO_IOMAP=all

@@ -2,7 +2,8 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// and CONVERT(type, value[, style]) (to CAST(value AS type)).
+// CONVERT(type, value[, style]) (to CAST(value AS type)), and a "+" after a CONVERT to varchar (string
+// concatenation there, to ||).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -123,6 +124,7 @@ namespace capadatos.samm_datos
                 return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
+            sql = Regex.Replace(sql, @"(\bas char\))\s*\+", "$1 ||", RegexOptions.IgnoreCase);
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
