@@ -182,6 +182,11 @@ CREATE TABLE cat_atributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   atributo VARCHAR(200),
   atributo_codigo VARCHAR(100),
+  tipo INT NOT NULL DEFAULT 1,
+  esVariable TINYINT(1) NOT NULL DEFAULT 0,
+  esObligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  valorMinimo DOUBLE,
+  ValorMaximo DOUBLE,
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -190,17 +195,6 @@ CREATE TABLE cat_atributo (
 
 
 -- ---------------------------------------------------------------- catalogo, inventario y activos
-CREATE TABLE cat_catalogo (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  catalogo VARCHAR(300),
-  catalogo_codigo VARCHAR(100),
-  id_subTipoCatalogo INT,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
-);
-
 -- cat_catalogo.actividad of the given SQL ([catalogo.actividad] is its own description column)
 CREATE TABLE cat_catalogo_actividad (
   id INT AUTO_INCREMENT PRIMARY KEY,
@@ -232,27 +226,44 @@ CREATE TABLE cat_catalogo_bodega (
 
 
 -- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
-
--- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
-
--- ---------------------------------------------------------------- documentos e indicadores
-CREATE TABLE doc_estadoTipoDocumento (
+CREATE TABLE cat_catalogo (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  id_tipoDocumento INT,
-  estadoTipoDocumento VARCHAR(200),
-  estadoTipoDocumento_codigo VARCHAR(100),
+  catalogo VARCHAR(300),
+  codigoInventario VARCHAR(100),
+  catalogo_codigo VARCHAR(100),
+  id_subTipoCatalogo INT,
   active TINYINT(1) NOT NULL DEFAULT 1,
-  eid VARCHAR(10) DEFAULT '01'
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
 );
 
-CREATE TABLE doc_documento (
+-- the attributes of an equipment catalogue (its technical sheet, checklist and variables)
+CREATE TABLE cat_catalogo_atributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  id_documento INT NOT NULL DEFAULT 0,
-  documento_codigo VARCHAR(100),
-  id_estadoTipoDocumento INT,
-  id_subtipoDocumento INT,
-  prefijo VARCHAR(20),
-  documento_numero INT,
+  id_catalogo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE equ_equipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL DEFAULT 0,
+  equipo VARCHAR(300),
+  equipo_serial VARCHAR(100),
+  equipo_codigo VARCHAR(100),
+  id_catalogo_equipo INT NOT NULL DEFAULT 0,
+  id_sucursal INT NOT NULL DEFAULT 0,
+  id_tercero INT NOT NULL DEFAULT 0,
+  id_zona INT NOT NULL DEFAULT 0,
+  id_sistema INT NOT NULL DEFAULT 0,
+  id_estadoEquipo INT NOT NULL DEFAULT 0,
+  ubicacion VARCHAR(500),
+  nombreContacto VARCHAR(200),
+  telefonoContacto VARCHAR(100),
+  horometroActual DOUBLE NOT NULL DEFAULT 0,
+  ultimaLectura_fh DATETIME,
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -260,31 +271,356 @@ CREATE TABLE doc_documento (
   id_usuario_modifico INT
 );
 
--- doc_documento.ot: the OT part of a doc_documento (same id)
-CREATE TABLE doc_documento_ot (
-  id INT PRIMARY KEY,
-  id_contrato INT
-);
-
-CREATE VIEW view_doc_documento_ot AS
-  SELECT o.*, d.id_documento AS doc_documento_ot_id_documento, p.documento_codigo AS doc_documento_ot_doc_documento_padre_documento_codigo
-  FROM doc_documento_ot o JOIN doc_documento d ON d.id = o.id LEFT JOIN doc_documento p ON p.id = d.id_documento;
-
--- the state changes of each document
-CREATE TABLE doc_documento_estadoTipoDocumento (
+CREATE TABLE equ_equipoAtributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  id_documento INT,
-  id_estadoTipoDocumento INT,
-  id_motivoestado INT NOT NULL DEFAULT 0,
-  mensaje TEXT,
-  fecha DATETIME,
+  id_equipo INT NOT NULL DEFAULT 0,
+  id_atributo INT NOT NULL DEFAULT 0,
+  equipoAtributo TEXT,
+  id_opcionAtributo INT NOT NULL DEFAULT 0,
+  id_pruebaCheckList INT NOT NULL DEFAULT 0,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  fecha_ff DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_equ_equipoAtributo AS
+  SELECT ea.*, a.atributo AS cat_atributo_atributo, e.id_sucursal AS equ_equipo_id_sucursal, e.equipo_serial AS equ_equipo_equipo_serial
+  FROM equ_equipoAtributo ea LEFT JOIN cat_atributo a ON a.id = ea.id_atributo LEFT JOIN equ_equipo e ON e.id = ea.id_equipo;
+
+-- events sent by devices
+CREATE TABLE dis_evento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  codigo VARCHAR(100),
+  evento VARCHAR(1000),
+  fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
+  detalle TEXT,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   id_usuario_creo INT
 );
 
+-- the equipment a user sees: a client user (with a third party) only its own
+DELIMITER //
+CREATE PROCEDURE mob_consultarEquipos(IN p_idUsuario INT)
+BEGIN
+  SELECT e.id, e.equipo, e.equipo_serial, e.equipo_codigo, e.ubicacion, e.id_sucursal, e.id_tercero, e.id_catalogo_equipo
+  FROM equ_equipo e
+  WHERE e.active = 1
+    AND (COALESCE((SELECT u.id_tercero FROM seg_usuario u WHERE u.id = p_idUsuario), 0) = 0
+         OR e.id_tercero = (SELECT u.id_tercero FROM seg_usuario u WHERE u.id = p_idUsuario))
+  ORDER BY e.equipo;
+END //
+DELIMITER ;
+
+CREATE TABLE cnt_contrato (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  contrato VARCHAR(100) NOT NULL,
+  id_tercero INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento_solicitud INT NOT NULL DEFAULT 0,
+  fechaInicio_ff DATETIME,
+  fechaFin_ff DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE cnt_contratoEquipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_contrato INT NOT NULL,
+  id_equipo INT NOT NULL,
+  id_catalogo INT NOT NULL DEFAULT 0,
+  tipoPeriodo CHAR(1),
+  periodo DOUBLE NOT NULL DEFAULT 0,
+  diaHabil CHAR(1),
+  dia VARCHAR(20),
+  estrategia INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_cnt_contratoEquipo AS
+  SELECT ce.*, c.contrato AS cnt_contrato_contrato, e.equipo AS equ_equipo_equipo, e.equipo_serial AS equ_equipo_equipo_serial
+  FROM cnt_contratoEquipo ce JOIN cnt_contrato c ON c.id = ce.id_contrato LEFT JOIN equ_equipo e ON e.id = ce.id_equipo;
+
+CREATE TABLE cnt_visitaFija (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_contratoEquipo INT NOT NULL,
+  fecha_ff DATETIME NOT NULL,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  `id_documento.solicitud` INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_cnt_visitaFija AS
+  SELECT v.*, ce.id_equipo AS cnt_contratoEquipo_id_equipo, ce.id_contrato AS cnt_contratoEquipo_id_contrato
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo;
+
+-- the systems (parts grouped by function) of an equipment
+CREATE TABLE equ_sistema (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL,
+  sistema VARCHAR(200),
+  sistema_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- the time scheduled on an OT; rows of a technical report carry its id
+CREATE TABLE ort_programacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  id_reporteTecnico_origen INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  id_catalogo_actividad INT NOT NULL DEFAULT 0,
+  desde_fh DATETIME,
+  duracion DOUBLE NOT NULL DEFAULT 0,
+  programacion VARCHAR(200),
+  id_tipoProgramacion INT NOT NULL DEFAULT 0,
+  id_usuario INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the general parameters (gen_parametroGeneral) the code reads by name and module
+CREATE TABLE gen_parametroGeneral (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  parametroGeneral VARCHAR(100) NOT NULL,
+  modulo VARCHAR(50) NOT NULL,
+  valor VARCHAR(1000),
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- the contract path of planearOTpreventivaConSP: the items of an OT from the contract equipment of its visits
+DELIMITER //
+CREATE PROCEDURE cnt_planearOT(IN p_idOT INT)
+BEGIN
+  INSERT INTO doc_itemDocumento (id_documento, item_codigo, item, cantidad, valorUnitario, valorTotal)
+  SELECT p_idOT, c.codigoInventario, CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')), 1, ce.valor, ce.valor
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo LEFT JOIN cat_catalogo c ON c.id = ce.id_catalogo
+  WHERE v.`id_documento.ot` = p_idOT AND v.active = 1
+    AND NOT EXISTS (SELECT 1 FROM doc_itemDocumento i WHERE i.id_documento = p_idOT AND i.active = 1 AND i.item = CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')));
+END //
+DELIMITER ;
+
+-- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
+
+-- ---------------------------------------------------------------- documentos e indicadores
+-- A document's kind (enu_tipoDocumento: fixed ids, seeded) comes from its subtype; each kind is a view of
+-- doc_documento (insertable), numbered per subtype from doc_subtipoDocumento.consecutivo.
+CREATE TABLE doc_tipoDocumento (
+  id INT PRIMARY KEY,
+  tipoDocumento VARCHAR(100),
+  tipoDocumento_codigo VARCHAR(20),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_subtipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tipoDocumento INT NOT NULL,
+  subtipoDocumento VARCHAR(200),
+  subtipoDocumento_codigo VARCHAR(50),
+  prefijo VARCHAR(20),
+  consecutivo INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE doc_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tipoDocumento INT NOT NULL,
+  estadoTipoDocumento VARCHAR(200),
+  estadoTipoDocumento_codigo VARCHAR(50),
+  orden INT NOT NULL DEFAULT 0,
+  esFinal TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE TABLE doc_documento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  id_estadoTipoDocumento INT,
+  prefijo VARCHAR(20),
+  documento_numero INT,
+  documento_codigo VARCHAR(100),
+  id_documento_origen INT,
+  id_documento INT NOT NULL DEFAULT 0,
+  id_contrato INT,
+  id_tercero_cliente INT,
+  id_equipo INT,
+  id_sucursal INT,
+  id_usuario_responsable INT,
+  motivoServicio VARCHAR(2000),
+  id_zona INT,
+  id_sistema INT,
+  telefono VARCHAR(100),
+  direccionUbicacion VARCHAR(500),
+  contacto VARCHAR(200),
+  documento_ot VARCHAR(1000),
+  fechaSugerida_fh DATETIME,
+  observaciones VARCHAR(4000),
+  mensajeEstado VARCHAR(2000),
+  fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
+  valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+CREATE VIEW view_doc_documento AS
+  SELECT d.*, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
+    t.tipoDocumento_codigo AS doc_tipoDocumento_tipoDocumento_codigo, e.id_tipoDocumento AS doc_estadoTipoDocumento_id_tipoDocumento,
+    e.estadoTipoDocumento_codigo AS doc_estadoTipoDocumento_estadoTipoDocumento_codigo, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento
+  FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento JOIN doc_tipoDocumento t ON t.id = s.id_tipoDocumento
+  LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
+CREATE VIEW doc_documento_solicitud AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 1);
+CREATE VIEW doc_documento_ot AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 2);
+-- the OTs with their parent document (id_documento), as the synchronisation filters them
+CREATE VIEW view_doc_documento_ot AS
+  SELECT o.*, o.id_documento AS doc_documento_ot_id_documento, p.documento_codigo AS doc_documento_ot_doc_documento_padre_documento_codigo
+  FROM doc_documento_ot o LEFT JOIN doc_documento p ON p.id = o.id_documento;
+CREATE VIEW doc_documento_cotizacion AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 3);
+CREATE VIEW doc_documento_entrada AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 4);
+CREATE VIEW doc_documento_salida AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 5);
+CREATE VIEW doc_documento_gasto AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 6);
+CREATE VIEW doc_documento_alquiler AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 7);
+
+CREATE TABLE doc_itemDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  item_codigo VARCHAR(100),
+  item VARCHAR(500),
+  cantidad DECIMAL(18,4) NOT NULL DEFAULT 0,
+  valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
+  valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The states a document went through.
+CREATE TABLE doc_documento_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_estadoTipoDocumento INT,
+  mensaje VARCHAR(2000),
+  motivoEstado_codigo VARCHAR(100),
+  id_motivoestado INT NOT NULL DEFAULT 0,
+  email VARCHAR(2000),
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+-- The fields (attributes) a subtype's documents carry; an OT's checklist.
+CREATE TABLE doc_subtipoDocumento_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  id_atributo INT NOT NULL,
+  orden INT NOT NULL DEFAULT 0,
+  obligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_documentoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_atributo INT NOT NULL,
+  valor VARCHAR(2000),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE equ_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_atributo INT NOT NULL,
+  opcionAtributo VARCHAR(200),
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The attributes an option of a value list makes show.
+CREATE TABLE cat_atributo_opcionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_opcionAtributo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_subtipoDocumento INT NOT NULL,
+  evaluacion VARCHAR(200),
+  evaluacion_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_pregunta (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_evaluacion INT NOT NULL,
+  pregunta VARCHAR(1000),
+  pregunta_codigo VARCHAR(100),
+  orden INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_opcionRespuesta (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pregunta INT NOT NULL,
+  opcionRespuesta VARCHAR(500),
+  opcionRespuesta_codigo VARCHAR(100),
+  orden INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- The spare parts suggested for an OT: those issued (stock-out documents) for the same equipment before.
+DELIMITER //
+CREATE PROCEDURE mob_repuestosSugeridos(IN p_idOt INT)
+BEGIN
+  SELECT i.item_codigo, MAX(i.item) AS item, SUM(i.cantidad) AS cantidad, COUNT(DISTINCT d.id) AS veces
+  FROM doc_itemDocumento i JOIN doc_documento_salida d ON d.id = i.id_documento AND d.active = 1
+  WHERE i.active = 1 AND d.id <> p_idOt AND d.id_equipo = (SELECT id_equipo FROM doc_documento WHERE id = p_idOt)
+  GROUP BY i.item_codigo ORDER BY veces DESC, i.item_codigo;
+END //
+DELIMITER ;
+
+-- Reports; those with esIndicador run their consulta (named parameters @nombre) as indicators.
+CREATE TABLE rep_reporte (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporte VARCHAR(200),
+  reporte_codigo VARCHAR(100),
+  descripcion VARCHAR(1000),
+  consulta TEXT,
+  esIndicador TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
 
 -- ---------------------------------------------------------------- utilitario
+CREATE TABLE gen_moneda (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  moneda VARCHAR(100),
+  moneda_codigo VARCHAR(10),
+  trm DECIMAL(18,4) NOT NULL DEFAULT 1,
+  fechaModificacion DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_modifico INT
+);
+
 
 -- ---------------------------------------------------------------- sincronizacion
 -- id_tipoAutenticacion: 0 none, 1 Basic (usuario, clave), 2 token from urlAutenticacion; token caches the headers

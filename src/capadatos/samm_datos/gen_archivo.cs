@@ -18,7 +18,7 @@ namespace capadatos.samm_datos
             DataTable l_dtt = tablas.f_dtt_ejecutarParametros("select concat('\\\\archivos\\\\', a.tabla, '\\\\', a.idObjeto, '\\\\', a.archivo) as ruta from gen_archivo a"
                 + " join doc_documento_estadoTipoDocumento h on h.id_documento = a.idObjeto join doc_estadoTipoDocumento e on e.id = h.id_estadoTipoDocumento"
                 + " where a.tabla = 'doc_documento_ot' and a.idObjeto = @p0 and e.estadoTipoDocumento_codigo = @p1 and a.active = 1"
-                + " and a.fechaCreacion >= h.fecha group by a.id, a.tabla, a.idObjeto, a.archivo", p_int_idDocumento, p_str_estadoCodigo);
+                + " and a.fechaCreacion >= h.fecha_creo group by a.id, a.tabla, a.idObjeto, a.archivo", p_int_idDocumento, p_str_estadoCodigo);
             foreach (DataColumn l_dtc in l_dtt.Columns) l_dtc.ReadOnly = false;
             return l_dtt;
         }

@@ -21,7 +21,8 @@ namespace BRIVINEX.Tests.Clientes
         private static string Unico() => Guid.NewGuid().ToString("N").Substring(0, 10);
         private int Id(string sql) => int.Parse(m_sitio.Sql(sql + "; select last_insert_id();"));
         private int Estado(string codigo) => Id($"insert into doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo) values (2, '{codigo}', '{codigo}')");
-        private int Documento(string codigo, int estado) => Id($"insert into doc_documento (documento_codigo, id_estadoTipoDocumento, prefijo, documento_numero) values ('{codigo}', {estado}, 'OT', 77)");
+        private int Documento(string codigo, int estado) => Id($@"insert into doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento, subtipoDocumento_codigo, prefijo) values (2, 'OT', 'OT', 'OT');
+            insert into doc_documento (documento_codigo, id_estadoTipoDocumento, id_subtipoDocumento, prefijo, documento_numero) values ('{codigo}', {estado}, last_insert_id(), 'OT', 77)");
 
         private static JArray Recibidos(string ruta)
         {
@@ -130,7 +131,7 @@ namespace BRIVINEX.Tests.Clientes
             m_sitio.Sql($@"insert into syn_campoIntegracion (id_puntoIntegracion, campoIntegracion, campoLocal, valorXDefecto, tipoDato, orden) values
                 ({punto}, 'ID', 'documento_codigo', null, 0, 1), ({punto}, 'estado', null, 'FINALIZADO EJECUTADO', 0, 2), ({punto}, 'numero', 'documento_numero', null, 0, 3)");
             int ot = Documento("C" + u, estado);
-            m_sitio.Sql($@"insert into doc_documento_estadoTipoDocumento (id_documento, id_estadoTipoDocumento, id_motivoestado, fecha) values ({ot}, {estado}, 1014, now() - interval 1 minute);
+            m_sitio.Sql($@"insert into doc_documento_estadoTipoDocumento (id_documento, id_estadoTipoDocumento, id_motivoestado, fecha_creo) values ({ot}, {estado}, 1014, now() - interval 1 minute);
                 insert into gen_archivo (archivo, tabla, idObjeto, id_tipoArchivo) values ('acta.pdf', 'doc_documento_ot', {ot}, 0)");
             string carpetaOT = Path.Combine(Sitio.Raiz, "src", "BRIVINEX", "archivos", "doc_documento_ot", ot.ToString());
             Directory.CreateDirectory(carpetaOT);

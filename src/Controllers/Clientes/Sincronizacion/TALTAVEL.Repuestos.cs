@@ -12,7 +12,7 @@ namespace Controllers.Clientes.Sincronizacion
         /// <summary>
         /// Loads spare parts from the reply {state, data:[…]}: each item's camelCase keys become the snake_case
         /// columns of cat_catalogo (idSubTipoCatalogo → id_subTipoCatalogo), the item is matched by its
-        /// codigoInventario (catalogo_codigo) and inserted or updated. One "result|id|" line per item, as its siblings.
+        /// codigoInventario and inserted or updated. One "result|id|" line per item, as its siblings.
         /// </summary>
         private string f_str_getRepuestos()
         {
@@ -30,13 +30,13 @@ namespace Controllers.Clientes.Sincronizacion
                     try
                     {
                         var l_dic_valores = l_job_repuesto.Properties()
-                            .Select(p => new { columna = p.Name == "codigoInventario" ? "catalogo_codigo" : Regex.Replace(Regex.Replace(p.Name, "^id([A-Z])", "id_$1"), "([a-z])Codigo$", "$1_codigo"), valor = p.Value.Type == JTokenType.Null ? null : p.Value.ToString() })
+                            .Select(p => new { columna = Regex.Replace(Regex.Replace(p.Name, "^id([A-Z])", "id_$1"), "([a-z])Codigo$", "$1_codigo"), valor = p.Value.Type == JTokenType.Null ? null : p.Value.ToString() })
                             .Select(x => new { columna = l_lst_columnas.FirstOrDefault(c => c.Equals(x.columna, StringComparison.OrdinalIgnoreCase)), x.valor })
                             .Where(x => x.columna != null && x.columna != "id")
                             .ToDictionary(x => x.columna, x => (object)x.valor);
                         object l_obj_codigo;
-                        l_dic_valores.TryGetValue("catalogo_codigo", out l_obj_codigo);
-                        DataTable l_dtt = tablas.f_dtt_ejecutarParametros("select id from cat_catalogo where catalogo_codigo = @p0", l_obj_codigo);
+                        l_dic_valores.TryGetValue("codigoInventario", out l_obj_codigo);
+                        DataTable l_dtt = tablas.f_dtt_ejecutarParametros("select id from cat_catalogo where codigoInventario = @p0", l_obj_codigo);
                         var l_lst_nombres = l_dic_valores.Keys.ToList();
                         long l_lng_id;
 
