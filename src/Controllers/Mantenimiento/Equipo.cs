@@ -76,6 +76,38 @@ namespace Controllers.Mantenimiento
             return l_response.ToString();
         }
 
+        /// <summary>
+        /// Equipment reported by the Ciber platform. {"values":[{codigoIdentificadorEquipo, codigo, direccion, ...}]} adds or
+        /// updates each equipment by its serial (the identifier) through f_str_crearEquipos;
+        /// {"atributosActualizados":[{llave, valor:[{valor, codigoAtributo, codigoIdentificadorEquipo}]}]} stores each value as
+        /// the current one of that attribute (cat_atributo by code) of the equipment of that serial. One line per value.
+        /// </summary>
+        public string f_str_crearEquiposCiber(string p_str_request)
+        {
+            JObject l_json = JObject.Parse(p_str_request);
+            if (l_json["values"] is JArray l_jar_valores)
+                return f_str_crearEquipos(new JObject { { "equ_equipo", new JArray(l_jar_valores.Select(v => new JObject {
+                    { "equipo_serial", v["codigoIdentificadorEquipo"]?.ToString() }, { "equipo_codigo", v["codigo"] }, { "equipo", v["codigo"] }, { "ubicacion", v["direccion"] } })) } }.ToString());
+
+            string resultado = "";
+            foreach (JToken l_valor in (l_json["atributosActualizados"] ?? new JArray()).SelectMany(a => a["valor"] ?? new JArray()))
+            {
+                var equipo = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros("select id from equ_equipo where equipo_serial = @p0", l_valor["codigoIdentificadorEquipo"]?.ToString());
+                var atributo = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros("select id from cat_atributo where atributo_codigo = @p0", l_valor["codigoAtributo"]?.ToString());
+                if (equipo.Rows.Count == 0 || atributo.Rows.Count == 0)
+                {
+                    resultado += "error|No existe el equipo " + l_valor["codigoIdentificadorEquipo"] + " o el atributo " + l_valor["codigoAtributo"] + Environment.NewLine;
+                    continue;
+                }
+                capadatos.samm_datos.tablas.f_lng_ejecutarNoConsulta("update equ_equipoAtributo set active = 0 where id_equipo = @p0 and id_atributo = @p1 and [id_documento.ot] = 0 and id_reporteTecnico = 0",
+                    equipo.Rows[0]["id"], atributo.Rows[0]["id"]);
+                capadatos.samm_datos.tablas.f_lng_ejecutarNoConsulta("insert into equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, uid, eid, id_usuario_creo) values (@p0, @p1, @p2, @p3, @p4, @p5)",
+                    equipo.Rows[0]["id"], atributo.Rows[0]["id"], l_valor["valor"]?.ToString(), m_str_uid, m_str_eid, m_int_idUsuario);
+                resultado += "ok|" + l_valor["codigoIdentificadorEquipo"] + "|" + l_valor["codigoAtributo"] + Environment.NewLine;
+            }
+            return resultado;
+        }
+
 
         /// <summary>
         /// actualizar varios equipos

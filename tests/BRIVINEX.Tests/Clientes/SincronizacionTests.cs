@@ -152,24 +152,57 @@ namespace BRIVINEX.Tests.Clientes
             finally { Directory.Delete(carpetaOT, true); }
         }
 
+        private async Task Responder(string ruta, JObject respuesta)
+        {
+            using (var cliente = new HttpClient())
+                (await cliente.PutAsync($"{Socio}/_respuesta{ruta}", new StringContent(respuesta.ToString()))).EnsureSuccessStatusCode();
+        }
+
+        private int PuntoLectura(string sistema, string codigo, string ruta, string tablaLocal = null) => Id($@"insert into syn_sistemaIntegrar (sistemaIntegrar, sistemaIntegrar_codigo) values ('{sistema}', '{sistema}');
+            insert into syn_puntoIntegracion (id_puntoIntegracion, puntoIntegracion, puntoIntegracion_codigo, id_sistemaIntegrar, tablaLocal, urlConsumir, metodo) values (0, 'parametros', '{codigo}', last_insert_id(), {(tablaLocal == null ? "null" : "'" + tablaLocal + "'")}, '{Socio}{ruta}', 'GET')");
+
         [Fact]
-        public async Task Sincronizar_TercerosDelSocioSeCreanOActualizanPorNit()
+        public async Task Sincronizar_LasRespuestasDelERPCreanOActualizanTercerosExistenciasYRepuestos()
         {
             string u = Unico();
-            int sistema = Id("insert into syn_sistemaIntegrar (sistemaIntegrar, sistemaIntegrar_codigo) values ('ERP', 'taltavel')");
-            int punto = Id($"insert into syn_puntoIntegracion (id_puntoIntegracion, puntoIntegracion, puntoIntegracion_codigo, id_sistemaIntegrar, urlConsumir, metodo) values (0, 'terceros', 'getterceros', {sistema}, '{Socio}/erp/{u}/terceros', 'GET')");
+            int terceros = PuntoLectura("taltavel", "getterceros", $"/erp/{u}/terceros"), existencias = PuntoLectura("taltavel", "getcatalogobodega", $"/erp/{u}/bodega"),
+                repuestos = PuntoLectura("taltavel", "getrepuestos", $"/erp/{u}/repuestos");
             int existente = Id($"insert into ter_tercero (tercero_nit, tercero_nombreCorto) values ('N2{u}', 'Viejo')");
-            using (var cliente = new HttpClient())
-                (await cliente.PutAsync($"{Socio}/_respuesta/erp/{u}/terceros", new StringContent(new JObject { { "state", true }, { "data", new JArray(
-                    new JObject { { "terceroNit", "N1" + u }, { "terceroNombreCorto", "Nuevo" }, { "terceroCodigo", "T1" } },
-                    new JObject { { "terceroNit", "N2" + u }, { "terceroNombreCorto", "Renovado" } }) } }.ToString()))).EnsureSuccessStatusCode();
+            await Responder($"/erp/{u}/terceros", new JObject { { "state", true }, { "data", new JArray(
+                new JObject { { "terceroNit", "N1" + u }, { "terceroNombreCorto", "Nuevo" }, { "terceroCodigo", "T1" } },
+                new JObject { { "terceroNit", "N2" + u }, { "terceroNombreCorto", "Renovado" } }) } });
+            int catalogo = new Random().Next(100000, 999999);
+            await Responder($"/erp/{u}/bodega", new JObject { { "state", true }, { "data", new JArray(new JObject { { "idCatalogo", catalogo.ToString() }, { "idBodega", "3" },
+                { "catalogoBodega", "B" + u }, { "existencia", "12.5" }, { "costo", "4" }, { "existenciaMaxima", "20" }, { "existenciaMinima", "1" }, { "disponible", "10" }, { "enOrdenes", "0" }, { "reservado", "2.5" } }) } });
+            await Responder($"/erp/{u}/repuestos", new JObject { { "state", true }, { "data", new JArray(new JObject { { "codigoInventario", "R" + u }, { "catalogo", "Filtro" }, { "idSubTipoCatalogo", 1 } }) } });
 
-            var r = m_sitio.Enviar("POST", "api/syn/sincronizar", new JArray(new JObject { { "idObjeto", 0 }, { "id_puntoIntegracion", punto } }), Sitio.Basic());
+            var r = m_sitio.Enviar("POST", "api/syn/sincronizar", new JArray(new[] { terceros, existencias, repuestos }.Select(p => new JObject { { "idObjeto", 0 }, { "id_puntoIntegracion", p } })), Sitio.Basic());
 
-            Assert.Equal("OK", (string)r.Json[0]["rta"]);
+            Assert.Equal(new[] { "OK", "OK", "OK" }, r.Json.Select(x => (string)x["rta"]));
             Assert.Equal("GET", (string)Recibidos($"/erp/{u}/terceros").Single()["metodo"]);
             Assert.Equal($"N1{u}\tNuevo\tT1\nN2{u}\tRenovado", m_sitio.Sql($"select tercero_nit, tercero_nombreCorto, tercero_codigo from ter_tercero where tercero_nit like 'N_{u}' order by tercero_nit"));
             Assert.Equal(existente.ToString(), m_sitio.Sql($"select id from ter_tercero where tercero_nit = 'N2{u}'"));
+            Assert.Equal("3\t12.5\t2.5", m_sitio.Sql($"select id_bodega, existencia, reservado from cat_catalogo_bodega where id_catalogo = {catalogo}"));
+            Assert.Equal("Filtro\t1", m_sitio.Sql($"select catalogo, id_subTipoCatalogo from cat_catalogo where codigoInventario = 'R{u}'"));
+        }
+
+        [Fact]
+        public async Task Sincronizar_CiberCreaLasLuminariasYGuardaLosValoresDeSusAtributos()
+        {
+            string u = Unico();
+            int numero = new Random().Next(100000, 999999);
+            int todos = PuntoLectura("ciber", "get_all_equipos", $"/ciber/{u}/todos", "doc_documento"), detalle = PuntoLectura("ciber", "get_equipos_and_update_atributos", $"/ciber/{u}/detalle", "doc_documento");
+            m_sitio.Sql($"insert into syn_campoIntegracion (id_puntoIntegracion, campoIntegracion, campoLocal, tipoDato, orden) values ({todos}, 'pagina', 'documento_numero', 0, 1), ({detalle}, 'slcid', 'documento_numero', 0, 1);" +
+                $"insert into cat_atributo (atributo, atributo_codigo) values ('Voltaje', 'V{u}')");
+            int doc = Documento("CB" + u, Estado("CB" + u));
+            await Responder($"/ciber/{u}/todos", new JObject { { "data", new JObject { { "allslcslist", new JArray(new JObject { { "slc_number", numero }, { "slc_name", "L" + u }, { "address", "Calle 1" }, { "connected_since", "N/A" } }) } } } });
+            await Responder($"/ciber/{u}/detalle", new JObject { { "slcid", numero }, { "assets", new JArray(new JObject { { "attributes", new JArray(new JObject { { "attributeName", "V" + u }, { "attributeValue", "220" } }) } }) } });
+
+            var r = m_sitio.Enviar("POST", "api/syn/sincronizar", new JArray(new[] { todos, detalle }.Select(p => new JObject { { "idObjeto", doc }, { "id_puntoIntegracion", p } })), Sitio.Basic());
+
+            Assert.Equal(new[] { "OK", "OK" }, r.Json.Select(x => (string)x["rta"]));
+            Assert.Equal("77", (string)Recibidos($"/ciber/{u}/detalle").Single()["headers"]["slcid"]);
+            Assert.Equal($"L{u}\tCalle 1\t220", m_sitio.Sql($"select e.equipo, e.ubicacion, a.equipoAtributo from equ_equipo e join equ_equipoAtributo a on a.id_equipo = e.id and a.active = 1 where e.equipo_serial = '{numero}'"));
         }
     }
 }

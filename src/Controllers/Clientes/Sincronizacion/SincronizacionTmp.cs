@@ -483,7 +483,7 @@ namespace Controllers.Clientes.Sincronizacion
                     }
             };
 
-            return new Equipo(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearEquipos(JsonConvert.SerializeObject(model));
+            return new Equipo(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearEquiposCiber(JsonConvert.SerializeObject(model));
         }
         #endregion
 
@@ -522,7 +522,7 @@ namespace Controllers.Clientes.Sincronizacion
                 })
             };
 
-            return new Equipo(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearEquipos(JsonConvert.SerializeObject(model));
+            return new Equipo(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearEquiposCiber(JsonConvert.SerializeObject(model));
         }
         #endregion
     }
