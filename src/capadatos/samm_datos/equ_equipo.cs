@@ -3,6 +3,7 @@ using System.Data;
 
 namespace capadatos.samm_datos
 {
+    /// <summary>An equipment; id_equipo is its parent (0 for the main equipment of a branch).</summary>
     public class equ_equipo : registro
     {
         public equ_equipo(int idUsuario) : base("equ_equipo", idUsuario) { }
@@ -24,9 +25,17 @@ namespace capadatos.samm_datos
         public double a_dbl_horometroActual { get { return f_dbl_valor("horometroActual"); } set { s_asignar("horometroActual", value); } }
         public DateTime a_dat_ultimaLectura_fh { get { return f_dat_valor("ultimaLectura_fh"); } set { s_asignar("ultimaLectura_fh", value); } }
 
+        public DateTime a_dat_fechaPuestaMarcha_fh { get { return f_dat_valor("fechaPuestaMarcha_fh"); } set { s_asignar("fechaPuestaMarcha_fh", value); } }
+
         public static DataTable f_dttequ_equipos(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("equ_equipo", where, orden, columnas);
+        }
+
+        /// <summary>Inactivates the equipment and, for a main one, its components.</summary>
+        public static DataTable f_dtt_inactivarEquipo(int idEquipo)
+        {
+            return tablas.f_dtt_ejecutarParametros("call equ_equipo_inactivarEquipo(@p0)", idEquipo);
         }
     }
 }

@@ -3,6 +3,8 @@ using System.Data;
 
 namespace capadatos.samm_datos
 {
+    /// <summary>A value of an attribute of an equipment: the inventory ([id_documento.ot] = 0, id_reporteTecnico = 0)
+    /// or a work order's copy.</summary>
     public class equ_equipoAtributo : registro
     {
         public equ_equipoAtributo(int idUsuario) : base("equ_equipoAtributo", idUsuario) { }
@@ -20,6 +22,20 @@ namespace capadatos.samm_datos
         public static DataTable f_dttequ_equipoAtributos(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("equ_equipoAtributo", where, orden, columnas);
+        }
+
+        /// <summary>The checklist attributes of an equipment for the asset survey, ordered by section and (cpt) by
+        /// component: id_atributo, id_equipo, equ_equipo_equipo, familia, id_familia, cat_atributo_id_seccionAtributo,
+        /// seccion, seccion_codigo.</summary>
+        public static DataTable f_dtt_equipoAtributoLevantamientoActivos(int idEquipo, int idCheckList, string codSeccion, string eid, int idSucursal)
+        {
+            return tablas.f_dtt_ejecutarParametros("call equ_equipoAtributo_levantamientoActivos(@p0, @p1, @p2, @p3, @p4)", idEquipo, idCheckList, codSeccion, eid, idSucursal);
+        }
+
+        /// <summary>Keeps for a work order a copy of the inventory values of the equipments (ids comma separated).</summary>
+        public static DataTable f_dtt_generarHistoriaEquipoAtributo(string idsEquipos, int idOT, int idReporteTecnico, int idUsuario)
+        {
+            return tablas.f_dtt_ejecutarParametros("call equ_equipoAtributo_generarHistoria(@p0, @p1, @p2, @p3)", idsEquipos, idOT, idReporteTecnico, idUsuario);
         }
     }
 }

@@ -171,7 +171,7 @@ namespace BRIVINEX.Tests.Clientes
             await Responder($"/erp/{u}/terceros", new JObject { { "state", true }, { "data", new JArray(
                 new JObject { { "terceroNit", "N1" + u }, { "terceroNombreCorto", "Nuevo" }, { "terceroCodigo", "T1" } },
                 new JObject { { "terceroNit", "N2" + u }, { "terceroNombreCorto", "Renovado" } }) } });
-            int catalogo = new Random().Next(100000, 999999);
+            int catalogo = Id($"insert into cat_catalogo (catalogo, codigoInventario, id_subTipoCatalogo) values ('Bomba', 'B{u}', 1)");
             await Responder($"/erp/{u}/bodega", new JObject { { "state", true }, { "data", new JArray(new JObject { { "idCatalogo", catalogo.ToString() }, { "idBodega", "3" },
                 { "catalogoBodega", "B" + u }, { "existencia", "12.5" }, { "costo", "4" }, { "existenciaMaxima", "20" }, { "existenciaMinima", "1" }, { "disponible", "10" }, { "enOrdenes", "0" }, { "reservado", "2.5" } }) } });
             await Responder($"/erp/{u}/repuestos", new JObject { { "state", true }, { "data", new JArray(new JObject { { "codigoInventario", "R" + u }, { "catalogo", "Filtro" }, { "idSubTipoCatalogo", 1 } }) } });
@@ -182,7 +182,7 @@ namespace BRIVINEX.Tests.Clientes
             Assert.Equal("GET", (string)Recibidos($"/erp/{u}/terceros").Single()["metodo"]);
             Assert.Equal($"N1{u}\tNuevo\tT1\nN2{u}\tRenovado", m_sitio.Sql($"select tercero_nit, tercero_nombreCorto, tercero_codigo from ter_tercero where tercero_nit like 'N_{u}' order by tercero_nit"));
             Assert.Equal(existente.ToString(), m_sitio.Sql($"select id from ter_tercero where tercero_nit = 'N2{u}'"));
-            Assert.Equal("3\t12.5\t2.5", m_sitio.Sql($"select id_bodega, existencia, reservado from cat_catalogo_bodega where id_catalogo = {catalogo}"));
+            Assert.Equal("3\t12.5000\t2.5000", m_sitio.Sql($"select id_bodega, existencia, reservado from cat_catalogo_bodega where id_catalogo = {catalogo}"));
             Assert.Equal("Filtro\t1", m_sitio.Sql($"select catalogo, id_subTipoCatalogo from cat_catalogo where codigoInventario = 'R{u}'"));
         }
 

@@ -52,7 +52,7 @@ namespace BRIVINEX.Tests.Servicios
 
             var servicios = (JArray)m_sitio.Enviar("POST", "api/cli/selviro/servicios", cuerpo, m_sitio.Token()).Json["servicios"];
 
-            string actividad = m_sitio.Sql($"select id from cat_catalogo_actividad where catalogo_codigo = 'PL{u}-01' and `catalogo.actividad` = 'Plomería' and id_subTipoCatalogo = 5");
+            string actividad = m_sitio.Sql($"select id from cat_catalogo where catalogo_codigo = 'PL{u}-01' and catalogo = 'Plomería' and id_subTipoCatalogo = 5");
             string configuracion = m_sitio.Sql($"select id from gen_configuracionServicio where id_tercero = {tercero} and id_tipoServicio = {tipo} and id_catalogo = {actividad}");
             Assert.Equal(new JObject { { "respuesta", 200 }, { "codigo", $"PL{u}-01" }, { "descripcion", "" }, { "id", int.Parse(configuracion) } }, servicios[0]);
             Assert.Equal($"La actividad 'Otra' con codigo PL{u}-01 no puede ser modificada", (string)servicios[1]["descripcion"]);

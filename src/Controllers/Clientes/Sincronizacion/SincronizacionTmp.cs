@@ -1,4 +1,5 @@
 using Controllers.Mantenimiento;
+using Equipo = Controllers.Mantenimiento.Equipo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using samcore;
