@@ -21,3 +21,7 @@ INSERT INTO doc_tipoDocumento (id, tipoDocumento, tipoDocumento_codigo) VALUES
 INSERT INTO doc_estadoTipoDocumento (estadoTipoDocumento, estadoTipoDocumento_codigo, id_tipoDocumento) VALUES ('En curso', 'CUR', 2);
 INSERT INTO doc_prioridadDocumento (prioridadDocumento, prioridadDocumento_codigo, id_tipoDocumento, tiempoRespuesta) VALUES ('Media', 'MEDIA', 2, 24), ('Alta', 'ALTA', 6, 8);
 INSERT INTO doc_subtipoDocumento (subtipoDocumento, subtipoDocumento_codigo, prefijo, id_tipoDocumento) VALUES ('Gasto registrado', 'GIC_REG', 'GIC', 6);
+-- document states the synchronisation looks up by code (SELVIRO: NUEXITOSO sent, FALLOCSIAB failed), for solicitudes (1) and OTs (2)
+INSERT INTO doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo) VALUES
+  (1, 'Enviado a SELVIRO', 'NUEXITOSO'), (1, 'Falla en SELVIRO', 'FALLOCSIAB'),
+  (2, 'Enviado a SELVIRO', 'NUEXITOSO'), (2, 'Falla en SELVIRO', 'FALLOCSIAB');

@@ -13,7 +13,7 @@ namespace samcore
     /// its kind, its lines under doc_itemDocumento and its attribute values under doc_documentoAtributo), lists them and
     /// moves them between states. A document is named outside by its docSAMM "tipo-subtipo-numero".
     /// </summary>
-    public class DocumentoServicio : IDocumentoServicio, IDocumentoCotizable
+    public partial class DocumentoServicio : IDocumentoServicio, IDocumentoCotizable
     {
         private readonly int m_int_idUsuario;
         private readonly string m_str_eid;

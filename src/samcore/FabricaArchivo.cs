@@ -18,6 +18,8 @@ namespace samcore
         string UriSammweb { set; }
         string f_str_cargarArchivo(int p_int_idObjeto, string p_str_tabla, string p_str_descripcion, string p_str_base64, string p_str_nombre, string p_str_carpeta, bool p_bol_principal, int p_int_idUsuario, string p_str_uid, string p_str_eid);
         void f_calcularTamanoArchivos();
+        /// <summary>The active gen_archivo rows of the files attached to that row of that table.</summary>
+        DataTable p_dtt_archivosXTabla(string p_str_tabla, int p_int_idObjeto);
         Task<IEnumerable<Adjunto>> f_lst_obtenerArchivosXTablaAsync(string p_str_tabla, string p_str_id);
         DataTable f_dtt_obtenerArchivoBase64(string p_str_carpeta, string p_str_tabla, int p_int_idObjeto, bool p_bol_principal);
         string f_str_moverArchivo(string p_str_nombreArchivo, string p_str_carpetaOrigen, string p_str_carpetaDestino);

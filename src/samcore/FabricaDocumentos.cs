@@ -31,6 +31,9 @@ namespace samcore
         JObject f_job_listarCamposXSubtipo(int p_int_subtipo);
         /// <summary>The state the OT moves to for the activities done ([{id, orden}]); 0 when none.</summary>
         int f_int_obtenerIdEstadoDocumentoXOrdenUltimoCatalogo(int p_int_idOT, string p_str_actividades);
+        /// <summary>The documents whose current state puts them up for an integration point (syn_puntoIntegracion_estadoTipoDocumento
+        /// with idRolEstado 0; 1 and 2 are the states after a good or failed send).</summary>
+        System.Collections.Generic.List<Modelos.Documentos.DocumentosASincronizar> f_objV_obtenerDocumentosASincronizar();
     }
 
     public interface IDocumentoCotizable

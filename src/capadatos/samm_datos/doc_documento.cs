@@ -6,7 +6,7 @@ namespace capadatos.samm_datos
     /// <summary>A document of any kind; its kind (enu_tipoDocumento) is the type of its subtype.</summary>
     public class doc_documento : registro
     {
-        public doc_documento(int idUsuario) : base("doc_documento", idUsuario) { }
+        public doc_documento(int id) : base("doc_documento", id, 0) { }
         public doc_documento(int id, int idUsuario) : base("doc_documento", id, idUsuario) { }
         protected doc_documento(string tabla, int idUsuario) : base(tabla, idUsuario) { }
         protected doc_documento(string tabla, int id, int idUsuario) : base(tabla, id, idUsuario) { }
@@ -15,6 +15,7 @@ namespace capadatos.samm_datos
         public int a_int_id_estadoTipoDocumento { get { return f_int_valor("id_estadoTipoDocumento"); } set { s_asignar("id_estadoTipoDocumento", value); } }
         public string a_str_prefijo { get { return f_str_valor("prefijo"); } set { s_asignar("prefijo", value); } }
         public int a_int_documento_numero { get { return f_int_valor("documento_numero"); } set { s_asignar("documento_numero", value); } }
+        public int a_int_id_documento { get { return f_int_valor("id_documento"); } set { s_asignar("id_documento", value); } }
         public string a_str_documento_codigo { get { return f_str_valor("documento_codigo"); } set { s_asignar("documento_codigo", value); } }
         public int a_int_id_documento_origen { get { return f_int_valor("id_documento_origen"); } set { s_asignar("id_documento_origen", value); } }
         public int a_int_id_tercero_cliente { get { return f_int_valor("id_tercero_cliente"); } set { s_asignar("id_tercero_cliente", value); } }

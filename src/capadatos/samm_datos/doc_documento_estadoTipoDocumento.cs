@@ -11,5 +11,10 @@ namespace capadatos.samm_datos
         public string a_str_motivoEstado_codigo { get { return f_str_valor("motivoEstado_codigo"); } set { s_asignar("motivoEstado_codigo", value); } }
         public string a_str_email { get { return f_str_valor("email"); } set { s_asignar("email", value); } }
         public System.DateTime a_dat_fecha_creo { get { return f_dat_valor("fecha_creo"); } set { s_asignar("fecha_creo", value); } }
+
+        public static System.Data.DataTable f_dttdoc_documento_estadoTipoDocumentos(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("doc_documento_estadoTipoDocumento", where, orden, columnas);
+        }
     }
 }

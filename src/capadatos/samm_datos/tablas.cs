@@ -2,8 +2,8 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// CONVERT(type, value[, style]) (to CAST(value AS type)), and the unseparated date literal 'yyyyMMdd HH:mm:ss'
-// (to 'yyyy-MM-dd HH:mm:ss').
+// CONVERT(type, value[, style]) (to CAST(value AS type)), the unseparated date literal 'yyyyMMdd HH:mm:ss'
+// (to 'yyyy-MM-dd HH:mm:ss'), and a "+" after a CONVERT to varchar (string concatenation there, to ||).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -123,6 +123,7 @@ namespace capadatos.samm_datos
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
             sql = m_rgx_fecha.Replace(sql, "'$1-$2-$3 $4'");
+            sql = Regex.Replace(sql, @"(\bas char\))\s*\+", "$1 ||", RegexOptions.IgnoreCase);
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
