@@ -144,6 +144,7 @@ CREATE TABLE ter_tercero (
   id_estadoTercero INT,
   id_naturalezaTercero INT,
   id_zona INT,
+  fax VARCHAR(100),
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -241,22 +242,6 @@ CREATE TABLE ort_departamentoSolicitud (
   eid VARCHAR(10) DEFAULT '01'
 );
 
-CREATE TABLE gen_tipoServicio (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  tipoServicio VARCHAR(200),
-  tipoServicio_codigo VARCHAR(50),
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  eid VARCHAR(10) DEFAULT '01'
-);
-
--- The service types a client may ask for.
-CREATE TABLE gen_configuracionServicio (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  id_tercero INT NOT NULL,
-  id_tipoServicio INT NOT NULL,
-  active TINYINT(1) NOT NULL DEFAULT 1
-);
-
 -- ---------------------------------------------------------------- catalogo, inventario y activos
 -- the catalogue: one table; each kind (repuesto, equipo, actividad, tempario, producto, otro) is the set of
 -- subtypes of one id_tipoCatalogo, read through its view view_cat_catalogo_<kind>
@@ -273,6 +258,8 @@ CREATE TABLE cat_catalogo (
   catalogo VARCHAR(300),
   catalogo_codigo VARCHAR(100),
   codigoInventario VARCHAR(100) UNIQUE,
+  manejaHorometro TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTipoDocumento INT,
   descripcion VARCHAR(1000),
   id_subTipoCatalogo INT NOT NULL DEFAULT 0,
   id_familia INT NOT NULL DEFAULT 0,
@@ -297,7 +284,7 @@ CREATE VIEW view_cat_catalogo_equipo AS
   SELECT c.*, c.catalogo AS `catalogo.equipo`, c.id_familia AS cat_catalogo_equipo_id_familia
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 2;
 CREATE VIEW view_cat_catalogo_actividad AS
-  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia
+  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia, c.catalogo_codigo AS cat_catalogo_actividad_catalogo_codigo
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 3;
 CREATE VIEW view_cat_catalogo_tempario AS
   SELECT c.*, c.catalogo AS `catalogo.tempario`, c.id_familia AS cat_catalogo_tempario_id_familia
@@ -335,6 +322,7 @@ CREATE TABLE cat_pruebaCheckList (
   id INT AUTO_INCREMENT PRIMARY KEY,
   pruebaCheckList VARCHAR(200),
   pruebaCheckList_codigo VARCHAR(100),
+  esInicio TINYINT(1) NOT NULL DEFAULT 0,
   activo TINYINT(1) NOT NULL DEFAULT 1,
   active TINYINT(1) NOT NULL DEFAULT 1,
   eid VARCHAR(10) DEFAULT '01'
@@ -604,6 +592,7 @@ CREATE TABLE ort_programacion (
   id_catalogo_actividad INT NOT NULL DEFAULT 0,
   desde_fh DATETIME,
   duracion DOUBLE NOT NULL DEFAULT 0,
+  hasta_h VARCHAR(5),
   programacion VARCHAR(200),
   id_tipoProgramacion INT NOT NULL DEFAULT 0,
   id_usuario INT NOT NULL DEFAULT 0,
@@ -654,6 +643,129 @@ CREATE TABLE equ_opcionAtributoDependiente (
 );
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
+CREATE TABLE doc_prioridadDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  prioridadDocumento VARCHAR(100),
+  prioridadDocumento_codigo VARCHAR(50),
+  id_tipoDocumento INT,
+  tiempoRespuesta INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_pendienteDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_tipoDocumento INT,
+  id_catalogo INT,
+  id_reporteTecnico INT,
+  cantidad DOUBLE,
+  pendienteDocumento VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gas_detalleGasto (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_catalogo INT,
+  cantidad DOUBLE,
+  valor DOUBLE,
+  detalleGasto VARCHAR(1000),
+  id_usuario_creo INT
+);
+
+CREATE TABLE mob_plantillaListaChequeo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pruebaCheckList INT NOT NULL,
+  id_atributo INT NOT NULL,
+  id_subtipoDocumento INT,
+  orden INT NOT NULL DEFAULT 0,
+  esDependiente TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE `doc_documento.ot_pruebaCheckList` (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  `id_documento.ot` INT NOT NULL,
+  id_pruebaCheckList INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE equ_trazabilidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_reporteTecnico INT,
+  horometro DOUBLE,
+  id_equipo INT,
+  id_estadoEquipo INT,
+  id_tipoTrazabilidad INT,
+  id_tercero INT,
+  id_sucursal INT,
+  fecha_ff DATETIME,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ort_reporteTecnico (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporteTecnico_codigo VARCHAR(50),
+  `id_documento.ot` INT,
+  id_documento_gasto INT,
+  trabajos TEXT,
+  recomendaciones TEXT,
+  compromisos TEXT,
+  comentario TEXT,
+  numero VARCHAR(50),
+  idmob VARCHAR(50),
+  latitud VARCHAR(50),
+  longitud VARCHAR(50),
+  desde_fh DATETIME,
+  horas DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE ort_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  `id_documento.ot` INT NOT NULL,
+  fecha DATETIME,
+  calificacion INT,
+  observacion VARCHAR(2000),
+  evaluacion TEXT,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_firma (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tabla VARCHAR(100) NOT NULL,
+  idObjeto INT NOT NULL,
+  archivo VARCHAR(500),
+  origen VARCHAR(100),
+  formato VARCHAR(50),
+  fecha DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_envioCorreo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  envioCorreo_codigo VARCHAR(50),
+  estrategia INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT,
+  id_estadoTipoDocumento INT,
+  id_reporte INT NOT NULL DEFAULT 0,
+  destinatarios VARCHAR(2000),
+  asunto VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 
 -- ---------------------------------------------------------------- documentos e indicadores
 -- A document's kind (enu_tipoDocumento: fixed ids, seeded) comes from its subtype; each kind is a view of
@@ -695,6 +807,8 @@ CREATE TABLE doc_documento (
   documento_numero INT,
   documento_codigo VARCHAR(100),
   id_documento_origen INT,
+  id_documento INT NOT NULL DEFAULT 0,
+  id_contrato INT,
   id_tercero_cliente INT,
   id_equipo INT,
   id_sucursal INT,
@@ -709,7 +823,6 @@ CREATE TABLE doc_documento (
   fechaSugerida_fh DATETIME,
   direccion VARCHAR(300),
   solicitante VARCHAR(200),
-  id_prioridadDocumento INT,
   id_departamentoSolicitud INT,
   id_tipoServicio INT,
   solucionTelefonica TINYINT(1) NOT NULL DEFAULT 0,
@@ -717,6 +830,13 @@ CREATE TABLE doc_documento (
   mensajeEstado VARCHAR(2000),
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  fecha_ff DATETIME,
+  fechaLimite_fh DATETIME,
+  id_prioridadDocumento INT,
+  documento VARCHAR(500),
+  id_moneda INT,
+  id_usuario_solicitante INT,
+  concepto VARCHAR(2000),
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   active TINYINT(1) NOT NULL DEFAULT 1,
@@ -746,6 +866,9 @@ CREATE TABLE doc_itemDocumento (
   cantidad DECIMAL(18,4) NOT NULL DEFAULT 0,
   valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  id_catalogo INT,
+  cantidadEjecutado DOUBLE,
+  id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
@@ -757,6 +880,7 @@ CREATE TABLE doc_documento_estadoTipoDocumento (
   mensaje VARCHAR(2000),
   notas TEXT,
   motivoEstado_codigo VARCHAR(100),
+  id_motivoestado INT NOT NULL DEFAULT 0,
   email VARCHAR(2000),
   id_usuario_creo INT,
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
@@ -851,27 +975,11 @@ CREATE TABLE rep_reporte (
 );
 
 
-CREATE TABLE doc_prioridadDocumento (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  id_tipoDocumento INT NOT NULL,
-  prioridadDocumento VARCHAR(100),
-  prioridadDocumento_codigo VARCHAR(50),
-  active TINYINT(1) NOT NULL DEFAULT 1
-);
-
--- Requests (kind 1) and work orders (kind 2) with their joined columns; a work order's code is its prefix-number
--- when it was given none.
+-- Requests (kind 1) with their joined columns.
 CREATE VIEW view_doc_documento_solicitud AS
   SELECT d.*, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, dep.departamentoSolicitud AS ort_departamentoSolicitud_departamentoSolicitud
   FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento AND s.id_tipoDocumento = 1
   LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento LEFT JOIN ort_departamentoSolicitud dep ON dep.id = d.id_departamentoSolicitud;
-CREATE VIEW view_doc_documento_ot AS
-  SELECT d.*, d.documento_numero AS doc_documento_ot_documento_numero, COALESCE(d.documento_codigo, CONCAT(d.prefijo, '-', d.documento_numero)) AS doc_documento_ot_documento_codigo,
-    e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, ts.tipoServicio AS gen_tipoServicio_tipoServicio,
-    dep.departamentoSolicitud_codigo AS ort_departamentoSolicitud_departamentoSolicitud_codigo
-  FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento AND s.id_tipoDocumento = 2
-  LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento LEFT JOIN gen_tipoServicio ts ON ts.id = d.id_tipoServicio
-  LEFT JOIN ort_departamentoSolicitud dep ON dep.id = d.id_departamentoSolicitud;
 
 -- ---------------------------------------------------------------- utilitario
 CREATE TABLE gen_config (
@@ -897,10 +1005,97 @@ CREATE TABLE gen_moneda (
 
 
 -- ---------------------------------------------------------------- sincronizacion
+-- id_tipoAutenticacion: 0 none, 1 Basic (usuario, clave), 2 token from urlAutenticacion; token caches the headers
+CREATE TABLE syn_sistemaIntegrar (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  sistemaIntegrar VARCHAR(200),
+  sistemaIntegrar_codigo VARCHAR(100),
+  usuario VARCHAR(200),
+  clave VARCHAR(200),
+  token TEXT,
+  urlAutenticacion VARCHAR(500),
+  id_tipoAutenticacion INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- id_puntoIntegracion 0 = a root point, else the root it belongs to
+CREATE TABLE syn_puntoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT NOT NULL DEFAULT 0,
+  puntoIntegracion VARCHAR(200),
+  puntoIntegracion_codigo VARCHAR(100),
+  id_sistemaIntegrar INT,
+  tablaLocal VARCHAR(200),
+  condicion VARCHAR(1000),
+  urlConsumir VARCHAR(1000),
+  metodo VARCHAR(10),
+  mascaraJSON TEXT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- tipoDato 6 = URL placeholder, 5 = own column though campoEnlace is set
+CREATE TABLE syn_campoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT,
+  campoIntegracion VARCHAR(200),
+  campoLocal VARCHAR(300),
+  campoEnlace VARCHAR(200),
+  tablaAuxiliar VARCHAR(200),
+  valorXDefecto VARCHAR(300),
+  tipoDato INT NOT NULL DEFAULT 0,
+  orden INT NOT NULL DEFAULT 0,
+  esLlave INT NOT NULL DEFAULT 0,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- idRolEstado: 0 the state that puts a document up for sending, 1 its state after a good send, 2 after a failed one
+CREATE TABLE syn_puntoIntegracion_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT,
+  idRolEstado INT,
+  id_estadoTipoDocumento INT
+);
+
 
 -- ---------------------------------------------------------------- click
 
 -- ---------------------------------------------------------------- integraciones de clientes
+CREATE TABLE gen_tipoServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tipoServicio VARCHAR(300),
+  tipoServicio_codigo VARCHAR(100),
+  tieneGarantia TINYINT(1) NOT NULL DEFAULT 0,
+  diasGarantia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_configuracionServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tercero INT,
+  id_tipoServicio INT,
+  id_catalogo INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the OTs with their parent document (id_documento), as the synchronisation filters them, and their joined columns;
+-- an OT's code is its prefix-number when it was given none
+CREATE VIEW view_doc_documento_ot AS
+  SELECT o.*, o.id_documento AS doc_documento_ot_id_documento, p.documento_codigo AS doc_documento_ot_doc_documento_padre_documento_codigo,
+    o.documento_numero AS doc_documento_ot_documento_numero, COALESCE(o.documento_codigo, CONCAT(o.prefijo, '-', o.documento_numero)) AS doc_documento_ot_documento_codigo,
+    e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, ts.tipoServicio AS gen_tipoServicio_tipoServicio,
+    dep.departamentoSolicitud_codigo AS ort_departamentoSolicitud_departamentoSolicitud_codigo
+  FROM doc_documento_ot o LEFT JOIN doc_documento p ON p.id = o.id_documento
+    LEFT JOIN doc_estadoTipoDocumento e ON e.id = o.id_estadoTipoDocumento LEFT JOIN gen_tipoServicio ts ON ts.id = o.id_tipoServicio
+    LEFT JOIN ort_departamentoSolicitud dep ON dep.id = o.id_departamentoSolicitud;
+
 -- What each column of a form asks for (requerido, tipo, tamano, expresionRegular), by table and column.
 CREATE TABLE _columnas (
   id INT AUTO_INCREMENT PRIMARY KEY,

@@ -6,7 +6,7 @@ set -euo pipefail
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 SITE="$ROOT/src/BRIVINEX"
 VAR="$ROOT/var"
-PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525
+PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525 PORT_SOCIOS=8093
 mkdir -p "$VAR/log" "$VAR/nginx"
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 
@@ -31,12 +31,23 @@ $SQL brivinex < "$ROOT/db/seed.sql"
 # (-d also prints the envelope: sender and "recips:", the bcc among them)
 nohup python3 -u -m smtpd -n -d -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/log/smtp.log" 2>&1 </dev/null &
 echo $! >"$VAR/smtp.pid"
+# partner systems of the synchronisation and SELVIRO (stubs/socios/socios.py): stores what it gets in var/socios
+rm -rf "$VAR/socios" "$VAR/sharepoint"; mkdir -p "$VAR/sharepoint"
+nohup python3 -u "$ROOT/stubs/socios/socios.py" 127.0.0.1 $PORT_SOCIOS "$VAR/socios" >"$VAR/log/socios.log" 2>&1 </dev/null &
+echo $! >"$VAR/socios.pid"
 
 # the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
 export MONO_IOMAP=all
 cd "$SITE"
 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$PORT_FCGI >"$VAR/log/fastcgi.log" 2>&1 </dev/null &
 echo $! >"$VAR/fastcgi.pid"
+# the SAMM web SOAP stand-in (stubs/servicios, served as /servicios on its own port); its bin/ is the main site's
+# package assemblies
+mkdir -p "$ROOT/stubs/servicios/bin"
+cp "$SITE"/bin/*.dll "$ROOT/stubs/servicios/bin/" && rm -f "$ROOT/stubs/servicios/bin/BRIVINEX.dll"
+nohup fastcgi-mono-server4 /applications=/servicios:"$ROOT/stubs/servicios"/ /socket=tcp:127.0.0.1:$PORT_FCGI_STUBS \
+  >"$VAR/log/fastcgi-stubs.log" 2>&1 </dev/null &
+echo $! >"$VAR/fastcgi-stubs.pid"
 cd "$ROOT"
 cat >"$VAR/nginx/nginx.conf" <<NGINX
 worker_processes 1;
@@ -57,6 +68,16 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_pass 127.0.0.1:$PORT_FCGI;
+    }
+  }
+  server {
+    listen 127.0.0.1:$PORT_STUBS;
+    root $ROOT/stubs;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$PORT_FCGI_STUBS;
     }
   }
 }

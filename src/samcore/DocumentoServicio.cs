@@ -194,6 +194,21 @@ namespace samcore
             return new JObject { { "doc_documentoAtributo", JArray.FromObject(tablas.f_dtt_ejecutarParametros("select a.atributo_codigo, a.atributo, da.valor from doc_documentoAtributo da"
                 + " join cat_atributo a on a.id = da.id_atributo where da.id_documento = @p0 and da.active = 1 order by da.id", p_str_id)) } };
         }
+
+        /// <summary>
+        /// The state the OT moves to for the activities done so far [{id (catalogue), orden}]: the state (cat_catalogo.id_estadoTipoDocumento)
+        /// of the activity with the highest order; 0 when it sets none or the OT already is in it.
+        /// </summary>
+        public int f_int_obtenerIdEstadoDocumentoXOrdenUltimoCatalogo(int p_int_idOT, string p_str_actividades)
+        {
+            JObject ultima = JArray.Parse(p_str_actividades).OfType<JObject>().Where(a => a["id"] != null && a["id"].ToString() != "")
+                .OrderBy(a => (double?)a["orden"] ?? 0).LastOrDefault();
+            if (ultima == null)
+                return 0;
+            DataTable estado = tablas.f_dtt_ejecutarParametros("select coalesce(c.id_estadoTipoDocumento, 0) from cat_catalogo c join doc_documento d on d.id = @p1 "
+                + "where c.id = @p0 and coalesce(d.id_estadoTipoDocumento, 0) <> coalesce(c.id_estadoTipoDocumento, 0)", (int)ultima["id"], p_int_idOT);
+            return estado.Rows.Count == 0 ? 0 : Convert.ToInt32(estado.Rows[0][0]);
+        }
         #endregion
     }
 }

@@ -24,6 +24,7 @@ namespace samcore
         string f_str_agregarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo);
         string f_str_actualizarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo);
         DataTable f_dtt_consultarCatalogoXTipoServicio(int p_int_idTipoServicio, int p_int_idTercero);
+        DataTable f_dtt_obtenerCatalogosGasto();
     }
 
     public static class FabricaCatalogo
@@ -134,6 +135,12 @@ namespace samcore
                 + "and ct.id_tercero in (0, @p1)) order by c.catalogo", p_int_idTipoServicio, p_int_idTercero);
             datos.TableName = "catalogosOT";
             return datos;
+        }
+
+        /// <summary>The expense items: the active catalogue rows of kind otro, as catalogo.otro, cat_catalogo_otro_codigoInventario and id.</summary>
+        public DataTable f_dtt_obtenerCatalogosGasto()
+        {
+            return tablas.f_dtt_ejecutarParametros("select `catalogo.otro`, codigoInventario cat_catalogo_otro_codigoInventario, id from view_cat_catalogo_otro where active = 1 order by catalogo, id");
         }
     }
 }

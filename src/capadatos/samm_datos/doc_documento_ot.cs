@@ -6,9 +6,9 @@ namespace capadatos.samm_datos
         public doc_documento_ot(int idUsuario) : base("doc_documento_ot", idUsuario) { }
         public doc_documento_ot(int id, int idUsuario) : base("doc_documento_ot", id, idUsuario) { }
 
+        public System.DateTime a_dat_fechaLimite_fh { get { return f_dat_valor("fechaLimite_fh"); } set { s_asignar("fechaLimite_fh", value); } }
         public string a_str_documento_ot { get { return f_str_valor("documento_ot"); } set { s_asignar("documento_ot", value); } }
 
-        /// <summary>The work orders through view_doc_documento_ot (its code and number also as doc_documento_ot_*).</summary>
         public static System.Data.DataTable f_dttdoc_documento_otes(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("doc_documento_ot", where, orden, columnas);

@@ -12,6 +12,7 @@ namespace capadatos.samm_datos
         public string a_str_prioridadDocumento_codigo { get { return f_str_valor("prioridadDocumento_codigo"); } set { s_asignar("prioridadDocumento_codigo", value); } }
         public int a_int_id_tipoDocumento { get { return f_int_valor("id_tipoDocumento"); } set { s_asignar("id_tipoDocumento", value); } }
 
+        public int a_int_tiempoRespuesta { get { return f_int_valor("tiempoRespuesta"); } set { s_asignar("tiempoRespuesta", value); } }
         public static DataTable f_dttdoc_prioridadDocumentos(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("doc_prioridadDocumento", where, orden, columnas);

@@ -2,9 +2,10 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// CONVERT(type, value[, style]) (to CAST(value AS type)), and the unseparated date literal 'yyyyMMdd HH:mm:ss'
-// (to 'yyyy-MM-dd HH:mm:ss'), DATEADD(part, n, date) / DATEDIFF(part, a, b) (to TIMESTAMPADD / TIMESTAMPDIFF, the
-// date 0 being 1900-01-01 as in SQL Server), and the schema prefix dbo. / [dbo]. (dropped).
+// CONVERT(type, value[, style]) (to CAST(value AS type)), the unseparated date literal 'yyyyMMdd HH:mm:ss'
+// (to 'yyyy-MM-dd HH:mm:ss'), a "+" after a CONVERT to varchar (string concatenation there, to ||),
+// DATEADD(part, n, date) / DATEDIFF(part, a, b) (to TIMESTAMPADD / TIMESTAMPDIFF, the date 0 being 1900-01-01 as in
+// SQL Server), and the schema prefix dbo. / [dbo]. (dropped).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -84,7 +85,7 @@ namespace capadatos.samm_datos
         {
             string fuente = f_lst_columnas("view_" + p_str_tabla).Count > 0 ? "view_" + p_str_tabla : p_str_tabla;
             string columnas = string.IsNullOrWhiteSpace(p_str_columnas) ? "*" : p_str_columnas;
-            string sql = "select " + columnas + " from " + fuente
+            string sql = "select " + columnas + " from " + (fuente.Contains(".") ? "[" + fuente + "]" : fuente)
                 + (string.IsNullOrWhiteSpace(p_str_where) ? "" : " where " + p_str_where)
                 + (string.IsNullOrWhiteSpace(p_str_orden) ? "" : " order by " + p_str_orden);
             DataTable tabla = f_dtt_ejecutarcomando(sql);
@@ -127,6 +128,7 @@ namespace capadatos.samm_datos
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
             sql = m_rgx_fecha.Replace(sql, "'$1-$2-$3 $4'");
             sql = f_str_adaptarFechas(Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", RegexOptions.IgnoreCase));
+            sql = Regex.Replace(sql, @"(\bas char\))\s*\+", "$1 ||", RegexOptions.IgnoreCase);
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;

@@ -16,7 +16,7 @@ namespace BRIVINEX.Tests.Servicios
             s.Sql(@"INSERT INTO doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento, prefijo) SELECT 1, 'Solicitud', 'SOL' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM doc_subtipoDocumento WHERE prefijo = 'SOL');
 INSERT INTO doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo) SELECT t.id, 'Nuevo', 'NUE' FROM doc_tipoDocumento t
   WHERE t.id IN (1, 2) AND NOT EXISTS (SELECT 1 FROM doc_estadoTipoDocumento e WHERE e.id_tipoDocumento = t.id AND e.estadoTipoDocumento_codigo = 'NUE');
-INSERT INTO doc_prioridadDocumento (id_tipoDocumento, prioridadDocumento, prioridadDocumento_codigo) SELECT 1, 'Alta', 'ALTA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM doc_prioridadDocumento WHERE prioridadDocumento_codigo = 'ALTA');
+INSERT INTO doc_prioridadDocumento (id_tipoDocumento, prioridadDocumento, prioridadDocumento_codigo) SELECT 1, 'Alta', 'ALTA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM doc_prioridadDocumento WHERE prioridadDocumento_codigo = 'ALTA' AND id_tipoDocumento = 1);
 INSERT INTO cat_atributo (atributo, atributo_codigo) SELECT 'Duración', 'PT_DURACION' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM cat_atributo WHERE atributo_codigo = 'PT_DURACION');
 INSERT INTO ort_departamentoSolicitud (departamentoSolicitud, departamentoSolicitud_codigo) SELECT 'Verificar', 'VERIFICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ort_departamentoSolicitud WHERE departamentoSolicitud_codigo = 'VERIFICA');
 INSERT INTO ter_tercero (tercero, tercero_nit, telefono, direccion, contacto) SELECT 'Pivote', 'PIVOT', '000', 'Sin dirección', 'Nadie' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ter_tercero WHERE tercero_nit = 'PIVOT');
