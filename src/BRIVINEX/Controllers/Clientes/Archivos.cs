@@ -5,7 +5,7 @@ using System.Web;
 using System.Web.Compilation;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using capadatos.fenvovel_datos;
+using capadatos.samm_datos;
 using Newtonsoft.Json.Linq;
 using samcore;
 using fenvovel_logica;

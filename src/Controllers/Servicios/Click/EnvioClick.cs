@@ -161,7 +161,7 @@ namespace Controllers.Servicios.Click
                 IUtilizacionServicios uti = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
                 // The request is logged before sending, and its id is kept to attach the outcome
                 // at the end.
-                int intIdPeticion = uti.f_int_registrarPeticion(new Seguridad.Usuario().m_int_idUsuario, "[" + Miscelanea.MiscelaneaWS.f_str_getUserIP() + "] [" + m_str_endPoint + "]", "ClickSoftware", "s_envioConfirmacion", strPost);
+                int intIdPeticion = uti.f_int_registrarPeticion(new Controllers.Seguridad.Usuario().m_int_idUsuario, "[" + Miscelanea.MiscelaneaWS.f_str_getUserIP() + "] [" + m_str_endPoint + "]", "ClickSoftware", "s_envioConfirmacion", strPost);
 
                 String strResponseFromServer = string.Empty;
                 // Se utiliza el protocolo utilizado por AWS.
