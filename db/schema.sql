@@ -236,6 +236,10 @@ CREATE TABLE doc_documento (
   documento_codigo VARCHAR(100),
   id_documento_origen INT,
   id_tercero_cliente INT,
+  id_tercero_proveedor INT,
+  diagnosticoInicial VARCHAR(4000),
+  enTaller TINYINT(1) NOT NULL DEFAULT 0,
+  id_motivoestado INT,
   id_equipo INT,
   id_sucursal INT,
   id_usuario_responsable INT,
@@ -252,7 +256,7 @@ CREATE TABLE doc_documento (
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 CREATE VIEW view_doc_documento AS
-  SELECT d.*, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
+  SELECT d.*, d.id_documento_origen AS id_documento, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
     t.tipoDocumento_codigo AS doc_tipoDocumento_tipoDocumento_codigo, e.id_tipoDocumento AS doc_estadoTipoDocumento_id_tipoDocumento,
     e.estadoTipoDocumento_codigo AS doc_estadoTipoDocumento_estadoTipoDocumento_codigo, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento
   FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento JOIN doc_tipoDocumento t ON t.id = s.id_tipoDocumento
@@ -273,6 +277,14 @@ CREATE TABLE doc_itemDocumento (
   cantidad DECIMAL(18,4) NOT NULL DEFAULT 0,
   valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  id_catalogo INT,
+  itemDocumento VARCHAR(500),
+  cantidadPlaneado DOUBLE NOT NULL DEFAULT 0,
+  valorUnitarioPlaneado DOUBLE NOT NULL DEFAULT 0,
+  totalPlaneado DOUBLE NOT NULL DEFAULT 0,
+  cantidadEjecutado DOUBLE NOT NULL DEFAULT 0,
+  totalEjecutado DOUBLE NOT NULL DEFAULT 0,
+  id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
@@ -284,6 +296,8 @@ CREATE TABLE doc_documento_estadoTipoDocumento (
   mensaje VARCHAR(2000),
   motivoEstado_codigo VARCHAR(100),
   email VARCHAR(2000),
+  id_motivoestado INT,
+  notas VARCHAR(2000),
   id_usuario_creo INT,
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
@@ -303,6 +317,10 @@ CREATE TABLE doc_documentoAtributo (
   id_documento INT NOT NULL,
   id_atributo INT NOT NULL,
   valor VARCHAR(2000),
+  documentoAtributo VARCHAR(2000),
+  documentoAtributo_codigo VARCHAR(50),
+  id_opcionAtributo INT,
+  id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
@@ -390,6 +408,155 @@ CREATE TABLE gen_moneda (
 -- ---------------------------------------------------------------- sincronizacion
 
 -- ---------------------------------------------------------------- click
+-- The work-order view under its dotted name, and the joined views the Click reports read.
+CREATE VIEW [doc_documento.ot] AS SELECT * FROM doc_documento_ot;
+CREATE VIEW view_doc_documentoAtributo AS
+  SELECT a.*, c.atributo_codigo AS cat_atributo_atributo_codigo, d.documento_codigo AS doc_documento_documento_codigo
+  FROM doc_documentoAtributo a LEFT JOIN cat_atributo c ON c.id = a.id_atributo LEFT JOIN doc_documento d ON d.id = a.id_documento;
+CREATE TABLE doc_motivoestado (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  motivoestado VARCHAR(200),
+  motivoestado_codigo VARCHAR(50),
+  id_estadoTipoDocumento INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE TABLE cat_catalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  catalogo VARCHAR(300),
+  codigoInventario VARCHAR(100),
+  id_subTipoCatalogo INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW view_doc_itemDocumento AS
+  SELECT i.*, c.codigoInventario AS cat_catalogo_codigoInventario, c.id_subTipoCatalogo AS cat_catalogo_id_subTipoCatalogo
+  FROM doc_itemDocumento i LEFT JOIN cat_catalogo c ON c.id = i.id_catalogo;
+CREATE TABLE cat_pruebaCheckList (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  pruebaCheckList VARCHAR(300),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE TABLE [doc_documento.ot_pruebaCheckList] (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  [id_documento.ot] INT NOT NULL,
+  id_pruebaCheckList INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+CREATE VIEW view_equ_opcionAtributo AS
+  SELECT o.*, c.atributo_codigo AS cat_atributo_atributo_codigo FROM equ_opcionAtributo o LEFT JOIN cat_atributo c ON c.id = o.id_atributo;
+CREATE TABLE equ_equipoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  equipoAtributo VARCHAR(4000),
+  id_atributo INT NOT NULL DEFAULT 0,
+  [id_documento.ot] INT,
+  id_reporteTecnico INT,
+  id_pruebaCheckList INT,
+  id_equipo INT,
+  fecha_ff DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE TABLE equ_falla (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  falla VARCHAR(200),
+  falla_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE TABLE dis_evento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  evento VARCHAR(2000),
+  id_falla INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE TABLE equ_trazabilidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_reporteTecnico INT,
+  id_equipo INT,
+  id_evento INT,
+  id_tipoTrazabilidad INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE TABLE ort_reporteTecnico (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporteTecnico_codigo VARCHAR(50),
+  [id_documento.ot] INT,
+  trabajos TEXT,
+  recomendaciones TEXT,
+  compromisos TEXT,
+  comentario TEXT,
+  numero VARCHAR(50),
+  idmob VARCHAR(50),
+  latitud VARCHAR(50),
+  longitud VARCHAR(50),
+  desde_fh DATETIME,
+  horas DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE ort_programacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_reportetecnico INT,
+  [id_documento.ot] INT,
+  [id_catalogo.actividad] INT,
+  desde_fh DATETIME,
+  duracion DOUBLE,
+  hasta_h VARCHAR(5),
+  programacion VARCHAR(100),
+  id_tipoProgramacion INT,
+  id_usuario INT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE TABLE gen_firma (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tabla VARCHAR(100) NOT NULL,
+  idObjeto INT NOT NULL,
+  archivo VARCHAR(500),
+  origen VARCHAR(100),
+  formato VARCHAR(50),
+  fecha DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+CREATE TABLE gen_envioCorreo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  envioCorreo_codigo VARCHAR(50),
+  estrategia INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT,
+  id_estadoTipoDocumento INT,
+  id_reporte INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE TABLE gen_tipoArchivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tipoArchivo VARCHAR(200),
+  tipoArchivo_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW view_gen_archivo AS
+  SELECT a.*, t.tipoArchivo_codigo AS gen_tipoArchivo_tipoArchivo_codigo FROM gen_archivo a LEFT JOIN gen_tipoArchivo t ON t.id = a.id_tipoArchivo;
+CREATE TABLE syn_puntoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  puntoIntegracion VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW v_crearOthijaclick AS
+  SELECT d.id, CASE WHEN e.estadoTipoDocumento_codigo IN ('CER', 'CERINC', 'FINALIZADO_EJECUTADO') THEN 'si' ELSE 'no' END AS crear
+  FROM doc_documento d LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
 
 -- ---------------------------------------------------------------- integraciones de clientes
 

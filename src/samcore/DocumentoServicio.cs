@@ -195,5 +195,64 @@ namespace samcore
                 + " join cat_atributo a on a.id = da.id_atributo where da.id_documento = @p0 and da.active = 1 order by da.id", p_str_id)) } };
         }
         #endregion
+
+        /// <summary>
+        /// Reopens a work order as a child OT of it (Click's corrective plan): {idOT, doc_documento_ot{tipoServicio, tercero_proveedor,
+        /// motivoServicio, fecha, compromisos}, doc_itemDocumento{catalogo}, doc_documentoAtributo{documentoAtributo, id_atributo (code)}}.
+        /// "ok|{code}|{id of the new OT}" or the error.
+        /// </summary>
+        public string f_str_crearReaperturaOT(string p_str_json)
+        {
+            JObject datos = JObject.Parse(p_str_json);
+            var padre = new doc_documento((int)datos["idOT"], m_int_idUsuario);
+            if (padre.a_int_id == 0)
+                return "No existe la OT " + datos["idOT"];
+            JObject ot = (JObject)datos["doc_documento_ot"] ?? new JObject();
+            DataTable proveedor = tablas.f_dtt_ejecutarParametros("select id from ter_tercero where tercero_codigo = @p0", (string)ot["tercero_proveedor"]);
+            var hija = new doc_documento_ot(m_int_idUsuario)
+            {
+                a_int_id_subtipoDocumento = padre.a_int_id_subtipoDocumento,
+                a_int_id_documento_origen = padre.a_int_id,
+                a_int_id_tercero_cliente = padre.a_int_id_tercero_cliente,
+                a_int_id_equipo = padre.a_int_id_equipo,
+                a_int_id_sucursal = padre.a_int_id_sucursal,
+                a_str_motivoServicio = (string)ot["motivoServicio"],
+                a_str_observaciones = (string)ot["compromisos"],
+                a_int_id_tercero_proveedor = proveedor.Rows.Count > 0 ? Convert.ToInt32(proveedor.Rows[0]["id"]) : 0,
+            };
+            hija.a_str_prefijo = padre.a_str_prefijo;
+            hija.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", padre.a_int_id_subtipoDocumento);
+            hija.a_str_documento_codigo = padre.a_str_documento_codigo + "-" + hija.a_int_documento_numero;
+            string error = hija.f_strInsertar(m_str_uid, m_str_eid);
+            if (error != "")
+                return error;
+            string catalogo = (string)datos["doc_itemDocumento"]?["catalogo"];
+            if (!string.IsNullOrEmpty(catalogo))
+            {
+                DataTable cat = tablas.f_dtt_ejecutarParametros("select id, catalogo from cat_catalogo where codigoInventario = @p0", catalogo);
+                error = new doc_itemDocumento(m_int_idUsuario)
+                {
+                    a_int_id_documento = hija.a_int_id,
+                    a_int_id_catalogo = cat.Rows.Count > 0 ? Convert.ToInt32(cat.Rows[0]["id"]) : 0,
+                    a_str_itemDocumento = cat.Rows.Count > 0 ? cat.Rows[0]["catalogo"].ToString() : catalogo,
+                    a_str_item_codigo = catalogo,
+                }.f_strInsertar(m_str_uid, m_str_eid);
+                if (error != "")
+                    return error;
+            }
+            JObject atributo = (JObject)datos["doc_documentoAtributo"];
+            if (atributo != null)
+            {
+                DataTable atr = tablas.f_dtt_ejecutarParametros("select id from cat_atributo where atributo_codigo = @p0", (string)atributo["id_atributo"]);
+                if (atr.Rows.Count > 0)
+                    error = new doc_documentoAtributo(m_int_idUsuario)
+                    {
+                        a_int_id_documento = hija.a_int_id,
+                        a_int_id_atributo = Convert.ToInt32(atr.Rows[0]["id"]),
+                        a_str_documentoAtributo = (string)atributo["documentoAtributo"],
+                    }.f_strInsertar(m_str_uid, m_str_eid);
+            }
+            return error == "" ? "ok|" + hija.a_str_documento_codigo + "|" + hija.a_int_id : error;
+        }
     }
 }

@@ -90,5 +90,26 @@ namespace samm_logica
                 return "No se pudo enviar el correo del cambio de estado: " + ex.Message;
             }
         }
+
+        /// <summary>The state change as the API asks it (notes as the message, no mail); "" when done, else the error.</summary>
+        public string f_str_cambiarEstadoDocumentoAPI(ref doc_documento p_doc_documento, int p_int_idEstado, string p_str_eid, string p_str_uid, int p_int_idUsuario,
+            string p_str_eid2, string p_str_eid3, bool p_bol_notificar, string p_str_notas, DateTime p_dat_fecha, bool p_bol_api = false, object p_obj_a = null,
+            object p_obj_b = null, object p_obj_c = null, bool p_bol_validar = false, string p_str_origen = "", string p_str_sesion = "")
+        {
+            if (p_doc_documento == null || p_doc_documento.a_int_id == 0)
+                return "noexist|No existe el documento";
+            return f_str_cambiarEstadoDocumento(ref p_doc_documento, p_int_idEstado, p_str_eid, p_str_uid, p_int_idUsuario, p_str_eid2, p_str_eid3, p_str_notas, p_dat_fecha, p_bol_notificar);
+        }
+
+        /// <summary>Totals an item (planned with p_bol_planeado, else executed) and writes it; "" when done, else the error.</summary>
+        public static string f_str_guardarItemDocumento(ref doc_itemDocumento p_itm_item, bool p_bol_planeado, string p_str_uid, string p_str_eid, int p_int_idUsuario,
+            bool p_bol_x, int p_int_x, string p_str_x)
+        {
+            if (p_bol_planeado)
+                p_itm_item.a_dbl_totalPlaneado = p_itm_item.a_dbl_cantidadPlaneado * p_itm_item.a_dbl_valorUnitarioPlaneado;
+            else
+                p_itm_item.a_dbl_totalEjecutado = p_itm_item.a_dbl_cantidadEjecutado * p_itm_item.a_dbl_valorUnitarioPlaneado;
+            return p_itm_item.a_int_id == 0 ? p_itm_item.f_strInsertar(p_str_uid, p_str_eid) : p_itm_item.f_strActualizar();
+        }
     }
 }

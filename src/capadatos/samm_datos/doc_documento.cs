@@ -38,5 +38,7 @@ namespace capadatos.samm_datos
         {
             return tablas.f_dtt_consultar("doc_documento", where, orden, columnas);
         }
+        /// <summary>The parent document (the origin).</summary>
+        public int a_int_id_documento { get { return f_int_valor("id_documento_origen"); } set { s_asignar("id_documento_origen", value); } }
     }
 }

@@ -1,3 +1,4 @@
+using System.Data;
 namespace capadatos.samm_datos
 {
     /// <summary>A state a document went through.</summary>
@@ -11,5 +12,8 @@ namespace capadatos.samm_datos
         public string a_str_motivoEstado_codigo { get { return f_str_valor("motivoEstado_codigo"); } set { s_asignar("motivoEstado_codigo", value); } }
         public string a_str_email { get { return f_str_valor("email"); } set { s_asignar("email", value); } }
         public System.DateTime a_dat_fecha_creo { get { return f_dat_valor("fecha_creo"); } set { s_asignar("fecha_creo", value); } }
+        public doc_documento_estadoTipoDocumento(int id, int idUsuario) : base("doc_documento_estadoTipoDocumento", id, idUsuario) { }
+        public int a_int_id_motivoestado { get { return f_int_valor("id_motivoestado"); } set { s_asignar("id_motivoestado", value); } }
+        public string a_str_notas { get { return f_str_valor("notas"); } set { s_asignar("notas", value); } }
     }
 }

@@ -1,3 +1,4 @@
+using System.Data;
 namespace capadatos.samm_datos
 {
     /// <summary>The documents of kind ot (view doc_documento_ot of doc_documento).</summary>
@@ -5,5 +6,9 @@ namespace capadatos.samm_datos
     {
         public doc_documento_ot(int idUsuario) : base("doc_documento_ot", idUsuario) { }
         public doc_documento_ot(int id, int idUsuario) : base("doc_documento_ot", id, idUsuario) { }
+        public int a_int_id_tercero_proveedor { get { return f_int_valor("id_tercero_proveedor"); } set { s_asignar("id_tercero_proveedor", value); } }
+        public string a_str_diagnosticoInicial { get { return f_str_valor("diagnosticoInicial"); } set { s_asignar("diagnosticoInicial", value); } }
+        public bool a_bol_enTaller { get { return f_bol_valor("enTaller"); } set { s_asignar("enTaller", value); } }
+        public int a_int_id_motivoestado { get { return f_int_valor("id_motivoestado"); } set { s_asignar("id_motivoestado", value); } }
     }
 }

@@ -85,10 +85,24 @@ namespace capadatos.samm_datos
         {
             string fuente = f_lst_columnas("view_" + p_str_tabla).Count > 0 ? "view_" + p_str_tabla : p_str_tabla;
             string columnas = string.IsNullOrWhiteSpace(p_str_columnas) ? "*" : p_str_columnas;
-            string sql = "select " + columnas + " from " + fuente
+            string sql = "select " + columnas + " from " + (fuente.Contains(".") ? "[" + fuente + "]" : fuente)
                 + (string.IsNullOrWhiteSpace(p_str_where) ? "" : " where " + p_str_where)
                 + (string.IsNullOrWhiteSpace(p_str_orden) ? "" : " order by " + p_str_orden);
             return f_dtt_ejecutarcomando(sql);
+        }
+
+        /// <summary>Updates the row of that id with the given set text; "" when done, else the error.</summary>
+        public static string f_str_actualizar(string p_str_tabla, string p_str_set, int p_int_id)
+        {
+            try
+            {
+                f_lng_ejecutarNoConsulta("update " + p_str_tabla + " set " + p_str_set + " where id = @p0", p_int_id);
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
         }
 
         /// <summary>The columns of a table or view (empty when it does not exist), read once.</summary>

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Controllers.Seguridad;
+using IUsuario = Controllers.Seguridad.IUsuario;
 using Controllers.Miscelanea;
 using BRIVINEX;
 using samcore;

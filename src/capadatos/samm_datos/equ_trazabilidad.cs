@@ -1,0 +1,21 @@
+using System;
+using System.Data;
+
+namespace capadatos.samm_datos
+{
+    public class equ_trazabilidad : registro
+    {
+        public equ_trazabilidad(int idUsuario) : base("equ_trazabilidad", idUsuario) { }
+        public equ_trazabilidad(int id, int idUsuario) : base("equ_trazabilidad", id, idUsuario) { }
+        public int a_int_id_reporteTecnico { get { return f_int_valor("id_reporteTecnico"); } set { s_asignar("id_reporteTecnico", value); } }
+        public int a_int_id_documento { get { return f_int_valor("id_documento"); } set { s_asignar("id_documento", value); } }
+        public int a_int_id_equipo { get { return f_int_valor("id_equipo"); } set { s_asignar("id_equipo", value); } }
+        public int a_int_id_evento { get { return f_int_valor("id_evento"); } set { s_asignar("id_evento", value); } }
+        public int a_int_id_tipoTrazabilidad { get { return f_int_valor("id_tipoTrazabilidad"); } set { s_asignar("id_tipoTrazabilidad", value); } }
+
+        public static DataTable f_dttequ_trazabilidades(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("equ_trazabilidad", where, orden, columnas);
+        }
+    }
+}
