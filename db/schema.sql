@@ -18,6 +18,7 @@ CREATE TABLE seg_perfil (
 CREATE TABLE seg_usuario (
   id INT AUTO_INCREMENT PRIMARY KEY,
   usuario VARCHAR(100) NOT NULL UNIQUE,
+  usuario_codigo VARCHAR(100),
   clave VARCHAR(128),
   nombre VARCHAR(200),
   email VARCHAR(200),
@@ -409,7 +410,7 @@ CREATE TABLE gen_moneda (
 
 -- ---------------------------------------------------------------- click
 -- The work-order view under its dotted name, and the joined views the Click reports read.
-CREATE VIEW [doc_documento.ot] AS SELECT * FROM doc_documento_ot;
+CREATE VIEW `doc_documento.ot` AS SELECT * FROM doc_documento_ot;
 CREATE VIEW view_doc_documentoAtributo AS
   SELECT a.*, c.atributo_codigo AS cat_atributo_atributo_codigo, d.documento_codigo AS doc_documento_documento_codigo
   FROM doc_documentoAtributo a LEFT JOIN cat_atributo c ON c.id = a.id_atributo LEFT JOIN doc_documento d ON d.id = a.id_documento;
@@ -435,9 +436,9 @@ CREATE TABLE cat_pruebaCheckList (
   pruebaCheckList VARCHAR(300),
   active TINYINT(1) NOT NULL DEFAULT 1
 );
-CREATE TABLE [doc_documento.ot_pruebaCheckList] (
+CREATE TABLE `doc_documento.ot_pruebaCheckList` (
   id INT AUTO_INCREMENT PRIMARY KEY,
-  [id_documento.ot] INT NOT NULL,
+  `id_documento.ot` INT NOT NULL,
   id_pruebaCheckList INT NOT NULL,
   active TINYINT(1) NOT NULL DEFAULT 1,
   id_usuario_creo INT
@@ -448,7 +449,7 @@ CREATE TABLE equ_equipoAtributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   equipoAtributo VARCHAR(4000),
   id_atributo INT NOT NULL DEFAULT 0,
-  [id_documento.ot] INT,
+  `id_documento.ot` INT,
   id_reporteTecnico INT,
   id_pruebaCheckList INT,
   id_equipo INT,
@@ -488,7 +489,7 @@ CREATE TABLE equ_trazabilidad (
 CREATE TABLE ort_reporteTecnico (
   id INT AUTO_INCREMENT PRIMARY KEY,
   reporteTecnico_codigo VARCHAR(50),
-  [id_documento.ot] INT,
+  `id_documento.ot` INT,
   trabajos TEXT,
   recomendaciones TEXT,
   compromisos TEXT,
@@ -508,8 +509,8 @@ CREATE TABLE ort_reporteTecnico (
 CREATE TABLE ort_programacion (
   id INT AUTO_INCREMENT PRIMARY KEY,
   id_reportetecnico INT,
-  [id_documento.ot] INT,
-  [id_catalogo.actividad] INT,
+  `id_documento.ot` INT,
+  `id_catalogo.actividad` INT,
   desde_fh DATETIME,
   duracion DOUBLE,
   hasta_h VARCHAR(5),

@@ -6,7 +6,7 @@ set -euo pipefail
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 SITE="$ROOT/src/BRIVINEX"
 VAR="$ROOT/var"
-PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525
+PORT_WEB=8090 PORT_STUBS=8091 PORT_FCGI=9090 PORT_FCGI_STUBS=9091 PORT_DB=3307 PORT_SMTP=2525 PORT_CLICK=8092 PORT_S3=8093
 mkdir -p "$VAR/log" "$VAR/nginx"
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 
@@ -31,6 +31,18 @@ $SQL brivinex < "$ROOT/db/seed.sql"
 # (-d also prints the envelope: sender and "recips:", the bcc among them)
 nohup python3 -u -m smtpd -n -d -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/log/smtp.log" 2>&1 </dev/null &
 echo $! >"$VAR/smtp.pid"
+# Amazon S3 (and the STS that hands out temporary credentials): moto's server; the site's AWSSDK.S3 reaches it
+# through AWS_ENDPOINT_URL_S3. The Click stand-in (stubs/click) answers the token call with moto's temporary
+# credentials and records the confirmations it gets in var/log/click.jsonl.
+export AWS_ENDPOINT_URL_S3=http://127.0.0.1:$PORT_S3
+nohup python3 -m moto.server -H 127.0.0.1 -p $PORT_S3 >"$VAR/log/moto.log" 2>&1 </dev/null &
+echo $! >"$VAR/moto.pid"
+for i in $(seq 1 60); do curl -s -o /dev/null "$AWS_ENDPOINT_URL_S3/" && break; sleep 0.5; done
+curl -s -o /dev/null -X PUT "$AWS_ENDPOINT_URL_S3/click-brivinex"
+rm -f "$VAR/log/click.jsonl"
+nohup python3 -u "$ROOT/stubs/click/click_server.py" $PORT_CLICK "$VAR/log/click.jsonl" brivinex@click click click-brivinex us-east-1 \
+  >"$VAR/log/click.log" 2>&1 </dev/null &
+echo $! >"$VAR/click.pid"
 
 # the site: fastcgi-mono-server4 behind nginx; its working folder is the site root
 export MONO_IOMAP=all
