@@ -386,7 +386,7 @@ namespace Controllers.Servicios.Click
                     envio.s_envioConfirmacion(m_tipoConfirmacion.CONF_SERVICIO, p_job_request.ToString());
                 }
 
-                if (rta.StartsWith("ok|") && (job_statusName.ToLower() == "completed") || (job_statusName.ToLower() == "en sitio"))
+                if (rta.StartsWith("ok|") && ((job_statusName.ToLower() == "completed") || (job_statusName.ToLower() == "en sitio")))
                 {
                     int p_int_idOrigen = int.Parse(dtt_OT.Rows[0]["id_documento"].ToString());
                     doc_documento doc = new doc_documento(p_int_idOrigen, m_int_idUsuario);
@@ -565,7 +565,7 @@ namespace Controllers.Servicios.Click
                 JArray jar_procesarAtributo = JArray.Parse(p_job_request.SelectToken(llaveJs).ToString());
                 foreach (JObject atrib in jar_procesarAtributo)
                 {
-                    if (atrib.SelectToken(valorJs).ToString() != null)
+                    if (atrib.SelectToken(valorJs) != null)
                     {
                         valor = atrib.SelectToken(valorJs).ToString();
                     }
@@ -1600,7 +1600,7 @@ namespace Controllers.Servicios.Click
             {
                 p_blnCumple = true;
             }
-            else if (ConfigurationManager.AppSettings["urlConfirmaServicioClick"] != null &&
+            else if (p_tipo != m_tipoConfirmacion.CONF_IMAGEN && ConfigurationManager.AppSettings["urlConfirmaServicioClick"] != null &&
                 ConfigurationManager.AppSettings["urlConfirmaServicioClick"] != "")
             {
                 p_blnCumple = true;
