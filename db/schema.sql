@@ -114,17 +114,19 @@ CREATE TABLE gen_familia (
 
 CREATE TABLE gen_archivo (
   id INT AUTO_INCREMENT PRIMARY KEY,
+  idObjeto INT,
+  tabla VARCHAR(100),
   archivo VARCHAR(500),
   archivo_codigo VARCHAR(200),
-  tabla VARCHAR(100),
-  idObjeto INT,
-  descripcion VARCHAR(500),
+  descripcion VARCHAR(1000),
   esPrincipal TINYINT(1) NOT NULL DEFAULT 0,
   id_tipoArchivo INT,
+  tamano BIGINT,
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   id_usuario_creo INT,
+  id_usuario_modifico INT,
   fechaCreacion DATETIME DEFAULT CURRENT_TIMESTAMP,
   fechaModificacion DATETIME
 );
@@ -157,15 +159,18 @@ CREATE TABLE ter_sucursal (
   direccion VARCHAR(300),
   telefono VARCHAR(100),
   contacto VARCHAR(200),
+  fax VARCHAR(100),
+  email VARCHAR(200),
   id_zona INT,
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
+  id_usuario_creo INT,
+  id_usuario_modifico INT
 );
 CREATE VIEW view_ter_sucursal AS
   SELECT s.*, t.tercero AS ter_tercero_tercero, t.tercero_nit AS ter_tercero_tercero_nit,
-    t.tercero_nombreCorto AS ter_tercero_tercero_nombreCorto
+    t.tercero_nombreCorto AS ter_tercero_tercero_nombreCorto, t.tercero_codigo AS ter_tercero_tercero_codigo
   FROM ter_sucursal s LEFT JOIN ter_tercero t ON t.id = s.id_tercero;
 
 CREATE TABLE cat_listaPrecio (
@@ -178,21 +183,414 @@ CREATE TABLE cat_listaPrecio (
   id_usuario_creo INT
 );
 
+CREATE TABLE gen_unidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  unidad VARCHAR(100),
+  unidad_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- sections of attributes: the first three letters of the code say where they go (suc branch, equ main
+-- equipment, cpt components); a component section names the family its models come from
+CREATE TABLE cat_seccionAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  seccionAtributo VARCHAR(200),
+  seccionAtributo_codigo VARCHAR(50) NOT NULL,
+  id_familia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
 CREATE TABLE cat_atributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   atributo VARCHAR(200),
-  atributo_codigo VARCHAR(100),
+  atributo_codigo VARCHAR(100) NOT NULL DEFAULT '',
   tipo INT NOT NULL DEFAULT 1,
+  id_tipoAtributo INT NOT NULL DEFAULT 1,
+  id_seccionAtributo INT,
+  esVariable TINYINT(1) NOT NULL DEFAULT 0,
+  esObligatorio TINYINT(1) NOT NULL DEFAULT 0,
+  valorMinimo DOUBLE NOT NULL DEFAULT 0,
+  ValorMaximo DOUBLE NOT NULL DEFAULT 0,
+  id_unidad INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_cat_atributo AS
+  SELECT a.*, s.seccionAtributo AS cat_seccionAtributo_seccionAtributo,
+    s.seccionAtributo_codigo AS cat_seccionAtributo_seccionAtributo_codigo, u.unidad AS gen_unidad_unidad
+  FROM cat_atributo a LEFT JOIN cat_seccionAtributo s ON s.id = a.id_seccionAtributo LEFT JOIN gen_unidad u ON u.id = a.id_unidad;
+
+
+-- ---------------------------------------------------------------- catalogo, inventario y activos
+-- the catalogue: one table; each kind (repuesto, equipo, actividad, tempario, producto, otro) is the set of
+-- subtypes of one id_tipoCatalogo, read through its view view_cat_catalogo_<kind>
+CREATE TABLE cat_subtipoCatalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  subtipoCatalogo VARCHAR(100),
+  subtipoCatalogo_codigo VARCHAR(50),
+  id_tipoCatalogo INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE cat_catalogo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  catalogo VARCHAR(300),
+  catalogo_codigo VARCHAR(100),
+  codigoInventario VARCHAR(100) UNIQUE,
+  descripcion VARCHAR(1000),
+  id_subTipoCatalogo INT NOT NULL DEFAULT 0,
+  id_familia INT NOT NULL DEFAULT 0,
+  id_unidad INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,4) NOT NULL DEFAULT 0,
+  costo DECIMAL(18,4) NOT NULL DEFAULT 0,
+  tiempo DECIMAL(18,4) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_cat_catalogo AS
+  SELECT c.*, s.subtipoCatalogo AS cat_subtipoCatalogo_subtipoCatalogo, s.id_tipoCatalogo AS cat_subtipoCatalogo_id_tipoCatalogo
+  FROM cat_catalogo c LEFT JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo;
+CREATE VIEW view_cat_catalogo_repuesto AS
+  SELECT c.*, c.catalogo AS `catalogo.repuesto`, c.id_familia AS cat_catalogo_repuesto_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 1;
+CREATE VIEW view_cat_catalogo_equipo AS
+  SELECT c.*, c.catalogo AS `catalogo.equipo`, c.id_familia AS cat_catalogo_equipo_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 2;
+CREATE VIEW view_cat_catalogo_actividad AS
+  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 3;
+CREATE VIEW view_cat_catalogo_tempario AS
+  SELECT c.*, c.catalogo AS `catalogo.tempario`, c.id_familia AS cat_catalogo_tempario_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 4;
+CREATE VIEW view_cat_catalogo_producto AS
+  SELECT c.*, c.catalogo AS `catalogo.producto`, c.id_familia AS cat_catalogo_producto_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 5;
+CREATE VIEW view_cat_catalogo_otro AS
+  SELECT c.*, c.catalogo AS `catalogo.otro`, c.id_familia AS cat_catalogo_otro_id_familia
+  FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 6;
+
+-- stock of a catalogue item in a warehouse
+CREATE TABLE cat_catalogo_bodega (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_catalogo INT NOT NULL,
+  id_bodega INT NOT NULL,
+  catalogo_bodega VARCHAR(300),
+  existencia DECIMAL(18,4) NOT NULL DEFAULT 0,
+  existenciaMinima DECIMAL(18,4) NOT NULL DEFAULT 0,
+  existenciaMaxima DECIMAL(18,4) NOT NULL DEFAULT 0,
+  disponible DECIMAL(18,4) NOT NULL DEFAULT 0,
+  enOrdenes DECIMAL(18,4) NOT NULL DEFAULT 0,
+  reservado DECIMAL(18,4) NOT NULL DEFAULT 0,
+  costo DECIMAL(18,4) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  UNIQUE (id_catalogo, id_bodega)
+);
+
+-- asset survey checklists: a branch's list has the code PLA-<tercero_codigo> of its third party
+CREATE TABLE cat_pruebaCheckList (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  pruebaCheckList VARCHAR(200),
+  pruebaCheckList_codigo VARCHAR(100),
+  activo TINYINT(1) NOT NULL DEFAULT 1,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- pruebaCheckList_atributo: the attribute's default value in the list
+CREATE TABLE cat_pruebaCheckList_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pruebaCheckList INT NOT NULL,
+  id_atributo INT NOT NULL,
+  pruebaCheckList_atributo VARCHAR(500) NOT NULL DEFAULT '',
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+DELIMITER //
+-- the items of the checklist of a branch (that of its third party), by section and order
+CREATE PROCEDURE cat_pruebaCheckList_itemsListaAllenar_sucursal(IN p_idSucursal INT)
+BEGIN
+  SELECT l.id + 0 AS id_lista, a.id + 0 AS id, sa.seccionAtributo_codigo AS seccion_codigo, sa.id + 0 AS id_seccionAtributo,
+    sa.id_familia, COALESCE(f.familia, '') AS familia
+  FROM cat_pruebaCheckList l
+  JOIN cat_pruebaCheckList_atributo la ON la.id_pruebaCheckList = l.id AND la.active = 1
+  JOIN cat_atributo a ON a.id = la.id_atributo
+  JOIN cat_seccionAtributo sa ON sa.id = a.id_seccionAtributo
+  LEFT JOIN gen_familia f ON f.id = sa.id_familia
+  WHERE l.activo = 1 AND l.active = 1 AND l.pruebaCheckList_codigo = CONCAT('PLA-',
+    (SELECT t.tercero_codigo FROM ter_sucursal s JOIN ter_tercero t ON t.id = s.id_tercero WHERE s.id = p_idSucursal))
+  ORDER BY sa.id, la.orden, la.id;
+END //
+-- the same for the branch of a work order
+CREATE PROCEDURE cat_pruebaCheckList_itemsListaAllenar_ot(IN p_idOT INT)
+BEGIN
+  DECLARE v_idSucursal INT;
+  SELECT id_sucursal INTO v_idSucursal FROM doc_documento_ot WHERE id = p_idOT;
+  CALL cat_pruebaCheckList_itemsListaAllenar_sucursal(v_idSucursal);
+END //
+DELIMITER ;
+
+
+-- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
+-- the attributes of an equipment catalogue (its technical sheet, checklist and variables)
+CREATE TABLE cat_catalogo_atributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_catalogo INT NOT NULL,
+  id_atributo INT NOT NULL,
+  orden INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE equ_equipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL DEFAULT 0,
+  equipo VARCHAR(300),
+  equipo_serial VARCHAR(100),
+  equipo_codigo VARCHAR(100),
+  id_catalogo_equipo INT NOT NULL DEFAULT 0,
+  id_sucursal INT NOT NULL DEFAULT 0,
+  id_tercero INT NOT NULL DEFAULT 0,
+  id_zona INT NOT NULL DEFAULT 0,
+  id_sistema INT NOT NULL DEFAULT 0,
+  id_estadoEquipo INT NOT NULL DEFAULT 0,
+  ubicacion VARCHAR(500),
+  nombreContacto VARCHAR(200),
+  telefonoContacto VARCHAR(100),
+  horometroActual DOUBLE NOT NULL DEFAULT 0,
+  ultimaLectura_fh DATETIME,
+  fechaPuestaMarcha_fh DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP,
+  id_usuario_modifico INT
+);
+
+CREATE TABLE equ_equipoAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL DEFAULT 0,
+  id_atributo INT NOT NULL DEFAULT 0,
+  equipoAtributo TEXT,
+  id_opcionAtributo INT NOT NULL DEFAULT 0,
+  id_pruebaCheckList INT NOT NULL DEFAULT 0,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  fecha_ff DATETIME DEFAULT CURRENT_TIMESTAMP,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT,
+  fechaModificacion DATETIME
+);
+CREATE VIEW view_equ_equipoAtributo AS
+  SELECT ea.*, a.atributo AS cat_atributo_atributo, e.id_sucursal AS equ_equipo_id_sucursal, e.equipo_serial AS equ_equipo_equipo_serial,
+    e.equipo AS equ_equipo_equipo
+  FROM equ_equipoAtributo ea LEFT JOIN cat_atributo a ON a.id = ea.id_atributo LEFT JOIN equ_equipo e ON e.id = ea.id_equipo;
+
+CREATE TABLE equ_estadoEquipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  estadoEquipo VARCHAR(100),
+  estadoEquipo_codigo VARCHAR(50),
+  activo TINYINT(1) NOT NULL DEFAULT 1,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+CREATE VIEW view_equ_equipo AS
+  SELECT e.*, s.sucursal AS ter_sucursal_sucursal, c.catalogo AS cat_catalogo_equipo_catalogo,
+    es.estadoEquipo AS equ_estadoEquipo_estadoEquipo
+  FROM equ_equipo e LEFT JOIN ter_sucursal s ON s.id = e.id_sucursal LEFT JOIN cat_catalogo c ON c.id = e.id_catalogo_equipo
+    LEFT JOIN equ_estadoEquipo es ON es.id = e.id_estadoEquipo;
+
+DELIMITER //
+-- inactivates an equipment and, for a main one, its components
+CREATE PROCEDURE equ_equipo_inactivarEquipo(IN p_idEquipo INT)
+BEGIN
+  UPDATE equ_equipo SET active = 0 WHERE id = p_idEquipo OR id_equipo = p_idEquipo;
+  SELECT ROW_COUNT() AS inactivados;
+END //
+-- the checklist attributes of an equipment for the survey, by section (and for components by component):
+-- suc/equ: those of the list's sections with that code, for the main equipment p_idEquipo; cpt: for each active
+-- component of p_idEquipo, those of the cpt sections it has inventory values in (ids as expressions: a reader
+-- marks primary key columns, and DataTable.Load would keep one row per key)
+CREATE PROCEDURE equ_equipoAtributo_levantamientoActivos(IN p_idEquipo INT, IN p_idCheckList INT, IN p_codSeccion VARCHAR(10), IN p_eid VARCHAR(10), IN p_idSucursal INT)
+BEGIN
+  IF p_codSeccion = 'cpt' THEN
+    SELECT la.id_atributo, e.id + 0 AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
+      sa.id_familia, sa.id + 0 AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
+    FROM equ_equipo e
+    JOIN cat_seccionAtributo sa ON sa.id IN (SELECT a2.id_seccionAtributo FROM equ_equipoAtributo ea JOIN cat_atributo a2 ON a2.id = ea.id_atributo
+      WHERE ea.id_equipo = e.id AND ea.active = 1 AND ea.`id_documento.ot` = 0 AND ea.id_reporteTecnico = 0)
+    JOIN cat_atributo a ON a.id_seccionAtributo = sa.id
+    JOIN cat_pruebaCheckList_atributo la ON la.id_atributo = a.id AND la.id_pruebaCheckList = p_idCheckList AND la.active = 1
+    LEFT JOIN gen_familia f ON f.id = sa.id_familia
+    WHERE e.id_equipo = p_idEquipo AND e.active = 1 AND sa.seccionAtributo_codigo LIKE 'cpt%'
+    ORDER BY sa.id, e.id, la.orden, la.id;
+  ELSE
+    SELECT la.id_atributo, e.id + 0 AS id_equipo, e.equipo AS equ_equipo_equipo, COALESCE(f.familia, '') AS familia,
+      sa.id_familia, sa.id + 0 AS cat_atributo_id_seccionAtributo, sa.seccionAtributo AS seccion, sa.seccionAtributo_codigo AS seccion_codigo
+    FROM equ_equipo e
+    JOIN cat_pruebaCheckList_atributo la ON la.id_pruebaCheckList = p_idCheckList AND la.active = 1
+    JOIN cat_atributo a ON a.id = la.id_atributo
+    JOIN cat_seccionAtributo sa ON sa.id = a.id_seccionAtributo
+    LEFT JOIN gen_familia f ON f.id = sa.id_familia
+    WHERE e.id = p_idEquipo AND sa.seccionAtributo_codigo LIKE CONCAT(p_codSeccion, '%')
+    ORDER BY sa.id, la.orden, la.id;
+  END IF;
+END //
+-- keeps for a work order (and its technical report) a copy of the inventory values of the equipments listed
+-- (comma separated), replacing an earlier copy; answers the text to add to the reply
+CREATE PROCEDURE equ_equipoAtributo_generarHistoria(IN p_idsEquipos VARCHAR(4000), IN p_idOT INT, IN p_idReporteTecnico INT, IN p_idUsuario INT)
+BEGIN
+  UPDATE equ_equipoAtributo SET active = 0, id_usuario_modifico = p_idUsuario, fechaModificacion = NOW()
+  WHERE FIND_IN_SET(id_equipo, p_idsEquipos) AND `id_documento.ot` = p_idOT AND id_reporteTecnico = p_idReporteTecnico;
+  INSERT INTO equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, id_opcionAtributo, id_pruebaCheckList,
+    id_reporteTecnico, `id_documento.ot`, fecha_ff, active, uid, eid, id_usuario_creo)
+  SELECT id_equipo, id_atributo, equipoAtributo, id_opcionAtributo, id_pruebaCheckList, p_idReporteTecnico, p_idOT, NOW(), 1, uid, eid, p_idUsuario
+  FROM equ_equipoAtributo
+  WHERE FIND_IN_SET(id_equipo, p_idsEquipos) AND `id_documento.ot` = 0 AND id_reporteTecnico = 0 AND active = 1;
+  SELECT '' AS historia;
+END //
+DELIMITER ;
+
+-- events sent by devices
+CREATE TABLE dis_evento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  codigo VARCHAR(100),
+  evento VARCHAR(1000),
+  id_falla INT,
+  fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
+  detalle TEXT,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the equipment a user sees: a client user (with a third party) only its own
+DELIMITER //
+CREATE PROCEDURE mob_consultarEquipos(IN p_idUsuario INT)
+BEGIN
+  SELECT e.id, e.equipo, e.equipo_serial, e.equipo_codigo, e.ubicacion, e.id_sucursal, e.id_tercero, e.id_catalogo_equipo
+  FROM equ_equipo e
+  WHERE e.active = 1
+    AND (COALESCE((SELECT u.id_tercero FROM seg_usuario u WHERE u.id = p_idUsuario), 0) = 0
+         OR e.id_tercero = (SELECT u.id_tercero FROM seg_usuario u WHERE u.id = p_idUsuario))
+  ORDER BY e.equipo;
+END //
+DELIMITER ;
+
+CREATE TABLE cnt_contrato (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  contrato VARCHAR(100) NOT NULL,
+  id_tercero INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento_solicitud INT NOT NULL DEFAULT 0,
+  fechaInicio_ff DATETIME,
+  fechaFin_ff DATETIME,
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   id_usuario_creo INT
 );
 
+CREATE TABLE cnt_contratoEquipo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_contrato INT NOT NULL,
+  id_equipo INT NOT NULL,
+  id_catalogo INT NOT NULL DEFAULT 0,
+  tipoPeriodo CHAR(1),
+  periodo DOUBLE NOT NULL DEFAULT 0,
+  diaHabil CHAR(1),
+  dia VARCHAR(20),
+  estrategia INT NOT NULL DEFAULT 0,
+  valor DECIMAL(18,2) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+CREATE VIEW view_cnt_contratoEquipo AS
+  SELECT ce.*, c.contrato AS cnt_contrato_contrato, e.equipo AS equ_equipo_equipo, e.equipo_serial AS equ_equipo_equipo_serial
+  FROM cnt_contratoEquipo ce JOIN cnt_contrato c ON c.id = ce.id_contrato LEFT JOIN equ_equipo e ON e.id = ce.id_equipo;
 
--- ---------------------------------------------------------------- catalogo, inventario y activos
+CREATE TABLE cnt_visitaFija (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_contratoEquipo INT NOT NULL,
+  fecha_ff DATETIME NOT NULL,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  `id_documento.solicitud` INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  id_usuario_modifico INT
+);
+CREATE VIEW view_cnt_visitaFija AS
+  SELECT v.*, ce.id_equipo AS cnt_contratoEquipo_id_equipo, ce.id_contrato AS cnt_contratoEquipo_id_contrato
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo;
 
--- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
+-- the systems (parts grouped by function) of an equipment
+CREATE TABLE equ_sistema (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL,
+  sistema VARCHAR(200),
+  sistema_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- the time scheduled on an OT; rows of a technical report carry its id
+CREATE TABLE ort_programacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_reporteTecnico INT NOT NULL DEFAULT 0,
+  id_reporteTecnico_origen INT NOT NULL DEFAULT 0,
+  `id_documento.ot` INT NOT NULL DEFAULT 0,
+  id_catalogo_actividad INT NOT NULL DEFAULT 0,
+  desde_fh DATETIME,
+  duracion DOUBLE NOT NULL DEFAULT 0,
+  programacion VARCHAR(200),
+  id_tipoProgramacion INT NOT NULL DEFAULT 0,
+  id_usuario INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the general parameters (gen_parametroGeneral) the code reads by name and module
+CREATE TABLE gen_parametroGeneral (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  parametroGeneral VARCHAR(100) NOT NULL,
+  modulo VARCHAR(50) NOT NULL,
+  valor VARCHAR(1000),
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- the contract path of planearOTpreventivaConSP: the items of an OT from the contract equipment of its visits
+DELIMITER //
+CREATE PROCEDURE cnt_planearOT(IN p_idOT INT)
+BEGIN
+  INSERT INTO doc_itemDocumento (id_documento, item_codigo, item, cantidad, valorUnitario, valorTotal)
+  SELECT p_idOT, c.codigoInventario, CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')), 1, ce.valor, ce.valor
+  FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo LEFT JOIN cat_catalogo c ON c.id = ce.id_catalogo
+  WHERE v.`id_documento.ot` = p_idOT AND v.active = 1
+    AND NOT EXISTS (SELECT 1 FROM doc_itemDocumento i WHERE i.id_documento = p_idOT AND i.active = 1 AND i.item = CONCAT('Visita ', DATE_FORMAT(v.fecha_ff, '%Y-%m-%d')));
+END //
+DELIMITER ;
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
 
@@ -245,6 +643,13 @@ CREATE TABLE doc_documento (
   id_sucursal INT,
   id_usuario_responsable INT,
   motivoServicio VARCHAR(2000),
+  id_zona INT,
+  id_sistema INT,
+  telefono VARCHAR(100),
+  direccionUbicacion VARCHAR(500),
+  contacto VARCHAR(200),
+  documento_ot VARCHAR(1000),
+  fechaSugerida_fh DATETIME,
   observaciones VARCHAR(4000),
   mensajeEstado VARCHAR(2000),
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
@@ -329,8 +734,10 @@ CREATE TABLE equ_opcionAtributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   id_atributo INT NOT NULL,
   opcionAtributo VARCHAR(200),
+  opcionAtributo_codigo VARCHAR(50),
   orden INT NOT NULL DEFAULT 0,
-  active TINYINT(1) NOT NULL DEFAULT 1
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
 );
 
 -- The attributes an option of a value list makes show.
@@ -338,7 +745,8 @@ CREATE TABLE cat_atributo_opcionAtributo (
   id INT AUTO_INCREMENT PRIMARY KEY,
   id_opcionAtributo INT NOT NULL,
   id_atributo INT NOT NULL,
-  active TINYINT(1) NOT NULL DEFAULT 1
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
 );
 
 CREATE TABLE doc_evaluacion (
@@ -394,6 +802,16 @@ CREATE TABLE rep_reporte (
 
 
 -- ---------------------------------------------------------------- utilitario
+CREATE TABLE gen_config (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  config VARCHAR(100) NOT NULL,
+  modulo VARCHAR(50) NOT NULL,
+  valor VARCHAR(2000),
+  descripcion VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
 CREATE TABLE gen_moneda (
   id INT AUTO_INCREMENT PRIMARY KEY,
   moneda VARCHAR(100),
@@ -421,21 +839,9 @@ CREATE TABLE doc_motivoestado (
   id_estadoTipoDocumento INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
-CREATE TABLE cat_catalogo (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  catalogo VARCHAR(300),
-  codigoInventario VARCHAR(100),
-  id_subTipoCatalogo INT,
-  active TINYINT(1) NOT NULL DEFAULT 1
-);
 CREATE VIEW view_doc_itemDocumento AS
   SELECT i.*, c.codigoInventario AS cat_catalogo_codigoInventario, c.id_subTipoCatalogo AS cat_catalogo_id_subTipoCatalogo
   FROM doc_itemDocumento i LEFT JOIN cat_catalogo c ON c.id = i.id_catalogo;
-CREATE TABLE cat_pruebaCheckList (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  pruebaCheckList VARCHAR(300),
-  active TINYINT(1) NOT NULL DEFAULT 1
-);
 CREATE TABLE `doc_documento.ot_pruebaCheckList` (
   id INT AUTO_INCREMENT PRIMARY KEY,
   `id_documento.ot` INT NOT NULL,
@@ -445,34 +851,11 @@ CREATE TABLE `doc_documento.ot_pruebaCheckList` (
 );
 CREATE VIEW view_equ_opcionAtributo AS
   SELECT o.*, c.atributo_codigo AS cat_atributo_atributo_codigo FROM equ_opcionAtributo o LEFT JOIN cat_atributo c ON c.id = o.id_atributo;
-CREATE TABLE equ_equipoAtributo (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  equipoAtributo VARCHAR(4000),
-  id_atributo INT NOT NULL DEFAULT 0,
-  `id_documento.ot` INT,
-  id_reporteTecnico INT,
-  id_pruebaCheckList INT,
-  id_equipo INT,
-  fecha_ff DATETIME,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
-);
 CREATE TABLE equ_falla (
   id INT AUTO_INCREMENT PRIMARY KEY,
   falla VARCHAR(200),
   falla_codigo VARCHAR(50),
   active TINYINT(1) NOT NULL DEFAULT 1
-);
-CREATE TABLE dis_evento (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  evento VARCHAR(2000),
-  id_falla INT,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
 );
 CREATE TABLE equ_trazabilidad (
   id INT AUTO_INCREMENT PRIMARY KEY,
@@ -505,22 +888,6 @@ CREATE TABLE ort_reporteTecnico (
   eid VARCHAR(10) DEFAULT '01',
   id_usuario_creo INT,
   fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
-);
-CREATE TABLE ort_programacion (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  id_reportetecnico INT,
-  `id_documento.ot` INT,
-  `id_catalogo.actividad` INT,
-  desde_fh DATETIME,
-  duracion DOUBLE,
-  hasta_h VARCHAR(5),
-  programacion VARCHAR(100),
-  id_tipoProgramacion INT,
-  id_usuario INT,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
 );
 CREATE TABLE gen_firma (
   id INT AUTO_INCREMENT PRIMARY KEY,

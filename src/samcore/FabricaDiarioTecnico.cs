@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.Linq;
 using capadatos.samm_datos;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace samcore
 {
@@ -14,9 +11,6 @@ namespace samcore
         string f_str_crearReporteTecnico(ArrayList p_arr_idsOT, ArrayList p_arr_actividades, ArrayList p_arr_tecnicos, DateTime p_dat_desde, double p_dbl_horas,
             string p_str_trabajos, string p_str_recomendaciones, string p_str_compromisos, bool p_bol_1, bool p_bol_2, string p_str_idmob, string p_str_numero,
             string p_str_comentario, string p_str_latitud, string p_str_longitud);
-        string f_str_entregarElementos(int p_int_idOT, JArray p_jar_elementos);
-        DataTable f_dtt_serviciosCliente();
-        string f_job_reporteApp(int p_int_idReporte);
     }
 
     public static class FabricaDiarioTecnico
@@ -83,12 +77,11 @@ namespace samcore
                             return error;
                         error = new ort_programacion(m_int_idUsuario)
                         {
-                            a_int_id_reportetecnico = reporte.a_int_id,
+                            a_int_id_reporteTecnico = reporte.a_int_id,
                             a_int_id_documento_ot = Convert.ToInt32(ot),
                             a_int_id_catalogo_actividad = f_int_idActividad(actividad.ToString()),
                             a_dat_desde_fh = desde,
                             a_dbl_duracion = duracion,
-                            a_str_hasta_h = desde.AddHours(duracion).ToString("HH:mm"),
                             a_int_id_tipoProgramacion = (int)ort_programacion.e_int_tipoProgramacion.Trabajo,
                             a_int_id_usuario = f_int_idTecnico(tecnico.ToString()),
                         }.f_strInsertar(m_str_uid, m_str_eid);
@@ -116,45 +109,6 @@ namespace samcore
                 return id;
             DataTable usuario = tablas.f_dtt_ejecutarParametros("select id from seg_usuario where usuario = @p0 or nombre = @p0 order by id", p_str_tecnico);
             return usuario.Rows.Count == 0 ? 0 : Convert.ToInt32(usuario.Rows[0]["id"]);
-        }
-
-        /// <summary>Records the spare parts used in the OT [{id (catalogue), cantidad, elemento}] as executed items (doc_itemDocumento). "" when it worked.</summary>
-        public string f_str_entregarElementos(int p_int_idOT, JArray p_jar_elementos)
-        {
-            foreach (JObject elemento in p_jar_elementos)
-            {
-                if (elemento["id"] == null || elemento["cantidad"] == null)
-                    return "schema|Se requieren los campos id y cantidad en repuestosEjecutados";
-                tablas.f_lng_ejecutarNoConsulta("insert into doc_itemDocumento (id_documento, id_catalogo, itemDocumento, cantidadEjecutado, id_usuario_creo) values (@p0, @p1, @p2, @p3, @p4)",
-                    p_int_idOT, (int)elemento["id"], (string)elemento["elemento"], (double)elemento["cantidad"], m_int_idUsuario);
-            }
-            return "";
-        }
-
-        /// <summary>The user's scheduled services without a report yet: one row per ort_programacion with its work order.</summary>
-        public DataTable f_dtt_serviciosCliente()
-        {
-            return tablas.f_dtt_ejecutarParametros("select d.id, coalesce(d.prefijo, '') prefijo, coalesce(d.documento_numero, 0) documento_numero, coalesce(d.id_equipo, 0) id_equipo, "
-                + "coalesce(e.equipo, '') equipo, coalesce(d.motivoServicio, '') motivoServicio, coalesce(d.id_estadoTipoDocumento, 0) id_estadoTipoDocumento, p.id id_programacion, "
-                + "p.desde_fh, coalesce(p.duracion, 0) duracion, coalesce(p.[id_catalogo.actividad], 0) id_catalogo_actividad "
-                + "from ort_programacion p join doc_documento d on d.id = p.[id_documento.ot] left join equ_equipo e on e.id = d.id_equipo "
-                + "where p.id_usuario = @p0 and coalesce(p.id_reportetecnico, 0) = 0 and p.active = 1 order by p.desde_fh, p.id", m_int_idUsuario);
-        }
-
-        /// <summary>The report as the app shows it: {reporte:{…}, programacion:[…], atributos:[…], firmas:[…]}; "" when it does not exist.</summary>
-        public string f_job_reporteApp(int p_int_idReporte)
-        {
-            DataTable reporte = tablas.f_dtt_ejecutarParametros("select * from ort_reporteTecnico where id = @p0", p_int_idReporte);
-            if (reporte.Rows.Count == 0)
-                return "";
-            var resultado = new JObject
-            {
-                { "reporte", JObject.FromObject(reporte.Rows[0].Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => reporte.Rows[0][c] == DBNull.Value ? null : reporte.Rows[0][c])) },
-                { "programacion", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select p.id, p.[id_catalogo.actividad] id_catalogo_actividad, p.desde_fh, p.duracion, p.hasta_h, p.id_usuario, u.nombre tecnico from ort_programacion p left join seg_usuario u on u.id = p.id_usuario where p.id_reportetecnico = @p0 order by p.id", p_int_idReporte))) },
-                { "atributos", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select id, id_atributo, equipoAtributo, id_opcionAtributo, id_pruebaCheckList from equ_equipoAtributo where id_reporteTecnico = @p0 and id_atributo <> 0 order by id", p_int_idReporte))) },
-                { "firmas", JArray.Parse(JsonConvert.SerializeObject(tablas.f_dtt_ejecutarParametros("select id, archivo, origen, formato, fecha from gen_firma where tabla = 'ort_reporteTecnico' and idObjeto = @p0 order by id", p_int_idReporte))) },
-            };
-            return resultado.ToString();
         }
     }
 }

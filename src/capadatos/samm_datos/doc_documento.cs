@@ -23,6 +23,13 @@ namespace capadatos.samm_datos
         public string a_str_observaciones { get { return f_str_valor("observaciones"); } set { s_asignar("observaciones", value); } }
         public string a_str_mensajeEstado { get { return f_str_valor("mensajeEstado"); } set { s_asignar("mensajeEstado", value); } }
         public decimal a_dec_valorTotal { get { return f_dec_valor("valorTotal"); } set { s_asignar("valorTotal", value); } }
+        public int a_int_id_zona { get { return f_int_valor("id_zona"); } set { s_asignar("id_zona", value); } }
+        public int a_int_id_sistema { get { return f_int_valor("id_sistema"); } set { s_asignar("id_sistema", value); } }
+        public string a_str_telefono { get { return f_str_valor("telefono"); } set { s_asignar("telefono", value); } }
+        public string a_str_direccionUbicacion { get { return f_str_valor("direccionUbicacion"); } set { s_asignar("direccionUbicacion", value); } }
+        public string a_str_contacto { get { return f_str_valor("contacto"); } set { s_asignar("contacto", value); } }
+        public System.DateTime a_dat_fecha_fh { get { return f_dat_valor("fecha_fh"); } set { s_asignar("fecha_fh", value); } }
+        public System.DateTime a_dat_fechaSugerida_fh { get { return f_dat_valor("fechaSugerida_fh"); } set { s_asignar("fechaSugerida_fh", value); } }
 
         /// <summary>Sets a column by name (the fields a request carries under the column's own name).</summary>
         public void s_asignarValor(string p_str_columna, object p_obj_valor) { s_asignar(p_str_columna, p_obj_valor); }
