@@ -922,8 +922,9 @@ CREATE TABLE syn_puntoIntegracion (
   puntoIntegracion VARCHAR(500),
   active TINYINT(1) NOT NULL DEFAULT 1
 );
+-- Whether a Click corrective plan creates a child work order ('si': the OT is in a final state) or only keeps its files.
 CREATE VIEW v_crearOthijaclick AS
-  SELECT d.id, CASE WHEN e.estadoTipoDocumento_codigo IN ('CER', 'CERINC', 'FINALIZADO_EJECUTADO') THEN 'si' ELSE 'no' END AS crear
+  SELECT d.id, CASE WHEN e.esFinal = 1 THEN 'si' ELSE 'no' END AS crear
   FROM doc_documento d LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
 
 -- ---------------------------------------------------------------- integraciones de clientes

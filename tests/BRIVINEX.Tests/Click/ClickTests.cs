@@ -147,6 +147,27 @@ namespace BRIVINEX.Tests.Click
         }
 
         [Fact]
+        public void PlanCorrectivo_DeUnaOTCerradaCreaLaOTHijaCotizada()
+        {
+            int ot = Ot();
+            m_sitio.Sql($@"insert into doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento_codigo, esFinal) values (2, 'FIN{m_clave}', 1);
+                update doc_documento set id_estadoTipoDocumento = last_insert_id() where id = {ot};
+                insert into ter_tercero (tercero, tercero_codigo, esProveedor) values ('Proveedor', 'P{m_clave}', 1);
+                insert into cat_catalogo (catalogo, codigoInventario) values ('Servicio', 'CL{m_clave}-SV');
+                insert into cat_atributo (atributo, atributo_codigo) select 'Tecnico', 'AssignedEngineer' from dual
+                  where not exists (select 1 from cat_atributo where atributo_codigo = 'AssignedEngineer');");
+            var tarea = JObject.Parse($@"{{""CallID"": ""CALL{m_clave}"", ""Proveedor"": {{""NumeroDocumento"": ""P{m_clave}""}}, ""CausaCotizacion"": ""Desgaste"",
+                ""ClServCotizacion"": ""CL{m_clave}"", ""ServCotizacion"": ""SV"", ""AssignedEngineer"": {{""Name"": ""Tecnico {m_clave}""}},
+                ""Observaciones"": ""Reparar {m_clave}"", ""SubTotalCotizacion"": ""150000""}}");
+            Assert.Equal(Ok, Reportar("PlanCorrectivo", new JObject { { "Task", tarea } }));
+            string hija = m_sitio.Sql($"select id from doc_documento where id_documento_origen = {ot}");
+            Assert.Equal($"Reparar {m_clave}\tP{m_clave}", m_sitio.Sql($"select d.motivoServicio, t.tercero_codigo from doc_documento d join ter_tercero t on t.id = d.id_tercero_proveedor where d.id = {hija}"));
+            Assert.Equal("CL" + m_clave + "-SV\t150000", m_sitio.Sql($"select c.codigoInventario, i.totalPlaneado from doc_itemDocumento i join cat_catalogo c on c.id = i.id_catalogo where i.id_documento = {hija}"));
+            Assert.Equal("Tecnico " + m_clave, m_sitio.Sql($"select documentoAtributo from doc_documentoAtributo where id_documento = {hija}"));
+            Assert.Equal("EJE", EstadoDe($"d.id = {ot}"));
+        }
+
+        [Fact]
         public void CreateTaskSAMM_DaElMotivoDeCreacionALaOTHija()
         {
             int ot = Ot("88", 4321);
