@@ -241,6 +241,8 @@ CREATE TABLE cat_catalogo (
   catalogo VARCHAR(300),
   catalogo_codigo VARCHAR(100),
   codigoInventario VARCHAR(100) UNIQUE,
+  manejaHorometro TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTipoDocumento INT,
   descripcion VARCHAR(1000),
   id_subTipoCatalogo INT NOT NULL DEFAULT 0,
   id_familia INT NOT NULL DEFAULT 0,
@@ -303,6 +305,7 @@ CREATE TABLE cat_pruebaCheckList (
   id INT AUTO_INCREMENT PRIMARY KEY,
   pruebaCheckList VARCHAR(200),
   pruebaCheckList_codigo VARCHAR(100),
+  esInicio TINYINT(1) NOT NULL DEFAULT 0,
   activo TINYINT(1) NOT NULL DEFAULT 1,
   active TINYINT(1) NOT NULL DEFAULT 1,
   eid VARCHAR(10) DEFAULT '01'
@@ -562,6 +565,7 @@ CREATE TABLE ort_programacion (
   id_catalogo_actividad INT NOT NULL DEFAULT 0,
   desde_fh DATETIME,
   duracion DOUBLE NOT NULL DEFAULT 0,
+  hasta_h VARCHAR(5),
   programacion VARCHAR(200),
   id_tipoProgramacion INT NOT NULL DEFAULT 0,
   id_usuario INT NOT NULL DEFAULT 0,
@@ -593,6 +597,130 @@ END //
 DELIMITER ;
 
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
+CREATE TABLE doc_prioridadDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  prioridadDocumento VARCHAR(100),
+  prioridadDocumento_codigo VARCHAR(50),
+  id_tipoDocumento INT,
+  tiempoRespuesta INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_pendienteDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_tipoDocumento INT,
+  id_catalogo INT,
+  id_reporteTecnico INT,
+  cantidad DOUBLE,
+  pendienteDocumento VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gas_detalleGasto (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_catalogo INT,
+  cantidad DOUBLE,
+  valor DOUBLE,
+  detalleGasto VARCHAR(1000),
+  id_usuario_creo INT
+);
+
+CREATE TABLE mob_plantillaListaChequeo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pruebaCheckList INT NOT NULL,
+  id_atributo INT NOT NULL,
+  id_subtipoDocumento INT,
+  orden INT NOT NULL DEFAULT 0,
+  esDependiente TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE `doc_documento.ot_pruebaCheckList` (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  `id_documento.ot` INT NOT NULL,
+  id_pruebaCheckList INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE equ_trazabilidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_reporteTecnico INT,
+  horometro DOUBLE,
+  id_equipo INT,
+  id_estadoEquipo INT,
+  id_evento INT,
+  id_tipoTrazabilidad INT,
+  id_tercero INT,
+  id_sucursal INT,
+  fecha_ff DATETIME,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ort_reporteTecnico (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporteTecnico_codigo VARCHAR(50),
+  `id_documento.ot` INT,
+  id_documento_gasto INT,
+  trabajos TEXT,
+  recomendaciones TEXT,
+  compromisos TEXT,
+  comentario TEXT,
+  numero VARCHAR(50),
+  idmob VARCHAR(50),
+  latitud VARCHAR(50),
+  longitud VARCHAR(50),
+  desde_fh DATETIME,
+  horas DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE ort_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  `id_documento.ot` INT NOT NULL,
+  fecha DATETIME,
+  calificacion INT,
+  observacion VARCHAR(2000),
+  evaluacion TEXT,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_firma (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tabla VARCHAR(100) NOT NULL,
+  idObjeto INT NOT NULL,
+  archivo VARCHAR(500),
+  origen VARCHAR(100),
+  formato VARCHAR(50),
+  fecha DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_envioCorreo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  envioCorreo_codigo VARCHAR(50),
+  estrategia INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT,
+  id_estadoTipoDocumento INT,
+  id_reporte INT NOT NULL DEFAULT 0,
+  destinatarios VARCHAR(2000),
+  asunto VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 
 -- ---------------------------------------------------------------- documentos e indicadores
 -- A document's kind (enu_tipoDocumento: fixed ids, seeded) comes from its subtype; each kind is a view of
@@ -654,6 +782,13 @@ CREATE TABLE doc_documento (
   mensajeEstado VARCHAR(2000),
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  fecha_ff DATETIME,
+  fechaLimite_fh DATETIME,
+  id_prioridadDocumento INT,
+  documento VARCHAR(500),
+  id_moneda INT,
+  id_usuario_solicitante INT,
+  concepto VARCHAR(2000),
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   active TINYINT(1) NOT NULL DEFAULT 1,
@@ -842,71 +977,12 @@ CREATE TABLE doc_motivoestado (
 CREATE VIEW view_doc_itemDocumento AS
   SELECT i.*, c.codigoInventario AS cat_catalogo_codigoInventario, c.id_subTipoCatalogo AS cat_catalogo_id_subTipoCatalogo
   FROM doc_itemDocumento i LEFT JOIN cat_catalogo c ON c.id = i.id_catalogo;
-CREATE TABLE `doc_documento.ot_pruebaCheckList` (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  `id_documento.ot` INT NOT NULL,
-  id_pruebaCheckList INT NOT NULL,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  id_usuario_creo INT
-);
 CREATE VIEW view_equ_opcionAtributo AS
   SELECT o.*, c.atributo_codigo AS cat_atributo_atributo_codigo FROM equ_opcionAtributo o LEFT JOIN cat_atributo c ON c.id = o.id_atributo;
 CREATE TABLE equ_falla (
   id INT AUTO_INCREMENT PRIMARY KEY,
   falla VARCHAR(200),
   falla_codigo VARCHAR(50),
-  active TINYINT(1) NOT NULL DEFAULT 1
-);
-CREATE TABLE equ_trazabilidad (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  id_documento INT,
-  id_reporteTecnico INT,
-  id_equipo INT,
-  id_evento INT,
-  id_tipoTrazabilidad INT,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT
-);
-CREATE TABLE ort_reporteTecnico (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  reporteTecnico_codigo VARCHAR(50),
-  `id_documento.ot` INT,
-  trabajos TEXT,
-  recomendaciones TEXT,
-  compromisos TEXT,
-  comentario TEXT,
-  numero VARCHAR(50),
-  idmob VARCHAR(50),
-  latitud VARCHAR(50),
-  longitud VARCHAR(50),
-  desde_fh DATETIME,
-  horas DOUBLE,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  uid VARCHAR(100),
-  eid VARCHAR(10) DEFAULT '01',
-  id_usuario_creo INT,
-  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
-);
-CREATE TABLE gen_firma (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  tabla VARCHAR(100) NOT NULL,
-  idObjeto INT NOT NULL,
-  archivo VARCHAR(500),
-  origen VARCHAR(100),
-  formato VARCHAR(50),
-  fecha DATETIME,
-  active TINYINT(1) NOT NULL DEFAULT 1,
-  id_usuario_creo INT
-);
-CREATE TABLE gen_envioCorreo (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  envioCorreo_codigo VARCHAR(50),
-  estrategia INT NOT NULL DEFAULT 0,
-  id_subtipoDocumento INT,
-  id_estadoTipoDocumento INT,
-  id_reporte INT NOT NULL DEFAULT 0,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 CREATE TABLE gen_tipoArchivo (

@@ -23,6 +23,7 @@ namespace samcore
         string f_str_actualizarProducto(JObject p_job_item, out cat_catalogo_producto p_obj_catalogo);
         string f_str_agregarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo);
         string f_str_actualizarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo);
+        DataTable f_dtt_obtenerCatalogosGasto();
     }
 
     public static class FabricaCatalogo
@@ -123,6 +124,12 @@ namespace samcore
                     continue;
                 p_act_asignar(columna, ((JValue)campo.Value).Value);
             }
+        }
+
+        /// <summary>The expense items: the active catalogue rows of kind otro, as catalogo.otro, cat_catalogo_otro_codigoInventario and id.</summary>
+        public DataTable f_dtt_obtenerCatalogosGasto()
+        {
+            return tablas.f_dtt_ejecutarParametros("select `catalogo.otro`, codigoInventario cat_catalogo_otro_codigoInventario, id from view_cat_catalogo_otro where active = 1 order by catalogo, id");
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 
 namespace capadatos.samm_datos
@@ -22,6 +23,7 @@ namespace capadatos.samm_datos
         public string a_str_motivoServicio { get { return f_str_valor("motivoServicio"); } set { s_asignar("motivoServicio", value); } }
         public string a_str_observaciones { get { return f_str_valor("observaciones"); } set { s_asignar("observaciones", value); } }
         public string a_str_mensajeEstado { get { return f_str_valor("mensajeEstado"); } set { s_asignar("mensajeEstado", value); } }
+        public int a_int_id_prioridadDocumento { get { return f_int_valor("id_prioridadDocumento"); } set { s_asignar("id_prioridadDocumento", value); } }
         public decimal a_dec_valorTotal { get { return f_dec_valor("valorTotal"); } set { s_asignar("valorTotal", value); } }
         public int a_int_id_zona { get { return f_int_valor("id_zona"); } set { s_asignar("id_zona", value); } }
         public int a_int_id_sistema { get { return f_int_valor("id_sistema"); } set { s_asignar("id_sistema", value); } }

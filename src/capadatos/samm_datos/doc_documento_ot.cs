@@ -11,6 +11,7 @@ namespace capadatos.samm_datos
         public bool a_bol_enTaller { get { return f_bol_valor("enTaller"); } set { s_asignar("enTaller", value); } }
         public int a_int_id_motivoestado { get { return f_int_valor("id_motivoestado"); } set { s_asignar("id_motivoestado", value); } }
 
+        public System.DateTime a_dat_fechaLimite_fh { get { return f_dat_valor("fechaLimite_fh"); } set { s_asignar("fechaLimite_fh", value); } }
         public string a_str_documento_ot { get { return f_str_valor("documento_ot"); } set { s_asignar("documento_ot", value); } }
     }
 }

@@ -20,6 +20,7 @@ namespace capadatos.samm_datos
         public double a_dbl_duracion { get { return f_dbl_valor("duracion"); } set { s_asignar("duracion", value); } }
         public string a_str_programacion { get { return f_str_valor("programacion"); } set { s_asignar("programacion", value); } }
         public int a_int_id_tipoProgramacion { get { return f_int_valor("id_tipoProgramacion"); } set { s_asignar("id_tipoProgramacion", value); } }
+        public string a_str_hasta_h { get { return f_str_valor("hasta_h"); } set { s_asignar("hasta_h", value); } }
         public int a_int_id_usuario { get { return f_int_valor("id_usuario"); } set { s_asignar("id_usuario", value); } }
 
         public static DataTable f_dttort_programaciones(string where, string orden, string columnas, string codExec)
