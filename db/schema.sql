@@ -764,7 +764,7 @@ CREATE TABLE doc_documento (
   id_documento_origen INT,
   id_tercero_cliente INT,
   id_tercero_proveedor INT,
-  diagnosticoInicial VARCHAR(4000),
+  diagnosticoInicial TEXT,
   enTaller TINYINT(1) NOT NULL DEFAULT 0,
   id_motivoestado INT,
   id_equipo INT,
