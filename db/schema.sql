@@ -145,6 +145,7 @@ CREATE TABLE ter_tercero (
   id_estadoTercero INT,
   id_naturalezaTercero INT,
   id_zona INT,
+  fax VARCHAR(100),
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -267,7 +268,7 @@ CREATE VIEW view_cat_catalogo_equipo AS
   SELECT c.*, c.catalogo AS `catalogo.equipo`, c.id_familia AS cat_catalogo_equipo_id_familia
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 2;
 CREATE VIEW view_cat_catalogo_actividad AS
-  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia
+  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia, c.catalogo_codigo AS cat_catalogo_actividad_catalogo_codigo
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 3;
 CREATE VIEW view_cat_catalogo_tempario AS
   SELECT c.*, c.catalogo AS `catalogo.tempario`, c.id_familia AS cat_catalogo_tempario_id_familia
@@ -762,6 +763,8 @@ CREATE TABLE doc_documento (
   documento_numero INT,
   documento_codigo VARCHAR(100),
   id_documento_origen INT,
+  id_documento INT NOT NULL DEFAULT 0,
+  id_contrato INT,
   id_tercero_cliente INT,
   id_tercero_proveedor INT,
   diagnosticoInicial TEXT,
@@ -797,13 +800,17 @@ CREATE TABLE doc_documento (
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 CREATE VIEW view_doc_documento AS
-  SELECT d.*, d.id_documento_origen AS id_documento, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
+  SELECT d.*, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
     t.tipoDocumento_codigo AS doc_tipoDocumento_tipoDocumento_codigo, e.id_tipoDocumento AS doc_estadoTipoDocumento_id_tipoDocumento,
     e.estadoTipoDocumento_codigo AS doc_estadoTipoDocumento_estadoTipoDocumento_codigo, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento
   FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento JOIN doc_tipoDocumento t ON t.id = s.id_tipoDocumento
   LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
 CREATE VIEW doc_documento_solicitud AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 1);
 CREATE VIEW doc_documento_ot AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 2);
+-- the OTs with their parent document (id_documento), as the synchronisation filters them
+CREATE VIEW view_doc_documento_ot AS
+  SELECT o.*, o.id_documento AS doc_documento_ot_id_documento, p.documento_codigo AS doc_documento_ot_doc_documento_padre_documento_codigo
+  FROM doc_documento_ot o LEFT JOIN doc_documento p ON p.id = o.id_documento;
 CREATE VIEW doc_documento_cotizacion AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 3);
 CREATE VIEW doc_documento_entrada AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 4);
 CREATE VIEW doc_documento_salida AS SELECT * FROM doc_documento WHERE id_subtipoDocumento IN (SELECT id FROM doc_subtipoDocumento WHERE id_tipoDocumento = 5);
@@ -836,6 +843,7 @@ CREATE TABLE doc_documento_estadoTipoDocumento (
   id_estadoTipoDocumento INT,
   mensaje VARCHAR(2000),
   motivoEstado_codigo VARCHAR(100),
+  id_motivoestado INT NOT NULL DEFAULT 0,
   email VARCHAR(2000),
   id_motivoestado INT,
   notas VARCHAR(2000),
@@ -960,6 +968,59 @@ CREATE TABLE gen_moneda (
 
 
 -- ---------------------------------------------------------------- sincronizacion
+-- id_tipoAutenticacion: 0 none, 1 Basic (usuario, clave), 2 token from urlAutenticacion; token caches the headers
+CREATE TABLE syn_sistemaIntegrar (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  sistemaIntegrar VARCHAR(200),
+  sistemaIntegrar_codigo VARCHAR(100),
+  usuario VARCHAR(200),
+  clave VARCHAR(200),
+  token TEXT,
+  urlAutenticacion VARCHAR(500),
+  id_tipoAutenticacion INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- id_puntoIntegracion 0 = a root point, else the root it belongs to
+CREATE TABLE syn_puntoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT NOT NULL DEFAULT 0,
+  puntoIntegracion VARCHAR(200),
+  puntoIntegracion_codigo VARCHAR(100),
+  id_sistemaIntegrar INT,
+  tablaLocal VARCHAR(200),
+  condicion VARCHAR(1000),
+  urlConsumir VARCHAR(1000),
+  metodo VARCHAR(10),
+  mascaraJSON TEXT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- tipoDato 6 = URL placeholder, 5 = own column though campoEnlace is set
+CREATE TABLE syn_campoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT,
+  campoIntegracion VARCHAR(200),
+  campoLocal VARCHAR(300),
+  campoEnlace VARCHAR(200),
+  tablaAuxiliar VARCHAR(200),
+  valorXDefecto VARCHAR(300),
+  tipoDato INT NOT NULL DEFAULT 0,
+  orden INT NOT NULL DEFAULT 0,
+  esLlave INT NOT NULL DEFAULT 0,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- idRolEstado: 0 the state that puts a document up for sending, 1 its state after a good send, 2 after a failed one
+CREATE TABLE syn_puntoIntegracion_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT,
+  idRolEstado INT,
+  id_estadoTipoDocumento INT
+);
+
 
 -- ---------------------------------------------------------------- click
 -- The work-order view under its dotted name, and the joined views the Click reports read.
@@ -993,16 +1054,34 @@ CREATE TABLE gen_tipoArchivo (
 );
 CREATE VIEW view_gen_archivo AS
   SELECT a.*, t.tipoArchivo_codigo AS gen_tipoArchivo_tipoArchivo_codigo FROM gen_archivo a LEFT JOIN gen_tipoArchivo t ON t.id = a.id_tipoArchivo;
-CREATE TABLE syn_puntoIntegracion (
-  id INT AUTO_INCREMENT PRIMARY KEY,
-  puntoIntegracion VARCHAR(500),
-  active TINYINT(1) NOT NULL DEFAULT 1
-);
 -- Whether a Click corrective plan creates a child work order ('si': the OT is in a final state) or only keeps its files.
 CREATE VIEW v_crearOthijaclick AS
   SELECT d.id, CASE WHEN e.esFinal = 1 THEN 'si' ELSE 'no' END AS crear
   FROM doc_documento d LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
 
 -- ---------------------------------------------------------------- integraciones de clientes
+CREATE TABLE gen_tipoServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tipoServicio VARCHAR(300),
+  tipoServicio_codigo VARCHAR(100),
+  tieneGarantia TINYINT(1) NOT NULL DEFAULT 0,
+  diasGarantia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_configuracionServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tercero INT,
+  id_tipoServicio INT,
+  id_catalogo INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
 
 -- ---------------------------------------------------------------- notificaciones

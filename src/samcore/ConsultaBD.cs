@@ -2,12 +2,13 @@ using System.Data;
 
 namespace samcore
 {
-    /// <summary>Reads rows of a table through its view (view_tabla) where the view exists.</summary>
+    /// <summary>Reads rows of a table through its view (view_tabla) where the view exists; a dotted name that is no table (cat_catalogo.actividad) is read as cat_catalogo_actividad.</summary>
     public class ConsultaBD
     {
         public DataTable f_dtt_datosXtabla(string set_tabla, string p_str_condicion, string p_str_campos, string p_str_eid, string p_str_orden = "")
         {
-            return capadatos.samm_datos.tablas.f_dtt_consultar(set_tabla, p_str_condicion, p_str_orden, p_str_campos);
+            string tabla = capadatos.samm_datos.tablas.f_lst_columnas(set_tabla).Count > 0 ? set_tabla : set_tabla.Replace('.', '_');
+            return capadatos.samm_datos.tablas.f_dtt_consultar(tabla, p_str_condicion, p_str_orden, p_str_campos);
         }
 
         /// <summary>The id of the first row where {campo} = valor (campo may carry more conditions before the column); 0 when there is none.</summary>

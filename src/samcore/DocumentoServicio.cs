@@ -13,7 +13,7 @@ namespace samcore
     /// its kind, its lines under doc_itemDocumento and its attribute values under doc_documentoAtributo), lists them and
     /// moves them between states. A document is named outside by its docSAMM "tipo-subtipo-numero".
     /// </summary>
-    public class DocumentoServicio : IDocumentoServicio, IDocumentoCotizable
+    public partial class DocumentoServicio : IDocumentoServicio, IDocumentoCotizable
     {
         private readonly int m_int_idUsuario;
         private readonly string m_str_eid;
@@ -228,6 +228,7 @@ namespace samcore
             {
                 a_int_id_subtipoDocumento = padre.a_int_id_subtipoDocumento,
                 a_int_id_documento_origen = padre.a_int_id,
+                a_int_id_documento = padre.a_int_id,
                 a_int_id_tercero_cliente = padre.a_int_id_tercero_cliente,
                 a_int_id_equipo = padre.a_int_id_equipo,
                 a_int_id_sucursal = padre.a_int_id_sucursal,

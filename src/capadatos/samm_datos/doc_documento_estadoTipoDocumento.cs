@@ -15,5 +15,10 @@ namespace capadatos.samm_datos
         public doc_documento_estadoTipoDocumento(int id, int idUsuario) : base("doc_documento_estadoTipoDocumento", id, idUsuario) { }
         public int a_int_id_motivoestado { get { return f_int_valor("id_motivoestado"); } set { s_asignar("id_motivoestado", value); } }
         public string a_str_notas { get { return f_str_valor("notas"); } set { s_asignar("notas", value); } }
+
+        public static System.Data.DataTable f_dttdoc_documento_estadoTipoDocumentos(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("doc_documento_estadoTipoDocumento", where, orden, columnas);
+        }
     }
 }

@@ -13,5 +13,10 @@ namespace capadatos.samm_datos
 
         public System.DateTime a_dat_fechaLimite_fh { get { return f_dat_valor("fechaLimite_fh"); } set { s_asignar("fechaLimite_fh", value); } }
         public string a_str_documento_ot { get { return f_str_valor("documento_ot"); } set { s_asignar("documento_ot", value); } }
+
+        public static System.Data.DataTable f_dttdoc_documento_otes(string where, string orden, string columnas, string codExec)
+        {
+            return tablas.f_dtt_consultar("doc_documento_ot", where, orden, columnas);
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace BRIVINEX.Tests.Click
     [Collection("sitio")]
     public class ClickTests
     {
-        private const string S3 = "http://127.0.0.1:8093/click-brivinex/click/";
+        private const string S3 = "http://127.0.0.1:8094/click-brivinex/click/";
         private const string ClickRecibidos = "http://127.0.0.1:8092/click/recibidos";
         private const string Ok = "<MessageResult Status='1'/>";
         private readonly Sitio m_sitio;
@@ -41,7 +41,7 @@ namespace BRIVINEX.Tests.Click
             string sql = $@"insert into doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento_codigo, prefijo) values (1, 'T{m_clave}', 'T{m_clave}'), (2, 'O{m_clave}', 'O{m_clave}');
                 insert into doc_documento (id_subtipoDocumento, documento_codigo, id_estadoTipoDocumento)
                   select id, 'TK{m_clave}', {Estado("EN_EJECUCION")} from doc_subtipoDocumento where subtipoDocumento_codigo = 'T{m_clave}';
-                insert into doc_documento (id_subtipoDocumento, documento_codigo, documento_numero, id_estadoTipoDocumento, id_documento_origen)
+                insert into doc_documento (id_subtipoDocumento, documento_codigo, documento_numero, id_estadoTipoDocumento, id_documento)
                   select id, 'CALL{m_clave}-{sufijo}', {numero}, {Estado("ABI")}, last_insert_id() from doc_subtipoDocumento where subtipoDocumento_codigo = 'O{m_clave}';
                 select last_insert_id();";
             return int.Parse(m_sitio.Sql(sql));
@@ -160,7 +160,7 @@ namespace BRIVINEX.Tests.Click
                 ""ClServCotizacion"": ""CL{m_clave}"", ""ServCotizacion"": ""SV"", ""AssignedEngineer"": {{""Name"": ""Tecnico {m_clave}""}},
                 ""Observaciones"": ""Reparar {m_clave}"", ""SubTotalCotizacion"": ""150000""}}");
             Assert.Equal(Ok, Reportar("PlanCorrectivo", new JObject { { "Task", tarea } }));
-            string hija = m_sitio.Sql($"select id from doc_documento where id_documento_origen = {ot}");
+            string hija = m_sitio.Sql($"select id from doc_documento where id_documento = {ot}");
             Assert.Equal($"Reparar {m_clave}\tP{m_clave}", m_sitio.Sql($"select d.motivoServicio, t.tercero_codigo from doc_documento d join ter_tercero t on t.id = d.id_tercero_proveedor where d.id = {hija}"));
             Assert.Equal("CL" + m_clave + "-SV\t150000", m_sitio.Sql($"select c.codigoInventario, i.totalPlaneado from doc_itemDocumento i join cat_catalogo c on c.id = i.id_catalogo where i.id_documento = {hija}"));
             Assert.Equal("Tecnico " + m_clave, m_sitio.Sql($"select documentoAtributo from doc_documentoAtributo where id_documento = {hija}"));
