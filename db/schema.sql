@@ -845,7 +845,6 @@ CREATE TABLE doc_documento_estadoTipoDocumento (
   motivoEstado_codigo VARCHAR(100),
   id_motivoestado INT NOT NULL DEFAULT 0,
   email VARCHAR(2000),
-  id_motivoestado INT,
   notas VARCHAR(2000),
   id_usuario_creo INT,
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
