@@ -26,21 +26,22 @@ namespace BRIVINEX.Tests.Click
             m_sitio.Sql(@"insert into doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo)
                 select t, c, c from (select 2 t, 'ABI' c union select 2, 'EJE' union select 2, 'CERINC' union select 2, 'NUEXITOSO'
                   union select 1, 'FINALIZADO_EJECUTADO' union select 1, 'EN_EJECUCION' union select 1, 'PENDIENTE_POR_APROBAR_COTIZACION_CLARO') e
-                where not exists (select 1 from doc_estadoTipoDocumento x where x.estadoTipoDocumento_codigo = e.c);
+                where not exists (select 1 from doc_estadoTipoDocumento x where x.estadoTipoDocumento_codigo = e.c and x.id_tipoDocumento = e.t);
                 insert into cat_catalogo (catalogo, codigoInventario) select 'En sitio', 'on-site' from dual
                 where not exists (select 1 from cat_catalogo where codigoInventario = 'on-site');
                 insert into cat_atributo (atributo, atributo_codigo) select 'Observaciones de garantia', 'GuaranteeObservations' from dual
                 where not exists (select 1 from cat_atributo where atributo_codigo = 'GuaranteeObservations');");
         }
 
-        private string Estado(string codigo) => m_sitio.Sql($"select id from doc_estadoTipoDocumento where estadoTipoDocumento_codigo = '{codigo}' order by id limit 1");
+        private string Estado(string codigo, int tipo = 2) =>
+            m_sitio.Sql($"select id from doc_estadoTipoDocumento where estadoTipoDocumento_codigo = '{codigo}' and id_tipoDocumento = {tipo} order by id limit 1");
 
         /// <summary>A ticket and its work order CALL{clave}-1 (state ABI); the OT's id.</summary>
         private int Ot(string sufijo = "1", int numero = 0)
         {
             string sql = $@"insert into doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento_codigo, prefijo) values (1, 'T{m_clave}', 'T{m_clave}'), (2, 'O{m_clave}', 'O{m_clave}');
                 insert into doc_documento (id_subtipoDocumento, documento_codigo, id_estadoTipoDocumento)
-                  select id, 'TK{m_clave}', {Estado("EN_EJECUCION")} from doc_subtipoDocumento where subtipoDocumento_codigo = 'T{m_clave}';
+                  select id, 'TK{m_clave}', {Estado("EN_EJECUCION", 1)} from doc_subtipoDocumento where subtipoDocumento_codigo = 'T{m_clave}';
                 insert into doc_documento (id_subtipoDocumento, documento_codigo, documento_numero, id_estadoTipoDocumento, id_documento)
                   select id, 'CALL{m_clave}-{sufijo}', {numero}, {Estado("ABI")}, last_insert_id() from doc_subtipoDocumento where subtipoDocumento_codigo = 'O{m_clave}';
                 select last_insert_id();";
