@@ -18,6 +18,7 @@ CREATE TABLE seg_perfil (
 CREATE TABLE seg_usuario (
   id INT AUTO_INCREMENT PRIMARY KEY,
   usuario VARCHAR(100) NOT NULL UNIQUE,
+  usuario_codigo VARCHAR(100),
   clave VARCHAR(128),
   nombre VARCHAR(200),
   email VARCHAR(200),
@@ -504,6 +505,7 @@ CREATE TABLE dis_evento (
   id INT AUTO_INCREMENT PRIMARY KEY,
   codigo VARCHAR(100),
   evento VARCHAR(1000),
+  id_falla INT,
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
   detalle TEXT,
   uid VARCHAR(100),
@@ -701,6 +703,7 @@ CREATE TABLE equ_trazabilidad (
   horometro DOUBLE,
   id_equipo INT,
   id_estadoEquipo INT,
+  id_evento INT,
   id_tipoTrazabilidad INT,
   id_tercero INT,
   id_sucursal INT,
@@ -810,6 +813,10 @@ CREATE TABLE doc_documento (
   id_documento INT NOT NULL DEFAULT 0,
   id_contrato INT,
   id_tercero_cliente INT,
+  id_tercero_proveedor INT,
+  diagnosticoInicial TEXT,
+  enTaller TINYINT(1) NOT NULL DEFAULT 0,
+  id_motivoestado INT,
   id_equipo INT,
   id_sucursal INT,
   id_usuario_responsable INT,
@@ -867,7 +874,12 @@ CREATE TABLE doc_itemDocumento (
   valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
   id_catalogo INT,
-  cantidadEjecutado DOUBLE,
+  itemDocumento VARCHAR(500),
+  cantidadPlaneado DOUBLE NOT NULL DEFAULT 0,
+  valorUnitarioPlaneado DOUBLE NOT NULL DEFAULT 0,
+  totalPlaneado DOUBLE NOT NULL DEFAULT 0,
+  cantidadEjecutado DOUBLE NOT NULL DEFAULT 0,
+  totalEjecutado DOUBLE NOT NULL DEFAULT 0,
   id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
@@ -878,10 +890,10 @@ CREATE TABLE doc_documento_estadoTipoDocumento (
   id_documento INT NOT NULL,
   id_estadoTipoDocumento INT,
   mensaje VARCHAR(2000),
-  notas TEXT,
   motivoEstado_codigo VARCHAR(100),
   id_motivoestado INT NOT NULL DEFAULT 0,
   email VARCHAR(2000),
+  notas VARCHAR(2000),
   id_usuario_creo INT,
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
@@ -901,6 +913,10 @@ CREATE TABLE doc_documentoAtributo (
   id_documento INT NOT NULL,
   id_atributo INT NOT NULL,
   valor VARCHAR(2000),
+  documentoAtributo VARCHAR(2000),
+  documentoAtributo_codigo VARCHAR(50),
+  id_opcionAtributo INT,
+  id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
@@ -1060,6 +1076,41 @@ CREATE TABLE syn_puntoIntegracion_estadoTipoDocumento (
 
 
 -- ---------------------------------------------------------------- click
+-- The work-order view under its dotted name, and the joined views the Click reports read.
+CREATE VIEW `doc_documento.ot` AS SELECT * FROM doc_documento_ot;
+CREATE VIEW view_doc_documentoAtributo AS
+  SELECT a.*, c.atributo_codigo AS cat_atributo_atributo_codigo, d.documento_codigo AS doc_documento_documento_codigo
+  FROM doc_documentoAtributo a LEFT JOIN cat_atributo c ON c.id = a.id_atributo LEFT JOIN doc_documento d ON d.id = a.id_documento;
+CREATE TABLE doc_motivoestado (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  motivoestado VARCHAR(200),
+  motivoestado_codigo VARCHAR(50),
+  id_estadoTipoDocumento INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW view_doc_itemDocumento AS
+  SELECT i.*, c.codigoInventario AS cat_catalogo_codigoInventario, c.id_subTipoCatalogo AS cat_catalogo_id_subTipoCatalogo
+  FROM doc_itemDocumento i LEFT JOIN cat_catalogo c ON c.id = i.id_catalogo;
+CREATE VIEW view_equ_opcionAtributo AS
+  SELECT o.*, c.atributo_codigo AS cat_atributo_atributo_codigo FROM equ_opcionAtributo o LEFT JOIN cat_atributo c ON c.id = o.id_atributo;
+CREATE TABLE equ_falla (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  falla VARCHAR(200),
+  falla_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE TABLE gen_tipoArchivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tipoArchivo VARCHAR(200),
+  tipoArchivo_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW view_gen_archivo AS
+  SELECT a.*, t.tipoArchivo_codigo AS gen_tipoArchivo_tipoArchivo_codigo FROM gen_archivo a LEFT JOIN gen_tipoArchivo t ON t.id = a.id_tipoArchivo;
+-- Whether a Click corrective plan creates a child work order ('si': the OT is in a final state) or only keeps its files.
+CREATE VIEW v_crearOthijaclick AS
+  SELECT d.id, CASE WHEN e.esFinal = 1 THEN 'si' ELSE 'no' END AS crear
+  FROM doc_documento d LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
 
 -- ---------------------------------------------------------------- integraciones de clientes
 CREATE TABLE gen_tipoServicio (
@@ -1144,9 +1195,10 @@ BEGIN
   END IF;
 END //
 
--- The catalogue code of the warranty activity for reopening a work order: the one of its service type, else the general one.
+-- The catalogue code (codigoInventario) of the warranty activity for reopening a work order: the one of its service
+-- type, else the general one.
 CREATE FUNCTION f_asis_actividadGarantia(p_idOT INT) RETURNS VARCHAR(100) READS SQL DATA
-RETURN (SELECT c.catalogo_codigo FROM cat_catalogo_tipoServicio ct JOIN cat_catalogo c ON c.id = ct.id_catalogo
+RETURN (SELECT c.codigoInventario FROM cat_catalogo_tipoServicio ct JOIN cat_catalogo c ON c.id = ct.id_catalogo
   WHERE ct.esGarantia = 1 AND ct.active = 1 AND ct.id_tipoServicio IN (0, (SELECT d.id_tipoServicio FROM doc_documento d WHERE d.id = p_idOT))
   ORDER BY ct.id_tipoServicio DESC, ct.id LIMIT 1) //
 DELIMITER ;

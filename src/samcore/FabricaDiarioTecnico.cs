@@ -85,17 +85,37 @@ namespace samcore
                         {
                             a_int_id_reporteTecnico = reporte.a_int_id,
                             a_int_id_documento_ot = Convert.ToInt32(ot),
-                            a_int_id_catalogo_actividad = Convert.ToInt32(actividad.ToString()),
+                            a_int_id_catalogo_actividad = f_int_idActividad(actividad.ToString()),
                             a_dat_desde_fh = desde,
                             a_dbl_duracion = duracion,
                             a_str_hasta_h = desde.AddHours(duracion).ToString("HH:mm"),
                             a_int_id_tipoProgramacion = (int)ort_programacion.e_int_tipoProgramacion.Trabajo,
-                            a_int_id_usuario = Convert.ToInt32(tecnico.ToString()),
+                            a_int_id_usuario = f_int_idTecnico(tecnico.ToString()),
                         }.f_strInsertar(m_str_uid, m_str_eid);
                         desde = desde.AddHours(duracion);
                     }
                 }
             return error == "" ? "ok|" + reporte.a_int_id : error;
+        }
+
+        /// <summary>An activity given by its catalogue id or its codigoInventario (0 when it does not exist).</summary>
+        private static int f_int_idActividad(string p_str_actividad)
+        {
+            int id;
+            if (int.TryParse(p_str_actividad, out id))
+                return id;
+            DataTable cat = tablas.f_dtt_ejecutarParametros("select id from cat_catalogo where codigoInventario = @p0 order by id", p_str_actividad);
+            return cat.Rows.Count == 0 ? 0 : Convert.ToInt32(cat.Rows[0]["id"]);
+        }
+
+        /// <summary>A technician given by the user id or the user name (0 when it does not exist).</summary>
+        private static int f_int_idTecnico(string p_str_tecnico)
+        {
+            int id;
+            if (int.TryParse(p_str_tecnico, out id))
+                return id;
+            DataTable usuario = tablas.f_dtt_ejecutarParametros("select id from seg_usuario where usuario = @p0 or nombre = @p0 order by id", p_str_tecnico);
+            return usuario.Rows.Count == 0 ? 0 : Convert.ToInt32(usuario.Rows[0]["id"]);
         }
 
         /// <summary>Records the spare parts used in the OT [{id (catalogue), cantidad, elemento}] as executed items (doc_itemDocumento). "" when it worked.</summary>

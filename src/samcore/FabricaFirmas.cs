@@ -10,6 +10,7 @@ namespace samcore
     {
         string f_str_firmarObjeto(int p_int_idObjeto, string p_str_tabla, string p_str_nombre, byte[] p_bte_imagen, bool p_bol_reemplazar = false,
             string p_str_origen = "", string p_str_formato = "", DateTime p_dat_fecha = default(DateTime));
+        string f_str_firmarReporteTecnico(int p_int_idReporte, string p_str_firma, bool p_bol_reemplazar, string p_str_origen);
     }
 
     public static class FabricaFirmas
@@ -54,6 +55,21 @@ namespace samcore
             {
                 return "error|" + ex.Message;
             }
+        }
+
+        /// <summary>Signs a technical report with a Base64 image (a data: prefix is dropped). "ok|{idFirma}" or "error|…".</summary>
+        public string f_str_firmarReporteTecnico(int p_int_idReporte, string p_str_firma, bool p_bol_reemplazar, string p_str_origen)
+        {
+            byte[] imagen;
+            try
+            {
+                imagen = Convert.FromBase64String(p_str_firma.Substring(p_str_firma.IndexOf(',') + 1));
+            }
+            catch (FormatException)
+            {
+                return "error|La firma no está en Base64";
+            }
+            return f_str_firmarObjeto(p_int_idReporte, "ort_reporteTecnico", "", imagen, p_bol_reemplazar, p_str_origen, "base64");
         }
     }
 }

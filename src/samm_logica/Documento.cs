@@ -135,5 +135,16 @@ namespace samm_logica
             tablas.f_lng_ejecutarNoConsulta("update doc_documento set valorTotal = (select coalesce(sum(valorTotal), 0) from doc_itemDocumento where id_documento = @p0 and active = 1) where id = @p0", p_int_idDocumento);
             return "";
         }
+
+        /// <summary>Totals an item (planned with p_bol_planeado, else executed) and writes it; "" when done, else the error.</summary>
+        public static string f_str_guardarItemDocumento(ref doc_itemDocumento p_itm_item, bool p_bol_planeado, string p_str_uid, string p_str_eid, int p_int_idUsuario,
+            bool p_bol_x, int p_int_x, string p_str_x)
+        {
+            if (p_bol_planeado)
+                p_itm_item.a_dbl_totalPlaneado = p_itm_item.a_dbl_cantidadPlaneado * p_itm_item.a_dbl_valorUnitarioPlaneado;
+            else
+                p_itm_item.a_dbl_totalEjecutado = p_itm_item.a_dbl_cantidadEjecutado * p_itm_item.a_dbl_valorUnitarioPlaneado;
+            return p_itm_item.a_int_id == 0 ? p_itm_item.f_strInsertar(p_str_uid, p_str_eid) : p_itm_item.f_strActualizar();
+        }
     }
 }

@@ -18,6 +18,9 @@ namespace capadatos.samm_datos
         {
             return tablas.f_dtt_consultar("gen_archivo", where, orden, columnas);
         }
+
+        public string a_str_archivo_codigo { get { return f_str_valor("archivo_codigo"); } set { s_asignar("archivo_codigo", value); } }
+        public int a_int_id_tipoArchivo { get { return f_int_valor("id_tipoArchivo"); } set { s_asignar("id_tipoArchivo", value); } }
         /// <summary>The files of a document attached while it was in the state of that code, with their path under the
         /// main site (column ruta: \archivos\&lt;tabla&gt;\&lt;id&gt;\&lt;archivo&gt;).</summary>
         public static DataTable f_dtt_obtenerArchivosXEstadoDocumento(int p_int_idDocumento, string p_str_estadoCodigo, int p_int_idUsuario)

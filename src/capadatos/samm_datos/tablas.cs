@@ -93,6 +93,20 @@ namespace capadatos.samm_datos
             return tabla;
         }
 
+        /// <summary>Updates the row of that id with the given set text; "" when done, else the error.</summary>
+        public static string f_str_actualizar(string p_str_tabla, string p_str_set, int p_int_id)
+        {
+            try
+            {
+                f_lng_ejecutarNoConsulta("update " + p_str_tabla + " set " + p_str_set + " where id = @p0", p_int_id);
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
+
         /// <summary>The columns of a table or view (empty when it does not exist), read once.</summary>
         public static List<string> f_lst_columnas(string p_str_tabla)
         {

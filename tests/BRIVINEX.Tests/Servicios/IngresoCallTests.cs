@@ -226,10 +226,10 @@ namespace BRIVINEX.Tests.Servicios
         {
             var d = new Datos(s);
             int ot = d.Ot(s);
-            int cat = Datos.Id(s, "INSERT INTO cat_catalogo (catalogo, catalogo_codigo) VALUES ('Garantía', 'G" + d.u + "')");
+            int cat = Datos.Id(s, "INSERT INTO cat_catalogo (catalogo, catalogo_codigo, codigoInventario) VALUES ('Garantía', 'G" + d.u + "', 'G" + d.u + "')");
             s.Sql("INSERT INTO cat_catalogo_tipoServicio (id_catalogo, id_tipoServicio, esGarantia) SELECT " + cat + ", id_tipoServicio, 1 FROM doc_documento WHERE id = " + ot);
             var r = Post("reaot", new { idOT = ot, doc_documento_ot = new { motivoServicio = "Volvió a fallar" } });
-            Assert.Equal("OT" + d.u + "-1", (string)r["codigo"]);
+            Assert.Equal("OT" + d.u + "-7-1", (string)r["codigo"]);
             int nueva = (int)r["id"];
             Assert.Equal(ot + "\tVolvió a fallar\tD" + d.u, s.Sql("SELECT d.id_documento_origen, d.motivoServicio, dep.departamentoSolicitud_codigo FROM doc_documento d "
                 + "JOIN ort_departamentoSolicitud dep ON dep.id = d.id_departamentoSolicitud WHERE d.id = " + nueva));

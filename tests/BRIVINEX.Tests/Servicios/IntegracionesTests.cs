@@ -37,7 +37,7 @@ namespace BRIVINEX.Tests.Servicios
             Assert.Equal(id, (int)Llamada(new { id = "L" + d.u, nit = d.nit, origen = "", extension = "", inicio = "2026-12-01 10:00:00", fin = "2026-12-01 10:12:30" })["id"]);
             Llamada(new { id = "L" + d.u, nit = d.nit, origen = "", extension = "", inicio = "2026-12-01 10:00:00", fin = "2026-12-01 10:20:00" });
             Assert.Equal("1", s.Sql("SELECT COUNT(*) FROM doc_documento WHERE documento_codigo = 'L" + d.u + "'"));
-            Assert.Equal("20", s.Sql("SELECT a.valor FROM doc_documentoAtributo a JOIN cat_atributo c ON c.id = a.id_atributo AND c.atributo_codigo = 'PT_DURACION' WHERE a.id_documento = " + id));
+            Assert.Equal("20", s.Sql("SELECT a.documentoAtributo FROM doc_documentoAtributo a JOIN cat_atributo c ON c.id = a.id_atributo AND c.atributo_codigo = 'PT_DURACION' WHERE a.id_documento = " + id));
             Assert.Contains("Fecha fin invalida", (string)Llamada(new { id = "L" + d.u, nit = d.nit, origen = "", extension = "", inicio = "", fin = "nunca" })["descripcion"]);
         }
 
