@@ -18,6 +18,7 @@ CREATE TABLE seg_perfil (
 CREATE TABLE seg_usuario (
   id INT AUTO_INCREMENT PRIMARY KEY,
   usuario VARCHAR(100) NOT NULL UNIQUE,
+  usuario_codigo VARCHAR(100),
   clave VARCHAR(128),
   nombre VARCHAR(200),
   email VARCHAR(200),
@@ -144,6 +145,7 @@ CREATE TABLE ter_tercero (
   id_estadoTercero INT,
   id_naturalezaTercero INT,
   id_zona INT,
+  fax VARCHAR(100),
   active TINYINT(1) NOT NULL DEFAULT 1,
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
@@ -224,6 +226,23 @@ CREATE VIEW view_cat_atributo AS
   FROM cat_atributo a LEFT JOIN cat_seccionAtributo s ON s.id = a.id_seccionAtributo LEFT JOIN gen_unidad u ON u.id = a.id_unidad;
 
 
+-- Values of an office (branch) by attribute.
+CREATE TABLE ter_sucursalAtributo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_sucursal INT NOT NULL,
+  id_atributo INT NOT NULL,
+  valor VARCHAR(2000),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ort_departamentoSolicitud (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  departamentoSolicitud VARCHAR(200),
+  departamentoSolicitud_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
 -- ---------------------------------------------------------------- catalogo, inventario y activos
 -- the catalogue: one table; each kind (repuesto, equipo, actividad, tempario, producto, otro) is the set of
 -- subtypes of one id_tipoCatalogo, read through its view view_cat_catalogo_<kind>
@@ -240,6 +259,8 @@ CREATE TABLE cat_catalogo (
   catalogo VARCHAR(300),
   catalogo_codigo VARCHAR(100),
   codigoInventario VARCHAR(100) UNIQUE,
+  manejaHorometro TINYINT(1) NOT NULL DEFAULT 0,
+  id_estadoTipoDocumento INT,
   descripcion VARCHAR(1000),
   id_subTipoCatalogo INT NOT NULL DEFAULT 0,
   id_familia INT NOT NULL DEFAULT 0,
@@ -264,7 +285,7 @@ CREATE VIEW view_cat_catalogo_equipo AS
   SELECT c.*, c.catalogo AS `catalogo.equipo`, c.id_familia AS cat_catalogo_equipo_id_familia
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 2;
 CREATE VIEW view_cat_catalogo_actividad AS
-  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia
+  SELECT c.*, c.catalogo AS `catalogo.actividad`, c.id_familia AS cat_catalogo_actividad_id_familia, c.catalogo_codigo AS cat_catalogo_actividad_catalogo_codigo
   FROM cat_catalogo c JOIN cat_subtipoCatalogo s ON s.id = c.id_subTipoCatalogo WHERE s.id_tipoCatalogo = 3;
 CREATE VIEW view_cat_catalogo_tempario AS
   SELECT c.*, c.catalogo AS `catalogo.tempario`, c.id_familia AS cat_catalogo_tempario_id_familia
@@ -302,6 +323,7 @@ CREATE TABLE cat_pruebaCheckList (
   id INT AUTO_INCREMENT PRIMARY KEY,
   pruebaCheckList VARCHAR(200),
   pruebaCheckList_codigo VARCHAR(100),
+  esInicio TINYINT(1) NOT NULL DEFAULT 0,
   activo TINYINT(1) NOT NULL DEFAULT 1,
   active TINYINT(1) NOT NULL DEFAULT 1,
   eid VARCHAR(10) DEFAULT '01'
@@ -342,6 +364,17 @@ BEGIN
 END //
 DELIMITER ;
 
+
+-- The catalogue items a work order of a service type may carry, per client (0 = all); esGarantia marks the
+-- activity a reopened (warranty) work order of that service type carries.
+CREATE TABLE cat_catalogo_tipoServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_catalogo INT NOT NULL,
+  id_tipoServicio INT NOT NULL,
+  id_tercero INT NOT NULL DEFAULT 0,
+  esGarantia TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
 
 -- ---------------------------------------------------------------- mantenimiento (equipos y contratos)
 -- the attributes of an equipment catalogue (its technical sheet, checklist and variables)
@@ -412,9 +445,9 @@ CREATE TABLE equ_estadoEquipo (
 
 CREATE VIEW view_equ_equipo AS
   SELECT e.*, s.sucursal AS ter_sucursal_sucursal, c.catalogo AS cat_catalogo_equipo_catalogo,
-    es.estadoEquipo AS equ_estadoEquipo_estadoEquipo
+    es.estadoEquipo AS equ_estadoEquipo_estadoEquipo, es.activo AS equ_estadoEquipo_activo, t.tercero AS ter_tercero_tercero
   FROM equ_equipo e LEFT JOIN ter_sucursal s ON s.id = e.id_sucursal LEFT JOIN cat_catalogo c ON c.id = e.id_catalogo_equipo
-    LEFT JOIN equ_estadoEquipo es ON es.id = e.id_estadoEquipo;
+    LEFT JOIN equ_estadoEquipo es ON es.id = e.id_estadoEquipo LEFT JOIN ter_tercero t ON t.id = e.id_tercero;
 
 DELIMITER //
 -- inactivates an equipment and, for a main one, its components
@@ -472,6 +505,7 @@ CREATE TABLE dis_evento (
   id INT AUTO_INCREMENT PRIMARY KEY,
   codigo VARCHAR(100),
   evento VARCHAR(1000),
+  id_falla INT,
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
   detalle TEXT,
   uid VARCHAR(100),
@@ -560,6 +594,7 @@ CREATE TABLE ort_programacion (
   id_catalogo_actividad INT NOT NULL DEFAULT 0,
   desde_fh DATETIME,
   duracion DOUBLE NOT NULL DEFAULT 0,
+  hasta_h VARCHAR(5),
   programacion VARCHAR(200),
   id_tipoProgramacion INT NOT NULL DEFAULT 0,
   id_usuario INT NOT NULL DEFAULT 0,
@@ -590,7 +625,150 @@ BEGIN
 END //
 DELIMITER ;
 
+CREATE TABLE equ_planMantenimiento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL,
+  planMantenimiento VARCHAR(300),
+  frecuenciaDias INT NOT NULL DEFAULT 30,
+  ultimaEjecucion_fh DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- Options of a value list that an option (by code) opens, for an equipment or for all (id_equipo 0).
+CREATE TABLE equ_opcionAtributoDependiente (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_equipo INT NOT NULL DEFAULT 0,
+  opcionAtributo_codigo VARCHAR(100),
+  opcionAtributoDependiente VARCHAR(200),
+  opcionAtributoDependiente_codigo VARCHAR(100),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 -- ---------------------------------------------------------------- servicio (reportes tecnicos, gastos)
+CREATE TABLE doc_prioridadDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  prioridadDocumento VARCHAR(100),
+  prioridadDocumento_codigo VARCHAR(50),
+  id_tipoDocumento INT,
+  tiempoRespuesta INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE doc_pendienteDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_tipoDocumento INT,
+  id_catalogo INT,
+  id_reporteTecnico INT,
+  cantidad DOUBLE,
+  pendienteDocumento VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gas_detalleGasto (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT NOT NULL,
+  id_catalogo INT,
+  cantidad DOUBLE,
+  valor DOUBLE,
+  detalleGasto VARCHAR(1000),
+  id_usuario_creo INT
+);
+
+CREATE TABLE mob_plantillaListaChequeo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_pruebaCheckList INT NOT NULL,
+  id_atributo INT NOT NULL,
+  id_subtipoDocumento INT,
+  orden INT NOT NULL DEFAULT 0,
+  esDependiente TINYINT(1) NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE `doc_documento.ot_pruebaCheckList` (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  `id_documento.ot` INT NOT NULL,
+  id_pruebaCheckList INT NOT NULL,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE equ_trazabilidad (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_documento INT,
+  id_reporteTecnico INT,
+  horometro DOUBLE,
+  id_equipo INT,
+  id_estadoEquipo INT,
+  id_evento INT,
+  id_tipoTrazabilidad INT,
+  id_tercero INT,
+  id_sucursal INT,
+  fecha_ff DATETIME,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE ort_reporteTecnico (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  reporteTecnico_codigo VARCHAR(50),
+  `id_documento.ot` INT,
+  id_documento_gasto INT,
+  trabajos TEXT,
+  recomendaciones TEXT,
+  compromisos TEXT,
+  comentario TEXT,
+  numero VARCHAR(50),
+  idmob VARCHAR(50),
+  latitud VARCHAR(50),
+  longitud VARCHAR(50),
+  desde_fh DATETIME,
+  horas DOUBLE,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT,
+  fechacreacion DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE ort_evaluacion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  `id_documento.ot` INT NOT NULL,
+  fecha DATETIME,
+  calificacion INT,
+  observacion VARCHAR(2000),
+  evaluacion TEXT,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_firma (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tabla VARCHAR(100) NOT NULL,
+  idObjeto INT NOT NULL,
+  archivo VARCHAR(500),
+  origen VARCHAR(100),
+  formato VARCHAR(50),
+  fecha DATETIME,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_envioCorreo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  envioCorreo_codigo VARCHAR(50),
+  estrategia INT NOT NULL DEFAULT 0,
+  id_subtipoDocumento INT,
+  id_estadoTipoDocumento INT,
+  id_reporte INT NOT NULL DEFAULT 0,
+  destinatarios VARCHAR(2000),
+  asunto VARCHAR(500),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+
 
 -- ---------------------------------------------------------------- documentos e indicadores
 -- A document's kind (enu_tipoDocumento: fixed ids, seeded) comes from its subtype; each kind is a view of
@@ -632,7 +810,13 @@ CREATE TABLE doc_documento (
   documento_numero INT,
   documento_codigo VARCHAR(100),
   id_documento_origen INT,
+  id_documento INT NOT NULL DEFAULT 0,
+  id_contrato INT,
   id_tercero_cliente INT,
+  id_tercero_proveedor INT,
+  diagnosticoInicial TEXT,
+  enTaller TINYINT(1) NOT NULL DEFAULT 0,
+  id_motivoestado INT,
   id_equipo INT,
   id_sucursal INT,
   id_usuario_responsable INT,
@@ -644,10 +828,22 @@ CREATE TABLE doc_documento (
   contacto VARCHAR(200),
   documento_ot VARCHAR(1000),
   fechaSugerida_fh DATETIME,
+  direccion VARCHAR(300),
+  solicitante VARCHAR(200),
+  id_departamentoSolicitud INT,
+  id_tipoServicio INT,
+  solucionTelefonica TINYINT(1) NOT NULL DEFAULT 0,
   observaciones VARCHAR(4000),
   mensajeEstado VARCHAR(2000),
   fecha_fh DATETIME DEFAULT CURRENT_TIMESTAMP,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  fecha_ff DATETIME,
+  fechaLimite_fh DATETIME,
+  id_prioridadDocumento INT,
+  documento VARCHAR(500),
+  id_moneda INT,
+  id_usuario_solicitante INT,
+  concepto VARCHAR(2000),
   uid VARCHAR(100),
   eid VARCHAR(10) DEFAULT '01',
   active TINYINT(1) NOT NULL DEFAULT 1,
@@ -677,6 +873,14 @@ CREATE TABLE doc_itemDocumento (
   cantidad DECIMAL(18,4) NOT NULL DEFAULT 0,
   valorUnitario DECIMAL(18,2) NOT NULL DEFAULT 0,
   valorTotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+  id_catalogo INT,
+  itemDocumento VARCHAR(500),
+  cantidadPlaneado DOUBLE NOT NULL DEFAULT 0,
+  valorUnitarioPlaneado DOUBLE NOT NULL DEFAULT 0,
+  totalPlaneado DOUBLE NOT NULL DEFAULT 0,
+  cantidadEjecutado DOUBLE NOT NULL DEFAULT 0,
+  totalEjecutado DOUBLE NOT NULL DEFAULT 0,
+  id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
@@ -687,7 +891,9 @@ CREATE TABLE doc_documento_estadoTipoDocumento (
   id_estadoTipoDocumento INT,
   mensaje VARCHAR(2000),
   motivoEstado_codigo VARCHAR(100),
+  id_motivoestado INT NOT NULL DEFAULT 0,
   email VARCHAR(2000),
+  notas VARCHAR(2000),
   id_usuario_creo INT,
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
@@ -707,6 +913,10 @@ CREATE TABLE doc_documentoAtributo (
   id_documento INT NOT NULL,
   id_atributo INT NOT NULL,
   valor VARCHAR(2000),
+  documentoAtributo VARCHAR(2000),
+  documentoAtributo_codigo VARCHAR(50),
+  id_opcionAtributo INT,
+  id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1
 );
 
@@ -781,6 +991,12 @@ CREATE TABLE rep_reporte (
 );
 
 
+-- Requests (kind 1) with their joined columns.
+CREATE VIEW view_doc_documento_solicitud AS
+  SELECT d.*, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, dep.departamentoSolicitud AS ort_departamentoSolicitud_departamentoSolicitud
+  FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento AND s.id_tipoDocumento = 1
+  LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento LEFT JOIN ort_departamentoSolicitud dep ON dep.id = d.id_departamentoSolicitud;
+
 -- ---------------------------------------------------------------- utilitario
 CREATE TABLE gen_config (
   id INT AUTO_INCREMENT PRIMARY KEY,
@@ -810,9 +1026,187 @@ CREATE VIEW v_peticionesReenviar AS
   WHERE reenviar = 1 AND (esExitosa = 0 OR esExitosa IS NULL) AND active = 1 AND url IS NOT NULL AND rutaJSON IS NOT NULL;
 
 -- ---------------------------------------------------------------- sincronizacion
+-- id_tipoAutenticacion: 0 none, 1 Basic (usuario, clave), 2 token from urlAutenticacion; token caches the headers
+CREATE TABLE syn_sistemaIntegrar (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  sistemaIntegrar VARCHAR(200),
+  sistemaIntegrar_codigo VARCHAR(100),
+  usuario VARCHAR(200),
+  clave VARCHAR(200),
+  token TEXT,
+  urlAutenticacion VARCHAR(500),
+  id_tipoAutenticacion INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- id_puntoIntegracion 0 = a root point, else the root it belongs to
+CREATE TABLE syn_puntoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT NOT NULL DEFAULT 0,
+  puntoIntegracion VARCHAR(200),
+  puntoIntegracion_codigo VARCHAR(100),
+  id_sistemaIntegrar INT,
+  tablaLocal VARCHAR(200),
+  condicion VARCHAR(1000),
+  urlConsumir VARCHAR(1000),
+  metodo VARCHAR(10),
+  mascaraJSON TEXT,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- tipoDato 6 = URL placeholder, 5 = own column though campoEnlace is set
+CREATE TABLE syn_campoIntegracion (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT,
+  campoIntegracion VARCHAR(200),
+  campoLocal VARCHAR(300),
+  campoEnlace VARCHAR(200),
+  tablaAuxiliar VARCHAR(200),
+  valorXDefecto VARCHAR(300),
+  tipoDato INT NOT NULL DEFAULT 0,
+  orden INT NOT NULL DEFAULT 0,
+  esLlave INT NOT NULL DEFAULT 0,
+  eid VARCHAR(10) DEFAULT '01'
+);
+
+-- idRolEstado: 0 the state that puts a document up for sending, 1 its state after a good send, 2 after a failed one
+CREATE TABLE syn_puntoIntegracion_estadoTipoDocumento (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_puntoIntegracion INT,
+  idRolEstado INT,
+  id_estadoTipoDocumento INT
+);
+
 
 -- ---------------------------------------------------------------- click
+-- The work-order view under its dotted name, and the joined views the Click reports read.
+CREATE VIEW `doc_documento.ot` AS SELECT * FROM doc_documento_ot;
+CREATE VIEW view_doc_documentoAtributo AS
+  SELECT a.*, c.atributo_codigo AS cat_atributo_atributo_codigo, d.documento_codigo AS doc_documento_documento_codigo
+  FROM doc_documentoAtributo a LEFT JOIN cat_atributo c ON c.id = a.id_atributo LEFT JOIN doc_documento d ON d.id = a.id_documento;
+CREATE TABLE doc_motivoestado (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  motivoestado VARCHAR(200),
+  motivoestado_codigo VARCHAR(50),
+  id_estadoTipoDocumento INT,
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW view_doc_itemDocumento AS
+  SELECT i.*, c.codigoInventario AS cat_catalogo_codigoInventario, c.id_subTipoCatalogo AS cat_catalogo_id_subTipoCatalogo
+  FROM doc_itemDocumento i LEFT JOIN cat_catalogo c ON c.id = i.id_catalogo;
+CREATE VIEW view_equ_opcionAtributo AS
+  SELECT o.*, c.atributo_codigo AS cat_atributo_atributo_codigo FROM equ_opcionAtributo o LEFT JOIN cat_atributo c ON c.id = o.id_atributo;
+CREATE TABLE equ_falla (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  falla VARCHAR(200),
+  falla_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE TABLE gen_tipoArchivo (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tipoArchivo VARCHAR(200),
+  tipoArchivo_codigo VARCHAR(50),
+  active TINYINT(1) NOT NULL DEFAULT 1
+);
+CREATE VIEW view_gen_archivo AS
+  SELECT a.*, t.tipoArchivo_codigo AS gen_tipoArchivo_tipoArchivo_codigo FROM gen_archivo a LEFT JOIN gen_tipoArchivo t ON t.id = a.id_tipoArchivo;
+-- Whether a Click corrective plan creates a child work order ('si': the OT is in a final state) or only keeps its files.
+CREATE VIEW v_crearOthijaclick AS
+  SELECT d.id, CASE WHEN e.esFinal = 1 THEN 'si' ELSE 'no' END AS crear
+  FROM doc_documento d LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento;
 
 -- ---------------------------------------------------------------- integraciones de clientes
+CREATE TABLE gen_tipoServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tipoServicio VARCHAR(300),
+  tipoServicio_codigo VARCHAR(100),
+  tieneGarantia TINYINT(1) NOT NULL DEFAULT 0,
+  diasGarantia INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+CREATE TABLE gen_configuracionServicio (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  id_tercero INT,
+  id_tipoServicio INT,
+  id_catalogo INT NOT NULL DEFAULT 0,
+  active TINYINT(1) NOT NULL DEFAULT 1,
+  uid VARCHAR(100),
+  eid VARCHAR(10) DEFAULT '01',
+  id_usuario_creo INT
+);
+
+-- the OTs with their parent document (id_documento), as the synchronisation filters them, and their joined columns;
+-- an OT's code is its prefix-number when it was given none
+CREATE VIEW view_doc_documento_ot AS
+  SELECT o.*, o.id_documento AS doc_documento_ot_id_documento, p.documento_codigo AS doc_documento_ot_doc_documento_padre_documento_codigo,
+    o.documento_numero AS doc_documento_ot_documento_numero, COALESCE(o.documento_codigo, CONCAT(o.prefijo, '-', o.documento_numero)) AS doc_documento_ot_documento_codigo,
+    e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, ts.tipoServicio AS gen_tipoServicio_tipoServicio,
+    dep.departamentoSolicitud_codigo AS ort_departamentoSolicitud_departamentoSolicitud_codigo
+  FROM doc_documento_ot o LEFT JOIN doc_documento p ON p.id = o.id_documento
+    LEFT JOIN doc_estadoTipoDocumento e ON e.id = o.id_estadoTipoDocumento LEFT JOIN gen_tipoServicio ts ON ts.id = o.id_tipoServicio
+    LEFT JOIN ort_departamentoSolicitud dep ON dep.id = o.id_departamentoSolicitud;
+
+-- What each column of a form asks for (requerido, tipo, tamano, expresionRegular), by table and column.
+CREATE TABLE _columnas (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  tabla VARCHAR(100) NOT NULL,
+  columna VARCHAR(100) NOT NULL,
+  requerido TINYINT(1) NOT NULL DEFAULT 0,
+  tipo VARCHAR(50),
+  tamano VARCHAR(20),
+  expresionRegular VARCHAR(500)
+);
+
+DELIMITER //
+-- The offices (branches) of a client, by its nit, with how many active equipment each has.
+CREATE PROCEDURE cus_oficinas(IN p_nit VARCHAR(50))
+BEGIN
+  SELECT s.sucursal_codigo AS cod_oficina, s.sucursal AS oficina, s.direccion, s.telefono, s.contacto,
+    (SELECT COUNT(*) FROM equ_equipo e WHERE e.id_sucursal = s.id AND e.active = 1) AS equipos
+  FROM ter_sucursal s JOIN ter_tercero t ON t.id = s.id_tercero
+  WHERE t.tercero_nit = p_nit AND s.active = 1 ORDER BY s.sucursal_codigo;
+END //
+
+-- One office of a client: its data, its attributes, the work orders made there, the fixed (preventive)
+-- visits of its equipment and its equipment; nothing when the client has no office of that code.
+CREATE PROCEDURE cus_oficina(IN p_nit VARCHAR(50), IN p_cod VARCHAR(50))
+BEGIN
+  DECLARE v_id INT DEFAULT NULL;
+  SELECT s.id INTO v_id FROM ter_sucursal s JOIN ter_tercero t ON t.id = s.id_tercero
+  WHERE t.tercero_nit = p_nit AND s.sucursal_codigo = p_cod LIMIT 1;
+  IF v_id IS NOT NULL THEN
+    SELECT s.sucursal_codigo AS cod_oficina, s.sucursal AS oficina, s.direccion, s.telefono, s.contacto, t.tercero_nit AS nit, t.tercero AS cliente
+    FROM ter_sucursal s JOIN ter_tercero t ON t.id = s.id_tercero WHERE s.id = v_id;
+    SELECT a.atributo_codigo, a.atributo, sa.valor
+    FROM ter_sucursalAtributo sa JOIN cat_atributo a ON a.id = sa.id_atributo WHERE sa.id_sucursal = v_id AND sa.active = 1 ORDER BY a.atributo;
+    SELECT COALESCE(d.documento_codigo, CONCAT(d.prefijo, '-', d.documento_numero)) AS documento_codigo, d.fecha_fh, ts.tipoServicio, e.estadoTipoDocumento AS estado, d.motivoServicio, eq.equipo_codigo
+    FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento AND s.id_tipoDocumento = 2
+    LEFT JOIN gen_tipoServicio ts ON ts.id = d.id_tipoServicio LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento
+    LEFT JOIN equ_equipo eq ON eq.id = d.id_equipo
+    WHERE d.id_sucursal = v_id AND d.active = 1 ORDER BY d.fecha_fh DESC;
+    SELECT v.fecha_ff, eq.equipo_codigo, eq.equipo, c.contrato, COALESCE(ot.documento_codigo, CONCAT(ot.prefijo, '-', ot.documento_numero)) AS ot
+    FROM cnt_visitaFija v JOIN cnt_contratoEquipo ce ON ce.id = v.id_contratoEquipo JOIN cnt_contrato c ON c.id = ce.id_contrato
+    JOIN equ_equipo eq ON eq.id = ce.id_equipo LEFT JOIN doc_documento ot ON ot.id = v.`id_documento.ot`
+    WHERE eq.id_sucursal = v_id AND v.active = 1 ORDER BY v.fecha_ff;
+    SELECT eq.equipo_codigo, eq.equipo, eq.equipo_serial, es.estadoEquipo AS estado, p.equipo_codigo AS equipo_padre
+    FROM equ_equipo eq LEFT JOIN equ_estadoEquipo es ON es.id = eq.id_estadoEquipo LEFT JOIN equ_equipo p ON p.id = eq.id_equipo
+    WHERE eq.id_sucursal = v_id AND eq.active = 1 ORDER BY eq.equipo_codigo;
+  END IF;
+END //
+
+-- The catalogue code (codigoInventario) of the warranty activity for reopening a work order: the one of its service
+-- type, else the general one.
+CREATE FUNCTION f_asis_actividadGarantia(p_idOT INT) RETURNS VARCHAR(100) READS SQL DATA
+RETURN (SELECT c.codigoInventario FROM cat_catalogo_tipoServicio ct JOIN cat_catalogo c ON c.id = ct.id_catalogo
+  WHERE ct.esGarantia = 1 AND ct.active = 1 AND ct.id_tipoServicio IN (0, (SELECT d.id_tipoServicio FROM doc_documento d WHERE d.id = p_idOT))
+  ORDER BY ct.id_tipoServicio DESC, ct.id LIMIT 1) //
+DELIMITER ;
+
 
 -- ---------------------------------------------------------------- notificaciones

@@ -15,3 +15,13 @@ INSERT INTO gen_config (config, modulo, valor) VALUES ('archivosEnBD', 'general'
 INSERT INTO doc_tipoDocumento (id, tipoDocumento, tipoDocumento_codigo) VALUES
   (1, 'Solicitud', 'SOL'), (2, 'Orden de trabajo', 'OT'), (3, 'Cotización', 'COT'), (4, 'Entrada', 'ENT'),
   (5, 'Salida', 'SAL'), (6, 'Gasto', 'GAS'), (7, 'Alquiler', 'ALQ');
+
+-- Codes the technical report looks up: the OT state "CUR", the OT priority "MEDIA", and the expense document's subtype
+-- "GIC_REG" with its priority "ALTA".
+INSERT INTO doc_estadoTipoDocumento (estadoTipoDocumento, estadoTipoDocumento_codigo, id_tipoDocumento) VALUES ('En curso', 'CUR', 2);
+INSERT INTO doc_prioridadDocumento (prioridadDocumento, prioridadDocumento_codigo, id_tipoDocumento, tiempoRespuesta) VALUES ('Media', 'MEDIA', 2, 24), ('Alta', 'ALTA', 6, 8);
+INSERT INTO doc_subtipoDocumento (subtipoDocumento, subtipoDocumento_codigo, prefijo, id_tipoDocumento) VALUES ('Gasto registrado', 'GIC_REG', 'GIC', 6);
+-- document states the synchronisation looks up by code (SELVIRO: NUEXITOSO sent, FALLOCSIAB failed), for solicitudes (1) and OTs (2)
+INSERT INTO doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento, estadoTipoDocumento_codigo) VALUES
+  (1, 'Enviado a SELVIRO', 'NUEXITOSO'), (1, 'Falla en SELVIRO', 'FALLOCSIAB'),
+  (2, 'Enviado a SELVIRO', 'NUEXITOSO'), (2, 'Falla en SELVIRO', 'FALLOCSIAB');

@@ -23,6 +23,8 @@ namespace samcore
         string f_str_actualizarProducto(JObject p_job_item, out cat_catalogo_producto p_obj_catalogo);
         string f_str_agregarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo);
         string f_str_actualizarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo);
+        DataTable f_dtt_consultarCatalogoXTipoServicio(int p_int_idTipoServicio, int p_int_idTercero);
+        DataTable f_dtt_obtenerCatalogosGasto();
     }
 
     public static class FabricaCatalogo
@@ -123,6 +125,22 @@ namespace samcore
                     continue;
                 p_act_asignar(columna, ((JValue)campo.Value).Value);
             }
+        }
+
+        /// <summary>The active catalogue items set for a service type (cat_catalogo_tipoServicio), for that client or for all (id_tercero 0).</summary>
+        public DataTable f_dtt_consultarCatalogoXTipoServicio(int p_int_idTipoServicio, int p_int_idTercero)
+        {
+            DataTable datos = tablas.f_dtt_ejecutarParametros("select c.id, c.catalogo, c.catalogo_codigo from cat_catalogo c "
+                + "where c.active = 1 and c.id in (select ct.id_catalogo from cat_catalogo_tipoServicio ct where ct.active = 1 and ct.id_tipoServicio = @p0 "
+                + "and ct.id_tercero in (0, @p1)) order by c.catalogo", p_int_idTipoServicio, p_int_idTercero);
+            datos.TableName = "catalogosOT";
+            return datos;
+        }
+
+        /// <summary>The expense items: the active catalogue rows of kind otro, as catalogo.otro, cat_catalogo_otro_codigoInventario and id.</summary>
+        public DataTable f_dtt_obtenerCatalogosGasto()
+        {
+            return tablas.f_dtt_ejecutarParametros("select `catalogo.otro`, codigoInventario cat_catalogo_otro_codigoInventario, id from view_cat_catalogo_otro where active = 1 order by catalogo, id");
         }
     }
 }

@@ -23,5 +23,17 @@ namespace samm_logica
         {
             return samcore.Aplicacion.f_str_textoRecurso(p_str_archivo, p_str_key);
         }
+
+        /// <summary>
+        /// The column list of a table, for a select: its own columns, plus the joined columns of its view (view_tabla)
+        /// when p_bol_foraneas or when the table is only a view (cat_catalogo_actividad); p_bol_corchetes puts each name in brackets.
+        /// </summary>
+        public static string f_str_todasColumnas(string p_str_tabla, bool p_bol_foraneas, bool p_bol_corchetes)
+        {
+            System.Collections.Generic.List<string> columnas = tablas.f_lst_columnas(p_str_tabla);
+            if (columnas.Count == 0 || p_bol_foraneas)
+                columnas = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Union(columnas, tablas.f_lst_columnas("view_" + p_str_tabla)));
+            return string.Join(", ", System.Linq.Enumerable.Select(columnas, c => p_bol_corchetes ? "[" + c + "]" : c));
+        }
     }
 }

@@ -14,6 +14,8 @@ namespace capadatos.samm_datos
         public int a_int_id_documento_ot { get { return f_int_valor("id_documento.ot"); } set { s_asignar("id_documento.ot", value); } }
         public int a_int_id_documento_solicitud { get { return f_int_valor("id_documento.solicitud"); } set { s_asignar("id_documento.solicitud", value); } }
 
+        public string f_str_getEid() { return f_str_valor("eid"); }
+
         public static DataTable f_dttcnt_visitaFijas(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("cnt_visitaFija", where, orden, columnas);

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 
 namespace capadatos.samm_datos
@@ -5,7 +6,7 @@ namespace capadatos.samm_datos
     /// <summary>A document of any kind; its kind (enu_tipoDocumento) is the type of its subtype.</summary>
     public class doc_documento : registro
     {
-        public doc_documento(int idUsuario) : base("doc_documento", idUsuario) { }
+        public doc_documento(int id) : base("doc_documento", id, 0) { }
         public doc_documento(int id, int idUsuario) : base("doc_documento", id, idUsuario) { }
         protected doc_documento(string tabla, int idUsuario) : base(tabla, idUsuario) { }
         protected doc_documento(string tabla, int id, int idUsuario) : base(tabla, id, idUsuario) { }
@@ -14,6 +15,7 @@ namespace capadatos.samm_datos
         public int a_int_id_estadoTipoDocumento { get { return f_int_valor("id_estadoTipoDocumento"); } set { s_asignar("id_estadoTipoDocumento", value); } }
         public string a_str_prefijo { get { return f_str_valor("prefijo"); } set { s_asignar("prefijo", value); } }
         public int a_int_documento_numero { get { return f_int_valor("documento_numero"); } set { s_asignar("documento_numero", value); } }
+        public int a_int_id_documento { get { return f_int_valor("id_documento"); } set { s_asignar("id_documento", value); } }
         public string a_str_documento_codigo { get { return f_str_valor("documento_codigo"); } set { s_asignar("documento_codigo", value); } }
         public int a_int_id_documento_origen { get { return f_int_valor("id_documento_origen"); } set { s_asignar("id_documento_origen", value); } }
         public int a_int_id_tercero_cliente { get { return f_int_valor("id_tercero_cliente"); } set { s_asignar("id_tercero_cliente", value); } }
@@ -22,6 +24,7 @@ namespace capadatos.samm_datos
         public string a_str_motivoServicio { get { return f_str_valor("motivoServicio"); } set { s_asignar("motivoServicio", value); } }
         public string a_str_observaciones { get { return f_str_valor("observaciones"); } set { s_asignar("observaciones", value); } }
         public string a_str_mensajeEstado { get { return f_str_valor("mensajeEstado"); } set { s_asignar("mensajeEstado", value); } }
+        public int a_int_id_prioridadDocumento { get { return f_int_valor("id_prioridadDocumento"); } set { s_asignar("id_prioridadDocumento", value); } }
         public decimal a_dec_valorTotal { get { return f_dec_valor("valorTotal"); } set { s_asignar("valorTotal", value); } }
         public int a_int_id_zona { get { return f_int_valor("id_zona"); } set { s_asignar("id_zona", value); } }
         public int a_int_id_sistema { get { return f_int_valor("id_sistema"); } set { s_asignar("id_sistema", value); } }
@@ -29,6 +32,10 @@ namespace capadatos.samm_datos
         public string a_str_direccionUbicacion { get { return f_str_valor("direccionUbicacion"); } set { s_asignar("direccionUbicacion", value); } }
         public string a_str_contacto { get { return f_str_valor("contacto"); } set { s_asignar("contacto", value); } }
         public System.DateTime a_dat_fecha_fh { get { return f_dat_valor("fecha_fh"); } set { s_asignar("fecha_fh", value); } }
+        public int a_int_id_departamentoSolicitud { get { return f_int_valor("id_departamentoSolicitud"); } set { s_asignar("id_departamentoSolicitud", value); } }
+        public int a_int_id_tipoServicio { get { return f_int_valor("id_tipoServicio"); } set { s_asignar("id_tipoServicio", value); } }
+        public string a_str_direccion { get { return f_str_valor("direccion"); } set { s_asignar("direccion", value); } }
+        public string a_str_solicitante { get { return f_str_valor("solicitante"); } set { s_asignar("solicitante", value); } }
         public System.DateTime a_dat_fechaSugerida_fh { get { return f_dat_valor("fechaSugerida_fh"); } set { s_asignar("fechaSugerida_fh", value); } }
 
         /// <summary>Sets a column by name (the fields a request carries under the column's own name).</summary>

@@ -2,8 +2,10 @@
 // sql_mode='MSSQL' so the given SQL's [bracket] names work. The given SQL text runs as it stands, except for
 // the few SQL-Server-only forms that MariaDB has no syntax for, which f_str_adaptarSQL alone rewrites:
 // "select top n ..." (to LIMIT n), "exec/execute proc @p=v, ..." and a bare "proc args" (to CALL proc(v, ...)),
-// CONVERT(type, value[, style]) (to CAST(value AS type)), and the unseparated date literal 'yyyyMMdd HH:mm:ss'
-// (to 'yyyy-MM-dd HH:mm:ss').
+// CONVERT(type, value[, style]) (to CAST(value AS type)), the unseparated date literal 'yyyyMMdd HH:mm:ss'
+// (to 'yyyy-MM-dd HH:mm:ss'), a "+" after a CONVERT to varchar (string concatenation there, to ||),
+// DATEADD(part, n, date) / DATEDIFF(part, a, b) (to TIMESTAMPADD / TIMESTAMPDIFF, the date 0 being 1900-01-01 as in
+// SQL Server), and the schema prefix dbo. / [dbo]. (dropped).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -83,10 +85,26 @@ namespace capadatos.samm_datos
         {
             string fuente = f_lst_columnas("view_" + p_str_tabla).Count > 0 ? "view_" + p_str_tabla : p_str_tabla;
             string columnas = string.IsNullOrWhiteSpace(p_str_columnas) ? "*" : p_str_columnas;
-            string sql = "select " + columnas + " from " + fuente
+            string sql = "select " + columnas + " from " + (fuente.Contains(".") ? "[" + fuente + "]" : fuente)
                 + (string.IsNullOrWhiteSpace(p_str_where) ? "" : " where " + p_str_where)
                 + (string.IsNullOrWhiteSpace(p_str_orden) ? "" : " order by " + p_str_orden);
-            return f_dtt_ejecutarcomando(sql);
+            DataTable tabla = f_dtt_ejecutarcomando(sql);
+            tabla.TableName = p_str_tabla;
+            return tabla;
+        }
+
+        /// <summary>Updates the row of that id with the given set text; "" when done, else the error.</summary>
+        public static string f_str_actualizar(string p_str_tabla, string p_str_set, int p_int_id)
+        {
+            try
+            {
+                f_lng_ejecutarNoConsulta("update " + p_str_tabla + " set " + p_str_set + " where id = @p0", p_int_id);
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
         }
 
         /// <summary>The columns of a table or view (empty when it does not exist), read once.</summary>
@@ -118,15 +136,48 @@ namespace capadatos.samm_datos
             if (procedimiento.Success && !m_arr_sentencias.Contains(procedimiento.Groups[1].Value.ToLowerInvariant()))
             {
                 var argumentos = f_lst_dividirArgumentos(procedimiento.Groups[2].Value)
-                    .Select(a => Regex.Replace(a, @"^@\w+\s*=\s*", "").Trim());
+                    .Select(a => Regex.Replace(a.Trim(), @"^@\w+\s*=\s*", "").Trim());
                 return "call " + procedimiento.Groups[1].Value + "(" + string.Join(", ", argumentos) + ")";
             }
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
             sql = m_rgx_fecha.Replace(sql, "'$1-$2-$3 $4'");
+            sql = f_str_adaptarFechas(Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", RegexOptions.IgnoreCase));
+            sql = Regex.Replace(sql, @"(\bas char\))\s*\+", "$1 ||", RegexOptions.IgnoreCase);
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
             return sql;
+        }
+
+        private static readonly Regex m_rgx_funcionFecha = new Regex(@"\b(dateadd|datediff)\s*\(\s*(year|quarter|month|week|day|hour|minute|second)\s*,", RegexOptions.IgnoreCase);
+
+        /// <summary>DATEADD(part, n, date) and DATEDIFF(part, a, b) to TIMESTAMPADD / TIMESTAMPDIFF, with the date 0 as '1900-01-01'.</summary>
+        private static string f_str_adaptarFechas(string p_str_sql)
+        {
+            Match m;
+            while ((m = m_rgx_funcionFecha.Match(p_str_sql)).Success)
+            {
+                // the arguments after the part, up to the closing parenthesis of the call
+                int nivel = 0, fin = m.Index + m.Length;
+                var argumentos = new List<string>();
+                var actual = new System.Text.StringBuilder();
+                for (; fin < p_str_sql.Length; fin++)
+                {
+                    char c = p_str_sql[fin];
+                    if (c == '(') nivel++;
+                    if (c == ')' && nivel-- == 0) break;
+                    if (c == ',' && nivel == 0) { argumentos.Add(actual.ToString().Trim()); actual.Clear(); continue; }
+                    actual.Append(c);
+                }
+                argumentos.Add(actual.ToString().Trim());
+                bool suma = m.Groups[1].Value.Equals("dateadd", StringComparison.OrdinalIgnoreCase);
+                int posicionFecha = suma ? 1 : 0;
+                for (int i = posicionFecha; i < argumentos.Count; i++)
+                    if (argumentos[i] == "0") argumentos[i] = "'1900-01-01'";
+                p_str_sql = p_str_sql.Substring(0, m.Index) + (suma ? "timestampadd(" : "timestampdiff(") + m.Groups[2].Value + ", "
+                    + string.Join(", ", argumentos) + ")" + p_str_sql.Substring(Math.Min(fin + 1, p_str_sql.Length));
+            }
+            return p_str_sql;
         }
 
         private static string f_str_tipoCast(string p_str_tipo)
