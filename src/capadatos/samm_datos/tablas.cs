@@ -142,7 +142,7 @@ namespace capadatos.samm_datos
             sql = m_rgx_convert.Replace(sql, m => "cast(" + m.Groups[2].Value + " as " + f_str_tipoCast(m.Groups[1].Value) + ")");
             sql = m_rgx_fecha.Replace(sql, "'$1-$2-$3 $4'");
             sql = f_str_adaptarFechas(Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", RegexOptions.IgnoreCase));
-            sql = Regex.Replace(sql, @"(\bas char\))\s*\+", "$1 ||", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"(\bas char(?:\(\d+\))?\))\s*\+", "$1 ||", RegexOptions.IgnoreCase);
             Match top = m_rgx_top.Match(sql);
             if (top.Success)
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
@@ -184,7 +184,10 @@ namespace capadatos.samm_datos
         {
             string tipo = p_str_tipo.ToLowerInvariant();
             if (tipo.StartsWith("varchar") || tipo.StartsWith("nvarchar") || tipo.StartsWith("char") || tipo.StartsWith("nchar") || tipo.StartsWith("text"))
-                return "char";
+            {
+                Match largo = Regex.Match(tipo, @"\(\s*(\d+)\s*\)");
+                return largo.Success ? "char(" + largo.Groups[1].Value + ")" : "char";
+            }
             if (tipo == "int" || tipo == "bigint" || tipo == "smallint" || tipo == "tinyint" || tipo == "bit")
                 return "signed";
             if (tipo == "datetime" || tipo == "smalldatetime" || tipo == "datetime2")
