@@ -17,7 +17,7 @@ namespace Controllers.Seguridad
             if (login == null || string.IsNullOrEmpty(login.Username))
                 return BadRequest("Username requerido");
 
-            DataTable dt = new samcore.ConsultaBD().f_dtt_datosXtabla("seg_usuario", "usuario='" + samcore.MiscelaneaBD.f_str_AsegurarSQL(login.Username, false) + "' and active = 1", "clave", "01");
+            DataTable dt = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros("select clave from seg_usuario where usuario = @p0 and active = 1", login.Username);
             if (dt.Rows.Count == 0
                 || !samcore.FabricaUsuario.f_obtenerUsuario().f_est_validarUsuario(login.Username, login.Password, "01", dt.Rows[0]["clave"].ToString()).bln_autenticado)
                 return Unauthorized();
