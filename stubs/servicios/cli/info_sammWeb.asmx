@@ -17,12 +17,6 @@ using Newtonsoft.Json.Linq;
 public class info_sammWeb : WebService
 {
     [WebMethod]
-    public string f_str_pathReporte(int p_int_id, int p_int_idReporte, string p_str_eid)
-    {
-        return f_str_pathReporteDocumento(p_int_id, p_int_idReporte, p_str_eid);
-    }
-
-    [WebMethod]
     public string f_str_pathReporteDocumento(int p_int_id, int p_int_idReporte, string p_str_eid)
     {
         var lineas = new List<string>();
