@@ -4,7 +4,6 @@
 // <ID>.json (its fields) and its attachments lie in <ID>_adjuntos/. Like CSOM, reads and writes run at ExecuteQuery.
 // The credentials are kept as given; the folder has no accounts to check them against.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
@@ -85,7 +84,7 @@ namespace Microsoft.SharePoint.Client
         public ListItemCollection GetItems(CamlQuery query) { return new ListItemCollection(this, query.ViewXml); }
     }
 
-    public class ListItemCollection : IEnumerable<ListItem>
+    public class ListItemCollection
     {
         private readonly List m_lst;
         private readonly string m_str_query;
@@ -108,8 +107,6 @@ namespace Microsoft.SharePoint.Client
 
         public int Count { get { return m_lst_items.Count; } }
         public ListItem this[int index] { get { return m_lst_items[index]; } }
-        public IEnumerator<ListItem> GetEnumerator() { return m_lst_items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class ListItem
@@ -132,7 +129,6 @@ namespace Microsoft.SharePoint.Client
 
         public object this[string fieldName]
         {
-            get { return m_job_campos[fieldName]?.ToObject<object>(); }
             set { m_job_campos[fieldName] = value == null || value is DBNull ? JValue.CreateNull() : JToken.FromObject(value); }
         }
 
@@ -155,7 +151,7 @@ namespace Microsoft.SharePoint.Client
         private readonly string m_str_carpeta;
         internal AttachmentCollection(ClientContext ctx, string carpeta) { m_ctx = ctx; m_str_carpeta = carpeta; }
 
-        public Attachment Add(AttachmentCreationInformation attachmentCreationInformation)
+        public void Add(AttachmentCreationInformation attachmentCreationInformation)
         {
             string nombre = attachmentCreationInformation.FileName;
             if (string.IsNullOrEmpty(nombre) || nombre.IndexOfAny(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }) >= 0)
@@ -167,12 +163,6 @@ namespace Microsoft.SharePoint.Client
                 Directory.CreateDirectory(m_str_carpeta);
                 File.WriteAllBytes(Path.Combine(m_str_carpeta, nombre), datos.ToArray());
             });
-            return new Attachment { FileName = nombre };
         }
-    }
-
-    public class Attachment
-    {
-        public string FileName { get; set; }
     }
 }
