@@ -28,7 +28,7 @@ namespace BRIVINEX.Tests.Mantenimiento
         }
 
         [Fact]
-        public void CrearEquipo_LoEncuentraGetPorSerial()
+        public void CrearEquipo_LoEncuentraGetPorSerial_YUnSerialDesconocidoEsError()
         {
             string serial = f_str_unico("S");
             var r = m_sitio.Enviar("POST", "api/equ/equipo", new JObject { { "equ_equipo", new JArray(new JObject { { "equipo_serial", serial }, { "equipo", "Bomba" }, { "ubicacion", "Piso 2" } }, new JObject { { "equipo", "sin serial" } }) } }, m_sitio.Token());
@@ -41,6 +41,10 @@ namespace BRIVINEX.Tests.Mantenimiento
             Assert.Equal("Piso 2", (string)equipo["ubicacion"]);
             Assert.StartsWith("data:image/jpeg;base64,", (string)equipo["imagen"]);
             Assert.Equal("equipo,ubicacion", (string)equipo["_resaltados"]);
+
+            var desconocido = m_sitio.Enviar("GET", "api/equ/equipo/" + f_str_unico("NO"), null, m_sitio.Token());
+            Assert.Equal(400, (int)desconocido.Json["respuesta"]);
+            Assert.Equal("No existe el equipo", (string)desconocido.Json["descripcion"]);
         }
 
         [Fact]
@@ -56,14 +60,6 @@ namespace BRIVINEX.Tests.Mantenimiento
             // POST of an existing serial updates it instead of adding another
             m_sitio.Enviar("POST", "api/equ/equipo", new JObject { { "equ_equipo", new JArray(new JObject { { "equipo_serial", serial }, { "equipo", "Bomba 2" } }) } }, m_sitio.Token());
             Assert.Equal("1\tBomba 2", m_sitio.Sql($"select count(*), max(equipo) from equ_equipo where equipo_serial = '{serial}'"));
-        }
-
-        [Fact]
-        public void ConsultarEquipoDesconocido_EsErrorDeEsquema()
-        {
-            var r = m_sitio.Enviar("GET", "api/equ/equipo/" + f_str_unico("NO"), null, m_sitio.Token());
-            Assert.Equal(400, (int)r.Json["respuesta"]);
-            Assert.Equal("No existe el equipo", (string)r.Json["descripcion"]);
         }
 
         [Fact]
