@@ -39,7 +39,7 @@ namespace samcore
 
         public string f_str_actualizarAtributo(JObject p_job_atributo, out cat_atributo p_cat_atributo)
         {
-            int id = GestionRegistro.f_int_idXCodigo("cat_atributo", "atributo_codigo", (string)p_job_atributo["atributo_codigo"]);
+            int id = new ConsultaBD().f_int_buscarValor("atributo_codigo", (string)p_job_atributo["atributo_codigo"], "cat_atributo");
             p_cat_atributo = id == 0 ? new cat_atributo(m_int_idUsuario) : new cat_atributo(id, m_int_idUsuario);
             if (id == 0)
                 return "noexist|No existe el atributo " + (string)p_job_atributo["atributo_codigo"];

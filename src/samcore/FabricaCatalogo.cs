@@ -76,8 +76,7 @@ namespace samcore
         /// <summary>The id of the item of that kind with the item's codigoInventario (0 when there is none).</summary>
         private static int f_int_buscar(JObject p_job_item, string p_str_tipo)
         {
-            DataTable fila = tablas.f_dtt_ejecutarParametros("select id from view_" + p_str_tipo + " where codigoInventario = @p0", f_str_codigo(p_job_item));
-            return fila.Rows.Count > 0 ? Convert.ToInt32(fila.Rows[0]["id"]) : 0;
+            return new ConsultaBD().f_int_buscarValor("codigoInventario", f_str_codigo(p_job_item), "view_" + p_str_tipo);
         }
 
         /// <summary>A new item of a kind: the JSON fields that name columns of cat_catalogo; catalogo_codigo and

@@ -105,8 +105,7 @@ namespace samcore
             int id;
             if (int.TryParse(p_str_actividad, out id))
                 return id;
-            DataTable cat = tablas.f_dtt_ejecutarParametros("select id from cat_catalogo where codigoInventario = @p0 order by id", p_str_actividad);
-            return cat.Rows.Count == 0 ? 0 : Convert.ToInt32(cat.Rows[0]["id"]);
+            return new ConsultaBD().f_int_buscarValor("codigoInventario", p_str_actividad, "cat_catalogo");
         }
 
         /// <summary>A technician given by the user id or the user name (0 when it does not exist).</summary>

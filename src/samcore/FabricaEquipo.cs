@@ -72,7 +72,7 @@ namespace samcore
         public string f_str_actualizarEquipo(JObject p_job_equipo, ref equ_equipo p_equ_equipo)
         {
             string serial = (string)p_job_equipo["equipo_serial"];
-            int id = f_int_idXSerial(serial);
+            int id = new ConsultaBD().f_int_buscarValor("equipo_serial", serial, "equ_equipo");
             p_equ_equipo = new equ_equipo(id, m_int_idUsuario);
             if (id == 0)
                 return "noexist|No existe el equipo " + serial;
@@ -158,12 +158,6 @@ namespace samcore
                 + "(select max(x.fecha_ff) from equ_equipoAtributo x where x.id_equipo = e.id and x.id_atributo = a.id and x.active = 1) fecha_ff "
                 + "from equ_equipo e join cat_catalogo_atributo ca on ca.id_catalogo = e.id_catalogo_equipo and ca.active = 1 "
                 + "join cat_atributo a on a.id = ca.id_atributo and a.active = 1 and a.esVariable = 1 where e.id = @p0 order by ca.orden, a.id", p_int_idEquipo));
-        }
-
-        private static int f_int_idXSerial(string p_str_serial)
-        {
-            DataTable fila = tablas.f_dtt_ejecutarParametros("select id from equ_equipo where equipo_serial = @p0", p_str_serial);
-            return fila.Rows.Count == 0 ? 0 : Convert.ToInt32(fila.Rows[0][0]);
         }
 
         /// <summary>Sets each JSON field that is a column of equ_equipo through its property (a_int_x, a_str_x...).</summary>

@@ -42,7 +42,7 @@ namespace samcore
 
         public string f_str_actualizarTerceros(JObject p_job_tercero, ref ter_tercero p_ter_tercero)
         {
-            int id = GestionRegistro.f_int_idXCodigo("ter_tercero", "tercero_nit", (string)p_job_tercero["tercero_nit"]);
+            int id = new ConsultaBD().f_int_buscarValor("tercero_nit", (string)p_job_tercero["tercero_nit"], "ter_tercero");
             p_ter_tercero = id == 0 ? new ter_tercero(m_int_idUsuario) : new ter_tercero(id, m_int_idUsuario);
             if (id == 0)
                 return "noexist|No existe el tercero " + (string)p_job_tercero["tercero_nit"];
@@ -52,14 +52,14 @@ namespace samcore
         public string f_str_agregarListaPrecio(JObject p_job_lista, ref cat_listaPrecio p_cat_lista)
         {
             p_cat_lista = new cat_listaPrecio(m_int_idUsuario);
-            if (GestionRegistro.f_int_idXCodigo("cat_listaPrecio", "listaPrecio_codigo", (string)p_job_lista["listaPrecio_codigo"]) > 0)
+            if (new ConsultaBD().f_int_buscarValor("listaPrecio_codigo", (string)p_job_lista["listaPrecio_codigo"], "cat_listaPrecio") > 0)
                 return "exist|La lista de precio " + (string)p_job_lista["listaPrecio_codigo"] + " ya existe";
             return GestionRegistro.f_str_insertar(p_cat_lista, p_job_lista, m_str_uid, m_str_eid);
         }
 
         public string f_str_actualizarListaPrecio(JObject p_job_lista, ref cat_listaPrecio p_cat_lista)
         {
-            int id = GestionRegistro.f_int_idXCodigo("cat_listaPrecio", "listaPrecio_codigo", (string)p_job_lista["listaPrecio_codigo"]);
+            int id = new ConsultaBD().f_int_buscarValor("listaPrecio_codigo", (string)p_job_lista["listaPrecio_codigo"], "cat_listaPrecio");
             p_cat_lista = id == 0 ? new cat_listaPrecio(m_int_idUsuario) : new cat_listaPrecio(id, m_int_idUsuario);
             if (id == 0)
                 return "noexist|No existe la lista de precio " + (string)p_job_lista["listaPrecio_codigo"];

@@ -37,7 +37,7 @@ namespace samcore
 
         public string f_str_actualizarSucursal(JObject p_job_sucursal, ref ter_sucursal p_ter_sucursal)
         {
-            int id = GestionRegistro.f_int_idXCodigo("ter_sucursal", "sucursal_codigo", (string)p_job_sucursal["sucursal_codigo"]);
+            int id = new ConsultaBD().f_int_buscarValor("sucursal_codigo", (string)p_job_sucursal["sucursal_codigo"], "ter_sucursal");
             p_ter_sucursal = id == 0 ? new ter_sucursal(m_int_idUsuario) : new ter_sucursal(id, m_int_idUsuario);
             if (id == 0)
                 return "noexist|No existe la sucursal " + (string)p_job_sucursal["sucursal_codigo"];

@@ -1,7 +1,6 @@
 // Writes the rows of the masters from the JSON items of a request: each key that names a column of the table class
 // (its a_<tipo>_<columna> property) is set; other keys are left out.
 using System;
-using System.Data;
 using System.Linq;
 using System.Reflection;
 using capadatos.samm_datos;
@@ -30,13 +29,6 @@ namespace samcore
                     propiedad.SetValue(p_reg_registro, propiedad.PropertyType == typeof(bool) && (valor == "0" || valor == "1")
                         ? valor == "1" : Convert.ChangeType(valor, propiedad.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
             }
-        }
-
-        /// <summary>The id of the row of tabla whose campo holds valor, else 0.</summary>
-        internal static int f_int_idXCodigo(string p_str_tabla, string p_str_campo, string p_str_valor)
-        {
-            DataTable fila = tablas.f_dtt_ejecutarParametros("select id from " + p_str_tabla + " where " + p_str_campo + " = @p0 order by id", p_str_valor);
-            return fila.Rows.Count == 0 ? 0 : Convert.ToInt32(fila.Rows[0]["id"]);
         }
 
         /// <summary>Inserts a new row with the JSON's values: "" when it worked, else "error|...".</summary>
