@@ -57,7 +57,7 @@ namespace samcore
                 List<string> columnas = tablas.f_lst_columnas("doc_documento");
                 foreach (JProperty campo in p_job_item.Properties())
                     if (campo.Value is JValue && columnas.Contains(campo.Name, StringComparer.OrdinalIgnoreCase) && !m_arr_camposPropios.Contains(campo.Name, StringComparer.OrdinalIgnoreCase))
-                        p_doc.s_asignarValor(campo.Name, ((JValue)campo.Value).Value);
+                        p_doc.s_asignarCampo(campo.Name, ((JValue)campo.Value).Value);
 
                 var items = new List<doc_itemDocumento>();
                 foreach (JObject linea in (p_job_item["doc_itemDocumento"] as JArray ?? new JArray()).OfType<JObject>())

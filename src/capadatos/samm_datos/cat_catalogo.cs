@@ -19,9 +19,6 @@ namespace capadatos.samm_datos
         public decimal a_dec_costo { get { return f_dec_valor("costo"); } set { s_asignar("costo", value); } }
         public decimal a_dec_tiempo { get { return f_dec_valor("tiempo"); } set { s_asignar("tiempo", value); } }
 
-        /// <summary>Sets a column by its name (the catalogue services copy the JSON fields that name columns).</summary>
-        public void s_asignarCampo(string columna, object valor) { s_asignar(columna, valor); }
-
         public static DataTable f_dttcat_catalogos(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("cat_catalogo", where, orden, columnas);

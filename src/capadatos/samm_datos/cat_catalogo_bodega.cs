@@ -13,9 +13,6 @@ namespace capadatos.samm_datos
         public string a_str_catalogo_bodega { get { return f_str_valor("catalogo_bodega"); } set { s_asignar("catalogo_bodega", value); } }
         public decimal a_dec_existencia { get { return f_dec_valor("existencia"); } set { s_asignar("existencia", value); } }
 
-        /// <summary>Sets a column by its name (the warehouse service copies the JSON fields that name columns).</summary>
-        public void s_asignarCampo(string columna, object valor) { s_asignar(columna, valor); }
-
         public static DataTable f_dttcat_catalogo_bodegas(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("cat_catalogo_bodega", where, orden, columnas);

@@ -38,9 +38,6 @@ namespace capadatos.samm_datos
         public string a_str_solicitante { get { return f_str_valor("solicitante"); } set { s_asignar("solicitante", value); } }
         public System.DateTime a_dat_fechaSugerida_fh { get { return f_dat_valor("fechaSugerida_fh"); } set { s_asignar("fechaSugerida_fh", value); } }
 
-        /// <summary>Sets a column by name (the fields a request carries under the column's own name).</summary>
-        public void s_asignarValor(string p_str_columna, object p_obj_valor) { s_asignar(p_str_columna, p_obj_valor); }
-
         /// <summary>The kind of the document: the type of its subtype (0 when it has none).</summary>
         public int a_int_id_tipodocumento()
         {

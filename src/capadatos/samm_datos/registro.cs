@@ -46,6 +46,9 @@ namespace capadatos.samm_datos
         protected bool f_bol_valor(string c) { object v = f_obj_valor(c); return v != null && Convert.ToBoolean(v); }
         protected DateTime f_dat_valor(string c) { object v = f_obj_valor(c); return v == null ? DateTime.MinValue : Convert.ToDateTime(v); }
 
+        /// <summary>Sets a column by its name (the services that copy the JSON fields that name columns).</summary>
+        public void s_asignarCampo(string p_str_columna, object p_obj_valor) { s_asignar(p_str_columna, p_obj_valor); }
+
         protected void s_asignar(string p_str_columna, object p_obj_valor)
         {
             // dates (columns _fh/_ff) sent as text day first (dd/MM/yyyy), as the database of the callers read them
