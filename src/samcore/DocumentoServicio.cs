@@ -85,7 +85,7 @@ namespace samcore
                 int idSubtipo = Convert.ToInt32(dttSubtipo.Rows[0]["id"]);
                 p_doc.a_int_id_subtipoDocumento = idSubtipo;
                 p_doc.a_str_prefijo = dttSubtipo.Rows[0]["prefijo"].ToString();
-                p_doc.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", idSubtipo);
+                p_doc.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(idSubtipo);
                 if (dttEstado.Rows.Count > 0)
                     p_doc.a_int_id_estadoTipoDocumento = Convert.ToInt32(dttEstado.Rows[0]["id"]);
                 if (items.Count > 0)
@@ -241,7 +241,7 @@ namespace samcore
                 a_int_id_departamentoSolicitud = departamento.Rows.Count > 0 ? Convert.ToInt32(departamento.Rows[0]["id"]) : padre.a_int_id_departamentoSolicitud,
             };
             hija.a_str_prefijo = padre.a_str_prefijo;
-            hija.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", padre.a_int_id_subtipoDocumento);
+            hija.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(padre.a_int_id_subtipoDocumento);
             hija.a_str_documento_codigo = padre.a_str_documento_codigo + "-" + hija.a_int_documento_numero;
             string error = hija.f_strInsertar(m_str_uid, m_str_eid);
             if (error != "")
