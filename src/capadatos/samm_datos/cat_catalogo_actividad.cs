@@ -1,5 +1,3 @@
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     /// <summary>A catalogue item of kind actividad (a row of cat_catalogo; view view_cat_catalogo_actividad).</summary>
@@ -9,10 +7,5 @@ namespace capadatos.samm_datos
         public cat_catalogo_actividad(int id, int idUsuario) : base(id, idUsuario) { }
 
         public string a_str_catalogo_actividad { get { return f_str_valor("catalogo"); } set { s_asignar("catalogo", value); } }
-
-        public static DataTable f_dttcat_catalogo_actividades(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("cat_catalogo_actividad", where, orden, columnas);
-        }
     }
 }

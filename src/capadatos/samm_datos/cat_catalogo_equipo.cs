@@ -8,8 +8,6 @@ namespace capadatos.samm_datos
         public cat_catalogo_equipo(int idUsuario) : base(idUsuario) { }
         public cat_catalogo_equipo(int id, int idUsuario) : base(id, idUsuario) { }
 
-        public string a_str_catalogo_equipo { get { return f_str_valor("catalogo"); } set { s_asignar("catalogo", value); } }
-
         public static DataTable f_dttcat_catalogo_equipos(string where, string orden, string columnas, string codExec)
         {
             return tablas.f_dtt_consultar("cat_catalogo_equipo", where, orden, columnas);

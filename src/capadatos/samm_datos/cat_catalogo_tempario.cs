@@ -1,5 +1,3 @@
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     /// <summary>A catalogue item of kind tempario (a row of cat_catalogo; view view_cat_catalogo_tempario).</summary>
@@ -7,12 +5,5 @@ namespace capadatos.samm_datos
     {
         public cat_catalogo_tempario(int idUsuario) : base(idUsuario) { }
         public cat_catalogo_tempario(int id, int idUsuario) : base(id, idUsuario) { }
-
-        public string a_str_catalogo_tempario { get { return f_str_valor("catalogo"); } set { s_asignar("catalogo", value); } }
-
-        public static DataTable f_dttcat_catalogo_temparios(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("cat_catalogo_tempario", where, orden, columnas);
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace capadatos.samm_datos
@@ -19,9 +18,6 @@ namespace capadatos.samm_datos
                 + "join doc_documento d on d.id = @p0 where p.active = 1 and (p.id_subtipoDocumento is null or p.id_subtipoDocumento = d.id_subtipoDocumento) order by p.orden, p.id", p_int_idOT);
         }
 
-        public string a_str_pruebaCheckList { get { return f_str_valor("pruebaCheckList"); } set { s_asignar("pruebaCheckList", value); } }
-        public string a_str_pruebaCheckList_codigo { get { return f_str_valor("pruebaCheckList_codigo"); } set { s_asignar("pruebaCheckList_codigo", value); } }
-        public bool a_bol_esInicio { get { return f_bol_valor("esInicio"); } set { s_asignar("esInicio", value); } }
         public bool a_bol_activo { get { return f_bol_valor("activo"); } set { s_asignar("activo", value); } }
 
         public static DataTable f_dttcat_pruebaCheckListes(string where, string orden, string columnas, string codExec)

@@ -9,8 +9,6 @@ namespace capadatos.samm_datos
 
         public int a_int_id_pruebaCheckList { get { return f_int_valor("id_pruebaCheckList"); } set { s_asignar("id_pruebaCheckList", value); } }
         public int a_int_id_atributo { get { return f_int_valor("id_atributo"); } set { s_asignar("id_atributo", value); } }
-        public string a_str_pruebaCheckList_atributo { get { return f_str_valor("pruebaCheckList_atributo"); } set { s_asignar("pruebaCheckList_atributo", value); } }
-        public int a_int_orden { get { return f_int_valor("orden"); } set { s_asignar("orden", value); } }
 
         public static DataTable f_dttcat_pruebaCheckList_atributos(string where, string orden, string columnas, string codExec)
         {

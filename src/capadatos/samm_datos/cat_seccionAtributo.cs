@@ -1,5 +1,3 @@
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     public class cat_seccionAtributo : registro
@@ -10,10 +8,5 @@ namespace capadatos.samm_datos
         public string a_str_seccionAtributo { get { return f_str_valor("seccionAtributo"); } set { s_asignar("seccionAtributo", value); } }
         public string a_str_seccionAtributo_codigo { get { return f_str_valor("seccionAtributo_codigo"); } set { s_asignar("seccionAtributo_codigo", value); } }
         public int a_int_id_familia { get { return f_int_valor("id_familia"); } set { s_asignar("id_familia", value); } }
-
-        public static DataTable f_dttcat_seccionAtributos(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("cat_seccionAtributo", where, orden, columnas);
-        }
     }
 }

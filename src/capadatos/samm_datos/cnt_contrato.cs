@@ -1,6 +1,3 @@
-using System;
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     public class cnt_contrato : registro
@@ -12,12 +9,5 @@ namespace capadatos.samm_datos
         public int a_int_id_tercero { get { return f_int_valor("id_tercero"); } set { s_asignar("id_tercero", value); } }
         public int a_int_id_subtipoDocumento { get { return f_int_valor("id_subtipoDocumento"); } set { s_asignar("id_subtipoDocumento", value); } }
         public int a_int_id_subtipoDocumento_solicitud { get { return f_int_valor("id_subtipoDocumento_solicitud"); } set { s_asignar("id_subtipoDocumento_solicitud", value); } }
-        public DateTime a_dat_fechaInicio_ff { get { return f_dat_valor("fechaInicio_ff"); } set { s_asignar("fechaInicio_ff", value); } }
-        public DateTime a_dat_fechaFin_ff { get { return f_dat_valor("fechaFin_ff"); } set { s_asignar("fechaFin_ff", value); } }
-
-        public static DataTable f_dttcnt_contratos(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("cnt_contrato", where, orden, columnas);
-        }
     }
 }

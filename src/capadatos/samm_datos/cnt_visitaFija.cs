@@ -12,7 +12,6 @@ namespace capadatos.samm_datos
         public int a_int_id_contratoEquipo { get { return f_int_valor("id_contratoEquipo"); } set { s_asignar("id_contratoEquipo", value); } }
         public DateTime a_dat_fecha_ff { get { return f_dat_valor("fecha_ff"); } set { s_asignar("fecha_ff", value); } }
         public int a_int_id_documento_ot { get { return f_int_valor("id_documento.ot"); } set { s_asignar("id_documento.ot", value); } }
-        public int a_int_id_documento_solicitud { get { return f_int_valor("id_documento.solicitud"); } set { s_asignar("id_documento.solicitud", value); } }
 
         public string f_str_getEid() { return f_str_valor("eid"); }
 

@@ -1,6 +1,3 @@
-using System;
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     public class dis_evento : registro
@@ -9,10 +6,5 @@ namespace capadatos.samm_datos
         public dis_evento(int id, int idUsuario) : base("dis_evento", id, idUsuario) { }
         public string a_str_evento { get { return f_str_valor("evento"); } set { s_asignar("evento", value); } }
         public int a_int_id_falla { get { return f_int_valor("id_falla"); } set { s_asignar("id_falla", value); } }
-
-        public static DataTable f_dttdis_eventos(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("dis_evento", where, orden, columnas);
-        }
     }
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     public class doc_pendienteDocumento : registro
@@ -14,10 +11,5 @@ namespace capadatos.samm_datos
         public int a_int_id_reporteTecnico { get { return f_int_valor("id_reporteTecnico"); } set { s_asignar("id_reporteTecnico", value); } }
         public double a_dbl_cantidad { get { return f_dbl_valor("cantidad"); } set { s_asignar("cantidad", value); } }
         public string a_str_pendienteDocumento { get { return f_str_valor("pendienteDocumento"); } set { s_asignar("pendienteDocumento", value); } }
-
-        public static DataTable f_dttdoc_pendienteDocumentos(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("doc_pendienteDocumento", where, orden, columnas);
-        }
     }
 }

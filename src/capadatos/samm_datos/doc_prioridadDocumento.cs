@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace capadatos.samm_datos
@@ -8,8 +7,6 @@ namespace capadatos.samm_datos
         public doc_prioridadDocumento(int idUsuario) : base("doc_prioridadDocumento", idUsuario) { }
         public doc_prioridadDocumento(int id, int idUsuario) : base("doc_prioridadDocumento", id, idUsuario) { }
 
-        public string a_str_prioridadDocumento { get { return f_str_valor("prioridadDocumento"); } set { s_asignar("prioridadDocumento", value); } }
-        public string a_str_prioridadDocumento_codigo { get { return f_str_valor("prioridadDocumento_codigo"); } set { s_asignar("prioridadDocumento_codigo", value); } }
         public int a_int_id_tipoDocumento { get { return f_int_valor("id_tipoDocumento"); } set { s_asignar("id_tipoDocumento", value); } }
 
         public int a_int_tiempoRespuesta { get { return f_int_valor("tiempoRespuesta"); } set { s_asignar("tiempoRespuesta", value); } }

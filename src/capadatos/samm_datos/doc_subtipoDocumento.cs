@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace capadatos.samm_datos
@@ -8,7 +7,6 @@ namespace capadatos.samm_datos
         public doc_subtipoDocumento(int idUsuario) : base("doc_subtipoDocumento", idUsuario) { }
         public doc_subtipoDocumento(int id, int idUsuario) : base("doc_subtipoDocumento", id, idUsuario) { }
 
-        public string a_str_subtipoDocumento { get { return f_str_valor("subtipoDocumento"); } set { s_asignar("subtipoDocumento", value); } }
         public string a_str_prefijo { get { return f_str_valor("prefijo"); } set { s_asignar("prefijo", value); } }
         public int a_int_id_tipoDocumento { get { return f_int_valor("id_tipoDocumento"); } set { s_asignar("id_tipoDocumento", value); } }
 

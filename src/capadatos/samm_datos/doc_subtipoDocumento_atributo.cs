@@ -11,11 +11,6 @@ namespace capadatos.samm_datos
         public int a_int_id_subtipoDocumento { get { return f_int_valor("id_subtipoDocumento"); } set { s_asignar("id_subtipoDocumento", value); } }
         public int a_int_id_atributo { get { return f_int_valor("id_atributo"); } set { s_asignar("id_atributo", value); } }
 
-        public static DataTable f_dttdoc_subtipoDocumento_atributos(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("doc_subtipoDocumento_atributo", where, orden, columnas);
-        }
-
         /// <summary>
         /// The attributes of the work-order subtypes (tipoDocumento 2) that the option of that code makes show
         /// (cat_atributo_opcionAtributo), for an equipment that exists.
@@ -31,6 +26,5 @@ namespace capadatos.samm_datos
                 + "order by s.id, sa.orden",
                 idEquipo, codOpcionAtributo);
         }
-
     }
 }

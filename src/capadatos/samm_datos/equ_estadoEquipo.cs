@@ -7,8 +7,6 @@ namespace capadatos.samm_datos
         public equ_estadoEquipo(int idUsuario) : base("equ_estadoEquipo", idUsuario) { }
         public equ_estadoEquipo(int id, int idUsuario) : base("equ_estadoEquipo", id, idUsuario) { }
 
-        public string a_str_estadoEquipo { get { return f_str_valor("estadoEquipo"); } set { s_asignar("estadoEquipo", value); } }
-        public string a_str_estadoEquipo_codigo { get { return f_str_valor("estadoEquipo_codigo"); } set { s_asignar("estadoEquipo_codigo", value); } }
         public bool a_bol_activo { get { return f_bol_valor("activo"); } set { s_asignar("activo", value); } }
 
         public static DataTable f_dttequ_estadoEquipos(string where, string orden, string columnas, string codExec)

@@ -10,7 +10,6 @@ namespace capadatos.samm_datos
 
         public int a_int_id_atributo { get { return f_int_valor("id_atributo"); } set { s_asignar("id_atributo", value); } }
         public string a_str_opcionAtributo { get { return f_str_valor("opcionAtributo"); } set { s_asignar("opcionAtributo", value); } }
-        public string a_str_opcionAtributo_codigo { get { return f_str_valor("opcionAtributo_codigo"); } set { s_asignar("opcionAtributo_codigo", value); } }
 
         public static DataTable f_dttequ_opcionAtributos(string where, string orden, string columnas, string codExec)
         {

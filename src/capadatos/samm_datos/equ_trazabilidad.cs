@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 
 namespace capadatos.samm_datos
 {
@@ -18,10 +17,5 @@ namespace capadatos.samm_datos
         public int a_int_id_tercero { get { return f_int_valor("id_tercero"); } set { s_asignar("id_tercero", value); } }
         public int a_int_id_sucursal { get { return f_int_valor("id_sucursal"); } set { s_asignar("id_sucursal", value); } }
         public DateTime a_dat_fecha_ff { get { return f_dat_valor("fecha_ff"); } set { s_asignar("fecha_ff", value); } }
-
-        public static DataTable f_dttequ_trazabilidades(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("equ_trazabilidad", where, orden, columnas);
-        }
     }
 }

@@ -12,7 +12,6 @@ namespace capadatos.samm_datos
         public string a_str_archivo { get { return f_str_valor("archivo"); } set { s_asignar("archivo", value); } }
         public string a_str_descripcion { get { return f_str_valor("descripcion"); } set { s_asignar("descripcion", value); } }
         public bool a_bol_esPrincipal { get { return f_bol_valor("esPrincipal"); } set { s_asignar("esPrincipal", value); } }
-        public long a_lng_tamano { get { return (long)f_dec_valor("tamano"); } set { s_asignar("tamano", value); } }
 
         public static DataTable f_dttgen_archivos(string where, string orden, string columnas, string codExec)
         {

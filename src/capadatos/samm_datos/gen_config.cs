@@ -7,8 +7,6 @@ namespace capadatos.samm_datos
         public gen_config(int idUsuario) : base("gen_config", idUsuario) { }
         public gen_config(int id, int idUsuario) : base("gen_config", id, idUsuario) { }
 
-        public string a_str_config { get { return f_str_valor("config"); } set { s_asignar("config", value); } }
-        public string a_str_modulo { get { return f_str_valor("modulo"); } set { s_asignar("modulo", value); } }
         public string a_str_valor { get { return f_str_valor("valor"); } set { s_asignar("valor", value); } }
 
         public static DataTable f_dttgen_configes(string where, string orden, string columnas, string codExec)

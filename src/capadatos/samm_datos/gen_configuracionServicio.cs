@@ -1,5 +1,3 @@
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     public class gen_configuracionServicio : registro
@@ -10,10 +8,5 @@ namespace capadatos.samm_datos
         public int a_int_id_catalogo { get { return f_int_valor("id_catalogo"); } set { s_asignar("id_catalogo", value); } }
         public int a_int_id_tercero { get { return f_int_valor("id_tercero"); } set { s_asignar("id_tercero", value); } }
         public int a_int_id_tipoServicio { get { return f_int_valor("id_tipoServicio"); } set { s_asignar("id_tipoServicio", value); } }
-
-        public static DataTable f_dttgen_configuracionServicios(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("gen_configuracionServicio", where, orden, columnas);
-        }
     }
 }

@@ -7,8 +7,6 @@ namespace capadatos.samm_datos
         public gen_familia(int idUsuario) : base("gen_familia", idUsuario) { }
         public gen_familia(int id, int idUsuario) : base("gen_familia", id, idUsuario) { }
 
-        public string a_str_familia { get { return f_str_valor("familia"); } set { s_asignar("familia", value); } }
-        public string a_str_familia_codigo { get { return f_str_valor("familia_codigo"); } set { s_asignar("familia_codigo", value); } }
         public int a_int_id_familia { get { return f_int_valor("id_familia"); } set { s_asignar("id_familia", value); } }
 
         public static DataTable f_dttgen_familias(string where, string orden, string columnas, string codExec)

@@ -7,7 +7,6 @@ namespace capadatos.samm_datos
         public gen_moneda(int idUsuario) : base("gen_moneda", idUsuario) { }
         public gen_moneda(int id, int idUsuario) : base("gen_moneda", id, idUsuario) { }
 
-        public string a_str_moneda { get { return f_str_valor("moneda"); } set { s_asignar("moneda", value); } }
         public decimal a_dec_trm { get { return f_dec_valor("trm"); } set { s_asignar("trm", value); } }
         public System.DateTime a_dat_fechaModificacion { get { return f_dat_valor("fechaModificacion"); } set { s_asignar("fechaModificacion", value); } }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace capadatos.samm_datos
@@ -7,7 +6,6 @@ namespace capadatos.samm_datos
     {
         public gen_tipoArchivo(int idUsuario) : base("gen_tipoArchivo", idUsuario) { }
         public gen_tipoArchivo(int id, int idUsuario) : base("gen_tipoArchivo", id, idUsuario) { }
-        public string a_str_tipoArchivo_codigo { get { return f_str_valor("tipoArchivo_codigo"); } set { s_asignar("tipoArchivo_codigo", value); } }
 
         public static DataTable f_dttgen_tipoArchivos(string where, string orden, string columnas, string codExec)
         {

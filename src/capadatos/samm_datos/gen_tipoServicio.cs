@@ -1,5 +1,3 @@
-using System.Data;
-
 namespace capadatos.samm_datos
 {
     public class gen_tipoServicio : registro
@@ -11,10 +9,5 @@ namespace capadatos.samm_datos
         public string a_str_tipoServicio_codigo { get { return f_str_valor("tipoServicio_codigo"); } set { s_asignar("tipoServicio_codigo", value); } }
         public bool a_bol_tieneGarantia { get { return f_bol_valor("tieneGarantia"); } set { s_asignar("tieneGarantia", value); } }
         public int a_int_diasGarantia { get { return f_int_valor("diasGarantia"); } set { s_asignar("diasGarantia", value); } }
-
-        public static DataTable f_dttgen_tipoServicios(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("gen_tipoServicio", where, orden, columnas);
-        }
     }
 }

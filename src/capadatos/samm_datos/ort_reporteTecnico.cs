@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 
 namespace capadatos.samm_datos
 {
@@ -21,10 +20,5 @@ namespace capadatos.samm_datos
         public string a_str_longitud { get { return f_str_valor("longitud"); } set { s_asignar("longitud", value); } }
         public DateTime a_dat_desde_fh { get { return f_dat_valor("desde_fh"); } set { s_asignar("desde_fh", value); } }
         public double a_dbl_horas { get { return f_dbl_valor("horas"); } set { s_asignar("horas", value); } }
-
-        public static DataTable f_dttort_reporteTecnicos(string where, string orden, string columnas, string codExec)
-        {
-            return tablas.f_dtt_consultar("ort_reporteTecnico", where, orden, columnas);
-        }
     }
 }

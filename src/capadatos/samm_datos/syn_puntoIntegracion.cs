@@ -9,9 +9,6 @@ namespace capadatos.samm_datos
 
         public string a_str_puntoIntegracion { get { return f_str_valor("puntoIntegracion"); } set { s_asignar("puntoIntegracion", value); } }
         public string a_str_puntoIntegracion_codigo { get { return f_str_valor("puntoIntegracion_codigo"); } set { s_asignar("puntoIntegracion_codigo", value); } }
-        public int a_int_id_puntoIntegracion { get { return f_int_valor("id_puntoIntegracion"); } set { s_asignar("id_puntoIntegracion", value); } }
-        public int a_int_id_sistemaIntegrar { get { return f_int_valor("id_sistemaIntegrar"); } set { s_asignar("id_sistemaIntegrar", value); } }
-        public string a_str_urlConsumir { get { return f_str_valor("urlConsumir"); } set { s_asignar("urlConsumir", value); } }
 
         public static DataTable f_dttsyn_puntoIntegraciones(string where, string orden, string columnas, string codExec)
         {
