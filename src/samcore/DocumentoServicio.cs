@@ -18,7 +18,6 @@ namespace samcore
         private readonly int m_int_idUsuario;
         private readonly string m_str_eid;
         private readonly string m_str_uid;
-        private static readonly string[] m_arr_camposPropios = { "id", "id_subtipoDocumento", "id_estadoTipoDocumento", "prefijo", "documento_numero", "uid", "eid", "active", "id_usuario_creo", "id_usuario_modifico", "fecha_creo" };
         private const string m_str_docSAMM = "concat(t.tipoDocumento_codigo, '-', s.subtipoDocumento_codigo, '-', d.documento_numero)";
         private const string m_str_joins = " from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento join doc_tipoDocumento t on t.id = s.id_tipoDocumento"
             + " left join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento ";
@@ -54,10 +53,7 @@ namespace samcore
                 if (estado != null && dttEstado.Rows.Count == 0)
                     return "schema|No existe el estado '" + estado + "' para " + p_enu_tipo;
 
-                List<string> columnas = tablas.f_lst_columnas("doc_documento");
-                foreach (JProperty campo in p_job_item.Properties())
-                    if (campo.Value is JValue && columnas.Contains(campo.Name, StringComparer.OrdinalIgnoreCase) && !m_arr_camposPropios.Contains(campo.Name, StringComparer.OrdinalIgnoreCase))
-                        p_doc.s_asignarCampo(campo.Name, ((JValue)campo.Value).Value);
+                GestionRegistro.s_asignarColumnas(p_doc, p_job_item, "doc_documento", "id_subtipoDocumento", "id_estadoTipoDocumento", "prefijo", "documento_numero");
 
                 var items = new List<doc_itemDocumento>();
                 foreach (JObject linea in (p_job_item["doc_itemDocumento"] as JArray ?? new JArray()).OfType<JObject>())

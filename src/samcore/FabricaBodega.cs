@@ -46,7 +46,7 @@ namespace samcore
             DataTable existente = tablas.f_dtt_ejecutarParametros("select id from cat_catalogo_bodega where id_catalogo = @p0 and id_bodega = @p1", idCatalogo, idBodega);
             if (existente.Rows.Count > 0)
                 p_obj_catalogoBodega = new cat_catalogo_bodega(Convert.ToInt32(existente.Rows[0]["id"]), m_int_idUsuario);
-            GestionCatalogo.s_asignarCampos(p_job_item, "cat_catalogo_bodega", p_obj_catalogoBodega.s_asignarCampo);
+            GestionRegistro.s_asignarColumnas(p_obj_catalogoBodega, p_job_item, "cat_catalogo_bodega");
             string error = existente.Rows.Count > 0 ? p_obj_catalogoBodega.f_strActualizar() : p_obj_catalogoBodega.f_strInsertar(m_str_uid, m_str_eid);
             return error == "" ? "" : "error|" + error;
         }

@@ -1,6 +1,4 @@
-using System;
 using System.Data;
-using System.Linq;
 using capadatos.samm_datos;
 using Newtonsoft.Json.Linq;
 
@@ -88,7 +86,7 @@ namespace samcore
                 return "schema|Es requerido el campo codigoInventario";
             if (tablas.f_dtt_ejecutarParametros("select id from cat_catalogo where codigoInventario = @p0", codigo).Rows.Count > 0)
                 return "exist|Ya existe el catálogo con codigoInventario " + codigo;
-            s_asignarCampos(p_job_item, "cat_catalogo", p_obj_catalogo.s_asignarCampo);
+            GestionRegistro.s_asignarColumnas(p_obj_catalogo, p_job_item, "cat_catalogo");
             if (string.IsNullOrEmpty(p_obj_catalogo.a_str_catalogo_codigo))
                 p_obj_catalogo.a_str_catalogo_codigo = codigo;
             if (string.IsNullOrEmpty(p_obj_catalogo.a_str_catalogo))
@@ -107,23 +105,9 @@ namespace samcore
                 return "schema|Es requerido el campo codigoInventario";
             if (p_obj_catalogo.a_int_id == 0)
                 return "noexist|No existe el catálogo con codigoInventario " + codigo;
-            s_asignarCampos(p_job_item, "cat_catalogo", p_obj_catalogo.s_asignarCampo);
+            GestionRegistro.s_asignarColumnas(p_obj_catalogo, p_job_item, "cat_catalogo");
             string error = p_obj_catalogo.f_strActualizar();
             return error == "" ? "" : "error|" + error;
-        }
-
-        /// <summary>Passes each JSON field that names a column of the table (other than the keys and stamps) to the setter.</summary>
-        internal static void s_asignarCampos(JObject p_job_item, string p_str_tabla, Action<string, object> p_act_asignar)
-        {
-            string[] excluidas = { "id", "active", "uid", "eid", "id_usuario_creo", "id_usuario_modifico", "fecha_creo" };
-            var columnas = tablas.f_lst_columnas(p_str_tabla);
-            foreach (JProperty campo in p_job_item.Properties())
-            {
-                string columna = columnas.FirstOrDefault(c => c.Equals(campo.Name, StringComparison.OrdinalIgnoreCase));
-                if (columna == null || excluidas.Contains(columna, StringComparer.OrdinalIgnoreCase) || !(campo.Value is JValue))
-                    continue;
-                p_act_asignar(columna, ((JValue)campo.Value).Value);
-            }
         }
 
         /// <summary>The active catalogue items set for a service type (cat_catalogo_tipoServicio), for that client or for all (id_tercero 0).</summary>

@@ -1,6 +1,7 @@
-// Writes the rows of the masters from the JSON items of a request: each key that names a column of the table class
-// (its a_<tipo>_<columna> property) is set; other keys are left out.
+// Writes rows from the JSON items of a request: each key that names a column is set, through the table class's
+// a_<tipo>_<columna> property (s_asignarCampos) or by the column's own name (s_asignarColumnas); other keys are left out.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using capadatos.samm_datos;
@@ -28,6 +29,21 @@ namespace samcore
                 else if (!string.IsNullOrWhiteSpace(valor))
                     propiedad.SetValue(p_reg_registro, propiedad.PropertyType == typeof(bool) && (valor == "0" || valor == "1")
                         ? valor == "1" : Convert.ChangeType(valor, propiedad.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+        }
+
+        /// <summary>Sets each JSON value that names a column of the table, by that column's name; not the keys, the stamps
+        /// nor the columns excluded.</summary>
+        internal static void s_asignarColumnas(registro p_reg_registro, JObject p_job_campos, string p_str_tabla, params string[] p_arr_excluidas)
+        {
+            string[] excluidas = { "id", "active", "uid", "eid", "id_usuario_creo", "id_usuario_modifico", "fecha_creo" };
+            List<string> columnas = tablas.f_lst_columnas(p_str_tabla);
+            foreach (JProperty campo in p_job_campos.Properties())
+            {
+                string columna = columnas.FirstOrDefault(c => c.Equals(campo.Name, StringComparison.OrdinalIgnoreCase));
+                if (columna == null || excluidas.Concat(p_arr_excluidas).Contains(columna, StringComparer.OrdinalIgnoreCase) || !(campo.Value is JValue))
+                    continue;
+                p_reg_registro.s_asignarCampo(columna, ((JValue)campo.Value).Value);
             }
         }
 
