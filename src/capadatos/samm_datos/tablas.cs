@@ -53,10 +53,8 @@ namespace capadatos.samm_datos
         public static DataTable f_dtt_ejecutarParametros(string p_str_sql, params object[] p_arr_valores)
         {
             using (var conexion = f_con_abrir())
-            using (var comando = new MySqlCommand(p_str_sql, conexion))
+            using (var comando = f_cmd_parametros(p_str_sql, conexion, p_arr_valores))
             {
-                for (int i = 0; i < p_arr_valores.Length; i++)
-                    comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
                 // the adapter adds no key from the result's schema, so joined rows that repeat a key all stay
                 var tabla = new DataTable();
                 new MySqlDataAdapter(comando).Fill(tabla);
@@ -68,13 +66,20 @@ namespace capadatos.samm_datos
         public static long f_lng_ejecutarNoConsulta(string p_str_sql, params object[] p_arr_valores)
         {
             using (var conexion = f_con_abrir())
-            using (var comando = new MySqlCommand(p_str_sql, conexion))
+            using (var comando = f_cmd_parametros(p_str_sql, conexion, p_arr_valores))
             {
-                for (int i = 0; i < p_arr_valores.Length; i++)
-                    comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
                 comando.ExecuteNonQuery();
                 return comando.LastInsertedId;
             }
+        }
+
+        /// <summary>The command of new SQL with its values as the parameters @p0, @p1, ... (null as NULL).</summary>
+        private static MySqlCommand f_cmd_parametros(string p_str_sql, MySqlConnection p_con_conexion, object[] p_arr_valores)
+        {
+            var comando = new MySqlCommand(p_str_sql, p_con_conexion);
+            for (int i = 0; i < p_arr_valores.Length; i++)
+                comando.Parameters.AddWithValue("@p" + i, p_arr_valores[i] ?? DBNull.Value);
+            return comando;
         }
 
         /// <summary>
