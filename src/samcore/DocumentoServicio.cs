@@ -18,8 +18,8 @@ namespace samcore
         private readonly int m_int_idUsuario;
         private readonly string m_str_eid;
         private readonly string m_str_uid;
-        private const string m_str_docSAMM = "concat(t.tipoDocumento_codigo, '-', s.subtipoDocumento_codigo, '-', d.documento_numero)";
-        private const string m_str_joins = " from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento join doc_tipoDocumento t on t.id = s.id_tipoDocumento"
+        internal const string m_str_docSAMM = "concat(t.tipoDocumento_codigo, '-', s.subtipoDocumento_codigo, '-', d.documento_numero)";
+        internal const string m_str_joins = " from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento join doc_tipoDocumento t on t.id = s.id_tipoDocumento"
             + " left join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento ";
 
         public DocumentoServicio(int p_int_idUsuario, string p_str_eid, string p_str_uid)

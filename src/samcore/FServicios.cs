@@ -41,12 +41,10 @@ namespace samcore
 
         public DataTable bandejaServicios()
         {
-            return tablas.f_dtt_ejecutarParametros("select d.id, concat(t.tipoDocumento_codigo, '-', s.subtipoDocumento_codigo, '-', d.documento_numero) as documento_samm,"
+            return tablas.f_dtt_ejecutarParametros("select d.id, " + DocumentoServicio.m_str_docSAMM + " as documento_samm,"
                 + " concat(d.prefijo, '-', d.documento_numero) as documento, d.documento_codigo, t.tipoDocumento_codigo as tipodocumento, s.subtipoDocumento_codigo as subtipodocumento,"
                 + " e.estadoTipoDocumento_codigo as estadotipodocumento, e.estadoTipoDocumento as estado, d.fecha_fh, d.motivoServicio"
-                + " from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento join doc_tipoDocumento t on t.id = s.id_tipoDocumento"
-                + " left join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento"
-                + " where d.active = 1 and s.id_tipoDocumento in (@p1, @p2) and (e.esFinal = 0 or e.id is null)"
+                + DocumentoServicio.m_str_joins + "where d.active = 1 and s.id_tipoDocumento in (@p1, @p2) and (e.esFinal = 0 or e.id is null)"
                 + " and (d.id_usuario_responsable = @p0 or (d.id_usuario_responsable is null and d.id_usuario_creo = @p0)) order by d.fecha_fh, d.id",
                 m_int_idUsuario, (int)enu_tipoDocumento.solicitud, (int)enu_tipoDocumento.ot);
         }
