@@ -14,9 +14,7 @@ namespace samcore
         /// <summary>The id of the first row where {campo} = valor (campo may carry more conditions before the column); 0 when there is none.</summary>
         public int f_int_buscarValor(string p_str_campo, string p_str_valor, string p_str_tabla)
         {
-            DataTable dtt = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros(
-                "select id from " + p_str_tabla + " where " + p_str_campo + " = @p0 order by id", p_str_valor);
-            return dtt.Rows.Count == 0 ? 0 : System.Convert.ToInt32(dtt.Rows[0]["id"]);
+            return f_int_buscarValor(p_str_campo, p_str_valor, p_str_tabla, false);
         }
 
         /// <summary>The lookup without the company code.</summary>
@@ -28,10 +26,11 @@ namespace samcore
         /// <summary>f_int_buscarValor; with p_bol_unico, -1 when more than one row matches.</summary>
         public int f_int_buscarValor(string p_str_campo, string p_str_valor, string p_str_tabla, bool p_bol_unico)
         {
-            if (p_bol_unico && capadatos.samm_datos.tablas.f_dtt_ejecutarParametros(
-                "select id from " + p_str_tabla + " where " + p_str_campo + " = @p0", p_str_valor).Rows.Count > 1)
+            DataTable dtt = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros(
+                "select id from " + p_str_tabla + " where " + p_str_campo + " = @p0 order by id", p_str_valor);
+            if (p_bol_unico && dtt.Rows.Count > 1)
                 return -1;
-            return f_int_buscarValor(p_str_campo, p_str_valor, p_str_tabla);
+            return dtt.Rows.Count == 0 ? 0 : System.Convert.ToInt32(dtt.Rows[0]["id"]);
         }
     }
 }
