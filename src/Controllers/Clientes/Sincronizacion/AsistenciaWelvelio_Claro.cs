@@ -78,11 +78,9 @@ namespace Controllers.Clientes.Sincronizacion
                         // cannot break the CAML view.
                         string s_qry = @"<View><Query><Where><Eq><FieldRef Name='" + s_id + "'/><Value Type='text'>" + SecurityElement.Escape(dr[s_id].ToString()) + "</Value></Eq></Where></Query></View>";
                         // s_estado is still empty here and is only filled from the estado column
-                        // after the item is found, so the log and the Format call see "".
+                        // after the item is found, so the log sees "".
                         string s_estado = "";
                         f_generarLog("enviarABClaro", s_qry + Environment.NewLine + s_estado);
-                        // string.Format treats braces in the escaped ID as format items, so an ID
-                        // containing { or } throws a FormatException.
                         CamlQuery query = new CamlQuery
                         {
                             ViewXml = s_qry
@@ -279,7 +277,6 @@ namespace Controllers.Clientes.Sincronizacion
                         foreach (string s_ar in s_adjuntos)
                         {
                             AttachmentCreationInformation attInfo = new AttachmentCreationInformation();
-                            // FileName receives the full local path, not just the file name.
                             attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar??""));
                             listItem.AttachmentFiles.Add(attInfo);
