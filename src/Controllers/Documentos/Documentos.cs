@@ -266,8 +266,10 @@ namespace Controllers.Documentos {
             JArray array_correctas = new JArray();
             JArray array_incorrectas = new JArray();
             JArray documentos = JArray.Parse(requestObj.SelectToken("documentos").ToString());
+            DataTable tablaEmail = null;
+
             foreach (JObject item in documentos) {
-                DataTable tablaEmail = null;
+                tablaEmail = null;
                 string _documento_samm = null;
                 string _documento_codigo = null;
                 string resultado = null;
