@@ -2,6 +2,5 @@ namespace Controllers.Maestros
 {
     public interface IFamilia
     {
-        string f_str_obtenerFamilias();
     }
 }

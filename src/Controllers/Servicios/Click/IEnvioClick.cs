@@ -11,7 +11,5 @@ namespace Controllers.Servicios.Click
     /// <summary>Envío de confirmaciones a Click (ver EnvioClick).</summary>
     public interface IEnvioClick
     {
-        string m_str_mensaje { get; set; }
-        void s_envioConfirmacion(m_tipoConfirmacion p_tipo, string p_strPeticion);
     }
 }
