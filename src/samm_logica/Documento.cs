@@ -1,9 +1,6 @@
 using System;
-using System.Configuration;
 using System.Data;
-using System.IO;
 using System.Linq;
-using System.Net.Mail;
 using capadatos.samm_datos;
 
 namespace samm_logica
@@ -72,17 +69,8 @@ namespace samm_logica
             try
             {
                 DataTable estado = tablas.f_dtt_ejecutarParametros("select estadoTipoDocumento from doc_estadoTipoDocumento where id = @p0", p_int_idEstado);
-                using (var correo = new MailMessage { From = new MailAddress(ConfigurationManager.AppSettings["smtpRemitente"] ?? "samm@localhost") })
-                using (var cliente = new SmtpClient(ConfigurationManager.AppSettings["smtpServidor"], int.Parse(ConfigurationManager.AppSettings["smtpPuerto"] ?? "25")))
-                {
-                    foreach (string c in correos)
-                        correo.To.Add(c);
-                    correo.Subject = "Documento " + p_doc_documento.a_str_prefijo + "-" + p_doc_documento.a_int_documento_numero + ": " + (estado.Rows.Count > 0 ? estado.Rows[0][0] : "");
-                    correo.Body = p_str_mensaje;
-                    foreach (string adjunto in (p_arr_adjuntos ?? new string[0]).Where(File.Exists))
-                        correo.Attachments.Add(new Attachment(adjunto));
-                    cliente.Send(correo);
-                }
+                samm_notificacion.Correo.s_enviar(correos, "Documento " + p_doc_documento.a_str_prefijo + "-" + p_doc_documento.a_int_documento_numero + ": " + (estado.Rows.Count > 0 ? estado.Rows[0][0] : ""),
+                    p_str_mensaje, false, p_arr_adjuntos);
                 return "";
             }
             catch (Exception ex)

@@ -36,26 +36,30 @@ namespace samm_logica.samm_notificacion
             string documento = p_obj_documento.a_str_prefijo + " - " + p_obj_documento.a_int_documento_numero;
             try
             {
-                using (var correo = new MailMessage())
-                {
-                    correo.From = new MailAddress(ConfigurationManager.AppSettings["smtpRemitente"] ?? "brivinex@localhost");
-                    foreach (string d in destinatarios)
-                        correo.To.Add(d);
-                    correo.Subject = regla.Rows[0]["asunto"] == DBNull.Value || regla.Rows[0]["asunto"].ToString() == "" ? "Reporte técnico " + documento : regla.Rows[0]["asunto"].ToString();
-                    correo.IsBodyHtml = p_bol_html;
-                    correo.Body = p_bol_html
+                s_enviar(destinatarios, regla.Rows[0]["asunto"] == DBNull.Value || regla.Rows[0]["asunto"].ToString() == "" ? "Reporte técnico " + documento : regla.Rows[0]["asunto"].ToString(),
+                    p_bol_html
                         ? "<p>Se adjunta el reporte técnico del documento " + documento + ".</p><p>" + m_str_urlSitio + "</p>"
-                        : "Se adjunta el reporte técnico del documento " + documento + ".\n" + m_str_urlSitio;
-                    foreach (string ruta in (p_arr_adjuntos ?? new string[0]).Where(File.Exists))
-                        correo.Attachments.Add(new Attachment(ruta));
-                    using (var cliente = new SmtpClient(ConfigurationManager.AppSettings["smtpServidor"], int.Parse(ConfigurationManager.AppSettings["smtpPuerto"])))
-                        cliente.Send(correo);
-                }
+                        : "Se adjunta el reporte técnico del documento " + documento + ".\n" + m_str_urlSitio,
+                    p_bol_html, p_arr_adjuntos);
                 return "";
             }
             catch (Exception ex)
             {
                 return ex.Message;
+            }
+        }
+
+        /// <summary>Sends a mail to the recipients with the files given that exist; throws when it could not be sent.</summary>
+        public static void s_enviar(string[] p_arr_destinatarios, string p_str_asunto, string p_str_cuerpo, bool p_bol_html, string[] p_arr_adjuntos)
+        {
+            using (var correo = new MailMessage { From = new MailAddress(ConfigurationManager.AppSettings["smtpRemitente"] ?? "brivinex@localhost"), Subject = p_str_asunto, Body = p_str_cuerpo, IsBodyHtml = p_bol_html })
+            using (var cliente = new SmtpClient(ConfigurationManager.AppSettings["smtpServidor"], int.Parse(ConfigurationManager.AppSettings["smtpPuerto"] ?? "25")))
+            {
+                foreach (string d in p_arr_destinatarios)
+                    correo.To.Add(d);
+                foreach (string ruta in (p_arr_adjuntos ?? new string[0]).Where(File.Exists))
+                    correo.Attachments.Add(new Attachment(ruta));
+                cliente.Send(correo);
             }
         }
     }
