@@ -9,14 +9,13 @@ namespace samm_logica
         /// <summary>The value of a general parameter of a module ("" when it is not set).</summary>
         public static string f_str_parametroGeneral(string p_str_nombre, string p_str_modulo, string p_str_eid)
         {
-            DataTable valor = tablas.f_dtt_ejecutarParametros("select valor from gen_parametroGeneral where parametroGeneral = @p0 and modulo = @p1", p_str_nombre, p_str_modulo);
-            return valor.Rows.Count == 0 ? "" : valor.Rows[0][0].ToString();
+            return samcore.Aplicacion.f_str_parametroGeneral(p_str_nombre, p_str_modulo, p_str_eid);
         }
 
         /// <summary>The given columns of the rows of a table (through its view view_tabla where it exists) that meet the where text.</summary>
         public static DataTable f_dtt_datosXtabla(string p_str_tabla, string p_str_where, string p_str_columnas, string p_str_eid)
         {
-            return tablas.f_dtt_consultar(p_str_tabla, p_str_where, "", p_str_columnas);
+            return new samcore.ConsultaBD().f_dtt_datosXtabla(p_str_tabla, p_str_where, p_str_columnas, p_str_eid);
         }
 
         public static string f_str_textoRecurso(string p_str_archivo, string p_str_key)
