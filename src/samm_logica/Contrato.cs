@@ -72,12 +72,11 @@ namespace samm_logica
             DataTable subtipo = tablas.f_dtt_ejecutarParametros("select prefijo from doc_subtipoDocumento where id = @p0 and id_tipoDocumento = @p1", p_int_idSubtipo, (int)p_enu_tipo);
             if (subtipo.Rows.Count == 0)
                 return false;
-            tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = consecutivo + 1 where id = @p0", p_int_idSubtipo);
             DataTable estado = tablas.f_dtt_ejecutarParametros("select id from doc_estadoTipoDocumento where id_tipoDocumento = @p0 and active = 1 order by orden, id limit 1", (int)p_enu_tipo);
             var equipo = new equ_equipo(p_cnt_contratoEquipo.a_int_id_equipo, -1);
             p_doc.a_int_id_subtipoDocumento = p_int_idSubtipo;
             p_doc.a_str_prefijo = subtipo.Rows[0]["prefijo"].ToString();
-            p_doc.a_int_documento_numero = Convert.ToInt32(tablas.f_dtt_ejecutarParametros("select consecutivo from doc_subtipoDocumento where id = @p0", p_int_idSubtipo).Rows[0][0]);
+            p_doc.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", p_int_idSubtipo);
             p_doc.a_int_id_estadoTipoDocumento = estado.Rows.Count == 0 ? 0 : Convert.ToInt32(estado.Rows[0][0]);
             p_doc.a_dat_fecha_fh = p_cnt_visita.a_dat_fecha_ff;
             p_doc.a_dat_fechaSugerida_fh = p_cnt_visita.a_dat_fecha_ff;
