@@ -47,7 +47,7 @@ namespace Controllers.Utilitario
             }
             catch (Exception ex)
             {
-                respuesta = new JArray(objMisc.f_job_armarRespuesta(null, ex.Message, 0)).ToString();
+                respuesta = MiscelaneaWS.f_jar_armarRespuestaError(ex.Message).ToString();
                 objPeticiones.s_marcarRespuestaPeticion(idPeticion, false, enu_respuesta.error.ToString() + "|" + ex.Message + "|" + ex.StackTrace);
             }
             return JArray.Parse(respuesta);
