@@ -7,15 +7,14 @@ namespace samm_logica
     /// <summary>The rules of technical reports: the work order's state and the times of the report's rows.</summary>
     public static class Reporte
     {
-        /// <summary>Puts the OT in the state of that code for its document type (doc_estadoTipoDocumento); nothing when there is no such state.</summary>
+        /// <summary>Puts the OT in the active state of that code for its document type (Documento.f_int_estadoDocumento); nothing when there is no such state.</summary>
         public static void s_cambiarEstado(int p_int_idOT, string p_str_codigoEstado, int p_int_idUsuario, string p_str_eid, string p_str_uid)
         {
-            DataTable estado = tablas.f_dtt_ejecutarParametros("select e.id from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento "
-                + "join doc_estadoTipoDocumento e on e.id_tipoDocumento = s.id_tipoDocumento and e.estadoTipoDocumento_codigo = @p1 where d.id = @p0", p_int_idOT, p_str_codigoEstado);
-            if (estado.Rows.Count == 0)
-                return;
             var documento = new doc_documento(p_int_idOT, p_int_idUsuario);
-            string error = new Documento().f_str_cambiarEstadoDocumento(ref documento, Convert.ToInt32(estado.Rows[0]["id"]), p_str_eid, p_str_uid, p_int_idUsuario,
+            int estado = Documento.f_int_estadoDocumento(p_str_codigoEstado, documento.a_int_id_tipodocumento(), p_str_eid);
+            if (estado == 0)
+                return;
+            string error = new Documento().f_str_cambiarEstadoDocumento(ref documento, estado, p_str_eid, p_str_uid, p_int_idUsuario,
                 p_str_eid, p_str_eid, "Reporte técnico", DateTime.Now, false, null);
             if (error != "")
                 throw new Exception(error);
