@@ -18,9 +18,8 @@ namespace samcore
         private readonly int m_int_idUsuario;
         private readonly string m_str_eid;
         private readonly string m_str_uid;
-        private static readonly string[] m_arr_camposPropios = { "id", "id_subtipoDocumento", "id_estadoTipoDocumento", "prefijo", "documento_numero", "uid", "eid", "active", "id_usuario_creo", "id_usuario_modifico", "fecha_creo" };
-        private const string m_str_docSAMM = "concat(t.tipoDocumento_codigo, '-', s.subtipoDocumento_codigo, '-', d.documento_numero)";
-        private const string m_str_joins = " from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento join doc_tipoDocumento t on t.id = s.id_tipoDocumento"
+        internal const string m_str_docSAMM = "concat(t.tipoDocumento_codigo, '-', s.subtipoDocumento_codigo, '-', d.documento_numero)";
+        internal const string m_str_joins = " from doc_documento d join doc_subtipoDocumento s on s.id = d.id_subtipoDocumento join doc_tipoDocumento t on t.id = s.id_tipoDocumento"
             + " left join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento ";
 
         public DocumentoServicio(int p_int_idUsuario, string p_str_eid, string p_str_uid)
@@ -54,10 +53,7 @@ namespace samcore
                 if (estado != null && dttEstado.Rows.Count == 0)
                     return "schema|No existe el estado '" + estado + "' para " + p_enu_tipo;
 
-                List<string> columnas = tablas.f_lst_columnas("doc_documento");
-                foreach (JProperty campo in p_job_item.Properties())
-                    if (campo.Value is JValue && columnas.Contains(campo.Name, StringComparer.OrdinalIgnoreCase) && !m_arr_camposPropios.Contains(campo.Name, StringComparer.OrdinalIgnoreCase))
-                        p_doc.s_asignarValor(campo.Name, ((JValue)campo.Value).Value);
+                GestionRegistro.s_asignarColumnas(p_doc, p_job_item, "doc_documento", "id_subtipoDocumento", "id_estadoTipoDocumento", "prefijo", "documento_numero");
 
                 var items = new List<doc_itemDocumento>();
                 foreach (JObject linea in (p_job_item["doc_itemDocumento"] as JArray ?? new JArray()).OfType<JObject>())
@@ -85,7 +81,7 @@ namespace samcore
                 int idSubtipo = Convert.ToInt32(dttSubtipo.Rows[0]["id"]);
                 p_doc.a_int_id_subtipoDocumento = idSubtipo;
                 p_doc.a_str_prefijo = dttSubtipo.Rows[0]["prefijo"].ToString();
-                p_doc.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", idSubtipo);
+                p_doc.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(idSubtipo);
                 if (dttEstado.Rows.Count > 0)
                     p_doc.a_int_id_estadoTipoDocumento = Convert.ToInt32(dttEstado.Rows[0]["id"]);
                 if (items.Count > 0)
@@ -241,7 +237,7 @@ namespace samcore
                 a_int_id_departamentoSolicitud = departamento.Rows.Count > 0 ? Convert.ToInt32(departamento.Rows[0]["id"]) : padre.a_int_id_departamentoSolicitud,
             };
             hija.a_str_prefijo = padre.a_str_prefijo;
-            hija.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", padre.a_int_id_subtipoDocumento);
+            hija.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(padre.a_int_id_subtipoDocumento);
             hija.a_str_documento_codigo = padre.a_str_documento_codigo + "-" + hija.a_int_documento_numero;
             string error = hija.f_strInsertar(m_str_uid, m_str_eid);
             if (error != "")
