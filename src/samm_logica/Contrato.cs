@@ -76,7 +76,7 @@ namespace samm_logica
             var equipo = new equ_equipo(p_cnt_contratoEquipo.a_int_id_equipo, -1);
             p_doc.a_int_id_subtipoDocumento = p_int_idSubtipo;
             p_doc.a_str_prefijo = subtipo.Rows[0]["prefijo"].ToString();
-            p_doc.a_int_documento_numero = (int)tablas.f_lng_ejecutarNoConsulta("update doc_subtipoDocumento set consecutivo = last_insert_id(consecutivo + 1) where id = @p0", p_int_idSubtipo);
+            p_doc.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(p_int_idSubtipo);
             p_doc.a_int_id_estadoTipoDocumento = estado.Rows.Count == 0 ? 0 : Convert.ToInt32(estado.Rows[0][0]);
             p_doc.a_dat_fecha_fh = p_cnt_visita.a_dat_fecha_ff;
             p_doc.a_dat_fechaSugerida_fh = p_cnt_visita.a_dat_fecha_ff;
