@@ -92,17 +92,17 @@ namespace Controllers.Mantenimiento
             string resultado = "";
             foreach (JToken l_valor in (l_json["atributosActualizados"] ?? new JArray()).SelectMany(a => a["valor"] ?? new JArray()))
             {
-                var equipo = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros("select id from equ_equipo where equipo_serial = @p0", l_valor["codigoIdentificadorEquipo"]?.ToString());
-                var atributo = capadatos.samm_datos.tablas.f_dtt_ejecutarParametros("select id from cat_atributo where atributo_codigo = @p0", l_valor["codigoAtributo"]?.ToString());
-                if (equipo.Rows.Count == 0 || atributo.Rows.Count == 0)
+                int equipo = new ConsultaBD().f_int_buscarValor("equipo_serial", l_valor["codigoIdentificadorEquipo"]?.ToString(), "equ_equipo");
+                int atributo = new ConsultaBD().f_int_buscarValor("atributo_codigo", l_valor["codigoAtributo"]?.ToString(), "cat_atributo");
+                if (equipo == 0 || atributo == 0)
                 {
                     resultado += "error|No existe el equipo " + l_valor["codigoIdentificadorEquipo"] + " o el atributo " + l_valor["codigoAtributo"] + Environment.NewLine;
                     continue;
                 }
                 capadatos.samm_datos.tablas.f_lng_ejecutarNoConsulta("update equ_equipoAtributo set active = 0 where id_equipo = @p0 and id_atributo = @p1 and [id_documento.ot] = 0 and id_reporteTecnico = 0",
-                    equipo.Rows[0]["id"], atributo.Rows[0]["id"]);
+                    equipo, atributo);
                 capadatos.samm_datos.tablas.f_lng_ejecutarNoConsulta("insert into equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo, uid, eid, id_usuario_creo) values (@p0, @p1, @p2, @p3, @p4, @p5)",
-                    equipo.Rows[0]["id"], atributo.Rows[0]["id"], l_valor["valor"]?.ToString(), m_str_uid, m_str_eid, m_int_idUsuario);
+                    equipo, atributo, l_valor["valor"]?.ToString(), m_str_uid, m_str_eid, m_int_idUsuario);
                 resultado += "ok|" + l_valor["codigoIdentificadorEquipo"] + "|" + l_valor["codigoAtributo"] + Environment.NewLine;
             }
             return resultado;

@@ -32,7 +32,7 @@ namespace Controllers.Clientes.Sincronizacion
                         JObject l_job_item = new JObject(l_job_repuesto.Properties().Select(p =>
                             new JProperty(Regex.Replace(Regex.Replace(p.Name, "^id([A-Z])", "id_$1"), "([a-z])Codigo$", "$1_codigo"), p.Value)));
                         cat_catalogo_repuesto l_obj_repuesto;
-                        string l_str_rta = tablas.f_dtt_ejecutarParametros("select id from cat_catalogo where codigoInventario = @p0", l_job_item["codigoInventario"]?.ToString()).Rows.Count == 0
+                        string l_str_rta = new samcore.ConsultaBD().f_int_buscarValor("codigoInventario", l_job_item["codigoInventario"]?.ToString(), "cat_catalogo") == 0
                             ? l_ica_catalogo.f_str_agregarRepuesto(l_job_item, out l_obj_repuesto)
                             : l_ica_catalogo.f_str_actualizarRepuesto(l_job_item, out l_obj_repuesto);
                         l_str_manejoRespuesta += l_str_rta + "|" + l_obj_repuesto.a_int_id + "|" + Environment.NewLine;
