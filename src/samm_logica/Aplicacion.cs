@@ -1,5 +1,7 @@
 using capadatos.samm_datos;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 
 namespace samm_logica
 {
@@ -29,10 +31,10 @@ namespace samm_logica
         /// </summary>
         public static string f_str_todasColumnas(string p_str_tabla, bool p_bol_foraneas, bool p_bol_corchetes)
         {
-            System.Collections.Generic.List<string> columnas = tablas.f_lst_columnas(p_str_tabla);
+            List<string> columnas = tablas.f_lst_columnas(p_str_tabla);
             if (columnas.Count == 0 || p_bol_foraneas)
-                columnas = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Union(columnas, tablas.f_lst_columnas("view_" + p_str_tabla)));
-            return string.Join(", ", System.Linq.Enumerable.Select(columnas, c => p_bol_corchetes ? "[" + c + "]" : c));
+                columnas = columnas.Union(tablas.f_lst_columnas("view_" + p_str_tabla)).ToList();
+            return string.Join(", ", columnas.Select(c => p_bol_corchetes ? "[" + c + "]" : c));
         }
     }
 }
