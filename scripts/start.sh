@@ -35,6 +35,8 @@ nohup python3 -u -m smtpd -n -d -c DebuggingServer 127.0.0.1:$PORT_SMTP >"$VAR/l
 echo $! >"$VAR/smtp.pid"
 # partner systems of the synchronisation and SELVIRO (stubs/socios/socios.py): stores what it gets in var/socios
 rm -rf "$VAR/socios" "$VAR/sharepoint"; mkdir -p "$VAR/sharepoint"
+# the app's drafts are named by visit ids of the database made anew above
+rm -f "$SITE/plantillas/soporte/autoguardadoapp/"*.txt
 nohup python3 -u "$ROOT/stubs/socios/socios.py" 127.0.0.1 $PORT_SOCIOS "$VAR/socios" >"$VAR/log/socios.log" 2>&1 </dev/null &
 echo $! >"$VAR/socios.pid"
 # Amazon S3 (and the STS that hands out temporary credentials): moto's server; the site's AWSSDK.S3 reaches it

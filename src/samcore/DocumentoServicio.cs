@@ -81,7 +81,6 @@ namespace samcore
                 int idSubtipo = Convert.ToInt32(dttSubtipo.Rows[0]["id"]);
                 p_doc.a_int_id_subtipoDocumento = idSubtipo;
                 p_doc.a_str_prefijo = dttSubtipo.Rows[0]["prefijo"].ToString();
-                p_doc.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(idSubtipo);
                 if (dttEstado.Rows.Count > 0)
                     p_doc.a_int_id_estadoTipoDocumento = Convert.ToInt32(dttEstado.Rows[0]["id"]);
                 if (items.Count > 0)

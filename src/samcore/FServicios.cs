@@ -15,7 +15,8 @@ namespace samcore
 
     public interface IServicios
     {
-        /// <summary>The open requests and work orders the user is responsible for or created.</summary>
+        /// <summary>The open requests and work orders the user is responsible for or created, each with the user's next visit
+        /// not yet reported (id_programacion, 0 when there is none).</summary>
         DataTable bandejaServicios();
         /// <summary>The checklist of a work order: its subtype's attributes (tipo 9 = value list) with the values recorded.</summary>
         DataTable listaChequeo(int idOT);
@@ -43,7 +44,9 @@ namespace samcore
         {
             return tablas.f_dtt_ejecutarParametros("select d.id, " + DocumentoServicio.m_str_docSAMM + " as documento_samm,"
                 + " concat(d.prefijo, '-', d.documento_numero) as documento, d.documento_codigo, t.tipoDocumento_codigo as tipodocumento, s.subtipoDocumento_codigo as subtipodocumento,"
-                + " e.estadoTipoDocumento_codigo as estadotipodocumento, e.estadoTipoDocumento as estado, d.fecha_fh, d.motivoServicio"
+                + " e.estadoTipoDocumento_codigo as estadotipodocumento, e.estadoTipoDocumento as estado, d.fecha_fh, d.motivoServicio,"
+                + " coalesce((select p.id from ort_programacion p where p.[id_documento.ot] = d.id and p.id_usuario = @p0 and coalesce(p.id_reportetecnico, 0) = 0 and p.active = 1"
+                + " order by p.desde_fh, p.id limit 1), 0) as id_programacion"
                 + DocumentoServicio.m_str_joins + "where d.active = 1 and s.id_tipoDocumento in (@p1, @p2) and (e.esFinal = 0 or e.id is null)"
                 + " and (d.id_usuario_responsable = @p0 or (d.id_usuario_responsable is null and d.id_usuario_creo = @p0)) order by d.fecha_fh, d.id",
                 m_int_idUsuario, (int)enu_tipoDocumento.solicitud, (int)enu_tipoDocumento.ot);

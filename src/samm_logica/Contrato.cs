@@ -66,7 +66,7 @@ namespace samm_logica
             p_doc_ot.f_strActualizar();
         }
 
-        /// <summary>Type, subtype, prefix, next number, first state, dates and the equipment's data of a new document.</summary>
+        /// <summary>Type, subtype, prefix, first state, dates and the equipment's data of a new document.</summary>
         private static bool f_bol_llenarDocumento(doc_documento p_doc, enu_tipoDocumento p_enu_tipo, int p_int_idSubtipo, cnt_visitaFija p_cnt_visita, cnt_contratoEquipo p_cnt_contratoEquipo)
         {
             DataTable subtipo = tablas.f_dtt_ejecutarParametros("select prefijo from doc_subtipoDocumento where id = @p0 and id_tipoDocumento = @p1", p_int_idSubtipo, (int)p_enu_tipo);
@@ -76,7 +76,6 @@ namespace samm_logica
             var equipo = new equ_equipo(p_cnt_contratoEquipo.a_int_id_equipo, -1);
             p_doc.a_int_id_subtipoDocumento = p_int_idSubtipo;
             p_doc.a_str_prefijo = subtipo.Rows[0]["prefijo"].ToString();
-            p_doc.a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(p_int_idSubtipo);
             p_doc.a_int_id_estadoTipoDocumento = estado.Rows.Count == 0 ? 0 : Convert.ToInt32(estado.Rows[0][0]);
             p_doc.a_dat_fecha_fh = p_cnt_visita.a_dat_fecha_ff;
             p_doc.a_dat_fechaSugerida_fh = p_cnt_visita.a_dat_fecha_ff;

@@ -39,7 +39,7 @@ namespace samm_logica
         }
 
         /// <summary>
-        /// Moves the document to the state, keeps the message on it and in its history (with the date given, else now),
+        /// Moves the document to the state, keeps the message on it and in its history (mensaje and notas) (with the date given, else now),
         /// and mails the recipients of p_dtt_email (column email) when p_bol_notificar, with the files attached.
         /// "" when done, else the error.
         /// </summary>
@@ -58,6 +58,7 @@ namespace samm_logica
                 a_int_id_documento = p_doc_documento.a_int_id,
                 a_int_id_estadoTipoDocumento = p_int_idEstado,
                 a_str_mensaje = p_str_mensaje,
+                a_str_notas = p_str_mensaje,
                 a_str_motivoEstado_codigo = p_str_motivoEstadoCodigo,
                 a_str_email = string.Join(",", correos)
             };

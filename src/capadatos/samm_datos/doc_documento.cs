@@ -38,6 +38,14 @@ namespace capadatos.samm_datos
         public string a_str_solicitante { get { return f_str_valor("solicitante"); } set { s_asignar("solicitante", value); } }
         public System.DateTime a_dat_fechaSugerida_fh { get { return f_dat_valor("fechaSugerida_fh"); } set { s_asignar("fechaSugerida_fh", value); } }
 
+        /// <summary>Inserts the document; one with no number takes its subtype's next (doc_subtipoDocumento.f_int_siguienteNumero).</summary>
+        public override string f_strInsertar(string uid, string eid)
+        {
+            if (f_obj_valor("documento_numero") == null && a_int_id_subtipoDocumento > 0)
+                a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(a_int_id_subtipoDocumento);
+            return base.f_strInsertar(uid, eid);
+        }
+
         /// <summary>The kind of the document: the type of its subtype (0 when it has none).</summary>
         public int a_int_id_tipodocumento()
         {

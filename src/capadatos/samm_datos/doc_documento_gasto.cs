@@ -36,7 +36,6 @@ namespace capadatos.samm_datos
             {
                 a_int_id_subtipoDocumento = idSubtipo,
                 a_str_prefijo = subtipo.Rows[0]["prefijo"].ToString(),
-                a_int_documento_numero = doc_subtipoDocumento.f_int_siguienteNumero(idSubtipo),
                 a_str_documento_gasto = (string)p_job_gasto["documento_gasto"],
                 a_dat_fecha_ff = (DateTime)p_job_gasto["fecha_ff"],
                 a_dat_fecha_fh = (DateTime)p_job_gasto["fecha_fh"],

@@ -60,7 +60,8 @@ namespace capadatos.samm_datos
             m_hst_cambios.Add(p_str_columna);
         }
 
-        /// <summary>Inserts the values set, stamping uid, eid and the user that creates it; sets a_int_id.</summary>
+        /// <summary>Inserts the values set, stamping uid, eid and the user that creates it; sets a_int_id. The values stay set,
+        /// so inserting the same object again writes another row with them.</summary>
         public virtual string f_strInsertar(string uid, string eid)
         {
             try
@@ -76,7 +77,6 @@ namespace capadatos.samm_datos
                     + string.Join(", ", nombres.Select((n, i) => "@p" + i)) + ")";
                 long id = tablas.f_lng_ejecutarNoConsulta(sql, nombres.Select(n => valores[n]).ToArray());
                 m_dic_valores["id"] = (int)id;
-                m_hst_cambios.Clear();
                 return "";
             }
             catch (Exception ex)

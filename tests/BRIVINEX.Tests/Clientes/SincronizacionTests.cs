@@ -119,6 +119,10 @@ namespace BRIVINEX.Tests.Clientes
             Assert.Equal(new JArray(new JObject { { "numeroOT", "OT" + u }, { "detalleGarantia", new JObject { { "tipo", "GARANTIA" }, { "numero", "77" } } } }), enviados[0]["cuerpo"]);
             string codigo = $"{7000 + (int)enviados[0]["id"]}-{5000 + (int)enviados[0]["id"]}";
             Assert.Equal($"{codigo}\tNUEXITOSO\n{codigo}\tNUEXITOSO", m_sitio.Sql($"select d.documento_codigo, e.estadoTipoDocumento_codigo from doc_documento d join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento where d.id in ({primero}, {segundo}) order by d.id"));
+            // the state change keeps SELVIRO's reply in the history's notas, which otSELVIRO reads: the case, or the message of code 985
+            Func<int, string> caso = ot => (string)m_sitio.Enviar("GET", "api/cli/ingresoCall/otSELVIRO/" + ot, null, m_sitio.Token()).Json["descripcion"];
+            Assert.Equal((5000 + (int)enviados[0]["id"]).ToString(), caso(primero));
+            Assert.StartsWith("Error actualizando el numero de OT, ya se encuentra un  caso: " + (5000 + (int)enviados[0]["id"]), caso(segundo));
         }
 
         [Fact]

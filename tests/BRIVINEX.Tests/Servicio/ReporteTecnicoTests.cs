@@ -18,7 +18,7 @@ namespace BRIVINEX.Tests.Servicio
 
         private class Ot { public int Id, Actividad, Equipo, Subtipo; public string Correo; }
 
-        /// <summary>A work order of its own subtype (with a report-mail rule), for equipment with an hour meter at 100.</summary>
+        /// <summary>A work order of the admin's tray, of its own subtype (with a report-mail rule), for equipment with an hour meter at 100.</summary>
         private Ot NuevaOT()
         {
             string clave = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -26,7 +26,7 @@ namespace BRIVINEX.Tests.Servicio
                 set @s = last_insert_id();
                 insert into cat_catalogo (catalogo, codigoInventario, manejaHorometro) values ('Preventivo {clave}', '{clave}', 1); set @c = last_insert_id();
                 insert into equ_equipo (equipo, id_catalogo_equipo, horometroActual) values ('Compresor {clave}', @c, 100); set @e = last_insert_id();
-                insert into doc_documento (prefijo, documento_numero, id_subtipoDocumento, id_equipo) values ('OT', 7, @s, @e); set @d = last_insert_id();
+                insert into doc_documento (prefijo, documento_numero, id_subtipoDocumento, id_equipo, id_usuario_creo) values ('OT', 7, @s, @e, 1); set @d = last_insert_id();
                 insert into gen_envioCorreo (envioCorreo_codigo, estrategia, id_subtipoDocumento, id_reporte, destinatarios) values ('9_REP', 1, @s, 4, '{clave}@cliente.local');
                 select concat_ws(',', @d, @c, @e, @s);").Split(',');
             return new Ot { Id = int.Parse(ids[0]), Actividad = int.Parse(ids[1]), Equipo = int.Parse(ids[2]), Subtipo = int.Parse(ids[3]), Correo = clave + "@cliente.local" };
@@ -35,7 +35,7 @@ namespace BRIVINEX.Tests.Servicio
         private static JObject Reporte(Ot ot, string idmob, bool terminado = true)
         {
             return JObject.Parse($@"{{""reporte"":{{""idmob"":""{idmob}"",""trabajos"":""Cambio de filtro {idmob}"",""recomendaciones"":""Revisar en un mes"",
-                ""firma"":{{""firma"":""{Png}"",""formato"":""png"",""codificacion"":""base64""}},""cantidadFirmas"":1,""reporteTerminado"":{terminado.ToString().ToLower()},""horometro"":""120.5""}},
+                ""firma"":{{""firma"":""{Png}"",""formato"":""png"",""codificacion"":""base64""}},""cantidadFirmas"":2,""reporteTerminado"":{terminado.ToString().ToLower()},""horometro"":""120.5""}},
                 ""programacion"":{{""idot"":{ot.Id},""idmob"":""{idmob}"",""inicio"":""2026-01-10T08:00:00""}},
                 ""actividades"":[{{""id"":{ot.Actividad},""duracion"":""1.5"",""orden"":1}}], ""tecnicos"":[{{""id"":1}}],
                 ""detalleGasto"":[{{""id"":{ot.Actividad},""cantidad"":2,""valor"":5000,""descripcion"":""peaje""}}],
@@ -59,7 +59,7 @@ namespace BRIVINEX.Tests.Servicio
             Assert.Equal("RT-" + id, (string)r.Json["codigo"]);
             Assert.Equal($"{ot.Id}\t{ot.Actividad}\t1.5\t09:30\t1", m_sitio.Sql($"select `id_documento.ot`, id_catalogo_actividad, duracion, hasta_h, id_usuario from ort_programacion where id_reportetecnico = {id}"));
             Assert.Equal("1", m_sitio.Sql($"select count(*) from gen_firma where tabla = 'ort_reporteTecnico' and idObjeto = {id} and origen = 'appsamm'"));
-            Assert.Equal("1", m_sitio.Sql($"select count(*) from equ_equipoAtributo where id_reporteTecnico = {id} and id_atributo = 0"));
+            Assert.Equal("2", m_sitio.Sql($"select count(*) from equ_equipoAtributo where id_reporteTecnico = {id} and id_atributo = 0 and `id_documento.ot` = {ot.Id} and id_equipo = {ot.Equipo}"));
             Assert.Equal("120.5", m_sitio.Sql($"select horometroActual from equ_equipo where id = {ot.Equipo}"));
             Assert.Equal("120.5\t1", m_sitio.Sql($"select horometro, id_tipoTrazabilidad from equ_trazabilidad where id_reporteTecnico = {id}"));
             Assert.Equal("2\t5000\tpeaje", m_sitio.Sql($"select g.cantidad, g.valor, g.detalleGasto from gas_detalleGasto g join ort_reporteTecnico r on r.id_documento_gasto = g.id_documento where r.id = {id}"));
@@ -73,7 +73,7 @@ namespace BRIVINEX.Tests.Servicio
         }
 
         [Fact]
-        public void Reporte_ErroresDeOtFechaYEquipo()
+        public void Reporte_ErroresDeOtFechaYEquipo_YSinOtCreaUnaOTNumerada()
         {
             Ot ot = NuevaOT();
             var r = m_sitio.Enviar("POST", "api/servicio/reporte", Reporte(new Ot { Id = 987654321, Actividad = ot.Actividad }, "1"), m_sitio.Token());
@@ -88,6 +88,13 @@ namespace BRIVINEX.Tests.Servicio
             ((JObject)sinOt["programacion"]).Remove("idot");
             Assert.Equal("Es necesario el campo id_equipo para generar la OT", (string)m_sitio.Enviar("POST", "api/servicio/reporte", sinOt, m_sitio.Token()).Json["descripcion"]);
             Assert.Equal("0", m_sitio.Sql($"select count(*) from ort_programacion where `id_documento.ot` = {ot.Id}"));
+
+            sinOt["id_equipo"] = ot.Equipo;
+            sinOt["reporte"]["id_subtipoDocumento"] = ot.Subtipo;
+            sinOt["reporte"]["idmob"] = sinOt["programacion"]["idmob"] = m_azar.Next(100000000, 999999999).ToString();
+            var r2 = m_sitio.Enviar("POST", "api/servicio/reporte", sinOt, m_sitio.Token());
+            Assert.True(200 == (int)r2.Json["respuesta"], r2.Texto);
+            Assert.Equal("1", m_sitio.Sql($"select d.documento_numero from ort_reporteTecnico r join doc_documento d on d.id = r.`id_documento.ot` where r.id = {r2.Json["id"]}"));
         }
 
         [Fact]
@@ -174,17 +181,25 @@ namespace BRIVINEX.Tests.Servicio
         }
 
         [Fact]
-        public void Autoguardado_GuardaElBorradorYCambiaElEstadoPorLaUltimaActividad()
+        public void Autoguardado_GuardaElBorradorYCambiaElEstadoPorLaUltimaActividad_YLaBandejaLoMuestra()
         {
             Ot ot = NuevaOT();
             string estado = m_sitio.Sql($"insert into doc_estadoTipoDocumento (estadoTipoDocumento_codigo, id_tipoDocumento) values ('EJE', 2); set @e = last_insert_id(); update cat_catalogo set id_estadoTipoDocumento = @e where id = {ot.Actividad}; select @e;");
-            int prog = m_azar.Next(100000000, 999999999);
+            int prog = int.Parse(m_sitio.Sql($"insert into ort_programacion (`id_documento.ot`, desde_fh, duracion, id_usuario) values ({ot.Id}, now(), 2, 1); select last_insert_id();"));
             var pedido = JObject.Parse($@"{{""id_programacion"":{prog},""id_ot"":{ot.Id},""actividades"":[{{""id"":{ot.Actividad},""orden"":2}}]}}");
             var r = m_sitio.Enviar("POST", "api/servicio/autoguardado", pedido, m_sitio.Token());
             Assert.Equal(200, (int)r.Json["respuesta"]);
             Assert.Equal(prog, (int)r.Json["id"]);
             Assert.Equal(estado, m_sitio.Sql($"select id_estadoTipoDocumento from doc_documento where id = {ot.Id}"));
             Assert.True(JToken.DeepEquals(pedido, JObject.Parse(File.ReadAllText(Path.Combine(Sitio.Raiz, "src", "BRIVINEX", "plantillas", "soporte", "autoguardadoapp", prog + ".txt")))));
+
+            // the tray row of the OT carries the visit not yet reported with its draft, and reporteTerminado once its report is finished
+            Func<JToken> fila = () => ((JArray)m_sitio.Enviar("GET", "api/docs/bandejaServicios", null, m_sitio.Token()).Json).Single(f => (int)f["id"] == ot.Id);
+            Assert.Equal(prog, (int)fila()["id_programacion"]);
+            Assert.True(JToken.DeepEquals(pedido, fila()["autoguardado"]));
+            Assert.False((bool)fila()["reporteTerminado"]);
+            Assert.Equal(200, (int)m_sitio.Enviar("POST", "api/servicio/reporte", Reporte(ot, prog.ToString()), m_sitio.Token()).Json["respuesta"]);
+            Assert.True((bool)fila()["reporteTerminado"]);
         }
 
         [Fact]

@@ -20,8 +20,8 @@ namespace BRIVINEX.Tests.Servicios
             s.Sql("INSERT INTO ort_departamentoSolicitud (departamentoSolicitud, departamentoSolicitud_codigo) VALUES ('Ext', 'X" + d.u + "')");
             var r = Llamada(new { id = "L" + d.u, nit = d.nit, origen = "T" + d.u, extension = "X" + d.u, inicio = "2026-12-01 10:00:00" });
             Assert.Equal(200, (int)r["respuesta"]);
-            Assert.Equal("L" + d.u + "\t" + d.tercero + "\t" + d.sucursal + "\tNorte 12\tBeto\tX" + d.u + "\tSOL\tNUE\tALTA",
-                s.Sql("SELECT d.documento_codigo, d.id_tercero_cliente, d.id_sucursal, d.direccion, d.solicitante, dep.departamentoSolicitud_codigo, d.prefijo, e.estadoTipoDocumento_codigo, "
+            Assert.Equal("L" + d.u + "\t" + d.tercero + "\t" + d.sucursal + "\tNorte 12\tBeto\tX" + d.u + "\tSOL\t1\tNUE\tALTA",
+                s.Sql("SELECT d.documento_codigo, d.id_tercero_cliente, d.id_sucursal, d.direccion, d.solicitante, dep.departamentoSolicitud_codigo, d.prefijo, d.documento_numero > 0, e.estadoTipoDocumento_codigo, "
                 + "p.prioridadDocumento_codigo FROM doc_documento d JOIN ort_departamentoSolicitud dep ON dep.id = d.id_departamentoSolicitud JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento "
                 + "JOIN doc_prioridadDocumento p ON p.id = d.id_prioridadDocumento WHERE d.id = " + (int)r["id"]));
         }
