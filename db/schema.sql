@@ -429,10 +429,12 @@ CREATE TABLE equ_equipoAtributo (
   id_usuario_modifico INT,
   fechaModificacion DATETIME
 );
+-- the current (active) values of the equipment's attributes, with their joined columns
 CREATE VIEW view_equ_equipoAtributo AS
   SELECT ea.*, a.atributo AS cat_atributo_atributo, e.id_sucursal AS equ_equipo_id_sucursal, e.equipo_serial AS equ_equipo_equipo_serial,
     e.equipo AS equ_equipo_equipo
-  FROM equ_equipoAtributo ea LEFT JOIN cat_atributo a ON a.id = ea.id_atributo LEFT JOIN equ_equipo e ON e.id = ea.id_equipo;
+  FROM equ_equipoAtributo ea LEFT JOIN cat_atributo a ON a.id = ea.id_atributo LEFT JOIN equ_equipo e ON e.id = ea.id_equipo
+  WHERE ea.active = 1;
 
 CREATE TABLE equ_estadoEquipo (
   id INT AUTO_INCREMENT PRIMARY KEY,

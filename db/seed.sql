@@ -9,8 +9,6 @@ VALUES (1, 'admin', SHA2('admin', 256), 'Superadministrador', 1, 'ADMIN-UID-0000
 INSERT INTO cat_subtipoCatalogo (id, subtipoCatalogo, subtipoCatalogo_codigo, id_tipoCatalogo) VALUES
   (1, 'Repuesto', 'REP', 1), (2, 'Equipo', 'EQU', 2), (3, 'Tempario', 'TEM', 4), (4, 'Producto', 'PRO', 5),
   (5, 'Actividad', 'ACT', 3), (6, 'Otro', 'OTR', 6);
--- files are kept in folders (gen_archivo rows name them), not in the database
-INSERT INTO gen_config (config, modulo, valor) VALUES ('archivosEnBD', 'general', '0');
 -- The document kinds, by the fixed ids of samcore.enu_tipoDocumento.
 INSERT INTO doc_tipoDocumento (id, tipoDocumento, tipoDocumento_codigo) VALUES
   (1, 'Solicitud', 'SOL'), (2, 'Orden de trabajo', 'OT'), (3, 'Cotización', 'COT'), (4, 'Entrada', 'ENT'),

@@ -25,7 +25,7 @@ namespace samcore
     /// <summary>
     /// Projects the fixed visits (cnt_visitaFija) of each equipment of a contract: from the first date, one every
     /// period, up to the contract's end (a year when it has none). Visits from that date on that have no OT yet are
-    /// replaced.
+    /// replaced; a date whose visit has an OT keeps that one.
     /// </summary>
     public class ProyeccionContrato : IProyeccionContrato
     {
@@ -106,6 +106,10 @@ namespace samcore
                 DateTime fecha = f_dat_visita(p_mod_visita, tipo, n);
                 if (fecha > fin)
                     break;
+                // a date that keeps its visit with an OT (not deactivated above) is not projected again
+                if (tablas.f_dtt_ejecutarParametros("select id from cnt_visitaFija where id_contratoEquipo = @p0 and cast(fecha_ff as date) = @p1 and active = 1",
+                    contratoEquipo.a_int_id, fecha.Date).Rows.Count > 0)
+                    continue;
                 var visita = new cnt_visitaFija(m_int_idUsuario) { a_int_id_contratoEquipo = contratoEquipo.a_int_id, a_dat_fecha_ff = fecha, a_int_id_documento_ot = 0 };
                 error = visita.f_strInsertar(m_str_uid, m_str_eid);
                 if (error != "")

@@ -9,6 +9,7 @@ namespace capadatos.samm_datos
 
         public string a_str_atributo { get { return f_str_valor("atributo"); } set { s_asignar("atributo", value); } }
         public string a_str_atributo_codigo { get { return f_str_valor("atributo_codigo"); } set { s_asignar("atributo_codigo", value); } }
+        public int a_int_tipo { get { return f_int_valor("tipo"); } set { s_asignar("tipo", value); } }
         public int a_int_id_tipoAtributo { get { return f_int_valor("id_tipoAtributo"); } set { s_asignar("id_tipoAtributo", value); } }
 
         /// <summary>The attribute's data types, by their id in cat_tipoAtributo.</summary>

@@ -14,6 +14,7 @@ namespace capadatos.samm_datos
         public string a_str_tercero_nombreCorto { get { return f_str_valor("tercero_nombreCorto"); } set { s_asignar("tercero_nombreCorto", value); } }
         public string a_str_telefono { get { return f_str_valor("telefono"); } set { s_asignar("telefono", value); } }
         public string a_str_direccion { get { return f_str_valor("direccion"); } set { s_asignar("direccion", value); } }
+        public string a_str_fax { get { return f_str_valor("fax"); } set { s_asignar("fax", value); } }
         public string a_str_contacto { get { return f_str_valor("contacto"); } set { s_asignar("contacto", value); } }
         public bool a_bol_escliente { get { return f_bol_valor("escliente"); } set { s_asignar("escliente", value); } }
         public bool a_bol_esProveedor { get { return f_bol_valor("esProveedor"); } set { s_asignar("esProveedor", value); } }

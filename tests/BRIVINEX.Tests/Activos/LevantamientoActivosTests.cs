@@ -122,18 +122,21 @@ select @s, @l, @a1, @a2, @a3, @a4, @a5, @sc, @o1, @o2, @e1, @e2, @m, @f;").Split
         }
 
         [Fact]
-        public void ActArcInv_GuardaLaImagenDelAtributoEnLaCarpetaDelEquipo()
+        public void ActArcInv_GuardaLaImagenDelAtributoEnLaCarpetaDelEquipo_YLaReemplazaConUnaSolaFila()
         {
             Levantar();
             int principal = Principal();
             byte[] imagen = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
-            var r = m_sitio.Enviar("POST", "api/activos/actArcInv", new JObject { { "reporteInventarioArchivo", new JObject {
-                { "sucursal", suc }, { "id_atributo", foto }, { "imagen", new JObject { { "base64", Convert.ToBase64String(imagen) } } } } } }, m_token);
-            Assert.Equal("ok|", (string)r.Json);
+            Func<byte[], string> subir = bytes => (string)m_sitio.Enviar("POST", "api/activos/actArcInv", new JObject { { "reporteInventarioArchivo", new JObject {
+                { "sucursal", suc }, { "id_atributo", foto }, { "imagen", new JObject { { "base64", Convert.ToBase64String(bytes) } } } } } }, m_token).Json;
+            Func<string> activas = () => m_sitio.Sql($"select count(*) from gen_archivo where tabla = 'equ_equipo' and idObjeto = {principal} and archivo = 'Foto.png' and active = 1");
+            Assert.Equal("ok|", subir(new byte[] { 0x89, 0x50, 0x4E, 0x47, 9 }));
+            Assert.Equal("1", activas());
+            Assert.Equal("ok|", subir(imagen));
             string ruta = Path.Combine(Sitio.Raiz, "src", "BRIVINEX", "archivos", "equ_equipo", principal.ToString(), "Foto.png");
             Assert.Equal(imagen, File.ReadAllBytes(ruta));
             Assert.Equal("Foto.png", m_sitio.Sql($"select equipoAtributo from equ_equipoAtributo where id_equipo = {principal} and id_atributo = {foto} and active = 1"));
-            Assert.NotEqual("0", m_sitio.Sql($"select count(*) from gen_archivo where tabla = 'equ_equipo' and idObjeto = {principal} and archivo = 'Foto.png' and active = 1"));
+            Assert.Equal("1", activas());
             // the checklist then carries the image
             var atributos = m_sitio.Enviar("GET", "api/activos/" + suc, null, m_token).Json["checklist"]["equipo"]["equipo_secciones"][0]["atributos"];
             Assert.Equal(Convert.ToBase64String(imagen), (string)atributos.First(a => (int)a["id"] == foto)["valorActual"]);
@@ -150,6 +153,8 @@ select @s, @l, @a1, @a2, @a3, @a4, @a5, @sc, @o1, @o2, @e1, @e2, @m, @f;").Split
                 new { id_atributo = tipo, id_equipo = principal, seleccionados = new[] { central }, texto = "otro" } }) } }).Json);
             Assert.Equal("chao", m_sitio.Sql($"select group_concat(equipoAtributo) from equ_equipoAtributo where id_equipo = {principal} and id_atributo = {nota} and active = 1"));
             Assert.Equal(central + "\totro", m_sitio.Sql($"select id_opcionAtributo, equipoAtributo from equ_equipoAtributo where id_equipo = {principal} and id_atributo = {tipo} and active = 1"));
+            var equipo = m_sitio.Enviar("GET", "api/activos/" + suc, null, m_token).Json["checklist"]["equipo"];
+            Assert.Equal(new[] { central }, equipo["equipo_secciones"][0]["atributos"].First(a => (int)a["id"] == tipo)["valorActual"].Select(v => (int)v));
             // a state that is not active inactivates the component
             Assert.Equal("ok|", (string)Inventario(new JObject { { "checklist_actualizar", JArray.FromObject(new object[] {
                 new { id_atributo = 0, id_equipo = componente, tipo = 11, seleccionados = new[] { baja } } }) } }).Json);

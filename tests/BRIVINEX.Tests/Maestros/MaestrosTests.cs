@@ -103,13 +103,13 @@ namespace BRIVINEX.Tests.Maestros
         public void Atributo_CreaYLuegoActualizaPorSuCodigo()
         {
             string u = Unico();
-            var r = Lote("POST", "api/cat/atributo", "cat_atributo", new JObject { { "atributo_codigo", u }, { "atributo", "Duracion" } }, new JObject { { "atributo", "sin codigo" } });
+            var r = Lote("POST", "api/cat/atributo", "cat_atributo", new JObject { { "atributo_codigo", u }, { "atributo", "Duracion" }, { "tipo", 9 } }, new JObject { { "atributo", "sin codigo" } });
             int id = (int)r[0]["id"];
             Assert.Equal("Duracion", (string)r[0]["descripcion"]);
             Assert.Equal("El campo atributo_codigo es obligatorio", (string)r[1]["descripcion"]);
             r = Lote("POST", "api/cat/atributo", "cat_atributo", new JObject { { "atributo_codigo", u }, { "atributo", "Duración" } });
             Assert.Equal(id, (int)r[0]["id"]);
-            Assert.Equal($"{id}\tDuración", m_sitio.Sql($"select id, atributo from cat_atributo where atributo_codigo = '{u}'"));
+            Assert.Equal($"{id}\tDuración\t9", m_sitio.Sql($"select id, atributo, tipo from cat_atributo where atributo_codigo = '{u}'"));
         }
 
         [Fact]

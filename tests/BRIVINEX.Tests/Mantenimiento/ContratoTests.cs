@@ -76,6 +76,9 @@ namespace BRIVINEX.Tests.Mantenimiento
             Assert.Equal(5, f_arr_visitas(numero).Length);
             Assert.Contains(conOT, f_arr_visitas(numero));
             Assert.Equal("1", m_sitio.Sql($"select count(distinct ce.id) from cnt_contratoEquipo ce join cnt_contrato c on c.id = ce.id_contrato where c.contrato = '{numero}'"));
+            // the first projection again: the date of the visit with an OT is not projected twice (2027-01-04 stays, before the first date)
+            Assert.Equal("ok|5 visitas proyectadas", (string)f_jtk_proyectar(f_job_item(numero, serial))["log"][0]["Resultado"]);
+            Assert.Equal(7, f_arr_visitas(numero).Length);
             Assert.Equal("schema|", ((string)f_jtk_proyectar(f_job_item(numero, serial, tipo: "X"))["log"][0]["Resultado"]).Substring(0, 7));
         }
 

@@ -15,7 +15,8 @@ namespace BRIVINEX.Tests.Servicios
         public SELVIROTests(Sitio sitio) { m_sitio = sitio; }
 
         private static string Unico() => Guid.NewGuid().ToString("N").Substring(0, 10);
-        private int Tercero(string u) => int.Parse(m_sitio.Sql($"insert into ter_tercero (tercero, fax) values ('Aseguradora', 'R{u}-P1'); select last_insert_id();"));
+        private int Tercero(string u) => (int)m_sitio.Enviar("POST", "api/ter/tercero", new JObject { { "ter_tercero", new JArray(
+            new JObject { { "tercero_nit", "N" + u }, { "tercero", "Aseguradora" }, { "fax", $"R{u}-P1" } }) } }, m_sitio.Token()).Json[0]["id"];
 
         [Fact]
         public void Causas_CreaElTipoDeServicioYSuConfiguracionYRechazaOtraDescripcionOTerceroDesconocido()
