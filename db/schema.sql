@@ -854,7 +854,8 @@ CREATE TABLE doc_documento (
   fecha_creo DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 CREATE VIEW view_doc_documento AS
-  SELECT d.*, s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
+  SELECT d.*, d.prefijo AS doc_documento_prefijo, d.documento_numero AS doc_documento_documento_numero,
+    s.id_tipoDocumento AS doc_subtipoDocumento_id_tipoDocumento, s.subtipoDocumento_codigo AS doc_subtipoDocumento_subtipoDocumento_codigo,
     t.tipoDocumento_codigo AS doc_tipoDocumento_tipoDocumento_codigo, e.id_tipoDocumento AS doc_estadoTipoDocumento_id_tipoDocumento,
     e.estadoTipoDocumento_codigo AS doc_estadoTipoDocumento_estadoTipoDocumento_codigo, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento
   FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento JOIN doc_tipoDocumento t ON t.id = s.id_tipoDocumento
@@ -995,7 +996,8 @@ CREATE TABLE rep_reporte (
 
 -- Requests (kind 1) with their joined columns.
 CREATE VIEW view_doc_documento_solicitud AS
-  SELECT d.*, e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, dep.departamentoSolicitud AS ort_departamentoSolicitud_departamentoSolicitud
+  SELECT d.*, d.prefijo AS doc_documento_solicitud_prefijo, d.documento_numero AS doc_documento_solicitud_documento_numero,
+    e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, dep.departamentoSolicitud AS ort_departamentoSolicitud_departamentoSolicitud
   FROM doc_documento d JOIN doc_subtipoDocumento s ON s.id = d.id_subtipoDocumento AND s.id_tipoDocumento = 1
   LEFT JOIN doc_estadoTipoDocumento e ON e.id = d.id_estadoTipoDocumento LEFT JOIN ort_departamentoSolicitud dep ON dep.id = d.id_departamentoSolicitud;
 
@@ -1147,7 +1149,7 @@ CREATE TABLE gen_configuracionServicio (
 -- an OT's code is its prefix-number when it was given none
 CREATE VIEW view_doc_documento_ot AS
   SELECT o.*, o.id_documento AS doc_documento_ot_id_documento, p.documento_codigo AS doc_documento_ot_doc_documento_padre_documento_codigo,
-    o.documento_numero AS doc_documento_ot_documento_numero, COALESCE(o.documento_codigo, CONCAT(o.prefijo, '-', o.documento_numero)) AS doc_documento_ot_documento_codigo,
+    o.prefijo AS doc_documento_ot_prefijo, o.documento_numero AS doc_documento_ot_documento_numero, COALESCE(o.documento_codigo, CONCAT(o.prefijo, '-', o.documento_numero)) AS doc_documento_ot_documento_codigo,
     e.estadoTipoDocumento AS doc_estadoTipoDocumento_estadoTipoDocumento, ts.tipoServicio AS gen_tipoServicio_tipoServicio,
     dep.departamentoSolicitud_codigo AS ort_departamentoSolicitud_departamentoSolicitud_codigo
   FROM doc_documento_ot o LEFT JOIN doc_documento p ON p.id = o.id_documento

@@ -15,21 +15,20 @@ namespace BRIVINEX.Tests.Utilitario
     {
         private readonly Sitio m_sitio;
         private static readonly string m_str_sitio = Path.Combine(Sitio.Raiz, "src", "BRIVINEX");
-        private static readonly Random m_rnd = new Random();
         public ReportesPdfTests(Sitio sitio) { m_sitio = sitio; }
 
         private static string Unico(string prefijo) { return prefijo + Guid.NewGuid().ToString("N").Substring(0, 8); }
 
-        /// <summary>A report code and documents (with rows in the caller-named table rep_masivo) for these tests.</summary>
+        /// <summary>A report code and three OTs made by api/docs/ot (of a subtype and state of their own, numbered 1 to 3).</summary>
         private string Datos(out int[] ids)
         {
-            string codigo = Unico("RPT");
-            int primero;
-            lock (m_rnd) primero = m_rnd.Next(100000, 900000) * 10;
-            ids = new[] { primero, primero + 1, primero + 2 };
+            string codigo = Unico("RPT"), subtipo = Unico("M");
             m_sitio.Sql($"insert into rep_reporte (reporte, reporte_codigo) values ('Orden de trabajo', '{codigo}');"
-                + "create table if not exists rep_masivo (id int primary key, rep_masivo_prefijo varchar(10), rep_masivo_documento_numero int);"
-                + string.Concat(ids.Select(i => $"insert into doc_documento (id, id_subtipoDocumento) values ({i}, 1); insert into rep_masivo values ({i}, 'OT', {i % 1000});")));
+                + $"insert into doc_subtipoDocumento (id_tipoDocumento, subtipoDocumento, subtipoDocumento_codigo, prefijo) values (2, '{subtipo}', '{subtipo}', '{subtipo}');"
+                + $"insert into doc_estadoTipoDocumento (id_tipoDocumento, estadoTipoDocumento_codigo) values (2, '{subtipo}');");
+            string token = m_sitio.Token();
+            ids = Enumerable.Range(0, 3).Select(i => (int)m_sitio.Enviar("POST", "api/docs/ot", new JObject { { "doc_documento_ot", new JArray(
+                new JObject { { "subtipodocumento", subtipo }, { "estadotipodocumento", subtipo } }) } }, token).Json[0]["id"]).ToArray();
             return codigo;
         }
 
@@ -45,7 +44,7 @@ namespace BRIVINEX.Tests.Utilitario
         private static JObject PedidoMasivo(string codigo, string filtro)
         {
             var pedido = Pedido(codigo, 0);
-            pedido.Add("tabla", "rep_masivo");
+            pedido.Add("tabla", "doc_documento_ot");
             pedido.Add("filtro", Uri.EscapeDataString(filtro));
             pedido.Add("nombreUsuario", "prueba");
             return pedido;
