@@ -1114,8 +1114,10 @@ CREATE TABLE gen_tipoArchivo (
   tipoArchivo_codigo VARCHAR(50),
   active TINYINT(1) NOT NULL DEFAULT 1
 );
+-- the files in force (active), with their type's code
 CREATE VIEW view_gen_archivo AS
-  SELECT a.*, t.tipoArchivo_codigo AS gen_tipoArchivo_tipoArchivo_codigo FROM gen_archivo a LEFT JOIN gen_tipoArchivo t ON t.id = a.id_tipoArchivo;
+  SELECT a.*, t.tipoArchivo_codigo AS gen_tipoArchivo_tipoArchivo_codigo FROM gen_archivo a LEFT JOIN gen_tipoArchivo t ON t.id = a.id_tipoArchivo
+  WHERE a.active = 1;
 -- Whether a Click corrective plan creates a child work order ('si': the OT is in a final state) or only keeps its files.
 CREATE VIEW v_crearOthijaclick AS
   SELECT d.id, CASE WHEN e.esFinal = 1 THEN 'si' ELSE 'no' END AS crear

@@ -130,8 +130,11 @@ select @s, @l, @a1, @a2, @a3, @a4, @a5, @sc, @o1, @o2, @e1, @e2, @m, @f;").Split
             Func<byte[], string> subir = bytes => (string)m_sitio.Enviar("POST", "api/activos/actArcInv", new JObject { { "reporteInventarioArchivo", new JObject {
                 { "sucursal", suc }, { "id_atributo", foto }, { "imagen", new JObject { { "base64", Convert.ToBase64String(bytes) } } } } } }, m_token).Json;
             Func<string> activas = () => m_sitio.Sql($"select count(*) from gen_archivo where tabla = 'equ_equipo' and idObjeto = {principal} and archivo = 'Foto.png' and active = 1");
-            Assert.Equal("ok|", subir(new byte[] { 0x89, 0x50, 0x4E, 0x47, 9 }));
-            Assert.Equal("1", activas());
+            for (byte i = 8; i < 10; i++)
+            {
+                Assert.Equal("ok|", subir(new byte[] { 0x89, 0x50, 0x4E, 0x47, i }));
+                Assert.Equal("1", activas());
+            }
             Assert.Equal("ok|", subir(imagen));
             string ruta = Path.Combine(Sitio.Raiz, "src", "BRIVINEX", "archivos", "equ_equipo", principal.ToString(), "Foto.png");
             Assert.Equal(imagen, File.ReadAllBytes(ruta));
