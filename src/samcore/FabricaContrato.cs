@@ -101,14 +101,15 @@ namespace samcore
 
             tablas.f_lng_ejecutarNoConsulta("update cnt_visitaFija set active = 0, id_usuario_modifico = @p2 where id_contratoEquipo = @p0 and fecha_ff >= @p1 and [id_documento.ot] = 0 and active = 1",
                 contratoEquipo.a_int_id, p_mod_visita.FechaInicial.Date, m_int_idUsuario);
+            // the dates that keep their visit with an OT are not projected again
+            var conOT = new HashSet<DateTime>(tablas.f_dtt_ejecutarParametros("select fecha_ff from cnt_visitaFija where id_contratoEquipo = @p0 and [id_documento.ot] <> 0 and fecha_ff is not null and active = 1",
+                contratoEquipo.a_int_id).Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r[0]).Date));
             for (int n = 0; ; n++)
             {
                 DateTime fecha = f_dat_visita(p_mod_visita, tipo, n);
                 if (fecha > fin)
                     break;
-                // a date that keeps its visit with an OT (not deactivated above) is not projected again
-                if (tablas.f_dtt_ejecutarParametros("select id from cnt_visitaFija where id_contratoEquipo = @p0 and cast(fecha_ff as date) = @p1 and active = 1",
-                    contratoEquipo.a_int_id, fecha.Date).Rows.Count > 0)
+                if (conOT.Contains(fecha.Date))
                     continue;
                 var visita = new cnt_visitaFija(m_int_idUsuario) { a_int_id_contratoEquipo = contratoEquipo.a_int_id, a_dat_fecha_ff = fecha, a_int_id_documento_ot = 0 };
                 error = visita.f_strInsertar(m_str_uid, m_str_eid);

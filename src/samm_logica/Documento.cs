@@ -39,7 +39,7 @@ namespace samm_logica
         }
 
         /// <summary>
-        /// Moves the document to the state, keeps the message on it and in its history (mensaje and notas) (with the date given, else now),
+        /// Moves the document to the state, keeps the message on it and in its history's mensaje and notas (with the date given, else now),
         /// and mails the recipients of p_dtt_email (column email) when p_bol_notificar, with the files attached.
         /// "" when done, else the error.
         /// </summary>
