@@ -50,7 +50,7 @@ namespace BRIVINEX.View
                         string l_str_nombreArchivo = Path.GetFileName(l_str_urlArchivo).ToString();
 
                         HttpContext.Current.Response.Clear();
-                        HttpContext.Current.Response.ContentType = l_str_archivoDatos[l_str_archivoDatos.Length - 1];
+                        HttpContext.Current.Response.ContentType = MimeMapping.GetMimeMapping(l_str_nombreArchivo);
                         HttpContext.Current.Response.AppendHeader("Content-Disposition", "attachment; filename=" + l_str_nombreArchivo);
                         HttpContext.Current.Response.TransmitFile(l_str_urlArchivo);
                         HttpContext.Current.Response.Flush();
@@ -86,9 +86,9 @@ namespace BRIVINEX.View
             {
                 string Url = "{0}/api/cli/archivoAWS?id={1}&t={2}";
 
-                System.Uri l_str_urlb = System.Web.HttpContext.Current.Request.Url;
+                // La url base es la del sitio en la configuración (urlAPI), no la del encabezado Host de la petición
                 string l_str_url = String.Format(Url,
-                    l_str_urlb.OriginalString.Substring(0, l_str_urlb.OriginalString.IndexOf("/View/")), idArchivo, token);
+                    System.Web.Configuration.WebConfigurationManager.AppSettings["urlAPI"].TrimEnd('/'), idArchivo, token);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(l_str_url);
 
@@ -108,6 +108,7 @@ namespace BRIVINEX.View
                 {
                     var reader = new StreamReader(webException.Response.GetResponseStream());
                     string bodyResponse = reader.ReadToEnd();
+                    webException.Response.Close();
                     string message = $"mensaje: { webException.Message}; statusCode: {webException.Status.ToString()}; bodyResponse: {bodyResponse}";
 
                     l_str_responseTexto = "Fallo al consumir el WS de Reporte ArchivoAWS|" + message;

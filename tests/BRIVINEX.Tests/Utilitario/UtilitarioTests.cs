@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -97,6 +100,30 @@ namespace BRIVINEX.Tests.Utilitario
             var r = m_sitio.Enviar("GET", "api/util/reenvio", null, Sitio.Basic());
             var respuesta = ((JArray)r.Json).Single(x => (string)x["id_peticion"] == id);
             Assert.StartsWith("{respuesta:200", (string)respuesta["respuesta"]);
+        }
+
+        [Fact]
+        public void DescargarArchivo_PedidaConElNombrePublicoDelSitio()
+        {
+            // the site's public name (a reserved one this machine cannot resolve), as a proxy passes it: the page still calls the site at urlAPI
+            string llave = Unico("P") + ".txt";
+            Assert.True(m_sitio.Cliente.PutAsync("http://127.0.0.1:8094/click-brivinex/click/" + llave, new ByteArrayContent(Encoding.UTF8.GetBytes("bytes " + llave))).Result.IsSuccessStatusCode);
+            string id = m_sitio.Sql($"insert into gen_archivo (archivo, archivo_codigo, tabla, idObjeto) values ('{llave}', '{llave}', 'doc_documento_ot', 0); select last_insert_id();");
+            var pedido = new HttpRequestMessage(HttpMethod.Get, m_sitio.Url + $"View/DescargarArchivo.aspx?id={Cifrar(id)}&t={Cifrar("admin:" + m_sitio.Sql("select clave from seg_usuario where id = 1"))}");
+            pedido.Headers.Host = "brivinex.example";
+            Assert.Equal("bytes " + llave, m_sitio.Cliente.SendAsync(pedido).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>A download link value: Base64 of IV + AES-256-CBC under the SHA-256 of the setting llaveEnlaceArchivo, URL-encoded.</summary>
+        private static string Cifrar(string texto)
+        {
+            using (var aes = Aes.Create())
+            using (var sha = SHA256.Create())
+            {
+                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes("brivinex-enlace-archivo-local"));
+                byte[] datos = Encoding.UTF8.GetBytes(texto);
+                return Uri.EscapeDataString(Convert.ToBase64String(aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(datos, 0, datos.Length)).ToArray()));
+            }
         }
 
         [Fact]
