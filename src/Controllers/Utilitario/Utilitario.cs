@@ -198,8 +198,7 @@ namespace Controllers.Utilitario
                                 string resultado = reader.ReadToEnd();
                                 resultado = resultado.Replace("\"", "");
                                 resultado = resultado.Replace("<Error>", "").Replace("</Error>", "").Replace("<", "").Replace("/>", "");
-                                job_respuesta.Add(JObject.Parse("{\"respuesta\":\"" + resultado + "\",\"id_peticion\":\"" +
-                                                                idPeticion + "\"}"));
+                                job_respuesta.Add(new JObject { { "respuesta", resultado }, { "id_peticion", idPeticion } });
                             }
                         }
                     }

@@ -103,6 +103,19 @@ namespace BRIVINEX.Tests.Utilitario
         }
 
         [Fact]
+        public void Reenvio_RespuestaConComillasEscapadas()
+        {
+            // the partner's reply holds a quoted word, so its JSON text carries \"
+            string ruta = "/reenvio/" + Unico("r");
+            Assert.True(m_sitio.Cliente.PutAsync("http://127.0.0.1:8093/_respuesta" + ruta, new StringContent("{\"state\":true,\"message\":\"OT \\\"7\\\" recibida\"}")).Result.IsSuccessStatusCode);
+            string json = Path.Combine(Sitio.Raiz, "var", Unico("reenvio") + ".json");
+            File.WriteAllText(json, "{}");
+            string id = m_sitio.Sql($"insert into seg_registroPeticion (id_usuario, url, rutaJSON, reenviar, esExitosa) values (1, 'http://127.0.0.1:8093{ruta}', '{json}', 1, 0); select last_insert_id();");
+            var respuesta = ((JArray)m_sitio.Enviar("GET", "api/util/reenvio", null, Sitio.Basic()).Json).Single(x => (string)x["id_peticion"] == id);
+            Assert.Contains("recibida", (string)respuesta["respuesta"]);
+        }
+
+        [Fact]
         public void DescargarArchivo_PedidaConElNombrePublicoDelSitio()
         {
             // the site's public name (a reserved one this machine cannot resolve), as a proxy passes it: the page still calls the site at urlAPI
