@@ -230,12 +230,17 @@ namespace Controllers.Utilitario
                 m_str_codigo = info.SelectToken("codigo")?.ToString();
                 m_bln_principal = m_str_codigo == "PRINCIPAL";
 
-                m_str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
-                    tabla, info.SelectToken(
-                        "descripcion").ToString(),
-                    info.SelectToken("base64").ToString(), info.SelectToken("nombre").ToString(),
-                    ubicacionServicio + "\\archivos\\" + tabla + "\\" +
-                    info.SelectToken("id").ToString() + "\\", m_bln_principal, m_int_idUsuario, m_str_uid, m_str_eid);
+                // La tabla, el id y el nombre deben dejar el archivo dentro de la carpeta de adjuntos
+                if (!f_bol_dentroDeCarpeta(ubicacionServicio + "\\archivos\\", ubicacionServicio + "\\archivos\\" + tabla + "\\" +
+                    info.SelectToken("id") + "\\" + info.SelectToken("nombre")))
+                    m_str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
+                else
+                    m_str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
+                        tabla, info.SelectToken(
+                            "descripcion").ToString(),
+                        info.SelectToken("base64").ToString(), info.SelectToken("nombre").ToString(),
+                        ubicacionServicio + "\\archivos\\" + tabla + "\\" +
+                        info.SelectToken("id").ToString() + "\\", m_bln_principal, m_int_idUsuario, m_str_uid, m_str_eid);
 
                 if (m_str_mensaje == "")
                     m_str_mensaje = "ok|" + info.SelectToken("descripcion").ToString();
@@ -244,6 +249,13 @@ namespace Controllers.Utilitario
             }
 
             return listaRespuestas.ToString();
+        }
+
+        /// <summary>Si la ruta (con "\" como separador, igual que en Windows) queda dentro de la carpeta.</summary>
+        private static bool f_bol_dentroDeCarpeta(string p_str_carpeta, string p_str_ruta)
+        {
+            string carpeta = Path.GetFullPath(p_str_carpeta.Replace('\\', Path.DirectorySeparatorChar));
+            return Path.GetFullPath(p_str_ruta.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(carpeta);
         }
 
         public string f_str_definiciones(string p_str_app)
