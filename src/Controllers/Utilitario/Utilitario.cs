@@ -341,6 +341,9 @@ namespace Controllers.Utilitario
 
         private DataTable fp_dtt_consultarRegistros(string p_str_tabla, string p_str_filtro)
         {
+            // El nombre de la tabla va en el SQL: debe ser el de una tabla o vista de la base de datos
+            if (capadatos.samm_datos.tablas.f_lst_columnas(p_str_tabla).Count == 0)
+                throw new ApplicationException("No existe la tabla " + p_str_tabla);
             var tmp = samm_logica.Aplicacion.f_dtt_datosXtabla(p_str_tabla, p_str_filtro,
                 "id," + p_str_tabla + "_prefijo prefijo," + p_str_tabla + "_documento_numero numero,'' resultado",
                 m_str_eid);
