@@ -1050,7 +1050,7 @@ namespace Controllers.Utilitario
         public void f_vd_eliminarTemp()
         {
             string tempPath = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString() +
-                              "archivos\\temp";
+                              "\\archivos\\temp";
 
             string[] fileList = Directory.GetFiles(tempPath);
             string[] directoryList = Directory.GetDirectories(tempPath);
