@@ -306,7 +306,7 @@ namespace Controllers.Utilitario {
             IUtilizacionServicios t_us_instancia = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
             string t_str_ruta = HttpContext.Current.Request.Url.AbsoluteUri;
             Usuario t_usuario = new Usuario();
-            // Never marks the request row.
+            // Marks the request row only on failure.
             int t_int_idRpeticion = t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_logComprimir", string.Empty);
 
             try {
@@ -314,6 +314,7 @@ namespace Controllers.Utilitario {
                 // through unparsed, so its format is checked only by the utility code, if at all.
                 new Utilitario(t_usuario.m_int_idUsuario, t_usuario.m_str_eid, t_usuario.m_str_uid).f_vd_logComprimir(HttpContext.Current.Server.MapPath("~"), fechaCompresion);
             } catch (Exception e) {
+                t_us_instancia.s_marcarRespuestaPeticion(t_int_idRpeticion, false, respuesta.ERROR + "|" + e.Message + "|" + e.StackTrace);
                 // Failures return an error array with HTTP 200, while success returns an empty
                 // 200, so the only success signal is an empty body.
                 return Ok(MiscelaneaWS.f_jar_armarRespuestaError(e.Message));
@@ -331,14 +332,15 @@ namespace Controllers.Utilitario {
             IUtilizacionServicios t_us_instancia = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
             string t_str_ruta = HttpContext.Current.Request.Url.AbsoluteUri;
             Usuario t_usuario = new Usuario();
-            // The request id is discarded, so this call's outcome is never recorded.
-            t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_eliminarTemp", string.Empty);
+            // The request row is marked only on failure.
+            int t_int_idRpeticion = t_us_instancia.f_int_registrarPeticion(t_usuario.m_int_idUsuario, "[" + MiscelaneaWS.f_str_getUserIP() + "] [" + t_str_ruta + "]", "util", "f_eliminarTemp", string.Empty);
 
             try {
                 // Deletes temporary files for the whole service with no arguments, so any user
                 // passing both auth filters can trigger it.
                 new Utilitario(t_usuario.m_int_idUsuario, t_usuario.m_str_eid, t_usuario.m_str_uid).f_vd_eliminarTemp();
             } catch (Exception e) {
+                t_us_instancia.s_marcarRespuestaPeticion(t_int_idRpeticion, false, respuesta.ERROR + "|" + e.Message + "|" + e.StackTrace);
                 return Ok(MiscelaneaWS.f_jar_armarRespuestaError(e.Message));
             }
             return Ok();
