@@ -886,6 +886,8 @@ namespace Controllers.Utilitario
         private void sp_finalizarRegistroReporteMasivo(string p_str_dir)
         {
             var _path = WebConfigurationManager.AppSettings["ubicacionSitioPrincipal"] + "/archivos/temp/" + p_str_dir;
+            // sin registros no se creó la carpeta: el zip sale vacío
+            Directory.CreateDirectory(_path);
             ZipFile.CreateFromDirectory(_path, _path + ".zip");
             
         }
