@@ -803,11 +803,10 @@ namespace Controllers.Utilitario
                     {
                         if (!fp_bol_reporteMasivoCancelado())
                         {
+                            // las llaves van en el formato, no en el texto armado, para que un código con "-" quede igual
                             txtError = fp_str_generarReporte(string
-                                .Format(cstrFormatJson, jsonReportRequest["reporte_codigo"],
-                                    dr["id"])
-                                .Replace("|", "{")
-                                .Replace("-", "}"));
+                                .Format(cstrFormatJson.Replace("|", "{{").Replace("-", "}}"), jsonReportRequest["reporte_codigo"],
+                                    dr["id"]));
 
                             s_registrarResultadoReporte(dr["id"].ToString(), txtError,
                                 ref dsDetalleReporteMasivo);
@@ -855,9 +854,8 @@ namespace Controllers.Utilitario
                         foreach (DataRow row in dtt_OTTs.Rows)
                         {
                             fp_generarReporteAsync(
-                                string.Format(cstrFormatJson, t_job["reporte_codigo"], row["id"])
-                                .Replace("|", "{")
-                                .Replace("-", "}"), strCarpeta);
+                                string.Format(cstrFormatJson.Replace("|", "{{").Replace("-", "}}"), t_job["reporte_codigo"], row["id"]),
+                                strCarpeta);
                         }
 
                         sp_finalizarRegistroReporteMasivo(strCarpeta);

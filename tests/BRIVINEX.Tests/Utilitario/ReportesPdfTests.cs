@@ -95,6 +95,23 @@ namespace BRIVINEX.Tests.Utilitario
         }
 
         [Fact]
+        public void DocumentoMasivoZip_CodigoDeReporteConGuion()
+        {
+            string codigo = Datos(out int[] ids), conGuion = "OT-" + codigo;
+            string reporte = m_sitio.Sql($"update rep_reporte set reporte_codigo = '{conGuion}' where reporte_codigo = '{codigo}'; select id from rep_reporte where reporte_codigo = '{conGuion}'");
+            string usuario = Usuario();
+            try
+            {
+                var r = m_sitio.Enviar("POST", "api/util/documentoMasivoZip", PedidoMasivo(conGuion, $"id = {ids[0]}"), Sitio.Basic(usuario, "c"));
+                Assert.Contains(Directory.GetFiles(Path.Combine(m_str_sitio, ((string)r.Json["detalle"]).Replace('\\', '/').TrimStart('.', '/')), "*.pdf"), f => Path.GetFileName(f).StartsWith("reporte_" + reporte + "_" + ids[0] + "_"));
+            }
+            finally
+            {
+                m_sitio.Sql($"update seg_registroPeticion set active = 0 where registroPeticion_codigo = 'reporteMasivo' and id_usuario = (select id from seg_usuario where usuario = '{usuario}')");
+            }
+        }
+
+        [Fact]
         public void ReporteMasivo_OtroUsuarioConReporteEnCursoLoImpide()
         {
             string codigo = Datos(out int[] ids);
