@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -49,7 +50,9 @@ namespace BRIVINEX.Tests.Servicios
             int contrato = Datos.Id(s, "INSERT INTO cnt_contrato (contrato, id_tercero, id_subtipoDocumento) VALUES ('Contrato " + d.u + "', " + d.tercero + ", " + sub + ")");
             int ce = Datos.Id(s, "INSERT INTO cnt_contratoEquipo (id_contrato, id_equipo, valor) VALUES (" + contrato + ", " + d.equipo + ", 50)");
             s.Sql("INSERT INTO cnt_visitaFija (id_contratoEquipo, fecha_ff) VALUES (" + ce + ", NOW()), (" + ce + ", DATE_FORMAT(NOW(), '%Y-%m-01'))");
-            var r = s.Enviar("GET", "api/cli/fenrofen/otsMensuales").Json;
+            // the monthly OTs are made only for an authenticated caller
+            Assert.Equal(HttpStatusCode.Unauthorized, s.Enviar("GET", "api/cli/fenrofen/otsMensuales").Estado);
+            var r = s.Enviar("GET", "api/cli/fenrofen/otsMensuales", null, Sitio.Basic()).Json;
             // other tests' visits of this month may fail; none of the errors is of this contract
             Assert.DoesNotContain("id_contrato = " + contrato + " ", (string)r["descripcion"]);
             Assert.Equal("P" + d.u + "-1\t" + d.equipo + "\t100.00\t2", s.Sql("SELECT CONCAT(d.prefijo, '-', d.documento_numero), d.id_equipo, d.valorTotal, COUNT(v.id) FROM doc_documento d "

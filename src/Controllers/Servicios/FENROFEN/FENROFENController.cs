@@ -9,7 +9,8 @@ using Controllers.Miscelanea;
 
 namespace Controllers.Servicios.FENROFEN
 {
-    [AllowAnonymous]
+    [Authorize]
+    [BasicAuthFilter]
     [RoutePrefix("api/cli/fenrofen")]
     public class FENROFENController : ApiController
     {
