@@ -57,6 +57,10 @@ namespace BRIVINEX.Tests.Servicios
             string configuracion = m_sitio.Sql($"select id from gen_configuracionServicio where id_tercero = {tercero} and id_tipoServicio = {tipo} and id_catalogo = {actividad}");
             Assert.Equal(new JObject { { "respuesta", 200 }, { "codigo", $"PL{u}-01" }, { "descripcion", "" }, { "id", int.Parse(configuracion) } }, servicios[0]);
             Assert.Equal($"La actividad 'Otra' con codigo PL{u}-01 no puede ser modificada", (string)servicios[1]["descripcion"]);
+            // the cause sent after its services still gets its own configuration, with catalogue zero
+            var causa = m_sitio.Enviar("POST", "api/cli/selviro/causas", new JObject { { "causas", new JArray(
+                new JObject { { "ramo", "R" + u }, { "producto", "P1" }, { "causa", "S" + u }, { "descripcion", "Causa" } }) } }, m_sitio.Token()).Json["causas"][0];
+            Assert.Equal(m_sitio.Sql($"select id from gen_configuracionServicio where id_tercero = {tercero} and id_tipoServicio = {tipo} and id_catalogo = 0"), (string)causa["id"]);
         }
     }
 }

@@ -130,10 +130,10 @@ namespace Controllers.Servicios.SELVIRO
                             {
                                 DataTable l_conf = new ConsultaBD().f_dtt_datosXtabla(
                                     "gen_configuracionServicio",
-                                    $"id_tercero = {l_int_idTercero} and id_tipoServicio = {l_int_idCausa}",
+                                    $"id_tercero = {l_int_idTercero} and id_tipoServicio = {l_int_idCausa} and id_catalogo = 0",
                                     "id", m_str_eid);
-                                // The configuration row is created only once per third party and
-                                // service type; a repeat request returns the existing id.
+                                // The configuration row with catalogue zero is created only once per
+                                // third party and service type; a repeat request returns the existing id.
                                 if (l_conf.Rows.Count == 0)
                                 {
                                     // Zero for the catalogue marks the configuration that links
