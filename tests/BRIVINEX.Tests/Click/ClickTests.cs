@@ -124,6 +124,17 @@ namespace BRIVINEX.Tests.Click
         }
 
         [Fact]
+        public void Reporte_SinFechaDeCancelacionNiUbicacion_SeGuarda()
+        {
+            int ot = Ot();
+            var tarea = Tarea("On-Site");
+            tarea.Remove("CancellationDate");
+            tarea.Remove("LocationInfo");
+            Assert.Equal(Ok, Reportar("UpdateAsset", new JObject { { "Task", tarea } }));
+            Assert.Equal("1", m_sitio.Sql($"select count(*) from ort_reporteTecnico where `id_documento.ot` = {ot}"));
+        }
+
+        [Fact]
         public void AttachDL_GuardaElObjetoDeS3ComoArchivoDeLaOT()
         {
             int ot = Ot();

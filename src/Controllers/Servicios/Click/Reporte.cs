@@ -557,12 +557,12 @@ namespace Controllers.Servicios.Click
             int id_atributo = f_idAtributo(valorJs);
             if (llaveJs == "")
             {
-                valor = p_job_request.SelectToken(valorJs).ToString();
+                valor = p_job_request.SelectToken(valorJs)?.ToString();
             }
             else
             {
                 valor = null;
-                JArray jar_procesarAtributo = JArray.Parse(p_job_request.SelectToken(llaveJs).ToString());
+                JArray jar_procesarAtributo = JArray.Parse(p_job_request.SelectToken(llaveJs)?.ToString() ?? "[]");
                 foreach (JObject atrib in jar_procesarAtributo)
                 {
                     if (atrib.SelectToken(valorJs) != null)
