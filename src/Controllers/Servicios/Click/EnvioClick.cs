@@ -311,7 +311,7 @@ namespace Controllers.Servicios.Click
                 request.Headers["Authorization"] = "Basic " + m_str_creadenciales;
                 // Like line 160, this changes the protocol for the whole process. It happens
                 // before GetResponse, so it applies to this token call.
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 StreamReader strRead = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8);
                 Stream resStream = response.GetResponseStream();

@@ -1851,7 +1851,7 @@ namespace Controllers.Servicios.Click
                 string authInfo = user + ":" + password;
                 authInfo = Convert.ToBase64String(Encoding.Default.GetBytes(authInfo));
                 request.Headers["Authorization"] = "Basic " + authInfo;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 var response = (HttpWebResponse)request.GetResponse();
                 new StreamReader(response.GetResponseStream(), Encoding.UTF8);
 
