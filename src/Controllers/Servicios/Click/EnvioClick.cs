@@ -181,15 +181,16 @@ namespace Controllers.Servicios.Click
                 request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(m_str_usuarioRest)));
                 request.Headers.Add("Accept-Encoding", "gzip, deflate");
                 request.UseDefaultCredentials = false;
-                using (var oStreamWriter = new StreamWriter(request.GetRequestStream()))
-                {
-                    oStreamWriter.Write(strPost);
-                    oStreamWriter.Flush();
-                    oStreamWriter.Close();
-                }
 
                 try
                 {
+                    using (var oStreamWriter = new StreamWriter(request.GetRequestStream()))
+                    {
+                        oStreamWriter.Write(strPost);
+                        oStreamWriter.Flush();
+                        oStreamWriter.Close();
+                    }
+
                     using (WebResponse response = request.GetResponse())
                     {
                         using (Stream resStream = response.GetResponseStream())
