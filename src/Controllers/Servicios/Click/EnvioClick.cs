@@ -197,10 +197,10 @@ namespace Controllers.Servicios.Click
                         {
                             if (resStream != null)
                             { 
-                                // Every successful body goes through GZip decompression before it
-                                // is read as text, to match the gzip request in the
-                                // Accept-Encoding header.
-                                using (MemoryStream ms = new MemoryStream(DecompressData(ReadFullyStream(resStream))))
+                                // A successful body sent gzip-compressed (Content-Encoding: gzip, as
+                                // asked in the Accept-Encoding header) goes through GZip
+                                // decompression before it is read as text; any other is read as is.
+                                using (MemoryStream ms = new MemoryStream(response.Headers["Content-Encoding"] == "gzip" ? DecompressData(ReadFullyStream(resStream)) : ReadFullyStream(resStream)))
                                 {
                                     using (StreamReader streamReader = new StreamReader(ms))
                                     {
@@ -224,7 +224,7 @@ namespace Controllers.Servicios.Click
                     // "StatusCode:".
                     if (webException.Response != null)
                     {
-                        HttpWebResponse errorResponse = (HttpWebResponse)webException.Response;
+                        using HttpWebResponse errorResponse = (HttpWebResponse)webException.Response;
                         // Error bodies are read as they arrive, without the gzip step used for
                         // successful responses.
                         strResponseFromServer = new StreamReader(errorResponse?.GetResponseStream()).ReadToEnd();
@@ -313,7 +313,7 @@ namespace Controllers.Servicios.Click
                 // Like line 160, this changes the protocol for the whole process. It happens
                 // before GetResponse, so it applies to this token call.
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 StreamReader strRead = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8);
                 Stream resStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(resStream);

@@ -1659,7 +1659,7 @@ namespace Controllers.Servicios.Click
             string[] arr_aux = p_str_nombreOriginal.Split('.');
             if (p_str_nombreNuevo.Contains("."))
             {
-                p_str_nombreNuevo = p_str_nombreNuevo.Substring(0, p_str_nombreNuevo.Length - (arr_aux[arr_aux.Length - 1].Length + 1));
+                p_str_nombreNuevo = p_str_nombreNuevo.Substring(0, p_str_nombreNuevo.LastIndexOf('.'));
             }
 
             return p_str_nombreNuevo + "_" + p_int_idArchivo.ToString() + "." +
@@ -1852,7 +1852,7 @@ namespace Controllers.Servicios.Click
                 authInfo = Convert.ToBase64String(Encoding.Default.GetBytes(authInfo));
                 request.Headers["Authorization"] = "Basic " + authInfo;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 new StreamReader(response.GetResponseStream(), Encoding.UTF8);
 
                 var dataStream = response.GetResponseStream();

@@ -51,9 +51,9 @@ namespace Controllers.Servicios.Click
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
                 rta = objReporte.f_str_reportar(s, out json_errores);
-                // This check is case-sensitive while the final mapping below lowercases, so an
-                // "OK|" result is logged as an error yet answered with Status='1'.
-                if (rta.StartsWith("ok|"))
+                // This check ignores case, as the final mapping below does, so the log and the
+                // reply agree.
+                if (rta.ToLower().StartsWith("ok|"))
                     objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, json_errores);
                 else
                     objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, json_errores);
@@ -66,11 +66,11 @@ namespace Controllers.Servicios.Click
                 objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, json_errores);
             }
             // The scheduler gets XML: Status='1' only for an "ok|" result, otherwise the result or
-            // message is wrapped unescaped in an Error element.
+            // message is wrapped, its markup characters escaped, in an Error element.
             if (rta.ToLower().StartsWith("ok|"))
                 rta = "<MessageResult Status='1'/>";
             else
-                rta = "<Error>" + rta + "</Error>";
+                rta = "<Error>" + System.Security.SecurityElement.Escape(rta) + "</Error>";
 
             return rta;
         }
@@ -96,7 +96,7 @@ namespace Controllers.Servicios.Click
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
                 rta = objReporte.f_str_reportar(s, out json_errores);
-                // Unlike the plain report action, this prefix test ignores case, so the log and
+                // As in the plain report action, this prefix test ignores case, so the log and
                 // the reply always agree here.
                 if (rta.ToLower().StartsWith("ok|"))
                     objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, json_errores);
@@ -111,7 +111,7 @@ namespace Controllers.Servicios.Click
             if (rta.ToLower().StartsWith("ok|"))
                 rta = "<MessageResult Status='1'/>";
             else
-                rta = "<Error>" + rta + "</Error>";
+                rta = "<Error>" + System.Security.SecurityElement.Escape(rta) + "</Error>";
 
             return rta;
         }
