@@ -98,7 +98,12 @@ namespace BRIVINEX.Tests.Click
         public void CompleteTask_DaALaOTSuReporteYEstadoYConfirmaAClick()
         {
             int ot = Ot();
+            m_sitio.Sql(@"insert into cat_atributo (atributo, atributo_codigo) select c, c from (select 'CS_NUMBER' c union select 'CS_TOTALARCHIVOS') a
+                where not exists (select 1 from cat_atributo x where x.atributo_codigo = a.c);");
             Assert.Equal(Ok, Reportar("CompleteTask", new JObject { { "Task", Tarea("Completed") } }));
+            // the task's Number and its count of attachments are kept on the OT
+            Assert.Equal("7,0", m_sitio.Sql($@"select group_concat(a.documentoAtributo order by c.atributo_codigo) from doc_documentoAtributo a
+                join cat_atributo c on c.id = a.id_atributo where a.id_documento = {ot} and c.atributo_codigo in ('CS_NUMBER', 'CS_TOTALARCHIVOS')"));
             Assert.Equal($"RT-{m_sitio.Sql($"select id from ort_reporteTecnico where `id_documento.ot` = {ot}")}\tRevisado {m_clave}\t2.5",
                 m_sitio.Sql($"select reporteTecnico_codigo, trabajos, horas from ort_reporteTecnico where `id_documento.ot` = {ot}"));
             // no attachments in every list: the OT closes incomplete; its ticket is finished

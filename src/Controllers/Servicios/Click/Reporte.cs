@@ -476,7 +476,7 @@ namespace Controllers.Servicios.Click
             { return; }
 
             DataTable TablaAtributo = doc_documentoAtributo.f_dttdoc_documentoAtributos("id_documento="
-                + p_intIdOT.ToString() + "and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
+                + p_intIdOT.ToString() + " and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
 
             if (TablaAtributo.Rows.Count == 0)
             {
@@ -519,7 +519,7 @@ namespace Controllers.Servicios.Click
             { return; }
 
             DataTable TablaAtributo = doc_documentoAtributo.f_dttdoc_documentoAtributos("id_documento="
-                + p_intIdOT.ToString() + "and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
+                + p_intIdOT.ToString() + " and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
 
             if (TablaAtributo.Rows.Count == 0)
             {
@@ -1565,7 +1565,7 @@ namespace Controllers.Servicios.Click
                             int i_idCantidadArchivos = f_idAtributo(CS_TOTALARCHIVOS);
                             DataTable dt_atributoPrecargado = doc_documentoAtributo.f_dttdoc_documentoAtributos(
                                 "id_documento=" + intIdOt.ToString() +
-                                "and id_atributo=" + i_idCantidadArchivos.ToString() + "and documentoAtributo_codigo !='SC'",
+                                " and id_atributo=" + i_idCantidadArchivos.ToString() + " and documentoAtributo_codigo !='SC'",
                                 "", "id", m_str_eid);
                             if (dt_atributoPrecargado.Rows.Count == 1)
                             {
