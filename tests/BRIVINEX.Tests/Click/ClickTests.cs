@@ -98,7 +98,12 @@ namespace BRIVINEX.Tests.Click
         public void CompleteTask_DaALaOTSuReporteYEstadoYConfirmaAClick()
         {
             int ot = Ot();
+            m_sitio.Sql(@"insert into cat_atributo (atributo, atributo_codigo) select c, c from (select 'CS_NUMBER' c union select 'CS_TOTALARCHIVOS') a
+                where not exists (select 1 from cat_atributo x where x.atributo_codigo = a.c);");
             Assert.Equal(Ok, Reportar("CompleteTask", new JObject { { "Task", Tarea("Completed") } }));
+            // the task's Number and its count of attachments are kept on the OT
+            Assert.Equal("7,0", m_sitio.Sql($@"select group_concat(a.documentoAtributo order by c.atributo_codigo) from doc_documentoAtributo a
+                join cat_atributo c on c.id = a.id_atributo where a.id_documento = {ot} and c.atributo_codigo in ('CS_NUMBER', 'CS_TOTALARCHIVOS')"));
             Assert.Equal($"RT-{m_sitio.Sql($"select id from ort_reporteTecnico where `id_documento.ot` = {ot}")}\tRevisado {m_clave}\t2.5",
                 m_sitio.Sql($"select reporteTecnico_codigo, trabajos, horas from ort_reporteTecnico where `id_documento.ot` = {ot}"));
             // no attachments in every list: the OT closes incomplete; its ticket is finished
@@ -121,6 +126,17 @@ namespace BRIVINEX.Tests.Click
             Assert.Equal("Garantia " + m_clave, m_sitio.Sql($"select documentoAtributo from doc_documentoAtributo where id_documento = {ot}"));
             Assert.Equal(Ok, Reportar("IncompleteTask", new JObject { { "Task", Tarea("Incompleted") } }));
             Assert.Equal("3", m_sitio.Sql($"select count(*) from ort_reporteTecnico where `id_documento.ot` = {ot}"));
+        }
+
+        [Fact]
+        public void Reporte_SinFechaDeCancelacionNiUbicacion_SeGuarda()
+        {
+            int ot = Ot();
+            var tarea = Tarea("On-Site");
+            tarea.Remove("CancellationDate");
+            tarea.Remove("LocationInfo");
+            Assert.Equal(Ok, Reportar("UpdateAsset", new JObject { { "Task", tarea } }));
+            Assert.Equal("1", m_sitio.Sql($"select count(*) from ort_reporteTecnico where `id_documento.ot` = {ot}"));
         }
 
         [Fact]

@@ -181,25 +181,26 @@ namespace Controllers.Servicios.Click
                 request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(m_str_usuarioRest)));
                 request.Headers.Add("Accept-Encoding", "gzip, deflate");
                 request.UseDefaultCredentials = false;
-                using (var oStreamWriter = new StreamWriter(request.GetRequestStream()))
-                {
-                    oStreamWriter.Write(strPost);
-                    oStreamWriter.Flush();
-                    oStreamWriter.Close();
-                }
 
                 try
                 {
+                    using (var oStreamWriter = new StreamWriter(request.GetRequestStream()))
+                    {
+                        oStreamWriter.Write(strPost);
+                        oStreamWriter.Flush();
+                        oStreamWriter.Close();
+                    }
+
                     using (WebResponse response = request.GetResponse())
                     {
                         using (Stream resStream = response.GetResponseStream())
                         {
                             if (resStream != null)
                             { 
-                                // Every successful body goes through GZip decompression before it
-                                // is read as text, to match the gzip request in the
-                                // Accept-Encoding header.
-                                using (MemoryStream ms = new MemoryStream(DecompressData(ReadFullyStream(resStream))))
+                                // A successful body sent gzip-compressed (Content-Encoding: gzip, as
+                                // asked in the Accept-Encoding header) goes through GZip
+                                // decompression before it is read as text; any other is read as is.
+                                using (MemoryStream ms = new MemoryStream(response.Headers["Content-Encoding"] == "gzip" ? DecompressData(ReadFullyStream(resStream)) : ReadFullyStream(resStream)))
                                 {
                                     using (StreamReader streamReader = new StreamReader(ms))
                                     {
@@ -223,7 +224,7 @@ namespace Controllers.Servicios.Click
                     // "StatusCode:".
                     if (webException.Response != null)
                     {
-                        HttpWebResponse errorResponse = (HttpWebResponse)webException.Response;
+                        using HttpWebResponse errorResponse = (HttpWebResponse)webException.Response;
                         // Error bodies are read as they arrive, without the gzip step used for
                         // successful responses.
                         strResponseFromServer = new StreamReader(errorResponse?.GetResponseStream()).ReadToEnd();
@@ -311,8 +312,8 @@ namespace Controllers.Servicios.Click
                 request.Headers["Authorization"] = "Basic " + m_str_creadenciales;
                 // Like line 160, this changes the protocol for the whole process. It happens
                 // before GetResponse, so it applies to this token call.
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+                using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 StreamReader strRead = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8);
                 Stream resStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(resStream);

@@ -476,7 +476,7 @@ namespace Controllers.Servicios.Click
             { return; }
 
             DataTable TablaAtributo = doc_documentoAtributo.f_dttdoc_documentoAtributos("id_documento="
-                + p_intIdOT.ToString() + "and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
+                + p_intIdOT.ToString() + " and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
 
             if (TablaAtributo.Rows.Count == 0)
             {
@@ -519,7 +519,7 @@ namespace Controllers.Servicios.Click
             { return; }
 
             DataTable TablaAtributo = doc_documentoAtributo.f_dttdoc_documentoAtributos("id_documento="
-                + p_intIdOT.ToString() + "and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
+                + p_intIdOT.ToString() + " and id_atributo=" + a_intIdAtributo.ToString(), "", "id", m_str_eid);
 
             if (TablaAtributo.Rows.Count == 0)
             {
@@ -557,12 +557,12 @@ namespace Controllers.Servicios.Click
             int id_atributo = f_idAtributo(valorJs);
             if (llaveJs == "")
             {
-                valor = p_job_request.SelectToken(valorJs).ToString();
+                valor = p_job_request.SelectToken(valorJs)?.ToString();
             }
             else
             {
                 valor = null;
-                JArray jar_procesarAtributo = JArray.Parse(p_job_request.SelectToken(llaveJs).ToString());
+                JArray jar_procesarAtributo = JArray.Parse(p_job_request.SelectToken(llaveJs)?.ToString() ?? "[]");
                 foreach (JObject atrib in jar_procesarAtributo)
                 {
                     if (atrib.SelectToken(valorJs) != null)
@@ -1565,7 +1565,7 @@ namespace Controllers.Servicios.Click
                             int i_idCantidadArchivos = f_idAtributo(CS_TOTALARCHIVOS);
                             DataTable dt_atributoPrecargado = doc_documentoAtributo.f_dttdoc_documentoAtributos(
                                 "id_documento=" + intIdOt.ToString() +
-                                "and id_atributo=" + i_idCantidadArchivos.ToString() + "and documentoAtributo_codigo !='SC'",
+                                " and id_atributo=" + i_idCantidadArchivos.ToString() + " and documentoAtributo_codigo !='SC'",
                                 "", "id", m_str_eid);
                             if (dt_atributoPrecargado.Rows.Count == 1)
                             {
@@ -1659,7 +1659,7 @@ namespace Controllers.Servicios.Click
             string[] arr_aux = p_str_nombreOriginal.Split('.');
             if (p_str_nombreNuevo.Contains("."))
             {
-                p_str_nombreNuevo = p_str_nombreNuevo.Substring(0, p_str_nombreNuevo.Length - (arr_aux[arr_aux.Length - 1].Length + 1));
+                p_str_nombreNuevo = p_str_nombreNuevo.Substring(0, p_str_nombreNuevo.LastIndexOf('.'));
             }
 
             return p_str_nombreNuevo + "_" + p_int_idArchivo.ToString() + "." +
@@ -1851,8 +1851,8 @@ namespace Controllers.Servicios.Click
                 string authInfo = user + ":" + password;
                 authInfo = Convert.ToBase64String(Encoding.Default.GetBytes(authInfo));
                 request.Headers["Authorization"] = "Basic " + authInfo;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                var response = (HttpWebResponse)request.GetResponse();
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                using var response = (HttpWebResponse)request.GetResponse();
                 new StreamReader(response.GetResponseStream(), Encoding.UTF8);
 
                 var dataStream = response.GetResponseStream();
