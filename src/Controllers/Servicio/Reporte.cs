@@ -490,7 +490,7 @@ namespace Controllers.Servicio
                 return;
             }
 
-            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + p_idProg + ".txt";
+            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + Path.GetFileName(p_idProg) + ".txt";
             if (System.IO.File.Exists(l_path))
             {
                 try
@@ -815,7 +815,7 @@ namespace Controllers.Servicio
             string l_tabla = "ort_reporteTecnico";
             string base64;
             string l_descripcion = "";
-            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + p_str_nombreArchivo + "att.txt";
+            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + Path.GetFileName(p_str_nombreArchivo) + "att.txt";
             string l_str_rutaArchivo = $@"{ConfigurationManager.AppSettings["ubicacionSitioPrincipal"]}\archivos\{l_tabla}\{a_int_idReporte}\";
             var l_func_archivo = FabricaArchivo.f_obj_obtenerArchivo();
             string l_reporteArchivo = l_func_archivo.f_str_leerArchivoTxt(l_path, out string l_mensaje, false);
