@@ -331,9 +331,9 @@ namespace Controllers.Documentos {
                     // is an error description.
                     if (resultado == "") {//Si se deconstruyo documento SAMM
                         IDocumentoServicio documentoServicio = FabricaDocumentos.obtenerDocumentoServicio(this.m_int_idUsuario, this.m_str_eid, this.m_str_uid);
-                        // The mensaje and codigo_estado fields are read unconditionally here, so
-                        // they must be present in every item that reaches this step.
-                        resultado = documentoServicio.f_str_cambiarEstadoDocumento(_tipodocumento, _subtipodocumento, _estadotipodocumento, item.SelectToken("mensaje").ToString(), item.SelectToken("codigo_estado").ToString(), _documento_codigo, _motivoestado_codigo, tablaEmail);
+                        // codigo_estado was checked above; an item without mensaje changes the
+                        // state with an empty message.
+                        resultado = documentoServicio.f_str_cambiarEstadoDocumento(_tipodocumento, _subtipodocumento, _estadotipodocumento, item.SelectToken("mensaje")?.ToString() ?? "", item.SelectToken("codigo_estado").ToString(), _documento_codigo, _motivoestado_codigo, tablaEmail);
                         //Si la respuesta es satisfactoria y el estado es de aprobación de cotización, se crea el documento SELVIRO
                      
                             if (resultado == "" && item["codigo_estado"].ToString() == "APROBACION COTIZACION CLARO") {

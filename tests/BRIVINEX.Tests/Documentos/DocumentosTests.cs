@@ -175,6 +175,19 @@ namespace BRIVINEX.Tests.Documentos
         }
 
         [Fact]
+        public void Confirma_ItemSinCorreoNiMensaje_CambiaSuEstadoSinLosCorreosDelAnterior()
+        {
+            Subtipo(2, "M");
+            int a = (int)Crear("ot", Documento("M", "MA" + m_clave))["id"], b = (int)Crear("ot", Documento("M", "MB" + m_clave))["id"];
+            var r = m_sitio.Enviar("POST", "api/docs/confirma", new JObject { { "documentos", new JArray(
+                new JObject { { "codigo_estado", "CER" + m_clave }, { "mensaje", "lista" }, { "documento_codigo", "MA" + m_clave }, { "email", "jefe@local.test" } },
+                new JObject { { "codigo_estado", "CER" + m_clave }, { "documento_codigo", "MB" + m_clave } }) } }, m_token).Json;
+            Assert.Equal(2, ((JArray)r["confirmaciones_ok"]).Count);
+            Assert.Equal("jefe@local.test", m_sitio.Sql($"select max(email) from doc_documento_estadoTipoDocumento where id_documento = {a}"));
+            Assert.Equal("", m_sitio.Sql($"select coalesce(max(email), '') from doc_documento_estadoTipoDocumento where id_documento = {b}"));
+        }
+
+        [Fact]
         public void Confirma_AprobarCotizacionCreaLaOTDeSELVIRO()
         {
             Subtipo(3, "Q");
