@@ -860,6 +860,7 @@ namespace Controllers.Servicio
             string l_path = HttpContext.Current.Server.MapPath("~/") + $@"plantillas\soporte\autoguardadoapp\{p_int_carpeta}";
             string l_reporteArchivo;
             string l_mensaje = string.Empty;
+            int l_int_idOT = a_int_idOT, l_int_idReporte = a_int_idReporte; // cada archivo fija sus ids; el reporte sigue con los suyos
 
             try
             {
@@ -885,6 +886,8 @@ namespace Controllers.Servicio
                 l_mensaje = ex.Message;
             }
 
+            a_int_idOT = l_int_idOT;
+            a_int_idReporte = l_int_idReporte;
             return l_mensaje;
         }
 

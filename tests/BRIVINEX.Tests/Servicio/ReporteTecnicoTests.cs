@@ -144,6 +144,27 @@ namespace BRIVINEX.Tests.Servicio
         }
 
         [Fact]
+        public void ReporteSinOtConImagenAutoguardada_CierraLaOTQueCrea()
+        {
+            Ot ot = NuevaOT();
+            string[] ids = m_sitio.Sql($@"insert into cat_pruebaCheckList (pruebaCheckList) values ('Servicio'); set @l = last_insert_id();
+                insert into cat_atributo (atributo, id_tipoAtributo) values ('Foto', 1); set @f = last_insert_id();
+                insert into mob_plantillaListaChequeo (id_pruebaCheckList, id_atributo, id_subtipoDocumento) values (@l, @f, {ot.Subtipo});
+                select concat_ws(',', @l, @f);").Split(',');
+            string idmob = m_azar.Next(100000000, 999999999).ToString();
+            m_sitio.Enviar("POST", "api/servicio/actArcSer", JObject.Parse($@"{{""reporteServicioArchivo"":{{""id_ot"":0,""id_reporte"":0,""id_atributo"":{ids[1]},""id_lista"":{ids[0]},""imagen"":{{""base64"":""{Png}""}},""id_programacion"":{idmob}}}}}"), m_sitio.Token());
+            JObject pedido = Reporte(ot, idmob);
+            ((JObject)pedido["programacion"]).Remove("idot");
+            pedido["id_equipo"] = ot.Equipo;
+            pedido["reporte"]["id_subtipoDocumento"] = ot.Subtipo;
+            pedido["checkList"] = new JArray();
+            var r = m_sitio.Enviar("POST", "api/servicio/reporte", pedido, m_sitio.Token());
+            Assert.True(200 == (int)r.Json["respuesta"], r.Texto);
+            string nueva = m_sitio.Sql($"select `id_documento.ot` from ort_reporteTecnico where id = {r.Json["id"]}");
+            Assert.Equal("CUR", m_sitio.Sql($"select e.estadoTipoDocumento_codigo from doc_documento d join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento where d.id = {nueva}"));
+        }
+
+        [Fact]
         public void DetalleCli_DevuelveElReporteGuardadoYSusArchivos()
         {
             Ot ot = NuevaOT();
