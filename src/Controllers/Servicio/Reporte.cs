@@ -560,7 +560,7 @@ namespace Controllers.Servicio
             {
                 if (l_job_elementoFaltante.SelectToken("id") == null)
                 {
-                    l_str_out = "schema|Se requiere el campo id en repuestosPendientes";
+                    return "schema|Se requiere el campo id en repuestosPendientes";
                 }
 
                 if (!int.TryParse(l_job_elementoFaltante.SelectToken("id").ToString(), out int l_int_idCatalogo))
@@ -570,7 +570,7 @@ namespace Controllers.Servicio
 
                 if (l_job_elementoFaltante.SelectToken("cantidad") == null)
                 {
-                    l_str_out = "schema|Se requiere el campo cantidad en repuestosPendientes";
+                    return "schema|Se requiere el campo cantidad en repuestosPendientes";
                 }
 
                 if (!int.TryParse(l_job_elementoFaltante.SelectToken("cantidad").ToString(), out int l_int_cantidad))
@@ -705,14 +705,14 @@ namespace Controllers.Servicio
 
                 if (l_job_checklist.SelectToken("id") == null || l_job_checklist.SelectToken("id").ToString() == "")
                 {
-                    l_str_out = "schema|Falta el campo id en checklist";
+                    return "schema|Falta el campo id en checklist";
                 }
 
                 int.TryParse(l_job_checklist.SelectToken("id")?.ToString(), out int l_int_idAtributoConsulta);
                 l_dttAtributo = l_consulta.f_dtt_datosXtabla("cat_atributo", "id = " + l_int_idAtributoConsulta.ToString(), "", m_str_eid);
                 if (l_dttAtributo.Rows.Count != 1)
                 {
-                    l_str_out = "error|No existe el atributo con id = " + l_job_checklist.SelectToken("id").ToString();
+                    return "error|No existe el atributo con id = " + l_job_checklist.SelectToken("id").ToString();
                 }
 
                 l_atributo = l_dttAtributo.Rows[0]["id"].ToString();
@@ -1415,19 +1415,19 @@ namespace Controllers.Servicio
             JObject l_job_request = JObject.Parse(p_str_request);
 
             // nodo técnico
-            if (l_job_request.SelectToken("id_reportes") == null && l_job_request.SelectToken("id_reportes").ToString() == "")
+            if (l_job_request.SelectToken("id_reportes") == null || l_job_request.SelectToken("id_reportes").ToString() == "")
             {
                 l_str_out = "schema|No existe el campo id_reportes";
             }
 
             // nodo técnico
-            if (l_job_request.SelectToken("imagen") == null && l_job_request.SelectToken("imagen").ToString() == "")
+            if (l_job_request.SelectToken("imagen") == null || l_job_request.SelectToken("imagen").ToString() == "")
             {
                 l_str_out = "schema|No existe el campo imagen";
             }
 
-            string l_reportes = l_job_request["id_reportes"].ToString();
-            string l_imagen = l_job_request["imagen"].ToString();
+            string l_reportes = l_job_request["id_reportes"]?.ToString() ?? "";
+            string l_imagen = l_job_request["imagen"]?.ToString();
             string[] arrayReportes = l_reportes.Split(',');
             if (l_str_out == "")
             {
@@ -1436,11 +1436,15 @@ namespace Controllers.Servicio
                     int l_int_idMOVIL = int.Parse(item);
                     string l_tabla = "ort_reporteTecnico";
                     byte[] base64decoded = Convert.FromBase64String(l_imagen);
-                    FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
+                    string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
+                    if (!l_str_firma.ToLower().StartsWith("ok|"))
+                    {
+                        l_str_out = "error|" + l_str_firma.Split('|')[1].ToString();
+                    }
                 }
             }
 
-            return p_str_request;
+            return m_miscelanea.f_job_armarRespuesta(null, l_str_out == "" ? "ok|" : l_str_out, 0).ToString();
         }
 
         private string f_str_guardarGasto(JArray p_jar_detalleGasto, int p_idOT, DateTime p_fecha, ort_reporteTecnico p_reporte)

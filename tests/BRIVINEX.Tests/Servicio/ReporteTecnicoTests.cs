@@ -165,6 +165,25 @@ namespace BRIVINEX.Tests.Servicio
         }
 
         [Fact]
+        public void Reporte_RepuestoSinCantidadOChecklistSinAtributo_RespondeElError()
+        {
+            Ot ot = NuevaOT();
+            JObject pedido = Reporte(ot, m_azar.Next(100000000, 999999999).ToString());
+            pedido["repuestosPendientes"] = JArray.Parse($@"[{{""id"":{ot.Actividad},""idOpcion"":1}}]");
+            var r = m_sitio.Enviar("POST", "api/servicio/reporte", pedido, m_sitio.Token());
+            Assert.Equal("Se requiere el campo cantidad en repuestosPendientes", (string)r.Json["descripcion"]);
+
+            m_sitio.Sql($@"insert into cat_pruebaCheckList (pruebaCheckList) values ('Servicio'); set @l = last_insert_id(); insert into cat_atributo (atributo, id_tipoAtributo) values ('Estado', 1);
+                insert into mob_plantillaListaChequeo (id_pruebaCheckList, id_atributo, id_subtipoDocumento) values (@l, last_insert_id(), {ot.Subtipo});");
+            pedido = Reporte(ot, m_azar.Next(100000000, 999999999).ToString());
+            pedido["checkList"] = JArray.Parse(@"[{""id"":987654321,""texto"":""Bueno""}]");
+            r = m_sitio.Enviar("POST", "api/servicio/reporte", pedido, m_sitio.Token());
+            Assert.Equal("No existe el atributo con id = 987654321", (string)r.Json["descripcion"]);
+            pedido["checkList"] = JArray.Parse(@"[{""texto"":""Bueno""}]");
+            Assert.Equal("Falta el campo id en checklist", (string)m_sitio.Enviar("POST", "api/servicio/reporte", pedido, m_sitio.Token()).Json["descripcion"]);
+        }
+
+        [Fact]
         public void DetalleCli_DevuelveElReporteGuardadoYSusArchivos()
         {
             Ot ot = NuevaOT();
@@ -191,14 +210,17 @@ namespace BRIVINEX.Tests.Servicio
         }
 
         [Fact]
-        public void RecibirFirmas_FirmaCadaReporteYDevuelveElPedido()
+        public void RecibirFirmas_FirmaCadaReporte_YSinImagenRespondeElError()
         {
             Ot ot = NuevaOT();
             int a = CrearReporte(ot), b = CrearReporte(ot);
             var pedido = new JObject { { "id_reportes", a + "," + b }, { "imagen", Png } };
             var r = m_sitio.Enviar("POST", "api/servicio/recibirFirmas", pedido, m_sitio.Token());
-            Assert.True(JToken.DeepEquals(pedido, r.Json));
+            Assert.Equal(200, (int)r.Json["respuesta"]);
             Assert.Equal("2", m_sitio.Sql($"select count(*) from gen_firma where tabla = 'ort_reporteTecnico' and idObjeto in ({a}, {b}) and origen = ''"));
+            r = m_sitio.Enviar("POST", "api/servicio/recibirFirmas", new JObject { { "id_reportes", a.ToString() } }, m_sitio.Token());
+            Assert.Equal(400, (int)r.Json["respuesta"]);
+            Assert.Equal("No existe el campo imagen", (string)r.Json["descripcion"]);
         }
 
         [Fact]
