@@ -1403,7 +1403,7 @@ namespace Controllers.Servicio
             JObject borrador = f_job_agregarBorrador(p_int_idOT.ToString(), p_int_idOT);
             if (borrador.Count > 0)
             {
-                mergedJson.Add(p_int_idOT.ToString(), borrador);
+                mergedJson[p_int_idOT.ToString()] = borrador;
             }
 
             return mergedJson.ToString();
