@@ -1315,7 +1315,7 @@ namespace Controllers.Servicio
                 l_str_out += "\ndescripcion:\"";
                 if (l_job.SelectToken("reporteServicioArchivo").SelectToken("descripcion") != null)
                 {
-                    l_str_out += l_job.SelectToken("reporteServicioArchivo").SelectToken("descripcion").ToString();
+                    l_str_out += l_job.SelectToken("reporteServicioArchivo").SelectToken("descripcion").ToString().Replace("\\", "\\\\").Replace("\"", "\\\"");
                 }
 
                 l_str_out += "\"},";
