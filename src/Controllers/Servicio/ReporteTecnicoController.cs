@@ -304,7 +304,7 @@ namespace Controllers.Servicio
             {
                 IReporte t_obj_reporte = new Reporte(t_int_idUsuario, t_obj_usuario.f_str_obtenerEid(), t_obj_usuario.f_str_obtenerUid());
                 // Signatures arrive in the raw body. Large payloads are also copied into the
-                // request log above and into the success mark.
+                // request log above.
                 response = t_obj_reporte.f_str_recibirFirmaServicios(t_str_request);
 
                 t_obj_registroEstadistica.s_marcarRespuestaPeticion(t_int_idPeticion, true, respuesta.CORRECTO.ToString() + "|" + t_int_idPeticion.ToString() + " | " + response, false);
