@@ -490,7 +490,7 @@ namespace Controllers.Servicio
                 return;
             }
 
-            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + p_idProg + ".txt";
+            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + Path.GetFileName(p_idProg) + ".txt";
             if (System.IO.File.Exists(l_path))
             {
                 try
@@ -560,7 +560,7 @@ namespace Controllers.Servicio
             {
                 if (l_job_elementoFaltante.SelectToken("id") == null)
                 {
-                    l_str_out = "schema|Se requiere el campo id en repuestosPendientes";
+                    return "schema|Se requiere el campo id en repuestosPendientes";
                 }
 
                 if (!int.TryParse(l_job_elementoFaltante.SelectToken("id").ToString(), out int l_int_idCatalogo))
@@ -570,7 +570,7 @@ namespace Controllers.Servicio
 
                 if (l_job_elementoFaltante.SelectToken("cantidad") == null)
                 {
-                    l_str_out = "schema|Se requiere el campo cantidad en repuestosPendientes";
+                    return "schema|Se requiere el campo cantidad en repuestosPendientes";
                 }
 
                 if (!int.TryParse(l_job_elementoFaltante.SelectToken("cantidad").ToString(), out int l_int_cantidad))
@@ -705,14 +705,14 @@ namespace Controllers.Servicio
 
                 if (l_job_checklist.SelectToken("id") == null || l_job_checklist.SelectToken("id").ToString() == "")
                 {
-                    l_str_out = "schema|Falta el campo id en checklist";
+                    return "schema|Falta el campo id en checklist";
                 }
 
                 int.TryParse(l_job_checklist.SelectToken("id")?.ToString(), out int l_int_idAtributoConsulta);
                 l_dttAtributo = l_consulta.f_dtt_datosXtabla("cat_atributo", "id = " + l_int_idAtributoConsulta.ToString(), "", m_str_eid);
                 if (l_dttAtributo.Rows.Count != 1)
                 {
-                    l_str_out = "error|No existe el atributo con id = " + l_job_checklist.SelectToken("id").ToString();
+                    return "error|No existe el atributo con id = " + l_job_checklist.SelectToken("id").ToString();
                 }
 
                 l_atributo = l_dttAtributo.Rows[0]["id"].ToString();
@@ -815,7 +815,7 @@ namespace Controllers.Servicio
             string l_tabla = "ort_reporteTecnico";
             string base64;
             string l_descripcion = "";
-            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + p_str_nombreArchivo + "att.txt";
+            string l_path = HttpContext.Current.Server.MapPath("~/") + "plantillas\\soporte\\autoguardadoapp\\" + Path.GetFileName(p_str_nombreArchivo) + "att.txt";
             string l_str_rutaArchivo = $@"{ConfigurationManager.AppSettings["ubicacionSitioPrincipal"]}\archivos\{l_tabla}\{a_int_idReporte}\";
             var l_func_archivo = FabricaArchivo.f_obj_obtenerArchivo();
             string l_reporteArchivo = l_func_archivo.f_str_leerArchivoTxt(l_path, out string l_mensaje, false);
@@ -860,6 +860,7 @@ namespace Controllers.Servicio
             string l_path = HttpContext.Current.Server.MapPath("~/") + $@"plantillas\soporte\autoguardadoapp\{p_int_carpeta}";
             string l_reporteArchivo;
             string l_mensaje = string.Empty;
+            int l_int_idOT = a_int_idOT, l_int_idReporte = a_int_idReporte; // cada archivo fija sus ids; el reporte sigue con los suyos
 
             try
             {
@@ -885,6 +886,8 @@ namespace Controllers.Servicio
                 l_mensaje = ex.Message;
             }
 
+            a_int_idOT = l_int_idOT;
+            a_int_idReporte = l_int_idReporte;
             return l_mensaje;
         }
 
@@ -1312,7 +1315,7 @@ namespace Controllers.Servicio
                 l_str_out += "\ndescripcion:\"";
                 if (l_job.SelectToken("reporteServicioArchivo").SelectToken("descripcion") != null)
                 {
-                    l_str_out += l_job.SelectToken("reporteServicioArchivo").SelectToken("descripcion").ToString();
+                    l_str_out += l_job.SelectToken("reporteServicioArchivo").SelectToken("descripcion").ToString().Replace("\\", "\\\\").Replace("\"", "\\\"");
                 }
 
                 l_str_out += "\"},";
@@ -1400,7 +1403,7 @@ namespace Controllers.Servicio
             JObject borrador = f_job_agregarBorrador(p_int_idOT.ToString(), p_int_idOT);
             if (borrador.Count > 0)
             {
-                mergedJson.Add(p_int_idOT.ToString(), borrador);
+                mergedJson[p_int_idOT.ToString()] = borrador;
             }
 
             return mergedJson.ToString();
@@ -1412,19 +1415,19 @@ namespace Controllers.Servicio
             JObject l_job_request = JObject.Parse(p_str_request);
 
             // nodo técnico
-            if (l_job_request.SelectToken("id_reportes") == null && l_job_request.SelectToken("id_reportes").ToString() == "")
+            if (l_job_request.SelectToken("id_reportes") == null || l_job_request.SelectToken("id_reportes").ToString() == "")
             {
                 l_str_out = "schema|No existe el campo id_reportes";
             }
 
             // nodo técnico
-            if (l_job_request.SelectToken("imagen") == null && l_job_request.SelectToken("imagen").ToString() == "")
+            if (l_job_request.SelectToken("imagen") == null || l_job_request.SelectToken("imagen").ToString() == "")
             {
                 l_str_out = "schema|No existe el campo imagen";
             }
 
-            string l_reportes = l_job_request["id_reportes"].ToString();
-            string l_imagen = l_job_request["imagen"].ToString();
+            string l_reportes = l_job_request["id_reportes"]?.ToString() ?? "";
+            string l_imagen = l_job_request["imagen"]?.ToString();
             string[] arrayReportes = l_reportes.Split(',');
             if (l_str_out == "")
             {
@@ -1433,11 +1436,15 @@ namespace Controllers.Servicio
                     int l_int_idMOVIL = int.Parse(item);
                     string l_tabla = "ort_reporteTecnico";
                     byte[] base64decoded = Convert.FromBase64String(l_imagen);
-                    FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
+                    string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
+                    if (!l_str_firma.ToLower().StartsWith("ok|"))
+                    {
+                        l_str_out = "error|" + l_str_firma.Split('|')[1].ToString();
+                    }
                 }
             }
 
-            return p_str_request;
+            return m_miscelanea.f_job_armarRespuesta(null, l_str_out == "" ? "ok|" : l_str_out, 0).ToString();
         }
 
         private string f_str_guardarGasto(JArray p_jar_detalleGasto, int p_idOT, DateTime p_fecha, ort_reporteTecnico p_reporte)
