@@ -45,12 +45,13 @@ namespace Controllers.Mantenimiento
             var json = a_miscelanea.f_job_armarRespuesta(null, "ok|");
             DataView view = new DataView();
 
-            // When unifying, the visits in "allVisitas" are loaded once up front so each created
-            // OT can be shared by the other visits on the same equipment and contract.
+            // When unifying, the visits in "allVisitas" (and those processed) that have no OT yet are
+            // loaded once up front so each created OT can be shared by the other visits on the same
+            // equipment and contract; a visit that already has its OT keeps it.
             if (bool.Parse(dataJson["unificar"].ToString()))
             {
-                var visitas = string.Join(",", JArray.Parse(dataJson["allVisitas"].ToString()).ToObject<int[]>().ToArray());
-                var table = samm_datos.cnt_visitaFija.f_dttcnt_visitaFijas("id in (" + visitas + ")", "", "id, cnt_contratoEquipo_id_equipo id_equipo, cnt_contratoEquipo_id_contrato id_contrato", m_str_eid);
+                var visitas = string.Join(",", JArray.Parse(dataJson["allVisitas"].ToString()).ToObject<int[]>().Concat(JArray.Parse(dataJson["visitas"].ToString()).ToObject<int[]>()).ToArray());
+                var table = samm_datos.cnt_visitaFija.f_dttcnt_visitaFijas("id in (" + visitas + ") and [id_documento.ot] = 0", "", "id, cnt_contratoEquipo_id_equipo id_equipo, cnt_contratoEquipo_id_contrato id_contrato", m_str_eid);
                 view = new DataView(table, "", "", DataViewRowState.CurrentRows);
             }
 
@@ -79,9 +80,9 @@ namespace Controllers.Mantenimiento
                                     view.RowFilter = "id = " + objVisitaFija.a_int_id;
                                     // The second filter replaces the first: it reads the equipment
                                     // and contract of this visit's row, then widens the view to
-                                    // every "allVisitas" visit on that same equipment and
-                                    // contract. Rows[0] throws if this visit id was not in
-                                    // "allVisitas"; the catch below reports that as a failed item.
+                                    // every "allVisitas" visit without OT on that same equipment
+                                    // and contract. This visit's row is always there, since the
+                                    // processed visits are loaded with "allVisitas".
                                     view.RowFilter = $"id_equipo = {view.ToTable().Rows[0]["id_equipo"] } and id_contrato = {view.ToTable().Rows[0]["id_contrato"]}";
 
                                     // The widened filter always keeps at least this visit's own

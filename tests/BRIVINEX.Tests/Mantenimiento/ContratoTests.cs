@@ -108,6 +108,10 @@ namespace BRIVINEX.Tests.Mantenimiento
             var ot = f_jtk_crearOTs(true, visitas.Take(3).ToArray(), visitas[0])["ots"][0];
             Assert.Equal(200, (int)ot["respuesta"]);
             Assert.Equal("3", m_sitio.Sql($"select count(*) from cnt_visitaFija where `id_documento.ot` = {(int)ot["id"]}"));
+            // a visit of the list that already has its OT keeps it
+            int propia = (int)f_jtk_crearOTs(false, new int[0], visitas[3])["ots"][0]["id"];
+            f_jtk_crearOTs(true, new[] { visitas[3], visitas[4] }, visitas[4]);
+            Assert.Equal(propia.ToString(), m_sitio.Sql($"select `id_documento.ot` from cnt_visitaFija where id = {visitas[3]}"));
 
             var (sinSubtipo, serial2) = f_tup_contrato(p_bol_conSubtipoOT: false);
             f_jtk_proyectar(f_job_item(sinSubtipo, serial2));
