@@ -526,7 +526,7 @@ namespace Controllers.Activos
             string str_nomEquipo = "";
             JArray jar_secciones = new JArray();
 
-            DataTable dtt_equipo = equ_equipo.f_dttequ_equipos("id_sucursal = " + a_int_idSucursal, "", "top 1 id, equipo", "01");
+            DataTable dtt_equipo = equ_equipo.f_dttequ_equipos("id_sucursal = " + a_int_idSucursal + " and id_equipo = 0", "", "top 1 id, equipo", "01");
 
             if (dtt_equipo.Rows.Count > 0)
             {
@@ -1079,6 +1079,12 @@ namespace Controllers.Activos
                 return "No existe el campo texto en checklist_crear o es vacio";
             }
 
+            // sin campo texto (atributo no obligatorio) no hay valor que asignar
+            if (((JToken)p_job_atributo).SelectToken("texto") == null)
+            {
+                return "";
+            }
+
             switch (p_str_tipoSeccion)
             {
                 case "suc":
@@ -1241,7 +1247,7 @@ namespace Controllers.Activos
                             : 0;
 
                         str_resultado = f_str_guardarEquipoAtributo(int_idEquipoAtributo, p_int_idAtributo,
-                            p_int_idEquipo, int_idOpcion, ((JToken)p_job_atributo).SelectToken("texto").ToString());
+                            p_int_idEquipo, int_idOpcion, ((JToken)p_job_atributo).SelectToken("texto")?.ToString() ?? "");
 
                         if (str_resultado != "")
                         {
@@ -1534,8 +1540,8 @@ namespace Controllers.Activos
                     string descripcion = "mob_actualizarArchivoInventario";
                     string carpeta = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] + "\\archivos\\" + p_str_tabla + "\\" + p_int_idObjeto.ToString() + "\\";
 
-                    // si ya existe la imagen para ese equipo lo desactiva
-                    DataTable dtt_archivo = gen_archivo.f_dttgen_archivos("idObjeto = " + p_int_idObjeto.ToString() + " and tabla = '" + p_str_tabla + "'", "", "id", m_str_eid);
+                    // si ya existe la imagen de ese atributo para ese equipo la desactiva
+                    DataTable dtt_archivo = gen_archivo.f_dttgen_archivos("idObjeto = " + p_int_idObjeto.ToString() + " and tabla = '" + p_str_tabla + "' and archivo = '" + nombreArchivo.Replace("'", "''") + "'", "", "id", m_str_eid);
                     if (dtt_archivo.Rows.Count > 0)
                     {
                         new gen_archivo(int.Parse(dtt_archivo.Rows[0]["id"].ToString()), m_int_idUsuario) { a_bol_active = false }.f_strActivar();
@@ -1557,7 +1563,7 @@ namespace Controllers.Activos
                             }.f_strInsertar(m_str_uid, m_str_eid);
                         }
 
-                        new equ_equipoAtributo(int.Parse(p_dtt_equipoAtributo.Rows[0]["id"].ToString()), m_int_idUsuario) { a_str_equipoAtributo = nombreArchivo }.f_strActualizar();
+                        str_retorno += new equ_equipoAtributo(int.Parse(p_dtt_equipoAtributo.Rows[0]["id"].ToString()), m_int_idUsuario) { a_str_equipoAtributo = nombreArchivo }.f_strActualizar();
                     }
                 }
                 else

@@ -143,6 +143,12 @@ select @s, @l, @a1, @a2, @a3, @a4, @a5, @sc, @o1, @o2, @e1, @e2, @m, @f;").Split
             // the checklist then carries the image
             var atributos = m_sitio.Enviar("GET", "api/activos/" + suc, null, m_token).Json["checklist"]["equipo"]["equipo_secciones"][0]["atributos"];
             Assert.Equal(Convert.ToBase64String(imagen), (string)atributos.First(a => (int)a["id"] == foto)["valorActual"]);
+            // the image of another attribute of the equipment leaves this one in force
+            int plano = int.Parse(m_sitio.Sql($"insert into cat_atributo (atributo, id_tipoAtributo) values ('Plano', 7); set @p = last_insert_id();"
+                + $" insert into equ_equipoAtributo (id_equipo, id_atributo, equipoAtributo) values ({principal}, @p, ''); select @p;"));
+            Assert.Equal("ok|", (string)m_sitio.Enviar("POST", "api/activos/actArcInv", new JObject { { "reporteInventarioArchivo", new JObject {
+                { "sucursal", suc }, { "id_atributo", plano }, { "imagen", new JObject { { "base64", Convert.ToBase64String(imagen) } } } } } }, m_token).Json);
+            Assert.Equal("1", activas());
         }
 
         [Fact]
@@ -158,6 +164,10 @@ select @s, @l, @a1, @a2, @a3, @a4, @a5, @sc, @o1, @o2, @e1, @e2, @m, @f;").Split
             Assert.Equal(central + "\totro", m_sitio.Sql($"select id_opcionAtributo, equipoAtributo from equ_equipoAtributo where id_equipo = {principal} and id_atributo = {tipo} and active = 1"));
             var equipo = m_sitio.Enviar("GET", "api/activos/" + suc, null, m_token).Json["checklist"]["equipo"];
             Assert.Equal(new[] { central }, equipo["equipo_secciones"][0]["atributos"].First(a => (int)a["id"] == tipo)["valorActual"].Select(v => (int)v));
+            // a dfl- attribute that is not mandatory and comes without text keeps its value
+            Assert.Equal("ok|", (string)Inventario(new JObject { { "checklist_actualizar", JArray.FromObject(new object[] {
+                new { id_atributo = telefono, id_equipo = principal } }) } }).Json);
+            Assert.Equal("555-" + k, m_sitio.Sql($"select telefono from ter_sucursal where id = {suc}"));
             // a state that is not active inactivates the component
             Assert.Equal("ok|", (string)Inventario(new JObject { { "checklist_actualizar", JArray.FromObject(new object[] {
                 new { id_atributo = 0, id_equipo = componente, tipo = 11, seleccionados = new[] { baja } } }) } }).Json);
