@@ -187,19 +187,18 @@ namespace Controllers.Miscelanea
         {
             JObject v_job_salida = new JObject();
             foreach (DataColumn c in p_dtr_registro.Table.Columns) {
-                // A DBNull cell turns into an empty string. For int, double or boolean columns the
-                // Parse below then throws FormatException, while text columns just get "".
-                // Double.Parse and ToString use the current culture.
+                // A DBNull cell goes out as JSON null in int, double or boolean columns, while text
+                // columns just get "". Double.Parse and ToString use the current culture.
                 string lstrValor = p_dtr_registro[c.ColumnName].ToString();
                 switch (c.DataType.Name.ToLower()) {
                     case "int32":
-                        v_job_salida.Add(c.ColumnName, Int32.Parse(lstrValor));
+                        v_job_salida.Add(c.ColumnName, p_dtr_registro.IsNull(c) ? null : (JToken)Int32.Parse(lstrValor));
                         break;
                     case "double":
-                        v_job_salida.Add(c.ColumnName, Double.Parse(lstrValor));
+                        v_job_salida.Add(c.ColumnName, p_dtr_registro.IsNull(c) ? null : (JToken)Double.Parse(lstrValor));
                         break;
                     case "boolean":
-                        v_job_salida.Add(c.ColumnName, Boolean.Parse(lstrValor));
+                        v_job_salida.Add(c.ColumnName, p_dtr_registro.IsNull(c) ? null : (JToken)Boolean.Parse(lstrValor));
                         break;
                     default:
                         v_job_salida.Add(c.ColumnName, lstrValor);

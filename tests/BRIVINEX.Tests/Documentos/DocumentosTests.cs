@@ -143,6 +143,10 @@ namespace BRIVINEX.Tests.Documentos
             Assert.Equal(id, (int)r["doc_documento"].Single()["id"]);
             Assert.Equal($"COT-V{m_clave}-1", (string)r["doc_documento"][0]["documento_samm"]);
             Assert.Equal("L1", (string)r["doc_documento"][0]["doc_itemDocumento"].Single()["item_codigo"]);
+            // a document of theirs with no number yet goes out with a null number
+            m_sitio.Sql($"insert into doc_documento (id_subtipoDocumento, id_estadoTipoDocumento) select id_subtipoDocumento, id_estadoTipoDocumento from doc_documento where id = {id}");
+            var sinNumero = m_sitio.Enviar("POST", "api/docs/enviar", new JObject { { "consultar", new JObject { { "subtipodocumento", "V" + m_clave }, { "estadotipodocumento", "NUE" + m_clave } } } }, m_token).Json;
+            Assert.Equal(JTokenType.Null, sinNumero["doc_documento"][1]["documento_numero"].Type);
             var vacio = m_sitio.Enviar("POST", "api/docs/enviar", new JObject { { "consultar", new JObject { { "subtipodocumento", "V" + m_clave }, { "estadotipodocumento", "CER" + m_clave } } } }, m_token).Json;
             Assert.Equal(200, (int)vacio["respuesta"]);
             var sinCampo = m_sitio.Enviar("POST", "api/docs/enviar", new JObject { { "consultar", new JObject { { "subtipodocumento", "V" } } } }, m_token).Json;
