@@ -57,11 +57,11 @@ namespace Controllers.Actualizaciones
                                                 soporteActivo = f_str_convertirToBase64(t.soporteActivo)
                                             }).ToList().FirstOrDefault();
 
-            // Versions sort as strings, so "1.10" comes before "1.9" in descending order.
+            // Versions sort by their parts, each padded to the same width, so "1.10" comes after "1.9".
             var t_SolicitudesAcercaIDAE = v_dtt_solicitudesAcerca.AsEnumerable()
                             .Select(x => new { version = x["version"].ToString(), cambio = f_str_convertirToBase64(x["cambio"].ToString()) })
                             .GroupBy(x => new { x.version })
-                            .OrderByDescending(x => x.Key.version)
+                            .OrderByDescending(x => string.Join(".", x.Key.version.Split('.').Select(p => p.PadLeft(10, '0'))))
                             .Select(x => new SolicitudesAcercaIDAE
                             {
                                 cambio = x.Select(r => r.cambio).ToList(),

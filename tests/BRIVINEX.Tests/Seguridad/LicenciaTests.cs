@@ -37,6 +37,12 @@ namespace BRIVINEX.Tests.Seguridad
             var versiones = (JArray)r.Json["SolicitudesAcercaIDAE"];
             Assert.Equal(new[] { "1.1.3", "1.1.2" }, new[] { (string)versiones[0]["version"], (string)versiones[1]["version"] });
             Assert.Equal("cambio 1.3", Encoding.UTF8.GetString(Convert.FromBase64String((string)versiones[0]["cambio"][0])));
+            // a tenth minor release comes after the ninth: from the client's 2.9 up to the released 2.10
+            m_sitio.Sql("insert into act_version (version, versionCliente, liberada, fechaLiberacion) values ('2.9', '2.2.9', 1, '2026-03-01'), ('2.10', '2.2.2', 1, '2026-04-01');"
+                + "insert into act_solicitudAcerca (id_version, cambio) select id, concat('cambio ', version) from act_version where version like '2.%';");
+            var decima = (JArray)m_sitio.Enviar("GET", "api/actualizacion/validarVersion/" + Convert.ToBase64String(Encoding.ASCII.GetBytes("K1|2.2.9"))).Json["SolicitudesAcercaIDAE"];
+            Assert.Equal(2, decima.Count);
+            Assert.Equal(new[] { "2.2.2", "2.2.9" }, new[] { (string)decima[0]["version"], (string)decima[1]["version"] });
 
             var invalido = m_sitio.Enviar("GET", "api/actualizacion/validarVersion/" + Convert.ToBase64String(Encoding.ASCII.GetBytes("sinSeparador")));
             Assert.Equal(402, (int)invalido.Json["respuesta"]);
