@@ -797,18 +797,25 @@ namespace Controllers.Inventario
                 string l_str_codigo = null;
                 int l_int_id = 0;
 
-                l_str_respuesta = FabricaBodega.f_obj_obtenerBodega
-                    (
-                    m_int_idUsuario,
-                    m_str_eid,
-                    m_str_uid
-                    ).f_str_agregarInventario(l_job_item, out cat_catalogo_bodega l_obj_catalogoEjecutivo);
-
-                if (l_str_respuesta == "")
+                try
                 {
-                    l_str_respuesta = "ok|";
-                    l_str_codigo =  l_job_item.SelectToken("id_catalogo").ToString() + "|" + l_job_item.SelectToken("id_bodega").ToString();
-                    l_int_id = l_obj_catalogoEjecutivo.a_int_id;
+                    l_str_respuesta = FabricaBodega.f_obj_obtenerBodega
+                        (
+                        m_int_idUsuario,
+                        m_str_eid,
+                        m_str_uid
+                        ).f_str_agregarInventario(l_job_item, out cat_catalogo_bodega l_obj_catalogoEjecutivo);
+
+                    if (l_str_respuesta == "")
+                    {
+                        l_str_respuesta = "ok|";
+                        l_str_codigo =  l_job_item.SelectToken("id_catalogo").ToString() + "|" + l_job_item.SelectToken("id_bodega").ToString();
+                        l_int_id = l_obj_catalogoEjecutivo.a_int_id;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    l_str_respuesta = "schema|" + ex.Message;
                 }
 
                 l_job_outLog.Add(
