@@ -177,8 +177,7 @@ namespace Controllers.Mantenimiento
                 // Only this action awaits Contrato asynchronously.
                 JObject respuestaOk = await oContrato.f_proyectarVisitasPeriodicas(proyectarVisitasPeriodicasRequests);
 
-                // A successful call is never marked in the usage log here; only the catch branch
-                // records an outcome.
+                utilizacion.s_marcarRespuestaPeticion(t_int_idRpeticion, true, respuesta.ok + "|" + respuestaOk);
                 return Ok(respuestaOk);
             }
             catch (Exception e)
