@@ -291,7 +291,8 @@ namespace Controllers.Clientes
         {
             var l_str_valor = p_dtr_valor[p_dtc_dato.ColumnName].ToString();
 
-            switch (Type.GetTypeCode(p_dtc_dato.DataType))
+            // Un valor nulo se envia como texto vacio, cualquiera sea el tipo de la columna.
+            switch (p_dtr_valor.IsNull(p_dtc_dato.ColumnName) ? TypeCode.DBNull : Type.GetTypeCode(p_dtc_dato.DataType))
             {
                 case TypeCode.Boolean:
                     return new JProperty(p_dtc_dato.ColumnName, bool.Parse(l_str_valor));

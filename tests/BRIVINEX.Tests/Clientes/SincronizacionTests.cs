@@ -68,6 +68,21 @@ namespace BRIVINEX.Tests.Clientes
         }
 
         [Fact]
+        public void Sincronizar_EnviaCadaValorConElTipoDeSuColumnaYUnNuloComoTextoVacio()
+        {
+            var s = Socio_();
+            m_sitio.Sql($"insert into syn_campoIntegracion (id_puntoIntegracion, campoIntegracion, campoLocal, tipoDato, orden) values ({s.punto}, 'enTaller', 'enTaller', 0, 4), ({s.punto}, 'cierre', 'fecha_ff', 0, 5)");
+            int doc = Documento("V" + s.u, s.porEnviar);
+
+            var r = m_sitio.Enviar("POST", "api/syn/sincronizar", new JArray(new JObject { { "idObjeto", doc }, { "id_puntoIntegracion", s.punto } }), Sitio.Basic());
+
+            Assert.Equal("OK", (string)r.Json[0]["rta"]);
+            var cuerpo = Recibidos($"/socio/{s.u}/V{s.u}").Single()["cuerpo"];
+            Assert.Equal("false", cuerpo["enTaller"].ToString(Newtonsoft.Json.Formatting.None));
+            Assert.Equal("\"\"", cuerpo["cierre"].ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
         public void SincronizarPorCodigo_CorreCadaPuntoDelCodigoParaCadaIdYRespetaSuCondicion()
         {
             string codigo = "cod" + Unico();

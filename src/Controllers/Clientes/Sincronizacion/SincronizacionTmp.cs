@@ -382,10 +382,10 @@ namespace Controllers.Clientes.Sincronizacion
 
         public override JProperty f_jpt_valorDato(DataColumn p_dtc_dato, DataRow p_dtr_valor)
         {
-            // A DBNull value turns into an empty string here.
+            // A DBNull value turns into an empty string here, and is sent as that string whatever the column's type.
             string t_str_valorDato = p_dtr_valor[p_dtc_dato.ColumnName].ToString();
 
-            switch (Type.GetTypeCode(p_dtc_dato.DataType))
+            switch (p_dtr_valor.IsNull(p_dtc_dato.ColumnName) ? TypeCode.DBNull : Type.GetTypeCode(p_dtc_dato.DataType))
             {
                 case TypeCode.Boolean: return new JProperty(p_dtc_dato.ColumnName, bool.Parse(t_str_valorDato));
                 case TypeCode.Double: return new JProperty(p_dtc_dato.ColumnName, double.Parse(t_str_valorDato));
