@@ -5,8 +5,8 @@ given) and answered in the shape the callers parse:
   POST /auth {usuario, clave}        -> {"token": ...}; later requests with an unknown Bearer token get 401
   /selviro/...                       -> registers a case per numeroOT: {"code":"200","numCaso","servicios":[{"numAutorizacion"}]},
                                         or code 985 with the case and authorization when the OT already has one
-  any other path                     -> what was set for it with PUT /_respuesta/<path> (e.g. {"state":true,"data":[...]}),
-                                        else {"state": true, "message": "recibido", "id": <n>}
+  any other path                     -> what was set for it with PUT /_respuesta/<path> (e.g. {"state":true,"data":[...]};
+                                        a body that is not JSON is answered as that text), else {"state": true, "message": "recibido", "id": <n>}
   GET /_recibidos[?ruta=/prefix]     -> the requests stored, oldest first
 usage: socios.py <host> <port> <folder>"""
 import json, os, sys, threading, uuid
@@ -43,9 +43,9 @@ def numero_ot(cuerpo):
 
 class Manejador(BaseHTTPRequestHandler):
     def _responder(self, codigo, objeto):
-        datos = json.dumps(objeto).encode()
+        datos = (objeto if isinstance(objeto, str) else json.dumps(objeto)).encode()
         self.send_response(codigo)
-        self.send_header("Content-Type", "application/json; charset=utf-8")
+        self.send_header("Content-Type", "text/plain; charset=utf-8" if isinstance(objeto, str) else "application/json; charset=utf-8")
         self.send_header("Content-Length", str(len(datos)))
         self.end_headers()
         self.wfile.write(datos)

@@ -141,6 +141,35 @@ namespace BRIVINEX.Tests.Clientes
         }
 
         [Fact]
+        public async Task Estado_SELVIROLeeSuRespuestaEnvueltaEnTextoYUnEnvioFallidoDejaElCasoEnFALLOCSIAB()
+        {
+            string u = Unico();
+            int sistema = Id("insert into syn_sistemaIntegrar (sistemaIntegrar, sistemaIntegrar_codigo) values ('SELVIRO', 'AsistenciaWelvelio_SELVIRO')");
+            // a guarantee has one child point, a case four
+            Func<string, string, string[], int> punto = (raiz, url, hijos) =>
+            {
+                int id = Id($"insert into syn_puntoIntegracion (id_puntoIntegracion, puntoIntegracion, puntoIntegracion_codigo, id_sistemaIntegrar, tablaLocal, urlConsumir, metodo) values (0, '{raiz}', 'g', {sistema}, 'doc_documento', '{url}', 'POST')");
+                m_sitio.Sql($"insert into syn_campoIntegracion (id_puntoIntegracion, campoIntegracion, campoLocal, orden) values ({id}, 'numeroOT', 'documento_codigo', 1)");
+                foreach (string hijo in hijos)
+                    m_sitio.Sql($@"insert into syn_puntoIntegracion (id_puntoIntegracion, puntoIntegracion, puntoIntegracion_codigo, id_sistemaIntegrar, tablaLocal) values ({id}, '{hijo}', 'g', {sistema}, 'doc_documento');
+                        insert into syn_campoIntegracion (id_puntoIntegracion, campoIntegracion, campoLocal, orden) values (last_insert_id(), 'numero', 'documento_numero', 1)");
+                return id;
+            };
+            // the service wraps its JSON in text; nothing listens on port 1, so that send fails
+            int garantia = punto("garantia", $"{Socio}/casos/{u}", new[] { "detalleGarantia" }), caso = punto("caso", "http://127.0.0.1:1/selviro", new[] { "casos", "ot", "eficiencia", "lineas" });
+            await Responder($"/casos/{u}", "<string xmlns=\"http://tempuri.org/\">[{\"code\":\"200\",\"numCaso\":\"51\",\"servicios\":[{\"numAutorizacion\":\"71\"}]}]</string>");
+            int estado = Estado("S" + u);
+            int primero = Documento("G" + u, estado), segundo = Documento("K" + u, estado);
+
+            var r = m_sitio.Enviar("POST", "api/syn/estado", new JArray(
+                new JObject { { "id_documento", primero }, { "id_puntoIntegracion", garantia } },
+                new JObject { { "id_documento", segundo }, { "id_puntoIntegracion", caso } }), Sitio.Basic());
+
+            Assert.Equal(new[] { "OK", "OK" }, r.Json.Select(x => (string)x["rta"]));
+            Assert.Equal($"71-51\tNUEXITOSO\nK{u}\tFALLOCSIAB", m_sitio.Sql($"select d.documento_codigo, e.estadoTipoDocumento_codigo from doc_documento d join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento where d.id in ({primero}, {segundo}) order by d.id"));
+        }
+
+        [Fact]
         public void Estado_SharePointActualizaElItemDeLaListaYAlFinalizarLeAdjuntaLosArchivosDeLaOT()
         {
             string u = Unico(), lista = "Lista" + u;
@@ -171,7 +200,7 @@ namespace BRIVINEX.Tests.Clientes
             finally { Directory.Delete(carpetaOT, true); }
         }
 
-        private async Task Responder(string ruta, JObject respuesta)
+        private async Task Responder(string ruta, object respuesta)
         {
             using (var cliente = new HttpClient())
                 (await cliente.PutAsync($"{Socio}/_respuesta{ruta}", new StringContent(respuesta.ToString()))).EnsureSuccessStatusCode();

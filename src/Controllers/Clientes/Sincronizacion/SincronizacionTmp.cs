@@ -145,7 +145,10 @@ namespace Controllers.Clientes.Sincronizacion
                 if (f_bol_reintentoPermitido(p_int_idPuntoIntegracion, t_obj_documentoInfo))
                     return;
 
-                throw new Exception("Error interprete SELVIRO. " + ex.Message);
+                // A failure text with no JSON in it goes on to FALLOCSIAB below.
+                if (!m_str_resultadoEnvioDatos.StartsWith("Fallo al "))
+                    throw new Exception("Error interprete SELVIRO. " + ex.Message);
+                t_obj_respuesta = new JObject();
             }
 
             // Some responses wrap the useful fields in objectResponse, and the rest of the method
