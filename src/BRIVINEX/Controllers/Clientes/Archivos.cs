@@ -66,8 +66,8 @@ namespace BRIVINEX.Controllers.Clientes
                 return string.Empty;
             }
 
-            // Usuario y clave
-            DataTable l_str_usuario = seg_usuario.f_dttseg_usuarios(
+            // Usuario y clave; un token sin clave no encuentra usuario
+            DataTable l_str_usuario = l_str_datosToken.Length < 2 ? new DataTable() : seg_usuario.f_dttseg_usuarios(
                     "usuario='" + MiscelaneaBD.f_str_AsegurarSQL(l_str_datosToken[0], false) + "' " +
                     "and clave = '" + MiscelaneaBD.f_str_AsegurarSQL(l_str_datosToken[1], false) + "'", "",
                     "id, uid, eid", m_str_eid);

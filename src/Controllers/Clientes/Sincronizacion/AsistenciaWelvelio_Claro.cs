@@ -69,7 +69,7 @@ namespace Controllers.Clientes.Sincronizacion
                     {
                         ss_pwd.AppendChar(c);
                     }
-                    ClientContext ctx = new ClientContext(m_str_urlConsumir);
+                    using ClientContext ctx = new ClientContext(m_str_urlConsumir);
                     ctx.Credentials = new SharePointOnlineCredentials(m_str_usuario, ss_pwd);
                     List list = ctx.Web.Lists.GetByTitle(dtt.TableName);
                     foreach (DataRow dr in dtt.Rows)
@@ -259,7 +259,7 @@ namespace Controllers.Clientes.Sincronizacion
                     {
                         ss_pwd.AppendChar(c);
                     }
-                    ClientContext ctx = new ClientContext(m_str_urlConsumir);
+                    using ClientContext ctx = new ClientContext(m_str_urlConsumir);
                     ctx.Credentials = new SharePointOnlineCredentials(m_str_usuario, ss_pwd);
                     List list = ctx.Web.Lists.GetByTitle(p_str_listaSharePoint);
                     CamlQuery query = new CamlQuery
@@ -349,7 +349,7 @@ namespace Controllers.Clientes.Sincronizacion
                     {
                         ss_pwd.AppendChar(c);
                     }
-                    ClientContext ctx = new ClientContext(m_str_urlConsumir);
+                    using ClientContext ctx = new ClientContext(m_str_urlConsumir);
                     ctx.Credentials = new SharePointOnlineCredentials(m_str_usuario, ss_pwd);
                     List list = ctx.Web.Lists.GetByTitle(p_str_listaSharePoint);
                     CamlQuery query = new CamlQuery
@@ -425,7 +425,7 @@ namespace Controllers.Clientes.Sincronizacion
             // valoresDecl is built but never passed to the report call.
             string valoresDecl = "{\"reporte_codigo\":\"" + p_str_rdlc + "\",\"campoReporte\":[" + "{\"campo\": \"id\",\"valor\": \"" + p_int_idOT.ToString() + "\"}]}";
             tmp_info.Url = s_urlREstapi + "servicios/cli/info_sammWeb.asmx";
-            string s_path = tmp_info.f_str_pathReporteDocumento(p_int_idOT, IDREPORTE, m_str_eid);
+            string s_path = tmp_info.f_str_pathReporteDocumento(p_int_idOT, new ConsultaBD().f_int_buscarValor("reporte_codigo", p_str_rdlc, "rep_reporte"), m_str_eid);
             if (File.Exists(s_path))
             {
                 string s_strpath = s_path;

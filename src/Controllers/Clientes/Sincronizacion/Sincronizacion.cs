@@ -272,7 +272,7 @@ namespace Controllers.Clientes.Sincronizacion
                 {
                     if (!f_bol_isNullOrEmptyOrWhiteSpace(l_dtr_campoIntegracion["valorXDefecto"].ToString()))
                     {
-                        l_str_columnas += "'" + l_dtr_campoIntegracion["valorXDefecto"].ToString() + "' as [" + l_dtr_campoIntegracion["campoIntegracion"].ToString() + "],";
+                        l_str_columnas += "'" + MiscelaneaBD.f_str_AsegurarSQL(l_dtr_campoIntegracion["valorXDefecto"].ToString(), false) + "' as [" + l_dtr_campoIntegracion["campoIntegracion"].ToString() + "],";
                     }
                 }
             }

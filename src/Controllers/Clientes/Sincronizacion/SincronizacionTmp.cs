@@ -58,12 +58,12 @@ namespace Controllers.Clientes.Sincronizacion
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
                 httpWebRequest.ContentLength = data.Length;
 
-                System.IO.Stream stream = httpWebRequest.GetRequestStream();
+                using System.IO.Stream stream = httpWebRequest.GetRequestStream();
                 stream.Write(data, 0, data.Length);
                 stream.Close();
 
                 //Response  
-                WebResponse response = (WebResponse)httpWebRequest.GetResponse();
+                using WebResponse response = (WebResponse)httpWebRequest.GetResponse();
 
                 //Debug
                 Console.WriteLine(((HttpWebResponse)response).StatusDescription);
@@ -81,7 +81,8 @@ namespace Controllers.Clientes.Sincronizacion
             {
                 if (webEx.Response != null)
                 {
-                    var readStream = new StreamReader(webEx.Response.GetResponseStream());
+                    using WebResponse errorResponse = webEx.Response;
+                    using var readStream = new StreamReader(errorResponse.GetResponseStream());
                     var bodyResponse = readStream.ReadToEnd();
                     var errorText = "mensaje: " + webEx.Message + "; statusCode: " + webEx.Status.ToString() + "; bodyResponse: " + bodyResponse + "; bodyRequest: " + t_str_bodyRequest;
                     // The text before the "|" always starts with "Fallo al ". f_manejarRespuesta
