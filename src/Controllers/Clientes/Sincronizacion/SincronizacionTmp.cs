@@ -147,7 +147,7 @@ namespace Controllers.Clientes.Sincronizacion
                     return;
 
                 // A failure text with no JSON in it goes on to FALLOCSIAB below.
-                if (!m_str_resultadoEnvioDatos.StartsWith("Fallo al "))
+                if (m_str_resultadoEnvioDatos?.StartsWith("Fallo al ") != true)
                     throw new Exception("Error interprete SELVIRO. " + ex.Message);
                 t_obj_respuesta = new JObject();
             }
