@@ -58,12 +58,12 @@ namespace Controllers.Clientes.Sincronizacion
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
                 httpWebRequest.ContentLength = data.Length;
 
-                System.IO.Stream stream = httpWebRequest.GetRequestStream();
+                using System.IO.Stream stream = httpWebRequest.GetRequestStream();
                 stream.Write(data, 0, data.Length);
                 stream.Close();
 
                 //Response  
-                WebResponse response = (WebResponse)httpWebRequest.GetResponse();
+                using WebResponse response = (WebResponse)httpWebRequest.GetResponse();
 
                 //Debug
                 Console.WriteLine(((HttpWebResponse)response).StatusDescription);
@@ -81,7 +81,8 @@ namespace Controllers.Clientes.Sincronizacion
             {
                 if (webEx.Response != null)
                 {
-                    var readStream = new StreamReader(webEx.Response.GetResponseStream());
+                    using WebResponse errorResponse = webEx.Response;
+                    using var readStream = new StreamReader(errorResponse.GetResponseStream());
                     var bodyResponse = readStream.ReadToEnd();
                     var errorText = "mensaje: " + webEx.Message + "; statusCode: " + webEx.Status.ToString() + "; bodyResponse: " + bodyResponse + "; bodyRequest: " + t_str_bodyRequest;
                     // The text before the "|" always starts with "Fallo al ". f_manejarRespuesta
@@ -145,7 +146,10 @@ namespace Controllers.Clientes.Sincronizacion
                 if (f_bol_reintentoPermitido(p_int_idPuntoIntegracion, t_obj_documentoInfo))
                     return;
 
-                throw new Exception("Error interprete SELVIRO. " + ex.Message);
+                // A failure text with no JSON in it goes on to FALLOCSIAB below.
+                if (m_str_resultadoEnvioDatos?.StartsWith("Fallo al ") != true)
+                    throw new Exception("Error interprete SELVIRO. " + ex.Message);
+                t_obj_respuesta = new JObject();
             }
 
             // Some responses wrap the useful fields in objectResponse, and the rest of the method
@@ -382,10 +386,10 @@ namespace Controllers.Clientes.Sincronizacion
 
         public override JProperty f_jpt_valorDato(DataColumn p_dtc_dato, DataRow p_dtr_valor)
         {
-            // A DBNull value turns into an empty string here.
+            // A DBNull value turns into an empty string here, and is sent as that string whatever the column's type.
             string t_str_valorDato = p_dtr_valor[p_dtc_dato.ColumnName].ToString();
 
-            switch (Type.GetTypeCode(p_dtc_dato.DataType))
+            switch (p_dtr_valor.IsNull(p_dtc_dato.ColumnName) ? TypeCode.DBNull : Type.GetTypeCode(p_dtc_dato.DataType))
             {
                 case TypeCode.Boolean: return new JProperty(p_dtc_dato.ColumnName, bool.Parse(t_str_valorDato));
                 case TypeCode.Double: return new JProperty(p_dtc_dato.ColumnName, double.Parse(t_str_valorDato));
