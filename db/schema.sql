@@ -917,7 +917,7 @@ CREATE TABLE doc_documentoAtributo (
   id_atributo INT NOT NULL,
   valor VARCHAR(2000),
   documentoAtributo VARCHAR(2000),
-  documentoAtributo_codigo VARCHAR(50),
+  documentoAtributo_codigo VARCHAR(50) DEFAULT '',
   id_opcionAtributo INT,
   id_usuario_creo INT,
   active TINYINT(1) NOT NULL DEFAULT 1

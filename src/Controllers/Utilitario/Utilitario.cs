@@ -177,16 +177,15 @@ namespace Controllers.Utilitario
                 request.Headers.Add("Authorization", "Basic " + authorization);
 
 
-                using (var streamWriter = new StreamWriter(request.GetRequestStream()))
-                {
-                    streamWriter.Write(json);
-                    streamWriter.Flush();
-                    streamWriter.Close();
-                }
-
-
                 try
                 {
+                    using (var streamWriter = new StreamWriter(request.GetRequestStream()))
+                    {
+                        streamWriter.Write(json);
+                        streamWriter.Flush();
+                        streamWriter.Close();
+                    }
+
                     using (var response = request.GetResponse())
                     {
                         using (var stream = response.GetResponseStream())
@@ -205,7 +204,7 @@ namespace Controllers.Utilitario
                 }
                 catch (WebException exc)
                 {
-                    job_respuesta.Add(JObject.Parse("{\"error\":\"" + exc.Message + "\",\"url\":\"" + strURL + "\"}"));
+                    job_respuesta.Add(new JObject { { "error", exc.Message }, { "url", strURL } });
                 }
             }
 
@@ -231,8 +230,8 @@ namespace Controllers.Utilitario
                 m_bln_principal = m_str_codigo == "PRINCIPAL";
 
                 // La tabla, el id y el nombre deben dejar el archivo dentro de la carpeta de adjuntos
-                if (!f_bol_dentroDeCarpeta(ubicacionServicio + "\\archivos\\", ubicacionServicio + "\\archivos\\" + tabla + "\\" +
-                    info.SelectToken("id") + "\\" + info.SelectToken("nombre")))
+                if (!f_bol_dentroDeCarpeta(ubicacionServicio + "\\archivos\\", Path.Combine(ubicacionServicio + "\\archivos\\" + tabla + "\\" +
+                    info.SelectToken("id") + "\\", info.SelectToken("nombre").ToString())))
                     m_str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
                 else
                     m_str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),

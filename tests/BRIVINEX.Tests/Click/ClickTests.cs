@@ -110,6 +110,12 @@ namespace BRIVINEX.Tests.Click
             Assert.Equal("CERINC", EstadoDe($"d.id = {ot}"));
             Assert.Equal("FINALIZADO_EJECUTADO", EstadoDe($"d.documento_codigo = 'TK{m_clave}'"));
             Assert.Contains(Recibidos(), c => (string)c["ruta"] == "/click/servicio" && (string)c["cuerpo"]["Task"]["CallID"] == "CALL" + m_clave);
+            // once all the counted attachments are in, the completion is confirmed and the count is marked sent (SC)
+            string llave = "C" + m_clave + ".txt";
+            SubirS3(llave, "contenido " + m_clave);
+            Assert.Equal(Ok, Reportar("AttachDL", new JObject { { "Attachment", new JObject { { "ExternalKey_SO", llave }, { "CallID", "CALL" + m_clave }, { "Label", "foto.txt" }, { "FileName", "foto.txt" } } } }, "api/cli/reporte/archivo"));
+            Assert.Equal("SC", m_sitio.Sql($@"select a.documentoAtributo_codigo from doc_documentoAtributo a
+                join cat_atributo c on c.id = a.id_atributo where a.id_documento = {ot} and c.atributo_codigo = 'CS_TOTALARCHIVOS'"));
         }
 
         [Fact]

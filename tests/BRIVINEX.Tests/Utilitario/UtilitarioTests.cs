@@ -110,9 +110,12 @@ namespace BRIVINEX.Tests.Utilitario
             Assert.True(m_sitio.Cliente.PutAsync("http://127.0.0.1:8093/_respuesta" + ruta, new StringContent("{\"state\":true,\"message\":\"OT \\\"7\\\" recibida\"}")).Result.IsSuccessStatusCode);
             string json = Path.Combine(Sitio.Raiz, "var", Unico("reenvio") + ".json");
             File.WriteAllText(json, "{}");
+            // a partner that cannot be reached (nothing listens on port 1) gets its error entry and the batch goes on
+            m_sitio.Sql($"insert into seg_registroPeticion (id_usuario, url, rutaJSON, reenviar, esExitosa) values (1, 'http://127.0.0.1:1{ruta}', '{json}', 1, 0);");
             string id = m_sitio.Sql($"insert into seg_registroPeticion (id_usuario, url, rutaJSON, reenviar, esExitosa) values (1, 'http://127.0.0.1:8093{ruta}', '{json}', 1, 0); select last_insert_id();");
-            var respuesta = ((JArray)m_sitio.Enviar("GET", "api/util/reenvio", null, Sitio.Basic()).Json).Single(x => (string)x["id_peticion"] == id);
-            Assert.Contains("recibida", (string)respuesta["respuesta"]);
+            var respuestas = (JArray)m_sitio.Enviar("GET", "api/util/reenvio", null, Sitio.Basic()).Json;
+            Assert.Contains("recibida", (string)respuestas.Single(x => (string)x["id_peticion"] == id)["respuesta"]);
+            Assert.NotNull(respuestas.Single(x => (string)x["url"] == "http://127.0.0.1:1" + ruta)["error"]);
         }
 
         [Fact]
