@@ -80,7 +80,7 @@ namespace Controllers.Servicio
                     l_str_out = fp_str_validarCampos(l_job_reporteInventarioArchivo, l_str_nodo);
                     if (l_str_out == "")
                     {
-                        a_int_idOT = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString());
+                        a_int_idOT = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString()) > 0 ? int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString()) : a_int_idOT;
                         a_int_idReporte = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_reporte").ToString()) > 0 ? int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_reporte").ToString()) : a_int_idReporte;
                         if (l_job_reporteInventarioArchivo.SelectToken("descripcion") != null && l_job_reporteInventarioArchivo.SelectToken("descripcion").ToString() != "")
                         {
@@ -250,7 +250,7 @@ namespace Controllers.Servicio
 
             string l_str_rutaArchivo = $@"{ConfigurationManager.AppSettings["ubicacionSitioPrincipal"]}\archivos\{l_tabla.Replace('.', '_')}\{a_int_idReporte}\";
 
-            var l_tabla_archivos = gen_archivo.f_dttgen_archivos(string.Format("idObjeto={0} and tabla = '{1}'", a_int_idReporte, l_tabla), "", "id", m_str_eid);
+            var l_tabla_archivos = gen_archivo.f_dttgen_archivos(string.Format("idObjeto={0} and tabla = '{1}' and archivo = '{2}'", a_int_idReporte, l_tabla, l_strNombrearchivo.Replace("'", "''")), "", "id", m_str_eid);
 
             if (l_tabla_archivos.Rows.Count > 0)
             {
@@ -860,7 +860,7 @@ namespace Controllers.Servicio
             string l_path = HttpContext.Current.Server.MapPath("~/") + $@"plantillas\soporte\autoguardadoapp\{p_int_carpeta}";
             string l_reporteArchivo;
             string l_mensaje = string.Empty;
-            int l_int_idOT = a_int_idOT, l_int_idReporte = a_int_idReporte; // cada archivo fija sus ids; el reporte sigue con los suyos
+            int l_int_idOT = a_int_idOT, l_int_idReporte = a_int_idReporte; // cada archivo fija los ids que trae (mayores que 0); el reporte sigue con los suyos
 
             try
             {

@@ -149,10 +149,12 @@ namespace BRIVINEX.Tests.Servicio
             Ot ot = NuevaOT();
             string[] ids = m_sitio.Sql($@"insert into cat_pruebaCheckList (pruebaCheckList) values ('Servicio'); set @l = last_insert_id();
                 insert into cat_atributo (atributo, id_tipoAtributo) values ('Foto', 1); set @f = last_insert_id();
-                insert into mob_plantillaListaChequeo (id_pruebaCheckList, id_atributo, id_subtipoDocumento) values (@l, @f, {ot.Subtipo});
-                select concat_ws(',', @l, @f);").Split(',');
+                insert into cat_atributo (atributo, id_tipoAtributo) values ('Plano', 1); set @p = last_insert_id();
+                insert into mob_plantillaListaChequeo (id_pruebaCheckList, id_atributo, id_subtipoDocumento) values (@l, @f, {ot.Subtipo}), (@l, @p, {ot.Subtipo});
+                select concat_ws(',', @l, @f, @p);").Split(',');
             string idmob = m_azar.Next(100000000, 999999999).ToString();
-            m_sitio.Enviar("POST", "api/servicio/actArcSer", JObject.Parse($@"{{""reporteServicioArchivo"":{{""id_ot"":0,""id_reporte"":0,""id_atributo"":{ids[1]},""id_lista"":{ids[0]},""imagen"":{{""base64"":""{Png}""}},""id_programacion"":{idmob}}}}}"), m_sitio.Token());
+            foreach (string atributo in new[] { ids[1], ids[2] })
+                m_sitio.Enviar("POST", "api/servicio/actArcSer", JObject.Parse($@"{{""reporteServicioArchivo"":{{""id_ot"":0,""id_reporte"":0,""id_atributo"":{atributo},""id_lista"":{ids[0]},""imagen"":{{""base64"":""{Png}""}},""id_programacion"":{idmob}}}}}"), m_sitio.Token());
             JObject pedido = Reporte(ot, idmob);
             ((JObject)pedido["programacion"]).Remove("idot");
             pedido["id_equipo"] = ot.Equipo;
@@ -162,6 +164,9 @@ namespace BRIVINEX.Tests.Servicio
             Assert.True(200 == (int)r.Json["respuesta"], r.Texto);
             string nueva = m_sitio.Sql($"select `id_documento.ot` from ort_reporteTecnico where id = {r.Json["id"]}");
             Assert.Equal("CUR", m_sitio.Sql($"select e.estadoTipoDocumento_codigo from doc_documento d join doc_estadoTipoDocumento e on e.id = d.id_estadoTipoDocumento where d.id = {nueva}"));
+            // both images stay in force, and each goes with the OT the report created
+            Assert.Equal("Foto.png,Plano.png", m_sitio.Sql($"select group_concat(archivo order by archivo) from gen_archivo where tabla = 'ort_reporteTecnico' and idObjeto = {r.Json["id"]} and active = 1"));
+            Assert.Equal(nueva + "," + nueva, m_sitio.Sql($"select group_concat(`id_documento.ot`) from equ_equipoAtributo where id_reporteTecnico = {r.Json["id"]} and id_atributo in ({ids[1]}, {ids[2]})"));
         }
 
         [Fact]
