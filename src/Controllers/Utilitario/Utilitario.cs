@@ -229,9 +229,10 @@ namespace Controllers.Utilitario
                 m_str_codigo = info.SelectToken("codigo")?.ToString();
                 m_bln_principal = m_str_codigo == "PRINCIPAL";
 
-                // La tabla, el id y el nombre deben dejar el archivo dentro de la carpeta de adjuntos
-                if (!f_bol_dentroDeCarpeta(ubicacionServicio + "\\archivos\\", Path.Combine(ubicacionServicio + "\\archivos\\" + tabla + "\\" +
-                    info.SelectToken("id") + "\\", info.SelectToken("nombre").ToString())))
+                // La tabla, el id y el nombre deben dejar el archivo dentro de la carpeta de adjuntos ("\" es separador, como en Windows)
+                if (!Controllers.Servicios.Click.Reporte.f_bol_rutaDentroDeCarpeta(Path.Combine(ubicacionServicio + "\\archivos\\" + tabla + "\\" +
+                    info.SelectToken("id") + "\\", info.SelectToken("nombre").ToString()).Replace('\\', Path.DirectorySeparatorChar),
+                    (ubicacionServicio + "\\archivos\\").Replace('\\', Path.DirectorySeparatorChar)))
                     m_str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
                 else
                     m_str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
@@ -248,13 +249,6 @@ namespace Controllers.Utilitario
             }
 
             return listaRespuestas.ToString();
-        }
-
-        /// <summary>Si la ruta (con "\" como separador, igual que en Windows) queda dentro de la carpeta.</summary>
-        private static bool f_bol_dentroDeCarpeta(string p_str_carpeta, string p_str_ruta)
-        {
-            string carpeta = Path.GetFullPath(p_str_carpeta.Replace('\\', Path.DirectorySeparatorChar));
-            return Path.GetFullPath(p_str_ruta.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(carpeta);
         }
 
         public string f_str_definiciones(string p_str_app)

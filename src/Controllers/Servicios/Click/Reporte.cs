@@ -1954,7 +1954,7 @@ namespace Controllers.Servicios.Click
             return "";
         }
 
-        private static bool f_bol_rutaDentroDeCarpeta(string p_str_ruta, string p_str_carpeta)
+        internal static bool f_bol_rutaDentroDeCarpeta(string p_str_ruta, string p_str_carpeta)
         {
             string t_str_carpeta = Path.GetFullPath(p_str_carpeta).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
                 + Path.DirectorySeparatorChar;
