@@ -115,7 +115,7 @@ namespace samcore
             string error = f_str_validarEquipoAtributo(p_job_equipoAtributo);
             if (error != "")
                 return Tuple.Create(respuesta.error, error);
-            f_str_asignarValor(p_job_equipoAtributo, p_equ_equipoAtributo);
+            s_asignarValor(p_job_equipoAtributo, p_equ_equipoAtributo);
             error = p_equ_equipoAtributo.f_strInsertar(m_str_uid, m_str_eid);
             return error == "" ? Tuple.Create(respuesta.ok, "ok|") : Tuple.Create(respuesta.error, "error|" + error);
         }
@@ -131,7 +131,7 @@ namespace samcore
                 (int)p_job_equipoAtributo["id_equipo"], (int)p_job_equipoAtributo["id_atributo"]);
             if (actual.Rows[0][0] != DBNull.Value)
                 p_equ_equipoAtributo = new equ_equipoAtributo(Convert.ToInt32(actual.Rows[0][0]), m_int_idUsuario);
-            f_str_asignarValor(p_job_equipoAtributo, p_equ_equipoAtributo);
+            s_asignarValor(p_job_equipoAtributo, p_equ_equipoAtributo);
             error = p_equ_equipoAtributo.a_int_id > 0 ? p_equ_equipoAtributo.f_strActualizar() : p_equ_equipoAtributo.f_strInsertar(m_str_uid, m_str_eid);
             return error == "" ? Tuple.Create(respuesta.ok, "ok|") : Tuple.Create(respuesta.error, "error|" + error);
         }
@@ -197,7 +197,7 @@ namespace samcore
             return "";
         }
 
-        private static void f_str_asignarValor(JObject p_job_equipoAtributo, equ_equipoAtributo p_equ_equipoAtributo)
+        private static void s_asignarValor(JObject p_job_equipoAtributo, equ_equipoAtributo p_equ_equipoAtributo)
         {
             p_equ_equipoAtributo.a_int_id_equipo = (int)p_job_equipoAtributo["id_equipo"];
             p_equ_equipoAtributo.a_int_id_atributo = (int)p_job_equipoAtributo["id_atributo"];
