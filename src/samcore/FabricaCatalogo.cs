@@ -53,18 +53,18 @@ namespace samcore
             m_str_uid = p_str_uid;
         }
 
-        public string f_str_agregarRepuesto(JObject i, out cat_catalogo_repuesto o) { o = new cat_catalogo_repuesto(m_int_idUsuario); return f_str_agregar(i, o, c_int_repuesto); }
-        public string f_str_actualizarRepuesto(JObject i, out cat_catalogo_repuesto o) { o = new cat_catalogo_repuesto(f_int_buscar(i, "cat_catalogo_repuesto"), m_int_idUsuario); return f_str_actualizar(i, o); }
-        public string f_str_agregarEquipo(JObject i, out cat_catalogo_equipo o) { o = new cat_catalogo_equipo(m_int_idUsuario); return f_str_agregar(i, o, c_int_equipo); }
-        public string f_str_actualizarEquipo(JObject i, out cat_catalogo_equipo o) { o = new cat_catalogo_equipo(f_int_buscar(i, "cat_catalogo_equipo"), m_int_idUsuario); return f_str_actualizar(i, o); }
-        public string f_str_agregarActividad(JObject i, out cat_catalogo_actividad o) { o = new cat_catalogo_actividad(m_int_idUsuario); return f_str_agregar(i, o, c_int_actividad); }
-        public string f_str_actualizarActividad(JObject i, out cat_catalogo_actividad o) { o = new cat_catalogo_actividad(f_int_buscar(i, "cat_catalogo_actividad"), m_int_idUsuario); return f_str_actualizar(i, o); }
-        public string f_str_agregarTempario(JObject i, out cat_catalogo_tempario o) { o = new cat_catalogo_tempario(m_int_idUsuario); return f_str_agregar(i, o, c_int_tempario); }
-        public string f_str_actualizarTempario(JObject i, out cat_catalogo_tempario o) { o = new cat_catalogo_tempario(f_int_buscar(i, "cat_catalogo_tempario"), m_int_idUsuario); return f_str_actualizar(i, o); }
-        public string f_str_agregarProducto(JObject i, out cat_catalogo_producto o) { o = new cat_catalogo_producto(m_int_idUsuario); return f_str_agregar(i, o, c_int_producto); }
-        public string f_str_actualizarProducto(JObject i, out cat_catalogo_producto o) { o = new cat_catalogo_producto(f_int_buscar(i, "cat_catalogo_producto"), m_int_idUsuario); return f_str_actualizar(i, o); }
-        public string f_str_agregarOtro(JObject i, out cat_catalogo_otro o) { o = new cat_catalogo_otro(m_int_idUsuario); return f_str_agregar(i, o, c_int_otro); }
-        public string f_str_actualizarOtro(JObject i, out cat_catalogo_otro o) { o = new cat_catalogo_otro(f_int_buscar(i, "cat_catalogo_otro"), m_int_idUsuario); return f_str_actualizar(i, o); }
+        public string f_str_agregarRepuesto(JObject p_job_item, out cat_catalogo_repuesto p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_repuesto(m_int_idUsuario); return f_str_agregar(p_job_item, p_obj_catalogo, c_int_repuesto); }
+        public string f_str_actualizarRepuesto(JObject p_job_item, out cat_catalogo_repuesto p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_repuesto(f_int_buscar(p_job_item, "cat_catalogo_repuesto"), m_int_idUsuario); return f_str_actualizar(p_job_item, p_obj_catalogo); }
+        public string f_str_agregarEquipo(JObject p_job_item, out cat_catalogo_equipo p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_equipo(m_int_idUsuario); return f_str_agregar(p_job_item, p_obj_catalogo, c_int_equipo); }
+        public string f_str_actualizarEquipo(JObject p_job_item, out cat_catalogo_equipo p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_equipo(f_int_buscar(p_job_item, "cat_catalogo_equipo"), m_int_idUsuario); return f_str_actualizar(p_job_item, p_obj_catalogo); }
+        public string f_str_agregarActividad(JObject p_job_item, out cat_catalogo_actividad p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_actividad(m_int_idUsuario); return f_str_agregar(p_job_item, p_obj_catalogo, c_int_actividad); }
+        public string f_str_actualizarActividad(JObject p_job_item, out cat_catalogo_actividad p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_actividad(f_int_buscar(p_job_item, "cat_catalogo_actividad"), m_int_idUsuario); return f_str_actualizar(p_job_item, p_obj_catalogo); }
+        public string f_str_agregarTempario(JObject p_job_item, out cat_catalogo_tempario p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_tempario(m_int_idUsuario); return f_str_agregar(p_job_item, p_obj_catalogo, c_int_tempario); }
+        public string f_str_actualizarTempario(JObject p_job_item, out cat_catalogo_tempario p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_tempario(f_int_buscar(p_job_item, "cat_catalogo_tempario"), m_int_idUsuario); return f_str_actualizar(p_job_item, p_obj_catalogo); }
+        public string f_str_agregarProducto(JObject p_job_item, out cat_catalogo_producto p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_producto(m_int_idUsuario); return f_str_agregar(p_job_item, p_obj_catalogo, c_int_producto); }
+        public string f_str_actualizarProducto(JObject p_job_item, out cat_catalogo_producto p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_producto(f_int_buscar(p_job_item, "cat_catalogo_producto"), m_int_idUsuario); return f_str_actualizar(p_job_item, p_obj_catalogo); }
+        public string f_str_agregarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_otro(m_int_idUsuario); return f_str_agregar(p_job_item, p_obj_catalogo, c_int_otro); }
+        public string f_str_actualizarOtro(JObject p_job_item, out cat_catalogo_otro p_obj_catalogo) { p_obj_catalogo = new cat_catalogo_otro(f_int_buscar(p_job_item, "cat_catalogo_otro"), m_int_idUsuario); return f_str_actualizar(p_job_item, p_obj_catalogo); }
 
         private static string f_str_codigo(JObject p_job_item)
         {
