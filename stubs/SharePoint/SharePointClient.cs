@@ -96,13 +96,13 @@ namespace Microsoft.SharePoint.Client
             if (!Directory.Exists(m_lst.Carpeta)) throw new ArgumentException("List '" + Path.GetFileName(m_lst.Carpeta) + "' does not exist at site.");
             Match eq = Regex.Match(m_str_query, @"<Eq>\s*<FieldRef Name='([^']+)'\s*/>\s*<Value[^>]*>(.*?)</Value>\s*</Eq>", RegexOptions.Singleline);
             m_lst_items = Directory.GetFiles(m_lst.Carpeta, "*.json").Select(f => new ListItem(m_lst, f))
-                .Where(i => !eq.Success || string.Equals(i.f_str_campo(eq.Groups[1].Value), SecurityElementUnescape(eq.Groups[2].Value), StringComparison.OrdinalIgnoreCase))
+                .Where(i => !eq.Success || string.Equals(i.f_str_campo(eq.Groups[1].Value), f_str_desescaparXml(eq.Groups[2].Value), StringComparison.OrdinalIgnoreCase))
                 .ToList();
         }
 
-        private static string SecurityElementUnescape(string s)
+        private static string f_str_desescaparXml(string p_str_texto)
         {
-            return s.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
+            return p_str_texto.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
         }
 
         public int Count { get { return m_lst_items.Count; } }
