@@ -903,7 +903,7 @@ namespace Controllers.Utilitario
         {
             JArray recursos =
                 JArray.FromObject(samcore.Aplicacion.f_ien_obtenerTextosRecursoXArchivo(p_str_archivo).Select(recurso =>
-                    new l<string, string>(recurso.m_str_key, recurso.m_str_valor)));
+                    new { recurso.m_str_key, recurso.m_str_valor }));
             var job = Miscelanea.MiscelaneaWS.f_job_armarRespuestaExitosa("");
             job.Add("recursos", recursos);
             return job;
@@ -921,7 +921,7 @@ namespace Controllers.Utilitario
 
             var job = MiscelaneaWS.f_job_definirRespuesta(null, "ok|", int.Parse(p_str_id));
             job.Add("archivos", JArray.FromObject(listFiles.Select(x =>
-                new m<string, string, string, string>(x.Nombre, x.Url, x.Descripcion, x.TipoArchivo))));
+                new { x.Nombre, x.Url, x.Descripcion, x.TipoArchivo })));
             return job;
         }
 
