@@ -18,8 +18,6 @@ using samcore;
 using samcore.Modelos.Utilitario;
 using samm_logica;
 using BRIVINEX.SAMM_info;
-using BRIVINEX.SAMM_logica;
-using BRIVINEX.SAMM_seguridad;
 using BRIVINEX.TCRMServicesWebService;
 
 namespace Controllers.Utilitario
