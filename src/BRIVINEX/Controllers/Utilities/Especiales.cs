@@ -4,15 +4,6 @@ using capadatos.samm_datos;
 using Newtonsoft.Json.Linq;
 using samcore;
 
-namespace BRIVINEX.Controllers.Clientes
-{
-    /// <summary>The work a customer's own integration needs on its documents.</summary>
-    public interface IEspeciales
-    {
-        string f_str_crearDocumentoSELVIRO(int p_int_idDocumento);
-    }
-}
-
 namespace BRIVINEX.Controllers.Utilities
 {
     using BRIVINEX.Controllers.Clientes;
