@@ -211,8 +211,8 @@ namespace Controllers.Utilitario
 
         public string f_str_subirAdjunto(string p_str_request)
         {
-            string m_str_mensaje = "";
-            bool m_bln_principal = false;
+            string str_mensaje = "";
+            bool bln_principal = false;
             var ubicacionServicio = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
 
             JToken request = JObject.Parse(p_str_request);
@@ -220,30 +220,30 @@ namespace Controllers.Utilitario
 
             var listaRespuestas = new JArray();
             var lstRequest = JArray.Parse(request.SelectToken(tabla).ToString());
-            string m_str_codigo;
-            var mmm = new MiscelaneaWS(m_int_idUsuario, m_str_eid, m_str_uid);
+            string str_codigo;
+            var obj_miscelaneaWS = new MiscelaneaWS(m_int_idUsuario, m_str_eid, m_str_uid);
             foreach (JObject info in lstRequest)
             {
-                m_str_codigo = info.SelectToken("codigo")?.ToString();
-                m_bln_principal = m_str_codigo == "PRINCIPAL";
+                str_codigo = info.SelectToken("codigo")?.ToString();
+                bln_principal = str_codigo == "PRINCIPAL";
 
                 // La tabla, el id y el nombre deben dejar el archivo dentro de la carpeta de adjuntos ("\" es separador, como en Windows)
                 if (!Controllers.Servicios.Click.Reporte.f_bol_rutaDentroDeCarpeta(Path.Combine(ubicacionServicio + "\\archivos\\" + tabla + "\\" +
                     info.SelectToken("id") + "\\", info.SelectToken("nombre").ToString()).Replace('\\', Path.DirectorySeparatorChar),
                     (ubicacionServicio + "\\archivos\\").Replace('\\', Path.DirectorySeparatorChar)))
-                    m_str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
+                    str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
                 else
-                    m_str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
+                    str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
                         tabla, info.SelectToken(
                             "descripcion").ToString(),
                         info.SelectToken("base64").ToString(), info.SelectToken("nombre").ToString(),
                         ubicacionServicio + "\\archivos\\" + tabla + "\\" +
-                        info.SelectToken("id").ToString() + "\\", m_bln_principal, m_int_idUsuario, m_str_uid, m_str_eid);
+                        info.SelectToken("id").ToString() + "\\", bln_principal, m_int_idUsuario, m_str_uid, m_str_eid);
 
-                if (m_str_mensaje == "")
-                    m_str_mensaje = "ok|" + info.SelectToken("descripcion").ToString();
+                if (str_mensaje == "")
+                    str_mensaje = "ok|" + info.SelectToken("descripcion").ToString();
 
-                listaRespuestas.Add(mmm.f_job_armarRespuesta(m_str_codigo, m_str_mensaje, 0));
+                listaRespuestas.Add(obj_miscelaneaWS.f_job_armarRespuesta(str_codigo, str_mensaje, 0));
             }
 
             return listaRespuestas.ToString();
@@ -500,7 +500,7 @@ namespace Controllers.Utilitario
 
                 strAvance = fp_str_obtenerAvanceReporteMasivo(p_ds_reporteMasivo);
                 //Establecer estado de avance
-                fp_str_asignarValorParametroReporteMasivo(ref p_ds_reporteMasivo, "detalleAvance", strAvance);
+                sp_asignarValorParametroReporteMasivo(ref p_ds_reporteMasivo, "detalleAvance", strAvance);
                 //Consolidar estado
                 DataSet t_ds_estado = p_ds_reporteMasivo.Copy();
 
@@ -515,12 +515,12 @@ namespace Controllers.Utilitario
             info_sammWeb reportSvc = new info_sammWeb();
             string sitioSammWeb = WebConfigurationManager.AppSettings["sitioSammWeb"];
             reportSvc.Url = sitioSammWeb + "servicios/cli/info_sammWeb.asmx";
-            var p =
+            var int_idRegistro =
                 (int)request
                     .SelectToken("campoReporte")
                     [0]
                     .SelectToken("valor");
-            var q =
+            var int_idReporte =
                 new ConsultaBD().f_int_buscarValor("reporte_codigo",
                     request.SelectToken("reporte_codigo").ToString(),
                     "rep_reporte");
@@ -528,7 +528,7 @@ namespace Controllers.Utilitario
             string rta = string.Empty;
             try
             {
-                rta = reportSvc.f_str_pathReporteDocumento(p, q, m_str_eid);
+                rta = reportSvc.f_str_pathReporteDocumento(int_idRegistro, int_idReporte, m_str_eid);
             }
             catch (Exception excepcionventa)
             {
@@ -573,19 +573,19 @@ namespace Controllers.Utilitario
             info_sammWeb reportSvc = new info_sammWeb();
             var sitioSammWeb = WebConfigurationManager.AppSettings["sitioSammWeb"];
             reportSvc.Url = sitioSammWeb + "servicios/cli/info_sammWeb.asmx";
-            var p =
+            var int_idRegistro =
                 (int)request
                 .SelectToken("campoReporte")
                 [0]
                 .SelectToken("valor");
-            var q =
+            var int_idReporte =
                 new ConsultaBD().f_int_buscarValor("reporte_codigo",
                     request.SelectToken("reporte_codigo").ToString(),
                     "rep_reporte");
             string rta = string.Empty;
             try
             {
-                rta = reportSvc.f_str_pathReporteDocumento(p, q, m_str_eid);
+                rta = reportSvc.f_str_pathReporteDocumento(int_idRegistro, int_idReporte, m_str_eid);
 
                 if (File.Exists(rta))
                 {
@@ -599,7 +599,7 @@ namespace Controllers.Utilitario
             }
 
             var row = dsLog.Tables[0].NewRow();
-            row["id"] = p;
+            row["id"] = int_idRegistro;
             row["estado"] = estado;
             row["mensaje"] = rta;
             dsLog.Tables[0].Rows.Add(row);
@@ -620,7 +620,7 @@ namespace Controllers.Utilitario
 
             dsLog.ReadXml(xmlSR(log), XmlReadMode.Auto);
             JObject request = JObject.Parse(p_str_request);
-            var p =
+            var int_idRegistro =
                 (int)request
                 .SelectToken("campoReporte")
                 [0]
@@ -640,7 +640,7 @@ namespace Controllers.Utilitario
             using (var streamWriter = new StreamWriter(httpRequest.GetRequestStream()))
             {
                 streamWriter.Write("{\"reporte_codigo\": \"" + request.SelectToken("reporte_codigo").ToString() +
-                                   "\",\"campoReporte\": [{\"campo\": \"id\",\"valor\": \"" + p.ToString() + "\"}]}");
+                                   "\",\"campoReporte\": [{\"campo\": \"id\",\"valor\": \"" + int_idRegistro.ToString() + "\"}]}");
                 streamWriter.Flush();
                 streamWriter.Close();
             }
@@ -682,7 +682,7 @@ namespace Controllers.Utilitario
             }
 
             var row = dsLog.Tables[0].NewRow();
-            row["id"] = p;
+            row["id"] = int_idRegistro;
             row["estado"] = estado;
             row["mensaje"] = rta;
             dsLog.Tables[0].Rows.Add(row);
@@ -722,7 +722,7 @@ namespace Controllers.Utilitario
             return p_ds.Tables["configuracion"].Select("parametro='" + p_str_parametro + "'")[0]["valor"].ToString();
         }
 
-        private void fp_str_asignarValorParametroReporteMasivo(ref DataSet p_ds, string p_str_parametro,
+        private void sp_asignarValorParametroReporteMasivo(ref DataSet p_ds, string p_str_parametro,
             string p_str_valor)
         {
             if (p_ds.Tables["configuracion"].Select("parametro='" + p_str_parametro + "'").Length > 0)
