@@ -17,10 +17,10 @@ namespace BRIVINEX.View
         protected void Page_Load(object sender, EventArgs e)
         {
             ErrorMessageId.InnerText = "";
-            f_str_solicitarArchivo();
+            s_solicitarArchivo();
         }
 
-        private void f_str_solicitarArchivo()
+        private void s_solicitarArchivo()
         {
             string l_str_archivo = string.Empty;
             // Se obtienen los valores que vienen el en link

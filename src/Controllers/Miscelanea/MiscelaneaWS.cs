@@ -260,7 +260,7 @@ namespace Controllers.Miscelanea
         }
 
         #region Parámetros de configuración
-        public bool RegistrarPeticion(string s)
+        public bool RegistrarPeticion(string p_str_metodo)
         {
             // omiteLog is a comma-separated list of request names whose logging is skipped. If the
             // setting is missing, every request is logged.
@@ -270,7 +270,7 @@ namespace Controllers.Miscelanea
                 string[] omite = omisiones.Split(',');
                 // Entries are not trimmed and the match is exact and case-sensitive. So "a, b"
                 // skips "a" and " b", but not "b".
-                if (Array.IndexOf(omite, s) >= 0)
+                if (Array.IndexOf(omite, p_str_metodo) >= 0)
                 {
                     return false;
                 }

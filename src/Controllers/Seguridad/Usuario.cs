@@ -96,8 +96,8 @@ namespace Controllers.Seguridad
                     str_msjResultado = respuesta.ok.ToString() + "|Se creo correctamente";
 
                 int_idResult = obj_registro.a_int_id;
-                string _tercero = jard_datos.SelectToken("usuario") == null ? null : jard_datos.SelectToken("usuario").ToString();
-                rpta.Add(obj_miscelaneasSL.f_job_armarRespuesta(_tercero, str_msjResultado, int_idResult));
+                string _usuario = jard_datos.SelectToken("usuario") == null ? null : jard_datos.SelectToken("usuario").ToString();
+                rpta.Add(obj_miscelaneasSL.f_job_armarRespuesta(_usuario, str_msjResultado, int_idResult));
             }
 
             return rpta.ToString();
@@ -125,8 +125,8 @@ namespace Controllers.Seguridad
                     str_msjResultado = respuesta.ok.ToString() + "|Se actualizó correctamente";
 
                 int_idResult = obj_registro.a_int_id;
-                string _tercero = jard_datos.SelectToken("usuario") == null ? null : jard_datos.SelectToken("usuario").ToString();
-                rpta.Add(obj_miscelaneasSL.f_job_armarRespuesta(_tercero, str_msjResultado, int_idResult));
+                string _usuario = jard_datos.SelectToken("usuario") == null ? null : jard_datos.SelectToken("usuario").ToString();
+                rpta.Add(obj_miscelaneasSL.f_job_armarRespuesta(_usuario, str_msjResultado, int_idResult));
             }
 
             return rpta.ToString();

@@ -67,16 +67,16 @@ namespace BRIVINEX.Controllers.Clientes
             }
 
             // Usuario y clave; un token sin clave no encuentra usuario
-            DataTable l_str_usuario = l_str_datosToken.Length < 2 ? new DataTable() : seg_usuario.f_dttseg_usuarios(
+            DataTable l_dtt_usuario = l_str_datosToken.Length < 2 ? new DataTable() : seg_usuario.f_dttseg_usuarios(
                     "usuario='" + MiscelaneaBD.f_str_AsegurarSQL(l_str_datosToken[0], false) + "' " +
                     "and clave = '" + MiscelaneaBD.f_str_AsegurarSQL(l_str_datosToken[1], false) + "'", "",
                     "id, uid, eid", m_str_eid);
 
             // Si existe el usuario
-            if (l_str_usuario.Rows.Count == 1)
+            if (l_dtt_usuario.Rows.Count == 1)
             {
                 gen_archivo l_gen_archivo = new gen_archivo(l_int_idArchivo,
-                    m_int_idUsuario = int.Parse(l_str_usuario.Rows[0]["id"].ToString()));
+                    m_int_idUsuario = int.Parse(l_dtt_usuario.Rows[0]["id"].ToString()));
 
                 // 1. Chqueo si el archivo existe
                 if (string.IsNullOrEmpty(l_gen_archivo.a_str_archivo_codigo))
