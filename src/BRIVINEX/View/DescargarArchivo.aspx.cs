@@ -47,7 +47,7 @@ namespace BRIVINEX.View
                     if (l_str_archivoDatos.Length >= 2)
                     {
                         // Arma nombre con el ultimo punto para pasar la extension del archivo.
-                        string l_str_nombreArchivo = Path.GetFileName(l_str_urlArchivo).ToString();
+                        string l_str_nombreArchivo = Path.GetFileName(l_str_urlArchivo);
 
                         HttpContext.Current.Response.Clear();
                         HttpContext.Current.Response.ContentType = MimeMapping.GetMimeMapping(l_str_nombreArchivo);

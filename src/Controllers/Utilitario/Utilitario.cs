@@ -369,7 +369,7 @@ namespace Controllers.Utilitario
 
         private DataSet fp_ds_generarDetalleReporteMasivo(JObject p_job_json)
         {
-            string rutaCarpetaSitio = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString() +
+            string rutaCarpetaSitio = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] +
                                       "\\Archivos\\Temp\\" +
                                       DateTime.Now.ToString("yyyyMMddHHmmss");
             string psXmlConfiguracion = string.Empty;
@@ -912,8 +912,8 @@ namespace Controllers.Utilitario
             IArchivo adjuntos =
                 FabricaArchivo.f_obj_obtenerArchivo(m_int_idUsuario, m_str_eid, m_str_uid);
 
-            adjuntos.PathSammweb = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString();
-            adjuntos.UriSammweb = System.Configuration.ConfigurationManager.AppSettings["sitioSammWeb"].ToString();
+            adjuntos.PathSammweb = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
+            adjuntos.UriSammweb = System.Configuration.ConfigurationManager.AppSettings["sitioSammWeb"];
 
             var listFiles = adjuntos.f_lst_obtenerArchivosXTablaAsync(p_str_tabla, p_str_id).Result;
 
@@ -1040,7 +1040,7 @@ namespace Controllers.Utilitario
 
         public void f_vd_eliminarTemp()
         {
-            string tempPath = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString() +
+            string tempPath = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] +
                               "\\archivos\\temp";
 
             string[] fileList = Directory.GetFiles(tempPath);
