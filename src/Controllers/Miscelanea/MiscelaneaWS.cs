@@ -169,13 +169,12 @@ namespace Controllers.Miscelanea
 
             // The four keys are always present. codigo is JSON null when no code is sent, and id
             // is 0 from the error and success helpers.
-            JObject v_job_respuesta = new JObject {
+            return new JObject {
                 {"respuesta", intRespuesta },
                 {"codigo",p_str_codigo },
                 {"descripcion", p_str_descripcion },
                 {"id",p_int_id }
             };
-            return v_job_respuesta;
         }
 
         /// <summary>
@@ -232,18 +231,15 @@ namespace Controllers.Miscelanea
 
         public string f_str_obtenerVersionBrivinex()
         {
-            string lstrVersion = "";
             string location = Assembly.GetExecutingAssembly().Location;
-            lstrVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(location).FileMajorPart.ToString() + "." +
+            return System.Diagnostics.FileVersionInfo.GetVersionInfo(location).FileMajorPart.ToString() + "." +
                          System.Diagnostics.FileVersionInfo.GetVersionInfo(location).FileMinorPart.ToString() + "." +
                          System.Diagnostics.FileVersionInfo.GetVersionInfo(location).FileBuildPart.ToString() + "." +
                          System.Diagnostics.FileVersionInfo.GetVersionInfo(location).FilePrivatePart.ToString();
-            return lstrVersion;
         }
 
         public string f_str_leerArchivo(string p_str_rutaArchivo, out string p_str_error)
         {
-            string lstrResultado = null;
             // p_str_error stays null on success, so callers can test it to tell an empty file from
             // a failure.
             p_str_error = null;
@@ -251,8 +247,7 @@ namespace Controllers.Miscelanea
                 // The relative path is appended to the site root returned by MapPath("~/"). Pass
                 // it without a leading separator. Any failure, such as a missing file or denied
                 // access, returns null and puts the exception message in p_str_error.
-                lstrResultado = System.IO.File.ReadAllText(HttpContext.Current.Server.MapPath(@"~/") + p_str_rutaArchivo);
-                return lstrResultado;
+                return System.IO.File.ReadAllText(HttpContext.Current.Server.MapPath(@"~/") + p_str_rutaArchivo);
             } catch (Exception excepcion) {
                 p_str_error = excepcion.Message;
                 return null;

@@ -100,8 +100,7 @@ namespace Controllers.Utilitario
         private string f_str_json(string p_str_path)
         {
             StreamReader sr = new StreamReader(p_str_path);
-            string json = sr.ReadToEnd();
-            return json;
+            return sr.ReadToEnd();
         }
 
         private string f_token(string p_usr, string p_pwd)

@@ -52,8 +52,7 @@ namespace Controllers.Utilitario {
             // JObject.Parse throws if the result is not a JSON object, and that exception is
             // outside the try, so a malformed result from the report call escapes as an unhandled
             // error.
-            JObject t_job_respuesta = JObject.Parse(t_str_resultado);
-            return t_job_respuesta;
+            return JObject.Parse(t_str_resultado);
         }
 
         [HttpPost]
@@ -77,8 +76,7 @@ namespace Controllers.Utilitario {
                 t_str_resultado = t_miscelanea.f_job_armarRespuesta(null, e.Message, 0).ToString();
                 t_us_instancia.s_marcarRespuestaPeticion(t_int_idRpeticion, false, respuesta.ERROR + "|" + e.Message + "|" + e.StackTrace);
             }
-            JObject t_job_respuesta = JObject.Parse(t_str_resultado);
-            return t_job_respuesta;
+            return JObject.Parse(t_str_resultado);
         }
 
         [HttpGet]
@@ -101,8 +99,7 @@ namespace Controllers.Utilitario {
             }
 
             // Parsing here throws outside the try if the result is not a JSON array.
-            JArray t_jar_respuesta = JArray.Parse(t_str_resultado);
-            return t_jar_respuesta;
+            return JArray.Parse(t_str_resultado);
         }
 
         #endregion
@@ -134,8 +131,7 @@ namespace Controllers.Utilitario {
                 t_str_resultado = t_miscelanea.f_job_armarRespuesta(null, e.Message, 0).ToString();
                 t_us_instancia.s_marcarRespuestaPeticion(t_int_idRpeticion, false, respuesta.ERROR + "|" + e.Message + "|" + e.StackTrace);
             }
-            JObject t_job_respuesta = JObject.Parse(t_str_resultado);
-            return t_job_respuesta;
+            return JObject.Parse(t_str_resultado);
         }
         /// <summary>
         /// Generar Zip para Reporte Excel Masivo
@@ -163,8 +159,7 @@ namespace Controllers.Utilitario {
                 t_str_resultado = t_miscelanea.f_job_armarRespuesta(null, e.Message, 0).ToString();
                 t_us_instancia.s_marcarRespuestaPeticion(t_int_idRpeticion, false, respuesta.ERROR + "|" + e.Message + "|" + e.StackTrace);
             }
-            JObject t_job_respuesta = JObject.Parse(t_str_resultado);
-            return t_job_respuesta;
+            return JObject.Parse(t_str_resultado);
         }
 
         [HttpGet]
