@@ -55,14 +55,14 @@ namespace Controllers.Notificaciones
 
         public string f_str_enviarCorreo(BRIVINEX.Models.Request.EnviarCorreoRequest request)
         {
-            samcore.respuesta intres = a_notificacion.f_enviarCorreo(f_obj_obtenerCorreoModel(request));
-            return a_miscelaneaWS.f_job_armarRespuesta(null, intres == respuesta.ok ? respuesta.ok + "|" : respuesta.error + "|Error al enviar correo", request.IdEnvioCorreo).ToString();
+            samcore.respuesta enu_resultado = a_notificacion.f_enviarCorreo(f_obj_obtenerCorreoModel(request));
+            return a_miscelaneaWS.f_job_armarRespuesta(null, enu_resultado == respuesta.ok ? respuesta.ok + "|" : respuesta.error + "|Error al enviar correo", request.IdEnvioCorreo).ToString();
         }
 
         public string f_str_enviarCorreoGSuite(BRIVINEX.Models.Request.EnviarCorreoRequest request)
         {
-            samcore.respuesta intres = a_notificacion.f_enviarCorreoGSuite(f_obj_obtenerCorreoModel(request));
-            return a_miscelaneaWS.f_job_armarRespuesta(null, intres == respuesta.ok ? respuesta.ok + "|" : respuesta.error + "|Error al enviar correo", request.IdEnvioCorreo).ToString();
+            samcore.respuesta enu_resultado = a_notificacion.f_enviarCorreoGSuite(f_obj_obtenerCorreoModel(request));
+            return a_miscelaneaWS.f_job_armarRespuesta(null, enu_resultado == respuesta.ok ? respuesta.ok + "|" : respuesta.error + "|Error al enviar correo", request.IdEnvioCorreo).ToString();
         }
 
         private samcore.Modelos.CorreoModel f_obj_obtenerCorreoModel(BRIVINEX.Models.Request.EnviarCorreoRequest request)

@@ -529,9 +529,9 @@ namespace Controllers.Utilitario
             {
                 rta = reportSvc.f_str_pathReporteDocumento(int_idRegistro, int_idReporte, m_str_eid);
             }
-            catch (Exception excepcionventa)
+            catch (Exception excepcion)
             {
-                rta = excepcionventa.Message;
+                rta = excepcion.Message;
             }
 
             return rta;
@@ -592,9 +592,9 @@ namespace Controllers.Utilitario
                     estado = "OK";
                 }
             }
-            catch (Exception excepcionventa)
+            catch (Exception excepcion)
             {
-                rta = excepcionventa.Message;
+                rta = excepcion.Message;
             }
 
             var row = dsLog.Tables[0].NewRow();
