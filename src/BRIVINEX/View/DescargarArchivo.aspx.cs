@@ -17,10 +17,10 @@ namespace BRIVINEX.View
         protected void Page_Load(object sender, EventArgs e)
         {
             ErrorMessageId.InnerText = "";
-            f_str_solicitarArchivo();
+            s_solicitarArchivo();
         }
 
-        private void f_str_solicitarArchivo()
+        private void s_solicitarArchivo()
         {
             string l_str_archivo = string.Empty;
             // Se obtienen los valores que vienen el en link
@@ -47,7 +47,7 @@ namespace BRIVINEX.View
                     if (l_str_archivoDatos.Length >= 2)
                     {
                         // Arma nombre con el ultimo punto para pasar la extension del archivo.
-                        string l_str_nombreArchivo = Path.GetFileName(l_str_urlArchivo).ToString();
+                        string l_str_nombreArchivo = Path.GetFileName(l_str_urlArchivo);
 
                         HttpContext.Current.Response.Clear();
                         HttpContext.Current.Response.ContentType = MimeMapping.GetMimeMapping(l_str_nombreArchivo);

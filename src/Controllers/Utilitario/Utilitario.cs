@@ -18,8 +18,6 @@ using samcore;
 using samcore.Modelos.Utilitario;
 using samm_logica;
 using BRIVINEX.SAMM_info;
-using BRIVINEX.SAMM_logica;
-using BRIVINEX.SAMM_seguridad;
 using BRIVINEX.TCRMServicesWebService;
 
 namespace Controllers.Utilitario
@@ -102,8 +100,7 @@ namespace Controllers.Utilitario
         private string f_str_json(string p_str_path)
         {
             StreamReader sr = new StreamReader(p_str_path);
-            string json = sr.ReadToEnd();
-            return json;
+            return sr.ReadToEnd();
         }
 
         private string f_token(string p_usr, string p_pwd)
@@ -213,8 +210,8 @@ namespace Controllers.Utilitario
 
         public string f_str_subirAdjunto(string p_str_request)
         {
-            string m_str_mensaje = "";
-            bool m_bln_principal = false;
+            string str_mensaje = "";
+            bool bln_principal = false;
             var ubicacionServicio = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
 
             JToken request = JObject.Parse(p_str_request);
@@ -222,30 +219,30 @@ namespace Controllers.Utilitario
 
             var listaRespuestas = new JArray();
             var lstRequest = JArray.Parse(request.SelectToken(tabla).ToString());
-            string m_str_codigo;
-            var mmm = new MiscelaneaWS(m_int_idUsuario, m_str_eid, m_str_uid);
+            string str_codigo;
+            var obj_miscelaneaWS = new MiscelaneaWS(m_int_idUsuario, m_str_eid, m_str_uid);
             foreach (JObject info in lstRequest)
             {
-                m_str_codigo = info.SelectToken("codigo")?.ToString();
-                m_bln_principal = m_str_codigo == "PRINCIPAL";
+                str_codigo = info.SelectToken("codigo")?.ToString();
+                bln_principal = str_codigo == "PRINCIPAL";
 
                 // La tabla, el id y el nombre deben dejar el archivo dentro de la carpeta de adjuntos ("\" es separador, como en Windows)
                 if (!Controllers.Servicios.Click.Reporte.f_bol_rutaDentroDeCarpeta(Path.Combine(ubicacionServicio + "\\archivos\\" + tabla + "\\" +
                     info.SelectToken("id") + "\\", info.SelectToken("nombre").ToString()).Replace('\\', Path.DirectorySeparatorChar),
                     (ubicacionServicio + "\\archivos\\").Replace('\\', Path.DirectorySeparatorChar)))
-                    m_str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
+                    str_mensaje = "schema|El archivo queda fuera de la carpeta de adjuntos: " + tabla + "\\" + info.SelectToken("id") + "\\" + info.SelectToken("nombre");
                 else
-                    m_str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
+                    str_mensaje = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo((int)info.SelectToken("id"),
                         tabla, info.SelectToken(
                             "descripcion").ToString(),
                         info.SelectToken("base64").ToString(), info.SelectToken("nombre").ToString(),
                         ubicacionServicio + "\\archivos\\" + tabla + "\\" +
-                        info.SelectToken("id").ToString() + "\\", m_bln_principal, m_int_idUsuario, m_str_uid, m_str_eid);
+                        info.SelectToken("id").ToString() + "\\", bln_principal, m_int_idUsuario, m_str_uid, m_str_eid);
 
-                if (m_str_mensaje == "")
-                    m_str_mensaje = "ok|" + info.SelectToken("descripcion").ToString();
+                if (str_mensaje == "")
+                    str_mensaje = "ok|" + info.SelectToken("descripcion").ToString();
 
-                listaRespuestas.Add(mmm.f_job_armarRespuesta(m_str_codigo, m_str_mensaje, 0));
+                listaRespuestas.Add(obj_miscelaneaWS.f_job_armarRespuesta(str_codigo, str_mensaje, 0));
             }
 
             return listaRespuestas.ToString();
@@ -371,7 +368,7 @@ namespace Controllers.Utilitario
 
         private DataSet fp_ds_generarDetalleReporteMasivo(JObject p_job_json)
         {
-            string rutaCarpetaSitio = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString() +
+            string rutaCarpetaSitio = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] +
                                       "\\Archivos\\Temp\\" +
                                       DateTime.Now.ToString("yyyyMMddHHmmss");
             string psXmlConfiguracion = string.Empty;
@@ -502,7 +499,7 @@ namespace Controllers.Utilitario
 
                 strAvance = fp_str_obtenerAvanceReporteMasivo(p_ds_reporteMasivo);
                 //Establecer estado de avance
-                fp_str_asignarValorParametroReporteMasivo(ref p_ds_reporteMasivo, "detalleAvance", strAvance);
+                sp_asignarValorParametroReporteMasivo(ref p_ds_reporteMasivo, "detalleAvance", strAvance);
                 //Consolidar estado
                 DataSet t_ds_estado = p_ds_reporteMasivo.Copy();
 
@@ -517,12 +514,12 @@ namespace Controllers.Utilitario
             info_sammWeb reportSvc = new info_sammWeb();
             string sitioSammWeb = WebConfigurationManager.AppSettings["sitioSammWeb"];
             reportSvc.Url = sitioSammWeb + "servicios/cli/info_sammWeb.asmx";
-            var p =
+            var int_idRegistro =
                 (int)request
                     .SelectToken("campoReporte")
                     [0]
                     .SelectToken("valor");
-            var q =
+            var int_idReporte =
                 new ConsultaBD().f_int_buscarValor("reporte_codigo",
                     request.SelectToken("reporte_codigo").ToString(),
                     "rep_reporte");
@@ -530,11 +527,11 @@ namespace Controllers.Utilitario
             string rta = string.Empty;
             try
             {
-                rta = reportSvc.f_str_pathReporteDocumento(p, q, m_str_eid);
+                rta = reportSvc.f_str_pathReporteDocumento(int_idRegistro, int_idReporte, m_str_eid);
             }
-            catch (Exception excepcionventa)
+            catch (Exception excepcion)
             {
-                rta = excepcionventa.Message;
+                rta = excepcion.Message;
             }
 
             return rta;
@@ -575,19 +572,19 @@ namespace Controllers.Utilitario
             info_sammWeb reportSvc = new info_sammWeb();
             var sitioSammWeb = WebConfigurationManager.AppSettings["sitioSammWeb"];
             reportSvc.Url = sitioSammWeb + "servicios/cli/info_sammWeb.asmx";
-            var p =
+            var int_idRegistro =
                 (int)request
                 .SelectToken("campoReporte")
                 [0]
                 .SelectToken("valor");
-            var q =
+            var int_idReporte =
                 new ConsultaBD().f_int_buscarValor("reporte_codigo",
                     request.SelectToken("reporte_codigo").ToString(),
                     "rep_reporte");
             string rta = string.Empty;
             try
             {
-                rta = reportSvc.f_str_pathReporteDocumento(p, q, m_str_eid);
+                rta = reportSvc.f_str_pathReporteDocumento(int_idRegistro, int_idReporte, m_str_eid);
 
                 if (File.Exists(rta))
                 {
@@ -595,13 +592,13 @@ namespace Controllers.Utilitario
                     estado = "OK";
                 }
             }
-            catch (Exception excepcionventa)
+            catch (Exception excepcion)
             {
-                rta = excepcionventa.Message;
+                rta = excepcion.Message;
             }
 
             var row = dsLog.Tables[0].NewRow();
-            row["id"] = p;
+            row["id"] = int_idRegistro;
             row["estado"] = estado;
             row["mensaje"] = rta;
             dsLog.Tables[0].Rows.Add(row);
@@ -622,7 +619,7 @@ namespace Controllers.Utilitario
 
             dsLog.ReadXml(xmlSR(log), XmlReadMode.Auto);
             JObject request = JObject.Parse(p_str_request);
-            var p =
+            var int_idRegistro =
                 (int)request
                 .SelectToken("campoReporte")
                 [0]
@@ -642,7 +639,7 @@ namespace Controllers.Utilitario
             using (var streamWriter = new StreamWriter(httpRequest.GetRequestStream()))
             {
                 streamWriter.Write("{\"reporte_codigo\": \"" + request.SelectToken("reporte_codigo").ToString() +
-                                   "\",\"campoReporte\": [{\"campo\": \"id\",\"valor\": \"" + p.ToString() + "\"}]}");
+                                   "\",\"campoReporte\": [{\"campo\": \"id\",\"valor\": \"" + int_idRegistro.ToString() + "\"}]}");
                 streamWriter.Flush();
                 streamWriter.Close();
             }
@@ -684,7 +681,7 @@ namespace Controllers.Utilitario
             }
 
             var row = dsLog.Tables[0].NewRow();
-            row["id"] = p;
+            row["id"] = int_idRegistro;
             row["estado"] = estado;
             row["mensaje"] = rta;
             dsLog.Tables[0].Rows.Add(row);
@@ -724,7 +721,7 @@ namespace Controllers.Utilitario
             return p_ds.Tables["configuracion"].Select("parametro='" + p_str_parametro + "'")[0]["valor"].ToString();
         }
 
-        private void fp_str_asignarValorParametroReporteMasivo(ref DataSet p_ds, string p_str_parametro,
+        private void sp_asignarValorParametroReporteMasivo(ref DataSet p_ds, string p_str_parametro,
             string p_str_valor)
         {
             if (p_ds.Tables["configuracion"].Select("parametro='" + p_str_parametro + "'").Length > 0)
@@ -903,7 +900,7 @@ namespace Controllers.Utilitario
         {
             JArray recursos =
                 JArray.FromObject(samcore.Aplicacion.f_ien_obtenerTextosRecursoXArchivo(p_str_archivo).Select(recurso =>
-                    new l<string, string>(recurso.m_str_key, recurso.m_str_valor)));
+                    new { recurso.m_str_key, recurso.m_str_valor }));
             var job = Miscelanea.MiscelaneaWS.f_job_armarRespuestaExitosa("");
             job.Add("recursos", recursos);
             return job;
@@ -914,14 +911,14 @@ namespace Controllers.Utilitario
             IArchivo adjuntos =
                 FabricaArchivo.f_obj_obtenerArchivo(m_int_idUsuario, m_str_eid, m_str_uid);
 
-            adjuntos.PathSammweb = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString();
-            adjuntos.UriSammweb = System.Configuration.ConfigurationManager.AppSettings["sitioSammWeb"].ToString();
+            adjuntos.PathSammweb = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"];
+            adjuntos.UriSammweb = System.Configuration.ConfigurationManager.AppSettings["sitioSammWeb"];
 
             var listFiles = adjuntos.f_lst_obtenerArchivosXTablaAsync(p_str_tabla, p_str_id).Result;
 
             var job = MiscelaneaWS.f_job_definirRespuesta(null, "ok|", int.Parse(p_str_id));
             job.Add("archivos", JArray.FromObject(listFiles.Select(x =>
-                new m<string, string, string, string>(x.Nombre, x.Url, x.Descripcion, x.TipoArchivo))));
+                new { x.Nombre, x.Url, x.Descripcion, x.TipoArchivo })));
             return job;
         }
 
@@ -1042,7 +1039,7 @@ namespace Controllers.Utilitario
 
         public void f_vd_eliminarTemp()
         {
-            string tempPath = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"].ToString() +
+            string tempPath = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] +
                               "\\archivos\\temp";
 
             string[] fileList = Directory.GetFiles(tempPath);
