@@ -582,22 +582,22 @@ namespace Controllers.Activos
             a_dat_fechaPeticion = DateTime.Now;
 
             JObject obJ_request = JObject.Parse(p_str_request);
-            if (((JToken)obJ_request).SelectToken("reporteInventario") != null)
+            if (obJ_request.SelectToken("reporteInventario") != null)
             {
-                JObject obj_reportInventario = JObject.Parse(((JToken)obJ_request).SelectToken("reporteInventario").ToString());
+                JObject obj_reportInventario = JObject.Parse(obJ_request.SelectToken("reporteInventario").ToString());
 
-                if (((JToken)obj_reportInventario).SelectToken("sucursal") == null)
+                if (obj_reportInventario.SelectToken("sucursal") == null)
                 {
                     return "No existe el campo sucursal en reporteInventario";
                 }
                 else
                 {
-                    a_int_idSucursal = int.Parse(((JToken)obj_reportInventario).SelectToken("sucursal").ToString());
+                    a_int_idSucursal = int.Parse(obj_reportInventario.SelectToken("sucursal").ToString());
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_lista") != null && ((JToken)obj_reportInventario).SelectToken("id_lista").ToString() != "")
+                if (obj_reportInventario.SelectToken("id_lista") != null && obj_reportInventario.SelectToken("id_lista").ToString() != "")
                 {
-                    a_int_idCheckList = int.Parse(((JToken)obj_reportInventario).SelectToken("id_lista").ToString());
+                    a_int_idCheckList = int.Parse(obj_reportInventario.SelectToken("id_lista").ToString());
                 }
                 else
                 {
@@ -611,22 +611,22 @@ namespace Controllers.Activos
                     a_int_idCheckList = int.Parse(dtt_pruebaCheckList.Rows[0]["id"].ToString());
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_ot") != null && ((JToken)obj_reportInventario).SelectToken("id_ot").ToString() != "")
+                if (obj_reportInventario.SelectToken("id_ot") != null && obj_reportInventario.SelectToken("id_ot").ToString() != "")
                 {
-                    a_int_idOT = int.Parse(((JToken)obj_reportInventario).SelectToken("id_ot").ToString());
+                    a_int_idOT = int.Parse(obj_reportInventario.SelectToken("id_ot").ToString());
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_reporteTecnico") != null && ((JToken)obj_reportInventario).SelectToken("id_reporteTecnico").ToString() != "")
+                if (obj_reportInventario.SelectToken("id_reporteTecnico") != null && obj_reportInventario.SelectToken("id_reporteTecnico").ToString() != "")
                 {
-                    a_int_idReporteTecnico = int.Parse(((JToken)obj_reportInventario).SelectToken("id_reporteTecnico").ToString());
+                    a_int_idReporteTecnico = int.Parse(obj_reportInventario.SelectToken("id_reporteTecnico").ToString());
                 }
 
                 m_dtt_equipoAtributoGuardar = equ_equipoAtributo.f_dttequ_equipoAtributos("equ_equipo_id_sucursal = " + a_int_idSucursal.ToString() + " and [id_documento.ot] = 0 and id_reporteTecnico = 0", "", "", m_str_eid);
 
-                if (((JToken)obj_reportInventario).SelectToken("checklist_crear") != null)
+                if (obj_reportInventario.SelectToken("checklist_crear") != null)
                 {
                     JArray obj_checklistCrear =
-                        JArray.Parse(((JToken)obj_reportInventario).SelectToken("checklist_crear").ToString());
+                        JArray.Parse(obj_reportInventario.SelectToken("checklist_crear").ToString());
 
                     string str_errorInsert = f_str_crearInventario(obj_checklistCrear);
                     if (str_errorInsert != "")
@@ -639,10 +639,10 @@ namespace Controllers.Activos
                     }
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("checklist_actualizar") != null)
+                if (obj_reportInventario.SelectToken("checklist_actualizar") != null)
                 {
                     JArray obj_checklistActualizar =
-                        JArray.Parse(((JToken)obj_reportInventario).SelectToken("checklist_actualizar").ToString());
+                        JArray.Parse(obj_reportInventario.SelectToken("checklist_actualizar").ToString());
 
                     string str_errorActualizar = f_str_actualizarInventario(obj_checklistActualizar);
                     if (str_errorActualizar != "")
@@ -660,10 +660,10 @@ namespace Controllers.Activos
                     str_retorno += equ_equipoAtributo.f_dtt_generarHistoriaEquipoAtributo(string.Join(",", a_intv_equipos.ToArray()), this.a_int_idOT, a_int_idReporteTecnico, m_int_idUsuario).Rows[0][0].ToString();
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("checklist_eliminar") != null)
+                if (obj_reportInventario.SelectToken("checklist_eliminar") != null)
                 {
                     JArray obj_checklistEliminar =
-                        JArray.Parse(((JToken)obj_reportInventario).SelectToken("checklist_eliminar").ToString());
+                        JArray.Parse(obj_reportInventario.SelectToken("checklist_eliminar").ToString());
 
                     string str_errorEliminar = f_str_desactivarEquipo(obj_checklistEliminar);
                     if (str_errorEliminar != "")
@@ -725,32 +725,32 @@ namespace Controllers.Activos
 
             foreach (JObject obj_checklistCrear in p_jar_checklist_crear)
             {
-                if (((JToken)obj_checklistCrear).SelectToken("id_atributo") == null || ((JToken)obj_checklistCrear).SelectToken("id_atributo").ToString() == "")
+                if (obj_checklistCrear.SelectToken("id_atributo") == null || obj_checklistCrear.SelectToken("id_atributo").ToString() == "")
                 {
                     return "No existe el campo id_atributo en checklist_crear o es vacio";
                 }
 
-                int int_idAtributo = int.Parse(((JToken)obj_checklistCrear).SelectToken("id_atributo").ToString());
+                int int_idAtributo = int.Parse(obj_checklistCrear.SelectToken("id_atributo").ToString());
 
-                if (((JToken)obj_checklistCrear).SelectToken("tipo") == null || ((JToken)obj_checklistCrear).SelectToken("tipo").ToString() == "")
+                if (obj_checklistCrear.SelectToken("tipo") == null || obj_checklistCrear.SelectToken("tipo").ToString() == "")
                 {
                     return "No existe el campo tipo en checklist_crear, id_atributo: " + int_idAtributo;
                 }
 
-                int int_tipo = int.Parse(((JToken)obj_checklistCrear).SelectToken("tipo").ToString());
+                int int_tipo = int.Parse(obj_checklistCrear.SelectToken("tipo").ToString());
 
-                if (((JToken)obj_checklistCrear).SelectToken("numeroComponente") != null && !String.IsNullOrEmpty(((JToken)obj_checklistCrear).SelectToken("numeroComponente").ToString()))
+                if (obj_checklistCrear.SelectToken("numeroComponente") != null && !String.IsNullOrEmpty(obj_checklistCrear.SelectToken("numeroComponente").ToString()))
                 {
-                    if (((JToken)obj_checklistCrear).SelectToken("id_seccion") == null || ((JToken)obj_checklistCrear).SelectToken("id_seccion").ToString() == "")
+                    if (obj_checklistCrear.SelectToken("id_seccion") == null || obj_checklistCrear.SelectToken("id_seccion").ToString() == "")
                     {
                         return "No existe el campo id_seccion en checklist_crear o es vacio, id_atributo: " + int_idAtributo.ToString();
                     }
 
-                    if ((int_numComponente < int.Parse(((JToken)obj_checklistCrear).SelectToken("numeroComponente").ToString())) |
-                        !(int_idSeccionComponente == int.Parse(((JToken)obj_checklistCrear).SelectToken("id_seccion").ToString())))
+                    if ((int_numComponente < int.Parse(obj_checklistCrear.SelectToken("numeroComponente").ToString())) |
+                        !(int_idSeccionComponente == int.Parse(obj_checklistCrear.SelectToken("id_seccion").ToString())))
                     {
-                        int_idSeccionComponente = int.Parse(((JToken)obj_checklistCrear).SelectToken("id_seccion").ToString());
-                        int_numComponente = int.Parse(((JToken)obj_checklistCrear).SelectToken("numeroComponente").ToString());
+                        int_idSeccionComponente = int.Parse(obj_checklistCrear.SelectToken("id_seccion").ToString());
+                        int_numComponente = int.Parse(obj_checklistCrear.SelectToken("numeroComponente").ToString());
 
                         str_retorno = f_int_crearComponente(ref obj_componente, obj_equipo.a_int_id, obj_sucursal);
                         if (str_retorno != "")
@@ -764,12 +764,12 @@ namespace Controllers.Activos
 
                 if (int_tipo == 10)
                 {
-                    if (((JToken)obj_checklistCrear).SelectToken("seleccionados") == null)
+                    if (obj_checklistCrear.SelectToken("seleccionados") == null)
                     {
                         return "No existe el campo seleccionados en checklist_crear, id_atributo: " + int_idAtributo.ToString();
                     }
 
-                    JArray l_jar_seleccionados = JArray.Parse(((JToken)obj_checklistCrear).SelectToken("seleccionados").ToString());
+                    JArray l_jar_seleccionados = JArray.Parse(obj_checklistCrear.SelectToken("seleccionados").ToString());
 
                     if (l_jar_seleccionados.Count == 0)
                     {
@@ -788,12 +788,12 @@ namespace Controllers.Activos
                 }
                 else if (int_tipo == 11)
                 {
-                    if (((JToken)obj_checklistCrear).SelectToken("seleccionados") == null)
+                    if (obj_checklistCrear.SelectToken("seleccionados") == null)
                     {
                         return "No existe el campo seleccionados en checklist_crear, id_atributo: " + int_idAtributo.ToString();
                     }
 
-                    JArray l_jar_seleccionados = JArray.Parse(((JToken)obj_checklistCrear).SelectToken("seleccionados").ToString());
+                    JArray l_jar_seleccionados = JArray.Parse(obj_checklistCrear.SelectToken("seleccionados").ToString());
                     if (int_numComponente > 0)
                     {
                         str_retorno = f_str_asignarEstadoEquipo(ref obj_componente, l_jar_seleccionados);
@@ -866,25 +866,25 @@ namespace Controllers.Activos
             foreach (JObject obj_checklistActualizar in p_jar_checklist_actualizar)
             {
 
-                if (((JToken)obj_checklistActualizar).SelectToken("id_atributo") == null || ((JToken)obj_checklistActualizar).SelectToken("id_atributo").ToString() == "")
+                if (obj_checklistActualizar.SelectToken("id_atributo") == null || obj_checklistActualizar.SelectToken("id_atributo").ToString() == "")
                 {
                     return "No existe el campo id_atributo en checklist_actualizar o es vacio";
                 }
 
-                int int_idAtributo = int.Parse(((JToken)obj_checklistActualizar).SelectToken("id_atributo").ToString());
+                int int_idAtributo = int.Parse(obj_checklistActualizar.SelectToken("id_atributo").ToString());
 
-                if (((JToken)obj_checklistActualizar).SelectToken("id_equipo") == null || ((JToken)obj_checklistActualizar).SelectToken("id_equipo").ToString() == "")
+                if (obj_checklistActualizar.SelectToken("id_equipo") == null || obj_checklistActualizar.SelectToken("id_equipo").ToString() == "")
                 {
                     return "No existe el campo id_equipo en checklist_actualizar o es vacio, id_atributo: " + int_idAtributo.ToString();
                 }
 
-                int int_idEquipo = int.Parse(((JToken)obj_checklistActualizar).SelectToken("id_equipo").ToString());
+                int int_idEquipo = int.Parse(obj_checklistActualizar.SelectToken("id_equipo").ToString());
                 equ_equipo obj_equipo = new equ_equipo(int_idEquipo, m_int_idUsuario);
 
                 int int_tipo = 0;
-                if (((JToken)obj_checklistActualizar).SelectToken("tipo") != null && ((JToken)obj_checklistActualizar).SelectToken("tipo").ToString() != "")
+                if (obj_checklistActualizar.SelectToken("tipo") != null && obj_checklistActualizar.SelectToken("tipo").ToString() != "")
                 {
-                    int_tipo = int.Parse(((JToken)obj_checklistActualizar).SelectToken("tipo").ToString());
+                    int_tipo = int.Parse(obj_checklistActualizar.SelectToken("tipo").ToString());
                 }
                 else
                 {
@@ -893,13 +893,13 @@ namespace Controllers.Activos
 
                 if (int_tipo == 10)
                 {
-                    if (((JToken)obj_checklistActualizar).SelectToken("seleccionados") == null)
+                    if (obj_checklistActualizar.SelectToken("seleccionados") == null)
                     {
                         return "No existe el campo seleccionados en checklist_actualizar, id_atributo: " + int_idAtributo.ToString();
                     }
 
                     JArray l_jar_seleccionados =
-                        JArray.Parse(((JToken)obj_checklistActualizar).SelectToken("seleccionados").ToString());
+                        JArray.Parse(obj_checklistActualizar.SelectToken("seleccionados").ToString());
 
                     if (l_jar_seleccionados.Count == 0)
                     {
@@ -910,12 +910,12 @@ namespace Controllers.Activos
                 }
                 else if (int_tipo == 11)
                 {
-                    if (((JToken)obj_checklistActualizar).SelectToken("seleccionados") == null)
+                    if (obj_checklistActualizar.SelectToken("seleccionados") == null)
                     {
                         return "No existe el campo seleccionados en checklist_actualizar, id_atributo: " + int_idAtributo.ToString();
                     }
 
-                    JArray l_jar_seleccionados = JArray.Parse(((JToken)obj_checklistActualizar).SelectToken("seleccionados").ToString());
+                    JArray l_jar_seleccionados = JArray.Parse(obj_checklistActualizar.SelectToken("seleccionados").ToString());
                     str_retorno = f_str_asignarEstadoEquipo(ref obj_equipo, l_jar_seleccionados);
                 }
                 else
@@ -959,9 +959,9 @@ namespace Controllers.Activos
             string str_retorno = "";
             foreach (JObject obj_checklistEliminar in p_jar_checklist_eliminar)
             {
-                if (((JToken)obj_checklistEliminar).SelectToken("id_componente") != null && ((JToken)obj_checklistEliminar).SelectToken("id_componente").ToString() != "")
+                if (obj_checklistEliminar.SelectToken("id_componente") != null && obj_checklistEliminar.SelectToken("id_componente").ToString() != "")
                 {
-                    equ_equipo.f_dtt_inactivarEquipo(int.Parse(((JToken)obj_checklistEliminar).SelectToken("id_componente").ToString()));
+                    equ_equipo.f_dtt_inactivarEquipo(int.Parse(obj_checklistEliminar.SelectToken("id_componente").ToString()));
                 }
                 else
                 {
@@ -1074,13 +1074,13 @@ namespace Controllers.Activos
             string[] arr_codSeccionCampo = p_dtt_atributo.Rows[0]["atributo_codigo"].ToString().Split('-');
             bool bool_esObligatorio = bool.Parse(p_dtt_atributo.Rows[0]["esObligatorio"].ToString());
 
-            if ((((JToken)p_job_atributo).SelectToken("texto") == null || ((JToken)p_job_atributo).SelectToken("texto").ToString() == "") & bool_esObligatorio)
+            if ((p_job_atributo.SelectToken("texto") == null || p_job_atributo.SelectToken("texto").ToString() == "") & bool_esObligatorio)
             {
                 return "No existe el campo texto en checklist_crear o es vacio";
             }
 
             // sin campo texto (atributo no obligatorio) no hay valor que asignar
-            if (((JToken)p_job_atributo).SelectToken("texto") == null)
+            if (p_job_atributo.SelectToken("texto") == null)
             {
                 return "";
             }
@@ -1089,13 +1089,13 @@ namespace Controllers.Activos
             {
                 case "suc":
                     return f_str_determinarValorSucursal(ref p_obj_sucursal, arr_codSeccionCampo[1].ToString(),
-                        ((JToken)p_job_atributo).SelectToken("texto").ToString());
+                        p_job_atributo.SelectToken("texto").ToString());
                 case "equ":
                     return f_str_determinarValorEquipo(ref p_obj_equipo, arr_codSeccionCampo[1].ToString(),
-                        ((JToken)p_job_atributo).SelectToken("texto").ToString());
+                        p_job_atributo.SelectToken("texto").ToString());
                 case "cpt":
                     return f_str_determinarValorEquipo(ref p_obj_componente, arr_codSeccionCampo[1].ToString(),
-                        ((JToken)p_job_atributo).SelectToken("texto").ToString());
+                        p_job_atributo.SelectToken("texto").ToString());
                 default:
                     return "No se reconoce el tipo de seccion para este atributo " + p_str_tipoSeccion;
             }
@@ -1205,18 +1205,18 @@ namespace Controllers.Activos
                 // es obligatorio seleccionar
                 bool bool_esObligatorio = bool.Parse(p_dtt_atributo.Rows[0]["esObligatorio"].ToString());
                 // valida si llegan valores vacios en el array
-                if ((((JToken)p_job_atributo).SelectToken("seleccionados") == null ||
-                     ((JToken)p_job_atributo).SelectToken("seleccionados").ToString() == "") &&
+                if ((p_job_atributo.SelectToken("seleccionados") == null ||
+                     p_job_atributo.SelectToken("seleccionados").ToString() == "") &&
                     bool_esObligatorio)
                 {
                     return "Es obligatorio valor para el id_atributo: " + p_int_idAtributo.ToString();
                 }
 
-                if (((JToken)p_job_atributo).SelectToken("seleccionados") != null &&
-                    ((JToken)p_job_atributo).SelectToken("seleccionados").ToString() != "")
+                if (p_job_atributo.SelectToken("seleccionados") != null &&
+                    p_job_atributo.SelectToken("seleccionados").ToString() != "")
                 {
                     JArray jar_seleccionados =
-                        JArray.Parse(((JToken)p_job_atributo).SelectToken("seleccionados").ToString());
+                        JArray.Parse(p_job_atributo.SelectToken("seleccionados").ToString());
 
                     if (jar_seleccionados.Count == 0 && bool_esObligatorio)
                     {
@@ -1247,7 +1247,7 @@ namespace Controllers.Activos
                             : 0;
 
                         str_resultado = f_str_guardarEquipoAtributo(int_idEquipoAtributo, p_int_idAtributo,
-                            p_int_idEquipo, int_idOpcion, ((JToken)p_job_atributo).SelectToken("texto")?.ToString() ?? "");
+                            p_int_idEquipo, int_idOpcion, p_job_atributo.SelectToken("texto")?.ToString() ?? "");
 
                         if (str_resultado != "")
                         {
@@ -1327,18 +1327,18 @@ namespace Controllers.Activos
                 bool bool_esObligatorio =
                     bool.Parse(p_dtt_atributo.Rows[0]["esObligatorio"].ToString());
 
-                if ((((JToken)p_job_atributo).SelectToken("seleccionados") == null ||
-                     ((JToken)p_job_atributo).SelectToken("seleccionados").ToString() == "") &&
+                if ((p_job_atributo.SelectToken("seleccionados") == null ||
+                     p_job_atributo.SelectToken("seleccionados").ToString() == "") &&
                     bool_esObligatorio)
                 {
-                    return "Es obligatorio valor para el id_atributo: " + ((JToken)p_job_atributo).SelectToken("id_atributo").ToString();
+                    return "Es obligatorio valor para el id_atributo: " + p_job_atributo.SelectToken("id_atributo").ToString();
                 }
 
-                if (((JToken)p_job_atributo).SelectToken("seleccionados") != null &&
-                    ((JToken)p_job_atributo).SelectToken("seleccionados").ToString() != "")
+                if (p_job_atributo.SelectToken("seleccionados") != null &&
+                    p_job_atributo.SelectToken("seleccionados").ToString() != "")
                 {
                     JArray jar_seleccionados =
-                        JArray.Parse(((JToken)p_job_atributo).SelectToken("seleccionados").ToString());
+                        JArray.Parse(p_job_atributo.SelectToken("seleccionados").ToString());
 
                     if (jar_seleccionados.Count == 0 && bool_esObligatorio)
                     {
@@ -1349,14 +1349,14 @@ namespace Controllers.Activos
                     foreach (JToken opcionLista in jar_seleccionados)
                     {
                         int int_idOpcion = (int)opcionLista;
-                        if (((JToken)p_job_atributo).SelectToken("texto") == null)
+                        if (p_job_atributo.SelectToken("texto") == null)
                         {
                             return "No existe el campo texto en id_atributo = " + p_dtt_atributo.Rows[0]["id"].ToString();
                         }
 
                         str_retorno = f_str_guardarEquipoAtributo(p_int_idEquipoAtributo,
                             int.Parse(p_dtt_atributo.Rows[0]["id"].ToString()), p_int_idEquipo, int_idOpcion,
-                            ((JToken)p_job_atributo).SelectToken("texto").ToString());
+                            p_job_atributo.SelectToken("texto").ToString());
 
                         if (str_retorno != "")
                         {
@@ -1367,12 +1367,12 @@ namespace Controllers.Activos
             }
             else
             {
-                if (((JToken)p_job_atributo).SelectToken("texto") == null)
+                if (p_job_atributo.SelectToken("texto") == null)
                 {
                     return "No existe el campo texto en checklist_crear";
                 }
 
-                str_retorno = f_str_guardarEquipoAtributo(p_int_idEquipoAtributo, int.Parse(p_dtt_atributo.Rows[0]["id"].ToString()), p_int_idEquipo, 0, ((JToken)p_job_atributo).SelectToken("texto").ToString());
+                str_retorno = f_str_guardarEquipoAtributo(p_int_idEquipoAtributo, int.Parse(p_dtt_atributo.Rows[0]["id"].ToString()), p_int_idEquipo, 0, p_job_atributo.SelectToken("texto").ToString());
             }
 
             return str_retorno;
@@ -1414,22 +1414,22 @@ namespace Controllers.Activos
             string str_retorno = "";
 
             JObject obJ_request = JObject.Parse(p_str_request);
-            if (((JToken)obJ_request).SelectToken("reporteInventarioArchivo") != null)
+            if (obJ_request.SelectToken("reporteInventarioArchivo") != null)
             {
-                JObject obj_reportInventario = JObject.Parse(((JToken)obJ_request).SelectToken("reporteInventarioArchivo").ToString());
+                JObject obj_reportInventario = JObject.Parse(obJ_request.SelectToken("reporteInventarioArchivo").ToString());
 
-                if (((JToken)obj_reportInventario).SelectToken("sucursal") == null)
+                if (obj_reportInventario.SelectToken("sucursal") == null)
                 {
                     return "No existe el campo sucursal en reporteInventarioArchivo";
                 }
                 else
                 {
-                    a_int_idSucursal = int.Parse(((JToken)obj_reportInventario).SelectToken("sucursal").ToString());
+                    a_int_idSucursal = int.Parse(obj_reportInventario.SelectToken("sucursal").ToString());
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_lista") != null && ((JToken)obj_reportInventario).SelectToken("id_lista").ToString() != "")
+                if (obj_reportInventario.SelectToken("id_lista") != null && obj_reportInventario.SelectToken("id_lista").ToString() != "")
                 {
-                    a_int_idCheckList = int.Parse(((JToken)obj_reportInventario).SelectToken("id_lista").ToString());
+                    a_int_idCheckList = int.Parse(obj_reportInventario.SelectToken("id_lista").ToString());
                 }
                 else
                 {
@@ -1443,36 +1443,36 @@ namespace Controllers.Activos
                     a_int_idCheckList = int.Parse(dtt_pruebaCheckList.Rows[0]["id"].ToString());
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_atributo") == null || ((JToken)obj_reportInventario).SelectToken("id_atributo").ToString() == "")
+                if (obj_reportInventario.SelectToken("id_atributo") == null || obj_reportInventario.SelectToken("id_atributo").ToString() == "")
                 {
                     return "No existe el campo id_atributo en reporteInventarioArchivo o es vacio";
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_ot") != null && ((JToken)obj_reportInventario).SelectToken("id_ot").ToString() != "")
+                if (obj_reportInventario.SelectToken("id_ot") != null && obj_reportInventario.SelectToken("id_ot").ToString() != "")
                 {
-                    a_int_idOT = int.Parse(((JToken)obj_reportInventario).SelectToken("id_ot").ToString());
+                    a_int_idOT = int.Parse(obj_reportInventario.SelectToken("id_ot").ToString());
                 }
 
-                if (((JToken)obj_reportInventario).SelectToken("id_reporteTecnico") != null && ((JToken)obj_reportInventario).SelectToken("id_reporteTecnico").ToString() != "")
+                if (obj_reportInventario.SelectToken("id_reporteTecnico") != null && obj_reportInventario.SelectToken("id_reporteTecnico").ToString() != "")
                 {
-                    a_int_idReporteTecnico = int.Parse(((JToken)obj_reportInventario).SelectToken("id_reporteTecnico").ToString());
+                    a_int_idReporteTecnico = int.Parse(obj_reportInventario.SelectToken("id_reporteTecnico").ToString());
                 }
 
 
-                int int_idAtributo = int.Parse(((JToken)obj_reportInventario).SelectToken("id_atributo").ToString());
+                int int_idAtributo = int.Parse(obj_reportInventario.SelectToken("id_atributo").ToString());
                 string where_id_equipo = "";
                 string andConsecutivo = "";
 
-                if (((JToken)obj_reportInventario).SelectToken("id_equipo") != null && ((JToken)obj_reportInventario).SelectToken("id_equipo").ToString() != "" && !String.IsNullOrEmpty(((JToken)obj_reportInventario).SelectToken("id_equipo").ToString()))
+                if (obj_reportInventario.SelectToken("id_equipo") != null && obj_reportInventario.SelectToken("id_equipo").ToString() != "" && !String.IsNullOrEmpty(obj_reportInventario.SelectToken("id_equipo").ToString()))
                 {
-                    where_id_equipo = "id_equipo = " + int.Parse((((JToken)obj_reportInventario).SelectToken("id_equipo")).ToString()).ToString() + " and ";
+                    where_id_equipo = "id_equipo = " + int.Parse((obj_reportInventario.SelectToken("id_equipo")).ToString()).ToString() + " and ";
                 }
                 else
                 {
                     DataTable dtt_sucursalEquipo = equ_equipo.f_dttequ_equipos("id_sucursal = " + a_int_idSucursal + " and id_equipo = 0", "", "top 1 * ", m_str_eid);
 
                     // CMM si no viene consecutivo solo tengo un equipo principal y un componente , ese equipo principal no lo tengo en da_equipoAtributo ; simpre me llegan los serial base se hace referencia a todos los de cmm
-                    if (((JToken)obj_reportInventario).SelectToken("consecutivo") == null || ((JToken)obj_reportInventario).SelectToken("consecutivo").ToString() == "" || String.IsNullOrEmpty(((JToken)obj_reportInventario).SelectToken("consecutivo").ToString()))
+                    if (obj_reportInventario.SelectToken("consecutivo") == null || obj_reportInventario.SelectToken("consecutivo").ToString() == "" || String.IsNullOrEmpty(obj_reportInventario.SelectToken("consecutivo").ToString()))
                     {
                         where_id_equipo = "id_equipo = " + dtt_sucursalEquipo.Rows[0]["id"].ToString() + " and ";
                     }
@@ -1480,7 +1480,7 @@ namespace Controllers.Activos
                     {
                         DataTable dtt_suc = equ_equipo.f_dttequ_equipos("id_equipo = " + dtt_sucursalEquipo.Rows[0]["id"].ToString(), "", "id", m_str_eid);
                         where_id_equipo = " id_equipo in (" + samm_logica.Miscelanea.f_str_campoToComas(dtt_suc, "id", ",") + ") and ";
-                        andConsecutivo = " and equipoAtributo = '" + (((JToken)obj_reportInventario).SelectToken("consecutivo")).ToString().Replace("'", "''") + "'";
+                        andConsecutivo = " and equipoAtributo = '" + (obj_reportInventario.SelectToken("consecutivo")).ToString().Replace("'", "''") + "'";
                     }
                 }
 
@@ -1529,13 +1529,13 @@ namespace Controllers.Activos
         private string f_str_insertarImagen(JObject p_job_reporteInventarioArchivo, DataTable p_dtt_equipoAtributo, string p_str_tabla, string p_str_nombreArchivo, int p_int_idObjeto)
         {
             string str_retorno = "";
-            if (((JToken)p_job_reporteInventarioArchivo).SelectToken("imagen") != null)
+            if (p_job_reporteInventarioArchivo.SelectToken("imagen") != null)
             {
-                JObject obj_imagen = JObject.Parse(((JToken)p_job_reporteInventarioArchivo).SelectToken("imagen").ToString());
+                JObject obj_imagen = JObject.Parse(p_job_reporteInventarioArchivo.SelectToken("imagen").ToString());
 
-                if (((JToken)obj_imagen).SelectToken("base64") != null && ((JToken)obj_imagen).SelectToken("base64").ToString() != "")
+                if (obj_imagen.SelectToken("base64") != null && obj_imagen.SelectToken("base64").ToString() != "")
                 {
-                    string str_base64 = ((JToken)obj_imagen).SelectToken("base64").ToString();
+                    string str_base64 = obj_imagen.SelectToken("base64").ToString();
                     string nombreArchivo = p_str_nombreArchivo + p_dtt_equipoAtributo.Rows[0]["cat_atributo_atributo"].ToString() + ".png";
                     string descripcion = "mob_actualizarArchivoInventario";
                     string carpeta = System.Configuration.ConfigurationManager.AppSettings["ubicacionSitioPrincipal"] + "\\archivos\\" + p_str_tabla + "\\" + p_int_idObjeto.ToString() + "\\";
