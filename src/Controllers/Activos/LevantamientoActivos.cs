@@ -43,11 +43,11 @@ namespace Controllers.Activos
             }
 
             string[] versionAppArray = version.Split('.');
-            string[] versionCodigoSamm = versionAppArray[3].ToString().Split('-');
+            string[] versionCodigoSamm = versionAppArray[3].Split('-');
 
             int ma = 1, me = 4, mi = 3, pa = 1;
             double numVersion = ma * Math.Pow(10, 11) + me * Math.Pow(10, 8) + mi * Math.Pow(10, 5) + pa * Math.Pow(10, 2);
-            double d_int_version_app = int.Parse(versionAppArray[0].ToString()) * Math.Pow(10, 11) + int.Parse(versionAppArray[1].ToString()) * Math.Pow(10, 8) + int.Parse(versionAppArray[2].ToString()) * Math.Pow(10, 5) + int.Parse(versionCodigoSamm[0].ToString()) * Math.Pow(10, 2);
+            double d_int_version_app = int.Parse(versionAppArray[0]) * Math.Pow(10, 11) + int.Parse(versionAppArray[1]) * Math.Pow(10, 8) + int.Parse(versionAppArray[2]) * Math.Pow(10, 5) + int.Parse(versionCodigoSamm[0]) * Math.Pow(10, 2);
 
             return d_int_version_app >= numVersion;
         }
@@ -108,10 +108,10 @@ namespace Controllers.Activos
                 {
                     string[] arr_seccionPadre_atributo = dr_fila["seccion_codigo"].ToString().Split('-');
 
-                    // El arr_seccionPadre_atributo[1].ToString() puede devolver el id del atributo o la posicion de la opcion en un campo tipo lista
-                    string str_idAtributo = arr_seccionPadre_atributo[1].ToString();
+                    // El arr_seccionPadre_atributo[1] puede devolver el id del atributo o la posicion de la opcion en un campo tipo lista
+                    string str_idAtributo = arr_seccionPadre_atributo[1];
 
-                    if ((arr_seccionPadre_atributo[0].ToString()).ToLower() != "equ")
+                    if (arr_seccionPadre_atributo[0].ToLower() != "equ")
                     {
                         // si la familia es mayor que 0 implica que este atributo tiene un campo tipo lista que controla la visualizacion de los diferentes atributos
                         if (int.Parse(dr_fila["id_familia"].ToString()) > 0)
@@ -1088,13 +1088,13 @@ namespace Controllers.Activos
             switch (p_str_tipoSeccion)
             {
                 case "suc":
-                    return f_str_determinarValorSucursal(ref p_obj_sucursal, arr_codSeccionCampo[1].ToString(),
+                    return f_str_determinarValorSucursal(ref p_obj_sucursal, arr_codSeccionCampo[1],
                         p_job_atributo.SelectToken("texto").ToString());
                 case "equ":
-                    return f_str_determinarValorEquipo(ref p_obj_equipo, arr_codSeccionCampo[1].ToString(),
+                    return f_str_determinarValorEquipo(ref p_obj_equipo, arr_codSeccionCampo[1],
                         p_job_atributo.SelectToken("texto").ToString());
                 case "cpt":
-                    return f_str_determinarValorEquipo(ref p_obj_componente, arr_codSeccionCampo[1].ToString(),
+                    return f_str_determinarValorEquipo(ref p_obj_componente, arr_codSeccionCampo[1],
                         p_job_atributo.SelectToken("texto").ToString());
                 default:
                     return "No se reconoce el tipo de seccion para este atributo " + p_str_tipoSeccion;
