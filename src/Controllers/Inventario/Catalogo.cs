@@ -82,7 +82,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -140,7 +140,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -207,7 +207,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -265,7 +265,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -332,7 +332,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -390,7 +390,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -458,7 +458,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -516,7 +516,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -584,7 +584,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -642,7 +642,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -710,7 +710,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -768,7 +768,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
@@ -819,7 +819,7 @@ namespace Controllers.Inventario
                 }
 
                 l_job_outLog.Add(
-                    (JObject)l_obj_miscelaneaWS.f_job_armarRespuesta(
+                    l_obj_miscelaneaWS.f_job_armarRespuesta(
                     l_str_codigo,
                     l_str_respuesta,
                     l_int_id
