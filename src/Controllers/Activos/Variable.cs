@@ -56,14 +56,13 @@ namespace Controllers.Activos
         /// </summary>
         private JArray f_jar_consultarVariables(Int32 p_int_idEquipo, DateTime p_dat_fechaInicio, DateTime p_dat_fechaFin)
         {
-            Newtonsoft.Json.Linq.JArray arrayJSON = new Newtonsoft.Json.Linq.JArray();
             string str_condicion;
             // The dates go into the filter as text in yyyyMMdd HH:mm:ss form, so 2024-03-05
             // 14:07:09 becomes '20240305 14:07:09'. Changing the format changes how the database
             // reads the bound.
             str_condicion = "id_equipo=" + p_int_idEquipo.ToString() + " and id_atributo=" + m_int_idAtributo.ToString() +
                     " and fecha_ff between '" + p_dat_fechaInicio.ToString("yyyyMMdd HH:mm:ss") + "' and '" + p_dat_fechaFin.ToString("yyyyMMdd HH:mm:ss") + "'";
-            return JArray.FromObject((System.Data.DataTable)(samm_datos.equ_equipoAtributo.f_dttequ_equipoAtributos(str_condicion, "fecha_ff", "id,fecha_ff fecha, equipoAtributo valor", "01")));
+            return JArray.FromObject(samm_datos.equ_equipoAtributo.f_dttequ_equipoAtributos(str_condicion, "fecha_ff", "id,fecha_ff fecha, equipoAtributo valor", "01"));
         }
 
         /// <summary>
@@ -72,11 +71,10 @@ namespace Controllers.Activos
         /// </summary>
         private JArray f_jar_consultarVariablesXidPiso(Int32 p_int_idEquipo, int p_idPiso)
         {
-            Newtonsoft.Json.Linq.JArray arrayJSON = new Newtonsoft.Json.Linq.JArray();
             string str_condicion;
             str_condicion = "id_equipo=" + p_int_idEquipo.ToString() + " and id_atributo=" + m_int_idAtributo.ToString() +
                     " and id>" + p_idPiso.ToString();
-            return JArray.FromObject((System.Data.DataTable)(samm_datos.equ_equipoAtributo.f_dttequ_equipoAtributos(str_condicion, "fecha_ff", "id,fecha_ff fecha, equipoAtributo valor", "01")));
+            return JArray.FromObject(samm_datos.equ_equipoAtributo.f_dttequ_equipoAtributos(str_condicion, "fecha_ff", "id,fecha_ff fecha, equipoAtributo valor", "01"));
         }
 
         /// <summary>
@@ -112,8 +110,7 @@ namespace Controllers.Activos
         /// </summary>
         string IVariable.f_str_listarVariables()
         {
-            Newtonsoft.Json.Linq.JArray arrayJSON = new Newtonsoft.Json.Linq.JArray();
-            return JArray.FromObject((System.Data.DataTable)(samm_datos.cat_atributo.f_dttcat_atributos("esVariable=1", "", "id,atributo,gen_unidad_unidad,atributo_codigo", "01"))).ToString();
+            return JArray.FromObject(samm_datos.cat_atributo.f_dttcat_atributos("esVariable=1", "", "id,atributo,gen_unidad_unidad,atributo_codigo", "01")).ToString();
         }
 
         #endregion
