@@ -99,9 +99,9 @@ namespace Controllers.Activos
         /// <summary>
         /// The int argument is a record id, not a time, and is forwarded as the lower id bound.
         /// </summary>
-        string IVariable.f_str_consultarVariables(int p_int_idEquipo, int v)
+        string IVariable.f_str_consultarVariables(int p_int_idEquipo, int p_int_idUltimo)
         {
-            return this.f_jar_consultarVariablesXidPiso(p_int_idEquipo, v).ToString();
+            return this.f_jar_consultarVariablesXidPiso(p_int_idEquipo, p_int_idUltimo).ToString();
         }
 
         /// <summary>
