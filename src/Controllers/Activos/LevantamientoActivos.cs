@@ -752,7 +752,7 @@ namespace Controllers.Activos
                         int_idSeccionComponente = int.Parse(obj_checklistCrear.SelectToken("id_seccion").ToString());
                         int_numComponente = int.Parse(obj_checklistCrear.SelectToken("numeroComponente").ToString());
 
-                        str_retorno = f_int_crearComponente(ref obj_componente, obj_equipo.a_int_id, obj_sucursal);
+                        str_retorno = f_str_crearComponente(ref obj_componente, obj_equipo.a_int_id, obj_sucursal);
                         if (str_retorno != "")
                         {
                             return str_retorno;
@@ -979,7 +979,7 @@ namespace Controllers.Activos
         /// <param name="p_int_idEquipo">Id del equipo padre</param>
         /// <param name="p_obj_sucursal">Sucursal del equipo</param>
         /// <returns></returns>
-        private string f_int_crearComponente(ref equ_equipo p_obj_componente, int p_int_idEquipo, ter_sucursal p_obj_sucursal)
+        private string f_str_crearComponente(ref equ_equipo p_obj_componente, int p_int_idEquipo, ter_sucursal p_obj_sucursal)
         {
             p_obj_componente.a_str_equipo_serial = "ss " + Equipo.f_int_siguienteID(m_str_eid);
 
