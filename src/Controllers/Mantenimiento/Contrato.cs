@@ -39,7 +39,7 @@ namespace Controllers.Mantenimiento
             a_str_sesion = userIdentity.Password;
         }
 
-        public string f_str_crearOTVista(string request)
+        public string f_str_crearOTVisita(string request)
         {
             var dataJson = JObject.Parse(request);
             var json = a_miscelanea.f_job_armarRespuesta(null, "ok|");

@@ -46,7 +46,7 @@ namespace Controllers.Mantenimiento
             try
             {
                 IContrato oContrato = new Contrato(intIdUsuario, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                retorno = oContrato.f_str_crearOTVista(data);
+                retorno = oContrato.f_str_crearOTVisita(data);
                 // The log entry holds "ok|" plus the full response text.
                 oUtilizacion.s_marcarRespuestaPeticion(intIdRespuestaPeticion, true, respuesta.ok + "|" + retorno);
             }

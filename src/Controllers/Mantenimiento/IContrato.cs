@@ -6,7 +6,7 @@ namespace Controllers.Mantenimiento
 {
     public interface IContrato
     {
-        string f_str_crearOTVista(string request);
+        string f_str_crearOTVisita(string request);
         string f_str_cambiarEstadoDocumentoAPI(string request);
         string f_str_agruparOTsXSol(string request);
         string f_str_postCrearOtCronograma(string request);
