@@ -275,8 +275,8 @@ namespace Controllers.Mantenimiento
             // The general parameter "planearOTpreventivaConSP" switches between two paths: when it
             // is "1" each OT is planned with s_planearOT, otherwise contract items are inserted
             // per visit first.
-            var variableSwitheo = samm_logica.Aplicacion.f_str_parametroGeneral("planearOTpreventivaConSP", "cnt", m_str_eid) == "1";
-            if (!variableSwitheo)
+            var bolPlanearOTConSP = samm_logica.Aplicacion.f_str_parametroGeneral("planearOTpreventivaConSP", "cnt", m_str_eid) == "1";
+            if (!bolPlanearOTConSP)
             {
                 foreach (var i in JArray.Parse(json["visitas"].ToString()))
                 {
@@ -292,7 +292,7 @@ namespace Controllers.Mantenimiento
             {
                 int intOT = (int)dr;
                 var objOT = new doc_documento_ot(intOT, m_int_idUsuario);
-                if (variableSwitheo)
+                if (bolPlanearOTConSP)
                 {
                     contrato.s_planearOT(intOT);
                 }
