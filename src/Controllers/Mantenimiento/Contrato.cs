@@ -271,7 +271,7 @@ namespace Controllers.Mantenimiento
         public string f_str_postCrearOtCronograma(string request)
         {
             var json = JObject.Parse(request);
-            string intStrDocumento = "";
+            string strDocumento = "";
             // The general parameter "planearOTpreventivaConSP" switches between two paths: when it
             // is "1" each OT is planned with s_planearOT, otherwise contract items are inserted
             // per visit first.
@@ -282,7 +282,7 @@ namespace Controllers.Mantenimiento
                 {
                     var objVisitaFija = new cnt_visitaFija((int)i, m_int_idUsuario);
                     var objOT = new doc_documento_ot(objVisitaFija.a_int_id_documento_ot, m_int_idUsuario);
-                    intStrDocumento += a_documento.f_str_insertarItemContrato(objVisitaFija, objOT, m_str_uid, m_str_eid, m_int_idUsuario);
+                    strDocumento += a_documento.f_str_insertarItemContrato(objVisitaFija, objOT, m_str_uid, m_str_eid, m_int_idUsuario);
                 }
             }
             samm_logica.Contrato contrato = new samm_logica.Contrato();
@@ -297,10 +297,10 @@ namespace Controllers.Mantenimiento
                     contrato.s_planearOT(intOT);
                 }
                 contrato.s_setMotivoServicio(objOT);
-                intStrDocumento += Documento.f_str_guardarDetalleDocumento(intOT, m_str_uid, m_str_eid, m_int_idUsuario, enu_tipoDocumento.ot);
-                intStrDocumento += Documento.f_str_totalizarDocumento(intOT, trigger: true, m_str_eid, m_int_idUsuario);
+                strDocumento += Documento.f_str_guardarDetalleDocumento(intOT, m_str_uid, m_str_eid, m_int_idUsuario, enu_tipoDocumento.ot);
+                strDocumento += Documento.f_str_totalizarDocumento(intOT, trigger: true, m_str_eid, m_int_idUsuario);
             }
-            return a_miscelanea.f_job_armarRespuesta(null, "ok|" + intStrDocumento).ToString();
+            return a_miscelanea.f_job_armarRespuesta(null, "ok|" + strDocumento).ToString();
         }
     }
 }
