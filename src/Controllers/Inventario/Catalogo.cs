@@ -804,13 +804,13 @@ namespace Controllers.Inventario
                         m_int_idUsuario,
                         m_str_eid,
                         m_str_uid
-                        ).f_str_agregarInventario(l_job_item, out cat_catalogo_bodega l_obj_catalogoEjecutivo);
+                        ).f_str_agregarInventario(l_job_item, out cat_catalogo_bodega l_obj_catalogoBodega);
 
                     if (l_str_respuesta == "")
                     {
                         l_str_respuesta = "ok|";
                         l_str_codigo =  l_job_item.SelectToken("id_catalogo").ToString() + "|" + l_job_item.SelectToken("id_bodega").ToString();
-                        l_int_id = l_obj_catalogoEjecutivo.a_int_id;
+                        l_int_id = l_obj_catalogoBodega.a_int_id;
                     }
                 }
                 catch (Exception ex)
