@@ -39,7 +39,7 @@ namespace Controllers.Mantenimiento
             a_str_sesion = userIdentity.Password;
         }
 
-        public string f_str_crearOTVista(string request)
+        public string f_str_crearOTVisita(string request)
         {
             var dataJson = JObject.Parse(request);
             var json = a_miscelanea.f_job_armarRespuesta(null, "ok|");
@@ -271,18 +271,18 @@ namespace Controllers.Mantenimiento
         public string f_str_postCrearOtCronograma(string request)
         {
             var json = JObject.Parse(request);
-            string intStrDocumento = "";
+            string strDocumento = "";
             // The general parameter "planearOTpreventivaConSP" switches between two paths: when it
             // is "1" each OT is planned with s_planearOT, otherwise contract items are inserted
             // per visit first.
-            var variableSwitheo = samm_logica.Aplicacion.f_str_parametroGeneral("planearOTpreventivaConSP", "cnt", m_str_eid) == "1";
-            if (!variableSwitheo)
+            var bolPlanearOTConSP = samm_logica.Aplicacion.f_str_parametroGeneral("planearOTpreventivaConSP", "cnt", m_str_eid) == "1";
+            if (!bolPlanearOTConSP)
             {
                 foreach (var i in JArray.Parse(json["visitas"].ToString()))
                 {
                     var objVisitaFija = new cnt_visitaFija((int)i, m_int_idUsuario);
                     var objOT = new doc_documento_ot(objVisitaFija.a_int_id_documento_ot, m_int_idUsuario);
-                    intStrDocumento += a_documento.f_str_insertarItemContrato(objVisitaFija, objOT, m_str_uid, m_str_eid, m_int_idUsuario);
+                    strDocumento += a_documento.f_str_insertarItemContrato(objVisitaFija, objOT, m_str_uid, m_str_eid, m_int_idUsuario);
                 }
             }
             samm_logica.Contrato contrato = new samm_logica.Contrato();
@@ -292,15 +292,15 @@ namespace Controllers.Mantenimiento
             {
                 int intOT = (int)dr;
                 var objOT = new doc_documento_ot(intOT, m_int_idUsuario);
-                if (variableSwitheo)
+                if (bolPlanearOTConSP)
                 {
                     contrato.s_planearOT(intOT);
                 }
                 contrato.s_setMotivoServicio(objOT);
-                intStrDocumento += Documento.f_str_guardarDetalleDocumento(intOT, m_str_uid, m_str_eid, m_int_idUsuario, enu_tipoDocumento.ot);
-                intStrDocumento += Documento.f_str_totalizarDocumento(intOT, trigger: true, m_str_eid, m_int_idUsuario);
+                strDocumento += Documento.f_str_guardarDetalleDocumento(intOT, m_str_uid, m_str_eid, m_int_idUsuario, enu_tipoDocumento.ot);
+                strDocumento += Documento.f_str_totalizarDocumento(intOT, trigger: true, m_str_eid, m_int_idUsuario);
             }
-            return a_miscelanea.f_job_armarRespuesta(null, "ok|" + intStrDocumento).ToString();
+            return a_miscelanea.f_job_armarRespuesta(null, "ok|" + strDocumento).ToString();
         }
     }
 }
