@@ -638,7 +638,7 @@ namespace Controllers.Documentos {
             // A result with more than one property is taken to mean the quote exists. Only then
             // are its attributes added under doc_documentoAtributo.
             if (datosTemp.Count > 1) {
-                datosTemp.Add("doc_documentoAtributo", JArray.FromObject(((JToken)documentoCot.f_job_atributosCotizacion(p_int_idCot.ToString())).SelectToken("doc_documentoAtributo")));
+                datosTemp.Add("doc_documentoAtributo", JArray.FromObject(documentoCot.f_job_atributosCotizacion(p_int_idCot.ToString()).SelectToken("doc_documentoAtributo")));
                 json.Add("doc_documento_cotizacion", datosTemp);
             }
             else {

@@ -406,7 +406,7 @@ namespace Controllers.Documentos
                 {
                     // For example, "abc" gives "abc no es un valor de id_ot válido". It is logged
                     // with an empty stack trace slot.
-                    var idError = idOT.ToString() + " no es un valor de id_ot válido";
+                    var idError = idOT + " no es un valor de id_ot válido";
                     // An invalid id is reported as a missing-data response and does not throw.
                     respuesta = "[" + objMisc.f_job_armarRespuesta(enu_tipoRespuestaWS.datoNoExistente.ToString(), idError, 0) + "]";
                     objPeticiones.s_marcarRespuestaPeticion(idPeticion, false, enu_respuesta.error.ToString() + "|" + idError + "|");
@@ -471,7 +471,7 @@ namespace Controllers.Documentos
                 }
                 else
                 {
-                    var idError = idCot.ToString() + " no es un valor de id_cot válido";
+                    var idError = idCot + " no es un valor de id_cot válido";
                     respuesta = objMisc.f_job_armarRespuesta(enu_tipoRespuestaWS.datoNoExistente.ToString(), idError, 0).ToString();
                     objPeticiones.s_marcarRespuestaPeticion(idPeticion, false, enu_respuesta.error.ToString() + "|" + idError + "|");
                 }

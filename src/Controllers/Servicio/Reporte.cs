@@ -113,7 +113,7 @@ namespace Controllers.Servicio
                                     l_str_out = fp_str_guardarArchivoAtributo(l_str_imagen, obj_atributo.a_int_id, l_descripcion, obj_atributo, id_lista);
                                     if (l_str_out.StartsWith("ok|"))
                                     {
-                                        id_atributo = int.Parse(l_str_out.Split('|')[1].ToString());
+                                        id_atributo = int.Parse(l_str_out.Split('|')[1]);
                                     }
                                 }
                             }
@@ -122,7 +122,7 @@ namespace Controllers.Servicio
                                 l_str_out = fp_str_guardarArchivoAtributo(l_str_imagen, int.Parse(id_atributo_1.ToString()), l_descripcion, null, id_lista);
                                 if (l_str_out.StartsWith("ok|"))
                                 {
-                                    id_atributo = int.Parse(l_str_out.Split('|')[1].ToString());
+                                    id_atributo = int.Parse(l_str_out.Split('|')[1]);
                                 }
                             }
 
@@ -302,7 +302,7 @@ namespace Controllers.Servicio
                 l_str_out = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_obj_equipoAtributo.a_int_id, typeof(equ_equipoAtributo).Name, "", l_calArchivo.f_bte_decodificarArchivo(p_str_firmaImagen, l_str_formato), false, l_str_tabla, string.Empty, l_obj_equipoAtributo.a_dat_fecha_ff);
                 if (!l_str_out.ToLower().StartsWith("ok|"))
                 {
-                    return "error|" + l_str_out.Split('|')[1].ToString();
+                    return "error|" + l_str_out.Split('|')[1];
                 }
 
                 return l_str_out;
@@ -646,7 +646,7 @@ namespace Controllers.Servicio
                         l_obj_trazabilidadIngreso.a_int_id_tercero = l_obj_emptyEquipo.a_int_id_tercero;
                         l_obj_trazabilidadIngreso.a_int_id_sucursal = l_obj_emptyEquipo.a_int_id_sucursal;
                         l_obj_trazabilidadIngreso.a_dat_fecha_ff = l_dat_fecha;
-                        if (bool.Parse(Equipo.f_bln_esUltimoHorometro(l_obj_emptyEquipo, l_horometro).ToString()))
+                        if (Equipo.f_bln_esUltimoHorometro(l_obj_emptyEquipo, l_horometro))
                         {
                             l_obj_emptyEquipo.a_dbl_horometroActual = l_horometro;
                             l_obj_emptyEquipo.a_dat_ultimaLectura_fh = l_dat_fecha;
@@ -958,7 +958,7 @@ namespace Controllers.Servicio
                 {
                     var l_calArchivo = FabricaArchivo.f_obj_obtenerArchivo();
                     l_str_out = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(a_int_idReporte, typeof(ort_reporteTecnico).Name, "", l_calArchivo.f_bte_decodificarArchivo(l_firmaBase64, l_codificacion), false, "appsamm", l_str_formato, l_datFecha);
-                    l_str_out = l_str_out.ToLower().StartsWith("ok|") ? "" : "error|" + l_str_out.Split('|')[1].ToString();
+                    l_str_out = l_str_out.ToLower().StartsWith("ok|") ? "" : "error|" + l_str_out.Split('|')[1];
                 }
             }
 
@@ -1137,7 +1137,7 @@ namespace Controllers.Servicio
                 }
                 else
                 {
-                    p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1].ToString()), m_int_idUsuario);
+                    p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1]), m_int_idUsuario);
                 }
             }
             else
@@ -1190,7 +1190,7 @@ namespace Controllers.Servicio
                     }
                     else
                     {
-                        p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1].ToString()), m_int_idUsuario);
+                        p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1]), m_int_idUsuario);
 
                         // busca las programacione
                         if (l_arrayProgramacion.Count > 0)
@@ -1439,7 +1439,7 @@ namespace Controllers.Servicio
                     string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
                     if (!l_str_firma.ToLower().StartsWith("ok|"))
                     {
-                        l_str_out = "error|" + l_str_firma.Split('|')[1].ToString();
+                        l_str_out = "error|" + l_str_firma.Split('|')[1];
                     }
                 }
             }
