@@ -183,9 +183,6 @@ namespace Controllers.Documentos {
         /// lines, nested under doc_documento.
         /// </summary>
         public string f_str_enviarDocumentos(string p_str_request) {
-            //Declarar el json de respuesta
-            JObject json;
-
             JObject requestObj = JObject.Parse(p_str_request);
             // The checks run in order, and the first missing field returns a single schema object
             // instead of a document list.
@@ -242,9 +239,7 @@ namespace Controllers.Documentos {
                 jsonArmarRespuesta = a_miscelanea.f_job_armarRespuesta(null, "error|No se pudieron traer los datos de doc_documento y/o doc_itemDocumento _documentosEnviar");
             }
 
-            json = jsonArmarRespuesta;
-
-            return json.ToString();
+            return jsonArmarRespuesta.ToString();
         }
 
 

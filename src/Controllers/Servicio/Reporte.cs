@@ -143,8 +143,7 @@ namespace Controllers.Servicio
                 }
             }
 
-            l_str_out = l_misc.f_job_armarRespuesta(null, l_str_out, id_atributo).ToString();
-            return l_str_out;
+            return l_misc.f_job_armarRespuesta(null, l_str_out, id_atributo).ToString();
         }
 
         /// <summary>
