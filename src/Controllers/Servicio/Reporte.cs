@@ -1334,10 +1334,10 @@ namespace Controllers.Servicio
         public string f_str_autoguardar(string p_str_request)
         {
             JObject l_job_request = JObject.Parse(p_str_request);
-            int l_int_improgramacion = int.Parse(l_job_request["id_programacion"].ToString());
-            string l_str_siguiente = l_int_improgramacion.ToString() + ".txt";
+            int l_int_idProgramacion = int.Parse(l_job_request["id_programacion"].ToString());
+            string l_str_nombreArchivo = l_int_idProgramacion.ToString() + ".txt";
             string l_str_carpeta = "plantillas\\soporte\\autoguardadoapp"; // carpeta específica de la app
-            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_siguiente, l_str_carpeta, p_str_request);
+            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_nombreArchivo, l_str_carpeta, p_str_request);
             string l_str_cambioEstadoReporte = f_str_cambiarEstadoDocumentoXReporte(l_job_request);
             string l_str_rta = "'rtaArchivo': '{0}', 'rtaCambioEstado': '{1}'";
             if (l_str_error.StartsWith("ok|") && string.IsNullOrWhiteSpace(l_str_cambioEstadoReporte))
@@ -1349,7 +1349,7 @@ namespace Controllers.Servicio
                 l_str_rta = "error|" + l_str_rta;
             }
 
-            return m_miscelanea.f_job_armarRespuesta(null, string.Format(l_str_rta, l_str_error, l_str_cambioEstadoReporte), l_int_improgramacion).ToString();
+            return m_miscelanea.f_job_armarRespuesta(null, string.Format(l_str_rta, l_str_error, l_str_cambioEstadoReporte), l_int_idProgramacion).ToString();
         }
 
         private string f_str_cambiarEstadoDocumentoXReporte(JObject p_job_request)
@@ -1379,11 +1379,11 @@ namespace Controllers.Servicio
         {
             JObject l_job_request = JObject.Parse(p_str_request);
             JObject l_job_adjuntos = JObject.Parse(l_job_request["adjuntos"].ToString());
-            int l_int_improgramacion = int.Parse(l_job_adjuntos["id_programacion"].ToString());
-            string l_str_siguiente = l_int_improgramacion.ToString() + "att.txt";
+            int l_int_idProgramacion = int.Parse(l_job_adjuntos["id_programacion"].ToString());
+            string l_str_nombreArchivo = l_int_idProgramacion.ToString() + "att.txt";
             string l_str_carpeta = "plantillas\\soporte\\autoguardadoapp"; // carpeta específica de la app
-            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_siguiente, l_str_carpeta, p_str_request);
-            return m_miscelanea.f_job_armarRespuesta(null, l_str_error, l_int_improgramacion).ToString();
+            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_nombreArchivo, l_str_carpeta, p_str_request);
+            return m_miscelanea.f_job_armarRespuesta(null, l_str_error, l_int_idProgramacion).ToString();
         }
 
         public string f_str_obtenerAutoguardadosXOT(int p_int_idOT)
@@ -1432,10 +1432,10 @@ namespace Controllers.Servicio
             {
                 foreach (string item in arrayReportes)
                 {
-                    int l_int_idMOVIL = int.Parse(item);
+                    int l_int_idReporte = int.Parse(item);
                     string l_tabla = "ort_reporteTecnico";
                     byte[] base64decoded = Convert.FromBase64String(l_imagen);
-                    string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
+                    string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idReporte, l_tabla, "", base64decoded);
                     if (!l_str_firma.ToLower().StartsWith("ok|"))
                     {
                         l_str_out = "error|" + l_str_firma.Split('|')[1];
@@ -1492,11 +1492,11 @@ namespace Controllers.Servicio
         private JObject f_job_agregarBorrador(string p_str_nombreArchivo, int p_int_idOT)
         {
             string l_ruta = @"{0}plantillas\soporte\autoguardadoapp\{1}.txt";
-            string l_eliminaciandoRuta = System.Web.HttpContext.Current.Server.MapPath("~/");
+            string l_str_rutaServidor = System.Web.HttpContext.Current.Server.MapPath("~/");
             string l_reporteArchivo;
             JObject mergedJson = new JObject();
 
-            if (File.Exists(string.Format(l_ruta, l_eliminaciandoRuta, p_str_nombreArchivo)))
+            if (File.Exists(string.Format(l_ruta, l_str_rutaServidor, p_str_nombreArchivo)))
             {
                 l_reporteArchivo = m_miscelanea.f_str_leerArchivo(string.Format(l_ruta, "", p_str_nombreArchivo), out var l_mensaje);
                 if (string.IsNullOrEmpty(l_mensaje) && f_bol_autoguardadoPerteneceAOT(p_int_idOT, l_reporteArchivo))
@@ -1505,7 +1505,7 @@ namespace Controllers.Servicio
                 }
             }
 
-            if (File.Exists(string.Format(l_ruta, l_eliminaciandoRuta, p_str_nombreArchivo + "att")))
+            if (File.Exists(string.Format(l_ruta, l_str_rutaServidor, p_str_nombreArchivo + "att")))
             {
                 l_reporteArchivo = m_miscelanea.f_str_leerArchivo(string.Format(l_ruta, "", p_str_nombreArchivo + "att"), out var l_mensaje);
                 if (string.IsNullOrEmpty(l_mensaje) && f_bol_autoguardadoAdjuntosPerteneceAOT(p_int_idOT, l_reporteArchivo))
