@@ -254,9 +254,9 @@ namespace Controllers.Servicio
             if (l_tabla_archivos.Rows.Count > 0)
             {
                 id_archivo = int.Parse(l_tabla_archivos.Rows[0]["id"].ToString());
-                gen_archivo l_dbl_archivo = new gen_archivo(id_archivo, m_int_idUsuario);
-                l_dbl_archivo.a_bol_active = false;
-                l_dbl_archivo.f_strActivar();
+                gen_archivo l_obj_archivo = new gen_archivo(id_archivo, m_int_idUsuario);
+                l_obj_archivo.a_bol_active = false;
+                l_obj_archivo.f_strActivar();
             }
 
             l_str_out = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo(a_int_idReporte, l_tabla, p_str_descripcion, p_str_imagen, l_strNombrearchivo, l_str_rutaArchivo, false, m_int_idUsuario, m_str_uid, m_str_eid);
@@ -447,7 +447,7 @@ namespace Controllers.Servicio
         {
             int.TryParse(p_job_reporte["id_subtipoDocumento"]?.ToString(), out int l_int_idSubtipoDocumento);
             DataRow l_dr_subtipoDocumento = a_consultaBD.f_dtt_datosXtabla("doc_subtipoDocumento", string.Format("id = {0}", l_int_idSubtipoDocumento), "id, prefijo", m_str_eid).Rows[0];
-            var l_obj_prioridadDocumento = f_str_obtenerPrioridadDocumento(enu_tipoDocumento.Servicio, "MEDIA");
+            var l_obj_prioridadDocumento = f_obj_obtenerPrioridadDocumento(enu_tipoDocumento.Servicio, "MEDIA");
             var l_obj_equipo = new equ_equipo(p_int_id_equipo, m_int_idUsuario);
             var l_obj_ot = new doc_documento_ot(m_int_idUsuario)
             {
@@ -473,7 +473,7 @@ namespace Controllers.Servicio
             return l_str_out;
         }
 
-        private doc_prioridadDocumento f_str_obtenerPrioridadDocumento(enu_tipoDocumento p_enu_tipoDocumento, string p_str_codigoPrioridad)
+        private doc_prioridadDocumento f_obj_obtenerPrioridadDocumento(enu_tipoDocumento p_enu_tipoDocumento, string p_str_codigoPrioridad)
         {
             return new doc_prioridadDocumento(a_consultaBD.f_int_buscarValor("prioridadDocumento_codigo='" + p_str_codigoPrioridad + "' and id_tipoDocumento", ((int)p_enu_tipoDocumento).ToString(), "doc_prioridadDocumento"), m_int_idUsuario);
         }
@@ -754,10 +754,10 @@ namespace Controllers.Servicio
                     }
                 }
 
-                JArray l_job_seleccionados = JArray.Parse(l_job_checklist.SelectToken("seleccionados") != null ? l_job_checklist.SelectToken("seleccionados").ToString() : "[0]");
+                JArray l_jar_seleccionados = JArray.Parse(l_job_checklist.SelectToken("seleccionados") != null ? l_job_checklist.SelectToken("seleccionados").ToString() : "[0]");
 
                 int l_int_idOpcionAtributo;
-                foreach (var item in l_job_seleccionados)
+                foreach (var item in l_jar_seleccionados)
                 {
                     if (int.TryParse((string)item, out l_int_idOpcionAtributo))
                     {
@@ -961,8 +961,8 @@ namespace Controllers.Servicio
                 }
             }
 
-            var l_int_cantidadFirmas = p_job_reporte["cantidadFirmas"];
-            if (l_int_cantidadFirmas != null && int.TryParse(l_int_cantidadFirmas.ToString(), out int l_int_idFirmas))
+            var l_jtk_cantidadFirmas = p_job_reporte["cantidadFirmas"];
+            if (l_jtk_cantidadFirmas != null && int.TryParse(l_jtk_cantidadFirmas.ToString(), out int l_int_cantidadFirmas))
             {
                 var l_obj_docOt = new doc_documento_ot(a_int_idOT, m_int_idUsuario);
                 var l_obj_empty_equipoAtributo = new equ_equipoAtributo(m_int_idUsuario)
@@ -972,7 +972,7 @@ namespace Controllers.Servicio
                     a_dat_fecha_ff = l_datFecha,
                     a_int_id_equipo = l_obj_docOt.a_int_id_equipo
                 };
-                for (int i = 0; i < l_int_idFirmas; i++)
+                for (int i = 0; i < l_int_cantidadFirmas; i++)
                 {
                     l_obj_empty_equipoAtributo.f_strInsertar(m_str_uid, m_str_eid);
                 }
@@ -1008,8 +1008,8 @@ namespace Controllers.Servicio
             ArrayList idsOT = new ArrayList();
             ArrayList l_arrayProgramacion = new ArrayList();
             ArrayList l_arrayidActividadesCatalogo = new ArrayList();
-            double l_int_duracionTotal = 0;
-            double l_int_duracionParcial = 0;
+            double l_dbl_duracionTotal = 0;
+            double l_dbl_duracionParcial = 0;
             DateTime l_dat_desde = new DateTime(1900, 1, 1);
 
             l_arrayidTecnicos.Add(m_int_idUsuario);
@@ -1113,7 +1113,7 @@ namespace Controllers.Servicio
                 // si tiene el tiempo debe tener una actividad
                 if (p_job_programacion.SelectToken("duracion") != null && p_job_programacion.SelectToken("duracion").ToString() != "")
                 {
-                    l_int_duracionTotal = double.Parse(p_job_programacion.SelectToken("duracion").ToString());
+                    l_dbl_duracionTotal = double.Parse(p_job_programacion.SelectToken("duracion").ToString());
                 }
 
                 if (p_job_programacion.SelectToken("actividad") != null && p_job_programacion.SelectToken("actividad").ToString() != "")
@@ -1127,7 +1127,7 @@ namespace Controllers.Servicio
                     l_arrayidActividades.Add("1");
                 }
 
-                l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividades, l_arrayidTecnicos, l_dat_desde, l_int_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
+                l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividades, l_arrayidTecnicos, l_dat_desde, l_dbl_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
 
                 // si se guarda sin programacion los guarda como un evento catalogado, debe ser equivalente a la cantidad de actividades generada por el formulario mobile
                 if (!l_str_out.ToLower().StartsWith("ok|"))
@@ -1159,28 +1159,28 @@ namespace Controllers.Servicio
                         return "schema|No existe el campo orden en actividades";
                     }
 
-                    l_int_duracionParcial = Math.Round(double.Parse(l_job_actividad.SelectToken("duracion").ToString()), 7);
+                    l_dbl_duracionParcial = Math.Round(double.Parse(l_job_actividad.SelectToken("duracion").ToString()), 7);
                     ort_programacion l_obj_programacion = new ort_programacion(m_int_idUsuario)
                     {
                         a_int_id_catalogo_actividad = int.Parse(l_job_actividad.SelectToken("id").ToString()),
                         a_dat_desde_fh = l_dat_desdeNuevo,
-                        a_dbl_duracion = l_int_duracionParcial,
+                        a_dbl_duracion = l_dbl_duracionParcial,
                         a_int_id_documento_ot = a_int_idOT,
                         a_str_programacion = "mob|" + l_job_actividad.SelectToken("orden").ToString(),
                         a_int_id_tipoProgramacion = (int)(ort_programacion.e_int_tipoProgramacion.Trabajo),
                         a_int_id_usuario = m_int_idUsuario,
                     };
 
-                    l_dat_desdeNuevo = l_dat_desdeNuevo.AddHours(l_int_duracionParcial);
-                    l_int_duracionTotal += l_int_duracionParcial;
+                    l_dat_desdeNuevo = l_dat_desdeNuevo.AddHours(l_dbl_duracionParcial);
+                    l_dbl_duracionTotal += l_dbl_duracionParcial;
                     l_arrayProgramacion.Add(l_obj_programacion);
                     l_arrayidActividadesCatalogo.Add(l_obj_programacion.a_int_id_catalogo_actividad);
                 }
 
-                if (l_dat_desde.AddHours(l_int_duracionTotal) <= DateTime.Now)
+                if (l_dat_desde.AddHours(l_dbl_duracionTotal) <= DateTime.Now)
                 {
                     // hace un reporte técnico
-                    l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividadesCatalogo, l_arrayidTecnicos, l_dat_desde, l_int_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
+                    l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividadesCatalogo, l_arrayidTecnicos, l_dat_desde, l_dbl_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
 
                     // Hay que asignar los tiempos del diario después hacer la programación
                     if (!l_str_out.ToLower().StartsWith("ok|"))
@@ -1520,15 +1520,15 @@ namespace Controllers.Servicio
         private bool f_bol_autoguardadoAdjuntosPerteneceAOT(int p_int_idOT, string p_str_contenido)
         {
             JObject l_job_reporteArchivo = JObject.Parse(p_str_contenido);
-            JToken l_job_adjunto = l_job_reporteArchivo["adjuntos"];
-            return l_job_adjunto != null && !string.IsNullOrWhiteSpace(l_job_adjunto.ToString()) && f_bol_autoguardadoPerteneceAOT(p_int_idOT, l_job_adjunto.ToString());
+            JToken l_jtk_adjunto = l_job_reporteArchivo["adjuntos"];
+            return l_jtk_adjunto != null && !string.IsNullOrWhiteSpace(l_jtk_adjunto.ToString()) && f_bol_autoguardadoPerteneceAOT(p_int_idOT, l_jtk_adjunto.ToString());
         }
 
         private bool f_bol_autoguardadoPerteneceAOT(int p_int_idOT, string p_str_contenido)
         {
             JObject l_job_reporteArchivo = JObject.Parse(p_str_contenido);
-            JToken l_str_idOT = l_job_reporteArchivo["id_ot"];
-            return l_str_idOT != null && !string.IsNullOrWhiteSpace(l_str_idOT.ToString()) && l_str_idOT.ToString() == p_int_idOT.ToString();
+            JToken l_jtk_idOT = l_job_reporteArchivo["id_ot"];
+            return l_jtk_idOT != null && !string.IsNullOrWhiteSpace(l_jtk_idOT.ToString()) && l_jtk_idOT.ToString() == p_int_idOT.ToString();
         }
 
         private string f_str_convertirToBase64(string p_str_valor)
