@@ -613,9 +613,9 @@ namespace Controllers.Servicio
         private string f_str_registrarHorometro(JObject p_job_reporte, JObject p_job_programacion)
         {
             string l_str_out = "";
-            var l_obj_emptyEquipo = new equ_equipo(new doc_documento_ot(a_int_idOT, -1).a_int_id_equipo, m_int_idUsuario);
+            var l_obj_equipo = new equ_equipo(new doc_documento_ot(a_int_idOT, -1).a_int_id_equipo, m_int_idUsuario);
 
-            if (Equipo.f_bol_manejaHorometro(l_obj_emptyEquipo.a_int_id_catalogo_equipo))
+            if (Equipo.f_bol_manejaHorometro(l_obj_equipo.a_int_id_catalogo_equipo))
             {
                 if (p_job_programacion.SelectToken("inicio") == null || p_job_programacion.SelectToken("inicio").ToString() == "")
                 {
@@ -633,25 +633,25 @@ namespace Controllers.Servicio
                 double l_horometro = 0;
                 if (double.TryParse(l_horometroActual, out l_horometro))
                 {
-                    if (Equipo.f_str_horometroValido(l_horometro, l_obj_emptyEquipo.a_int_id, l_dat_fecha) == String.Empty)
+                    if (Equipo.f_str_horometroValido(l_horometro, l_obj_equipo.a_int_id, l_dat_fecha) == String.Empty)
                     {
                         equ_trazabilidad l_obj_trazabilidadIngreso = new equ_trazabilidad(m_int_idUsuario);
                         l_obj_trazabilidadIngreso.a_int_id_documento = a_int_idOT;
                         l_obj_trazabilidadIngreso.a_int_id_reporteTecnico = a_int_idReporte;
                         l_obj_trazabilidadIngreso.a_dbl_horometro = l_horometro;
-                        l_obj_trazabilidadIngreso.a_int_id_equipo = l_obj_emptyEquipo.a_int_id;
-                        l_obj_trazabilidadIngreso.a_int_id_estadoEquipo = l_obj_emptyEquipo.a_int_id_estadoEquipo;
+                        l_obj_trazabilidadIngreso.a_int_id_equipo = l_obj_equipo.a_int_id;
+                        l_obj_trazabilidadIngreso.a_int_id_estadoEquipo = l_obj_equipo.a_int_id_estadoEquipo;
                         l_obj_trazabilidadIngreso.a_int_id_tipoTrazabilidad = (int)Equipo.e_int_tiposTrazabilidad.ReporteSinInicio;
-                        l_obj_trazabilidadIngreso.a_int_id_tercero = l_obj_emptyEquipo.a_int_id_tercero;
-                        l_obj_trazabilidadIngreso.a_int_id_sucursal = l_obj_emptyEquipo.a_int_id_sucursal;
+                        l_obj_trazabilidadIngreso.a_int_id_tercero = l_obj_equipo.a_int_id_tercero;
+                        l_obj_trazabilidadIngreso.a_int_id_sucursal = l_obj_equipo.a_int_id_sucursal;
                         l_obj_trazabilidadIngreso.a_dat_fecha_ff = l_dat_fecha;
-                        if (Equipo.f_bln_esUltimoHorometro(l_obj_emptyEquipo, l_horometro))
+                        if (Equipo.f_bln_esUltimoHorometro(l_obj_equipo, l_horometro))
                         {
-                            l_obj_emptyEquipo.a_dbl_horometroActual = l_horometro;
-                            l_obj_emptyEquipo.a_dat_ultimaLectura_fh = l_dat_fecha;
+                            l_obj_equipo.a_dbl_horometroActual = l_horometro;
+                            l_obj_equipo.a_dat_ultimaLectura_fh = l_dat_fecha;
                         }
 
-                        l_str_out = Equipo.f_str_regMovimiento(l_obj_trazabilidadIngreso, l_obj_emptyEquipo, m_str_uid, m_str_eid);
+                        l_str_out = Equipo.f_str_regMovimiento(l_obj_trazabilidadIngreso, l_obj_equipo, m_str_uid, m_str_eid);
 
                         if (l_str_out != "")
                         {
