@@ -480,7 +480,7 @@ namespace Controllers.Documentos {
             // The placeholder takes the programming id plus an optional suffix. For id 15, the
             // candidates are plantillas\soporte\autoguardadoapp\15rp.txt, then 15att.txt, then
             // 15.txt.
-            String archivoComprimido = @"plantillas\soporte\autoguardadoapp\{0}.txt";
+            String l_str_rutaAutoguardado = @"plantillas\soporte\autoguardadoapp\{0}.txt";
             string rutaServidor = HttpContext.Current.Server.MapPath("~/");
             #endregion
             foreach (DataRow row in resultServ.Rows) {
@@ -504,25 +504,25 @@ namespace Controllers.Documentos {
                     #region validacionAutoguardadoArchivo
 
                     string result;
-                    String step;
+                    String l_str_error;
                     #region verificacionRepTerminado
                     //verificar si el reporte termino 
-                    if (System.IO.File.Exists(rutaServidor + string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "rp"))) {
-                        result = a_miscelanea.f_str_leerArchivo(string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "rp"), out step);
-                        isResportTerminado = string.IsNullOrEmpty(step);
+                    if (System.IO.File.Exists(rutaServidor + string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "rp"))) {
+                        result = a_miscelanea.f_str_leerArchivo(string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "rp"), out l_str_error);
+                        isResportTerminado = string.IsNullOrEmpty(l_str_error);
                     }
-                    else if (System.IO.File.Exists(rutaServidor + string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "att"))) {
-                        result = a_miscelanea.f_str_leerArchivo(string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "att"), out step);
+                    else if (System.IO.File.Exists(rutaServidor + string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "att"))) {
+                        result = a_miscelanea.f_str_leerArchivo(string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "att"), out l_str_error);
                     }
                     else {
                         // The plain file is read even when it does not exist on disk. Whatever the
                         // reader returns is used as is.
-                        result = a_miscelanea.f_str_leerArchivo(string.Format(archivoComprimido, row_result["id_programacion"]), out step);
+                        result = a_miscelanea.f_str_leerArchivo(string.Format(l_str_rutaAutoguardado, row_result["id_programacion"]), out l_str_error);
                     }
                     row_result.Add("reporteTerminado", isResportTerminado);
-                    // An empty step means the file content is expected to be JSON and is embedded
+                    // An empty l_str_error means the file content is expected to be JSON and is embedded
                     // as an object. Otherwise, the raw text is sent as a string.
-                    if (string.IsNullOrEmpty(step)) {
+                    if (string.IsNullOrEmpty(l_str_error)) {
                         row_result.Add("autoguardado", JObject.Parse(result));
                     }
                     else {
@@ -573,14 +573,14 @@ namespace Controllers.Documentos {
                         string resultAtrDepen;
                         JObject optRow = new JObject();
                         // Each option is reloaded by id to read its text.
-                        equ_opcionAtributo o2 = new equ_opcionAtributo((int)rowOpt["id"], -1);
-                        optRow.Add("id", o2.a_int_id);
-                        optRow.Add("opcion", o2.a_str_opcionAtributo);
+                        equ_opcionAtributo l_obj_opcionAtributo = new equ_opcionAtributo((int)rowOpt["id"], -1);
+                        optRow.Add("id", l_obj_opcionAtributo.a_int_id);
+                        optRow.Add("opcion", l_obj_opcionAtributo.a_str_opcionAtributo);
                         resultAtrDepen = null;
 
                         // The attributes that depend on this option are joined as comma-separated
                         // ids, for example "4,7". Only active links are counted.
-                        resultAtrDepen = samcore.Miscelanea.f_str_campoToComas(cat_atributo_opcionAtributo.f_dttcat_atributo_opcionAtributos("id_opcionAtributo = " + o2.a_int_id.ToString() + " and active = 1", "", "id_atributo", ""), "id_atributo", ",");
+                        resultAtrDepen = samcore.Miscelanea.f_str_campoToComas(cat_atributo_opcionAtributo.f_dttcat_atributo_opcionAtributos("id_opcionAtributo = " + l_obj_opcionAtributo.a_int_id.ToString() + " and active = 1", "", "id_atributo", ""), "id_atributo", ",");
 
                         // An option with no dependent attributes sends null instead of an empty
                         // string.
