@@ -644,10 +644,10 @@ namespace Controllers.Documentos {
             return json.ToString();
         }
         /// <summary>
-        /// Metodo para listar los equipos asociados a una OT
+        /// Metodo para listar los repuestos sugeridos para una OT
         /// <para>idOt ->numero OT </para>
         /// </summary>  
-        public string f_str_listarEquipos(int idOt) {
+        public string f_str_listarRepuestos(int idOt) {
             string result = "";
 
             try {

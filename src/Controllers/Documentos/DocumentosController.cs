@@ -504,7 +504,7 @@ namespace Controllers.Documentos
             try
             {
                 IDocumentos docs = new Documentos(idUsuario, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                respuesta = docs.f_str_listarEquipos(idOt);
+                respuesta = docs.f_str_listarRepuestos(idOt);
                 // The extra false argument is passed to the logger here, while most routes in this
                 // file use the three-argument form.
                 objPeticiones.s_marcarRespuestaPeticion(idPeticion, true, enu_respuesta.exitoso.ToString() + "|" + respuesta, false);

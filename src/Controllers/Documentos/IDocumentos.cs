@@ -16,6 +16,6 @@ namespace Controllers.Documentos
         string f_str_bandejaServicios();
         string f_str_listaServicio(int p_int_idOT);
         string f_str_obtenerCotizacion(int p_int_idCot);
-        string f_str_listarEquipos(int idOt);
+        string f_str_listarRepuestos(int idOt);
     }
 }
