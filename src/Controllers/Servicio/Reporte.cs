@@ -74,25 +74,25 @@ namespace Controllers.Servicio
             JObject l_job_request = JObject.Parse(p_str_request);
             if (l_job_request.SelectToken(l_str_nodo) != null)
             {
-                JObject l_job_reporteInventarioArchivo = JObject.Parse(l_job_request.SelectToken(l_str_nodo).ToString());
-                if (l_job_reporteInventarioArchivo.SelectToken("imagen") != null)
+                JObject l_job_reporteServicioArchivo = JObject.Parse(l_job_request.SelectToken(l_str_nodo).ToString());
+                if (l_job_reporteServicioArchivo.SelectToken("imagen") != null)
                 {
-                    l_str_out = fp_str_validarCampos(l_job_reporteInventarioArchivo, l_str_nodo);
+                    l_str_out = fp_str_validarCampos(l_job_reporteServicioArchivo, l_str_nodo);
                     if (l_str_out == "")
                     {
-                        a_int_idOT = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString()) > 0 ? int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString()) : a_int_idOT;
-                        a_int_idReporte = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_reporte").ToString()) > 0 ? int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_reporte").ToString()) : a_int_idReporte;
-                        if (l_job_reporteInventarioArchivo.SelectToken("descripcion") != null && l_job_reporteInventarioArchivo.SelectToken("descripcion").ToString() != "")
+                        a_int_idOT = int.Parse(l_job_reporteServicioArchivo.SelectToken("id_ot").ToString()) > 0 ? int.Parse(l_job_reporteServicioArchivo.SelectToken("id_ot").ToString()) : a_int_idOT;
+                        a_int_idReporte = int.Parse(l_job_reporteServicioArchivo.SelectToken("id_reporte").ToString()) > 0 ? int.Parse(l_job_reporteServicioArchivo.SelectToken("id_reporte").ToString()) : a_int_idReporte;
+                        if (l_job_reporteServicioArchivo.SelectToken("descripcion") != null && l_job_reporteServicioArchivo.SelectToken("descripcion").ToString() != "")
                         {
-                            l_descripcion = l_job_reporteInventarioArchivo.SelectToken("descripcion").ToString();
+                            l_descripcion = l_job_reporteServicioArchivo.SelectToken("descripcion").ToString();
                         }
 
-                        JObject jOverview = JObject.Parse(l_job_reporteInventarioArchivo.SelectToken("imagen").ToString());
+                        JObject jOverview = JObject.Parse(l_job_reporteServicioArchivo.SelectToken("imagen").ToString());
                         if (jOverview.SelectToken("base64") != null && jOverview.SelectToken("base64").ToString() != "")
                         {
                             string l_str_imagen = jOverview.SelectToken("base64").ToString();
-                            JToken id_atributo_1 = l_job_reporteInventarioArchivo["id_atributo"];
-                            int id_lista = l_job_reporteInventarioArchivo["id_lista"] != null && l_job_reporteInventarioArchivo["id_lista"].ToString() != "" ? (int)l_job_reporteInventarioArchivo["id_lista"] : 0;
+                            JToken id_atributo_1 = l_job_reporteServicioArchivo["id_atributo"];
+                            int id_lista = l_job_reporteServicioArchivo["id_lista"] != null && l_job_reporteServicioArchivo["id_lista"].ToString() != "" ? (int)l_job_reporteServicioArchivo["id_lista"] : 0;
                             if (id_atributo_1 == null || id_atributo_1.ToString() == "")
                             {
                                 l_str_out = fp_str_guardarArchivoAdjunto(l_str_imagen, l_descripcion);
@@ -104,8 +104,8 @@ namespace Controllers.Servicio
                                 // todo lo que no sea firma no se guarda, solo se guarda el autoguardado de cada parte, con el nombre de la orden (1.txt el reporte, 1att.txt los archivos adjuntos que no estén en el atributo)
                                 if (obj_atributo.a_int_id_tipoAtributo != (int)cat_atributo.e_str_tipoAtributoDato.Firma)
                                 {
-                                    int l_int_idProgramacion = int.Parse(l_job_reporteInventarioArchivo["id_programacion"].ToString());
-                                    string l_str_nombre = l_int_idProgramacion.ToString() + "_" + l_job_reporteInventarioArchivo["id_lista"].ToString() + "_" + obj_atributo.a_int_id.ToString();
+                                    int l_int_idProgramacion = int.Parse(l_job_reporteServicioArchivo["id_programacion"].ToString());
+                                    string l_str_nombre = l_int_idProgramacion.ToString() + "_" + l_job_reporteServicioArchivo["id_lista"].ToString() + "_" + obj_atributo.a_int_id.ToString();
                                     l_str_out = f_str_generarAutoguardado(l_str_nombre, p_str_request, l_int_idProgramacion.ToString());
                                 }
                                 else
@@ -167,15 +167,15 @@ namespace Controllers.Servicio
             return "ok|";
         }
 
-        private string fp_str_validarCampos(JObject t_job_reporteInventarioArchivo, string strNodo)
+        private string fp_str_validarCampos(JObject p_job_reporteServicioArchivo, string strNodo)
         {
             string l_str_out = "";
-            if (t_job_reporteInventarioArchivo.SelectToken("id_ot") == null)
+            if (p_job_reporteServicioArchivo.SelectToken("id_ot") == null)
             {
                 l_str_out = "No existe el campo id_ot en " + strNodo;
             }
 
-            if (t_job_reporteInventarioArchivo.SelectToken("id_reporte") == null)
+            if (p_job_reporteServicioArchivo.SelectToken("id_reporte") == null)
             {
                 l_str_out += ";No existe el campo id_reporte en " + strNodo;
             }
