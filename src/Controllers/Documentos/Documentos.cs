@@ -1,6 +1,7 @@
 namespace Controllers.Documentos {
     using System;
     using System.Data;
+    using System.Net;
     using System.Web;
     using BRIVINEX.Controllers.Clientes;
     using samcore;
@@ -358,7 +359,7 @@ namespace Controllers.Documentos {
             }
 
             json = new JObject();
-            json.Add("respuesta", 200);
+            json.Add("respuesta", (int)HttpStatusCode.OK);
             json.Add("confirmaciones_ok", array_correctas);
             json.Add("confirmaciones_error", array_incorrectas);
             return json.ToString();

@@ -5,6 +5,7 @@ namespace Controllers.Servicio
     using System.Configuration;
     using System.Data;
     using System.IO;
+    using System.Net;
     using System.Web;
     using capadatos.samm_datos;
     using Controllers.Miscelanea;
@@ -876,7 +877,7 @@ namespace Controllers.Servicio
                     if (!string.IsNullOrEmpty(l_reporteArchivo) && string.IsNullOrEmpty(l_mensaje))
                     {
                         string l_str_respuesta = f_str_actualizarArchivoServicio(l_reporteArchivo);
-                        l_mensaje += (int)JObject.Parse(l_str_respuesta)["respuesta"] == 200 ? "" : l_str_respuesta;
+                        l_mensaje += (int)JObject.Parse(l_str_respuesta)["respuesta"] == (int)HttpStatusCode.OK ? "" : l_str_respuesta;
                     }
                 }
             }
