@@ -1,6 +1,7 @@
 namespace Controllers.Documentos {
     using System;
     using System.Data;
+    using System.Net;
     using System.Web;
     using BRIVINEX.Controllers.Clientes;
     using samcore;
@@ -183,9 +184,6 @@ namespace Controllers.Documentos {
         /// lines, nested under doc_documento.
         /// </summary>
         public string f_str_enviarDocumentos(string p_str_request) {
-            //Declarar el json de respuesta
-            JObject json;
-
             JObject requestObj = JObject.Parse(p_str_request);
             // The checks run in order, and the first missing field returns a single schema object
             // instead of a document list.
@@ -242,9 +240,7 @@ namespace Controllers.Documentos {
                 jsonArmarRespuesta = a_miscelanea.f_job_armarRespuesta(null, "error|No se pudieron traer los datos de doc_documento y/o doc_itemDocumento _documentosEnviar");
             }
 
-            json = jsonArmarRespuesta;
-
-            return json.ToString();
+            return jsonArmarRespuesta.ToString();
         }
 
 
@@ -363,7 +359,7 @@ namespace Controllers.Documentos {
             }
 
             json = new JObject();
-            json.Add("respuesta", 200);
+            json.Add("respuesta", (int)HttpStatusCode.OK);
             json.Add("confirmaciones_ok", array_correctas);
             json.Add("confirmaciones_error", array_incorrectas);
             return json.ToString();
@@ -485,7 +481,7 @@ namespace Controllers.Documentos {
             // The placeholder takes the programming id plus an optional suffix. For id 15, the
             // candidates are plantillas\soporte\autoguardadoapp\15rp.txt, then 15att.txt, then
             // 15.txt.
-            String archivoComprimido = @"plantillas\soporte\autoguardadoapp\{0}.txt";
+            String l_str_rutaAutoguardado = @"plantillas\soporte\autoguardadoapp\{0}.txt";
             string rutaServidor = HttpContext.Current.Server.MapPath("~/");
             #endregion
             foreach (DataRow row in resultServ.Rows) {
@@ -509,25 +505,25 @@ namespace Controllers.Documentos {
                     #region validacionAutoguardadoArchivo
 
                     string result;
-                    String step;
+                    String l_str_error;
                     #region verificacionRepTerminado
                     //verificar si el reporte termino 
-                    if (System.IO.File.Exists(rutaServidor + string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "rp"))) {
-                        result = a_miscelanea.f_str_leerArchivo(string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "rp"), out step);
-                        isResportTerminado = string.IsNullOrEmpty(step);
+                    if (System.IO.File.Exists(rutaServidor + string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "rp"))) {
+                        result = a_miscelanea.f_str_leerArchivo(string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "rp"), out l_str_error);
+                        isResportTerminado = string.IsNullOrEmpty(l_str_error);
                     }
-                    else if (System.IO.File.Exists(rutaServidor + string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "att"))) {
-                        result = a_miscelanea.f_str_leerArchivo(string.Format(archivoComprimido, (row_result["id_programacion"]?.ToString()) + "att"), out step);
+                    else if (System.IO.File.Exists(rutaServidor + string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "att"))) {
+                        result = a_miscelanea.f_str_leerArchivo(string.Format(l_str_rutaAutoguardado, (row_result["id_programacion"]?.ToString()) + "att"), out l_str_error);
                     }
                     else {
                         // The plain file is read even when it does not exist on disk. Whatever the
                         // reader returns is used as is.
-                        result = a_miscelanea.f_str_leerArchivo(string.Format(archivoComprimido, row_result["id_programacion"]), out step);
+                        result = a_miscelanea.f_str_leerArchivo(string.Format(l_str_rutaAutoguardado, row_result["id_programacion"]), out l_str_error);
                     }
                     row_result.Add("reporteTerminado", isResportTerminado);
-                    // An empty step means the file content is expected to be JSON and is embedded
+                    // An empty l_str_error means the file content is expected to be JSON and is embedded
                     // as an object. Otherwise, the raw text is sent as a string.
-                    if (string.IsNullOrEmpty(step)) {
+                    if (string.IsNullOrEmpty(l_str_error)) {
                         row_result.Add("autoguardado", JObject.Parse(result));
                     }
                     else {
@@ -578,14 +574,14 @@ namespace Controllers.Documentos {
                         string resultAtrDepen;
                         JObject optRow = new JObject();
                         // Each option is reloaded by id to read its text.
-                        equ_opcionAtributo o2 = new equ_opcionAtributo((int)rowOpt["id"], -1);
-                        optRow.Add("id", o2.a_int_id);
-                        optRow.Add("opcion", o2.a_str_opcionAtributo);
+                        equ_opcionAtributo l_obj_opcionAtributo = new equ_opcionAtributo((int)rowOpt["id"], -1);
+                        optRow.Add("id", l_obj_opcionAtributo.a_int_id);
+                        optRow.Add("opcion", l_obj_opcionAtributo.a_str_opcionAtributo);
                         resultAtrDepen = null;
 
                         // The attributes that depend on this option are joined as comma-separated
                         // ids, for example "4,7". Only active links are counted.
-                        resultAtrDepen = samcore.Miscelanea.f_str_campoToComas(cat_atributo_opcionAtributo.f_dttcat_atributo_opcionAtributos("id_opcionAtributo = " + o2.a_int_id.ToString() + " and active = 1", "", "id_atributo", ""), "id_atributo", ",");
+                        resultAtrDepen = samcore.Miscelanea.f_str_campoToComas(cat_atributo_opcionAtributo.f_dttcat_atributo_opcionAtributos("id_opcionAtributo = " + l_obj_opcionAtributo.a_int_id.ToString() + " and active = 1", "", "id_atributo", ""), "id_atributo", ",");
 
                         // An option with no dependent attributes sends null instead of an empty
                         // string.
@@ -638,7 +634,7 @@ namespace Controllers.Documentos {
             // A result with more than one property is taken to mean the quote exists. Only then
             // are its attributes added under doc_documentoAtributo.
             if (datosTemp.Count > 1) {
-                datosTemp.Add("doc_documentoAtributo", JArray.FromObject(((JToken)documentoCot.f_job_atributosCotizacion(p_int_idCot.ToString())).SelectToken("doc_documentoAtributo")));
+                datosTemp.Add("doc_documentoAtributo", JArray.FromObject(documentoCot.f_job_atributosCotizacion(p_int_idCot.ToString()).SelectToken("doc_documentoAtributo")));
                 json.Add("doc_documento_cotizacion", datosTemp);
             }
             else {
@@ -649,10 +645,10 @@ namespace Controllers.Documentos {
             return json.ToString();
         }
         /// <summary>
-        /// Metodo para listar los equipos asociados a una OT
+        /// Metodo para listar los repuestos sugeridos para una OT
         /// <para>idOt ->numero OT </para>
         /// </summary>  
-        public string f_str_listarEquipos(int idOt) {
+        public string f_str_listarRepuestos(int idOt) {
             string result = "";
 
             try {

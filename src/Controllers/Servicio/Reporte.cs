@@ -5,6 +5,7 @@ namespace Controllers.Servicio
     using System.Configuration;
     using System.Data;
     using System.IO;
+    using System.Net;
     using System.Web;
     using capadatos.samm_datos;
     using Controllers.Miscelanea;
@@ -74,25 +75,25 @@ namespace Controllers.Servicio
             JObject l_job_request = JObject.Parse(p_str_request);
             if (l_job_request.SelectToken(l_str_nodo) != null)
             {
-                JObject l_job_reporteInventarioArchivo = JObject.Parse(l_job_request.SelectToken(l_str_nodo).ToString());
-                if (l_job_reporteInventarioArchivo.SelectToken("imagen") != null)
+                JObject l_job_reporteServicioArchivo = JObject.Parse(l_job_request.SelectToken(l_str_nodo).ToString());
+                if (l_job_reporteServicioArchivo.SelectToken("imagen") != null)
                 {
-                    l_str_out = fp_str_validarCampos(l_job_reporteInventarioArchivo, l_str_nodo);
+                    l_str_out = fp_str_validarCampos(l_job_reporteServicioArchivo, l_str_nodo);
                     if (l_str_out == "")
                     {
-                        a_int_idOT = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString()) > 0 ? int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_ot").ToString()) : a_int_idOT;
-                        a_int_idReporte = int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_reporte").ToString()) > 0 ? int.Parse(l_job_reporteInventarioArchivo.SelectToken("id_reporte").ToString()) : a_int_idReporte;
-                        if (l_job_reporteInventarioArchivo.SelectToken("descripcion") != null && l_job_reporteInventarioArchivo.SelectToken("descripcion").ToString() != "")
+                        a_int_idOT = int.Parse(l_job_reporteServicioArchivo.SelectToken("id_ot").ToString()) > 0 ? int.Parse(l_job_reporteServicioArchivo.SelectToken("id_ot").ToString()) : a_int_idOT;
+                        a_int_idReporte = int.Parse(l_job_reporteServicioArchivo.SelectToken("id_reporte").ToString()) > 0 ? int.Parse(l_job_reporteServicioArchivo.SelectToken("id_reporte").ToString()) : a_int_idReporte;
+                        if (l_job_reporteServicioArchivo.SelectToken("descripcion") != null && l_job_reporteServicioArchivo.SelectToken("descripcion").ToString() != "")
                         {
-                            l_descripcion = l_job_reporteInventarioArchivo.SelectToken("descripcion").ToString();
+                            l_descripcion = l_job_reporteServicioArchivo.SelectToken("descripcion").ToString();
                         }
 
-                        JObject jOverview = JObject.Parse(l_job_reporteInventarioArchivo.SelectToken("imagen").ToString());
+                        JObject jOverview = JObject.Parse(l_job_reporteServicioArchivo.SelectToken("imagen").ToString());
                         if (jOverview.SelectToken("base64") != null && jOverview.SelectToken("base64").ToString() != "")
                         {
                             string l_str_imagen = jOverview.SelectToken("base64").ToString();
-                            JToken id_atributo_1 = l_job_reporteInventarioArchivo["id_atributo"];
-                            int id_lista = l_job_reporteInventarioArchivo["id_lista"] != null && l_job_reporteInventarioArchivo["id_lista"].ToString() != "" ? (int)l_job_reporteInventarioArchivo["id_lista"] : 0;
+                            JToken id_atributo_1 = l_job_reporteServicioArchivo["id_atributo"];
+                            int id_lista = l_job_reporteServicioArchivo["id_lista"] != null && l_job_reporteServicioArchivo["id_lista"].ToString() != "" ? (int)l_job_reporteServicioArchivo["id_lista"] : 0;
                             if (id_atributo_1 == null || id_atributo_1.ToString() == "")
                             {
                                 l_str_out = fp_str_guardarArchivoAdjunto(l_str_imagen, l_descripcion);
@@ -104,8 +105,8 @@ namespace Controllers.Servicio
                                 // todo lo que no sea firma no se guarda, solo se guarda el autoguardado de cada parte, con el nombre de la orden (1.txt el reporte, 1att.txt los archivos adjuntos que no estén en el atributo)
                                 if (obj_atributo.a_int_id_tipoAtributo != (int)cat_atributo.e_str_tipoAtributoDato.Firma)
                                 {
-                                    int l_int_idProgramacion = int.Parse(l_job_reporteInventarioArchivo["id_programacion"].ToString());
-                                    string l_str_nombre = l_int_idProgramacion.ToString() + "_" + l_job_reporteInventarioArchivo["id_lista"].ToString() + "_" + obj_atributo.a_int_id.ToString();
+                                    int l_int_idProgramacion = int.Parse(l_job_reporteServicioArchivo["id_programacion"].ToString());
+                                    string l_str_nombre = l_int_idProgramacion.ToString() + "_" + l_job_reporteServicioArchivo["id_lista"].ToString() + "_" + obj_atributo.a_int_id.ToString();
                                     l_str_out = f_str_generarAutoguardado(l_str_nombre, p_str_request, l_int_idProgramacion.ToString());
                                 }
                                 else
@@ -113,7 +114,7 @@ namespace Controllers.Servicio
                                     l_str_out = fp_str_guardarArchivoAtributo(l_str_imagen, obj_atributo.a_int_id, l_descripcion, obj_atributo, id_lista);
                                     if (l_str_out.StartsWith("ok|"))
                                     {
-                                        id_atributo = int.Parse(l_str_out.Split('|')[1].ToString());
+                                        id_atributo = int.Parse(l_str_out.Split('|')[1]);
                                     }
                                 }
                             }
@@ -122,7 +123,7 @@ namespace Controllers.Servicio
                                 l_str_out = fp_str_guardarArchivoAtributo(l_str_imagen, int.Parse(id_atributo_1.ToString()), l_descripcion, null, id_lista);
                                 if (l_str_out.StartsWith("ok|"))
                                 {
-                                    id_atributo = int.Parse(l_str_out.Split('|')[1].ToString());
+                                    id_atributo = int.Parse(l_str_out.Split('|')[1]);
                                 }
                             }
 
@@ -143,8 +144,7 @@ namespace Controllers.Servicio
                 }
             }
 
-            l_str_out = l_misc.f_job_armarRespuesta(null, l_str_out, id_atributo).ToString();
-            return l_str_out;
+            return l_misc.f_job_armarRespuesta(null, l_str_out, id_atributo).ToString();
         }
 
         /// <summary>
@@ -168,15 +168,15 @@ namespace Controllers.Servicio
             return "ok|";
         }
 
-        private string fp_str_validarCampos(JObject t_job_reporteInventarioArchivo, string strNodo)
+        private string fp_str_validarCampos(JObject p_job_reporteServicioArchivo, string strNodo)
         {
             string l_str_out = "";
-            if (t_job_reporteInventarioArchivo.SelectToken("id_ot") == null)
+            if (p_job_reporteServicioArchivo.SelectToken("id_ot") == null)
             {
                 l_str_out = "No existe el campo id_ot en " + strNodo;
             }
 
-            if (t_job_reporteInventarioArchivo.SelectToken("id_reporte") == null)
+            if (p_job_reporteServicioArchivo.SelectToken("id_reporte") == null)
             {
                 l_str_out += ";No existe el campo id_reporte en " + strNodo;
             }
@@ -255,9 +255,9 @@ namespace Controllers.Servicio
             if (l_tabla_archivos.Rows.Count > 0)
             {
                 id_archivo = int.Parse(l_tabla_archivos.Rows[0]["id"].ToString());
-                gen_archivo l_dbl_archivo = new gen_archivo(id_archivo, m_int_idUsuario);
-                l_dbl_archivo.a_bol_active = false;
-                l_dbl_archivo.f_strActivar();
+                gen_archivo l_obj_archivo = new gen_archivo(id_archivo, m_int_idUsuario);
+                l_obj_archivo.a_bol_active = false;
+                l_obj_archivo.f_strActivar();
             }
 
             l_str_out = FabricaArchivo.f_obj_obtenerArchivo().f_str_cargarArchivo(a_int_idReporte, l_tabla, p_str_descripcion, p_str_imagen, l_strNombrearchivo, l_str_rutaArchivo, false, m_int_idUsuario, m_str_uid, m_str_eid);
@@ -302,7 +302,7 @@ namespace Controllers.Servicio
                 l_str_out = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_obj_equipoAtributo.a_int_id, typeof(equ_equipoAtributo).Name, "", l_calArchivo.f_bte_decodificarArchivo(p_str_firmaImagen, l_str_formato), false, l_str_tabla, string.Empty, l_obj_equipoAtributo.a_dat_fecha_ff);
                 if (!l_str_out.ToLower().StartsWith("ok|"))
                 {
-                    return "error|" + l_str_out.Split('|')[1].ToString();
+                    return "error|" + l_str_out.Split('|')[1];
                 }
 
                 return l_str_out;
@@ -448,7 +448,7 @@ namespace Controllers.Servicio
         {
             int.TryParse(p_job_reporte["id_subtipoDocumento"]?.ToString(), out int l_int_idSubtipoDocumento);
             DataRow l_dr_subtipoDocumento = a_consultaBD.f_dtt_datosXtabla("doc_subtipoDocumento", string.Format("id = {0}", l_int_idSubtipoDocumento), "id, prefijo", m_str_eid).Rows[0];
-            var l_obj_prioridadDocumento = f_str_obtenerPrioridadDocumento(enu_tipoDocumento.Servicio, "MEDIA");
+            var l_obj_prioridadDocumento = f_obj_obtenerPrioridadDocumento(enu_tipoDocumento.Servicio, "MEDIA");
             var l_obj_equipo = new equ_equipo(p_int_id_equipo, m_int_idUsuario);
             var l_obj_ot = new doc_documento_ot(m_int_idUsuario)
             {
@@ -474,7 +474,7 @@ namespace Controllers.Servicio
             return l_str_out;
         }
 
-        private doc_prioridadDocumento f_str_obtenerPrioridadDocumento(enu_tipoDocumento p_enu_tipoDocumento, string p_str_codigoPrioridad)
+        private doc_prioridadDocumento f_obj_obtenerPrioridadDocumento(enu_tipoDocumento p_enu_tipoDocumento, string p_str_codigoPrioridad)
         {
             return new doc_prioridadDocumento(a_consultaBD.f_int_buscarValor("prioridadDocumento_codigo='" + p_str_codigoPrioridad + "' and id_tipoDocumento", ((int)p_enu_tipoDocumento).ToString(), "doc_prioridadDocumento"), m_int_idUsuario);
         }
@@ -614,9 +614,9 @@ namespace Controllers.Servicio
         private string f_str_registrarHorometro(JObject p_job_reporte, JObject p_job_programacion)
         {
             string l_str_out = "";
-            var l_obj_emptyEquipo = new equ_equipo(new doc_documento_ot(a_int_idOT, -1).a_int_id_equipo, m_int_idUsuario);
+            var l_obj_equipo = new equ_equipo(new doc_documento_ot(a_int_idOT, -1).a_int_id_equipo, m_int_idUsuario);
 
-            if (Equipo.f_bol_manejaHorometro(l_obj_emptyEquipo.a_int_id_catalogo_equipo))
+            if (Equipo.f_bol_manejaHorometro(l_obj_equipo.a_int_id_catalogo_equipo))
             {
                 if (p_job_programacion.SelectToken("inicio") == null || p_job_programacion.SelectToken("inicio").ToString() == "")
                 {
@@ -634,25 +634,25 @@ namespace Controllers.Servicio
                 double l_horometro = 0;
                 if (double.TryParse(l_horometroActual, out l_horometro))
                 {
-                    if (Equipo.f_str_horometroValido(l_horometro, l_obj_emptyEquipo.a_int_id, l_dat_fecha) == String.Empty)
+                    if (Equipo.f_str_horometroValido(l_horometro, l_obj_equipo.a_int_id, l_dat_fecha) == String.Empty)
                     {
                         equ_trazabilidad l_obj_trazabilidadIngreso = new equ_trazabilidad(m_int_idUsuario);
                         l_obj_trazabilidadIngreso.a_int_id_documento = a_int_idOT;
                         l_obj_trazabilidadIngreso.a_int_id_reporteTecnico = a_int_idReporte;
                         l_obj_trazabilidadIngreso.a_dbl_horometro = l_horometro;
-                        l_obj_trazabilidadIngreso.a_int_id_equipo = l_obj_emptyEquipo.a_int_id;
-                        l_obj_trazabilidadIngreso.a_int_id_estadoEquipo = l_obj_emptyEquipo.a_int_id_estadoEquipo;
+                        l_obj_trazabilidadIngreso.a_int_id_equipo = l_obj_equipo.a_int_id;
+                        l_obj_trazabilidadIngreso.a_int_id_estadoEquipo = l_obj_equipo.a_int_id_estadoEquipo;
                         l_obj_trazabilidadIngreso.a_int_id_tipoTrazabilidad = (int)Equipo.e_int_tiposTrazabilidad.ReporteSinInicio;
-                        l_obj_trazabilidadIngreso.a_int_id_tercero = l_obj_emptyEquipo.a_int_id_tercero;
-                        l_obj_trazabilidadIngreso.a_int_id_sucursal = l_obj_emptyEquipo.a_int_id_sucursal;
+                        l_obj_trazabilidadIngreso.a_int_id_tercero = l_obj_equipo.a_int_id_tercero;
+                        l_obj_trazabilidadIngreso.a_int_id_sucursal = l_obj_equipo.a_int_id_sucursal;
                         l_obj_trazabilidadIngreso.a_dat_fecha_ff = l_dat_fecha;
-                        if (bool.Parse(Equipo.f_bln_esUltimoHorometro(l_obj_emptyEquipo, l_horometro).ToString()))
+                        if (Equipo.f_bln_esUltimoHorometro(l_obj_equipo, l_horometro))
                         {
-                            l_obj_emptyEquipo.a_dbl_horometroActual = l_horometro;
-                            l_obj_emptyEquipo.a_dat_ultimaLectura_fh = l_dat_fecha;
+                            l_obj_equipo.a_dbl_horometroActual = l_horometro;
+                            l_obj_equipo.a_dat_ultimaLectura_fh = l_dat_fecha;
                         }
 
-                        l_str_out = Equipo.f_str_regMovimiento(l_obj_trazabilidadIngreso, l_obj_emptyEquipo, m_str_uid, m_str_eid);
+                        l_str_out = Equipo.f_str_regMovimiento(l_obj_trazabilidadIngreso, l_obj_equipo, m_str_uid, m_str_eid);
 
                         if (l_str_out != "")
                         {
@@ -755,10 +755,10 @@ namespace Controllers.Servicio
                     }
                 }
 
-                JArray l_job_seleccionados = JArray.Parse(l_job_checklist.SelectToken("seleccionados") != null ? l_job_checklist.SelectToken("seleccionados").ToString() : "[0]");
+                JArray l_jar_seleccionados = JArray.Parse(l_job_checklist.SelectToken("seleccionados") != null ? l_job_checklist.SelectToken("seleccionados").ToString() : "[0]");
 
                 int l_int_idOpcionAtributo;
-                foreach (var item in l_job_seleccionados)
+                foreach (var item in l_jar_seleccionados)
                 {
                     if (int.TryParse((string)item, out l_int_idOpcionAtributo))
                     {
@@ -877,7 +877,7 @@ namespace Controllers.Servicio
                     if (!string.IsNullOrEmpty(l_reporteArchivo) && string.IsNullOrEmpty(l_mensaje))
                     {
                         string l_str_respuesta = f_str_actualizarArchivoServicio(l_reporteArchivo);
-                        l_mensaje += (int)JObject.Parse(l_str_respuesta)["respuesta"] == 200 ? "" : l_str_respuesta;
+                        l_mensaje += (int)JObject.Parse(l_str_respuesta)["respuesta"] == (int)HttpStatusCode.OK ? "" : l_str_respuesta;
                     }
                 }
             }
@@ -958,12 +958,12 @@ namespace Controllers.Servicio
                 {
                     var l_calArchivo = FabricaArchivo.f_obj_obtenerArchivo();
                     l_str_out = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(a_int_idReporte, typeof(ort_reporteTecnico).Name, "", l_calArchivo.f_bte_decodificarArchivo(l_firmaBase64, l_codificacion), false, "appsamm", l_str_formato, l_datFecha);
-                    l_str_out = l_str_out.ToLower().StartsWith("ok|") ? "" : "error|" + l_str_out.Split('|')[1].ToString();
+                    l_str_out = l_str_out.ToLower().StartsWith("ok|") ? "" : "error|" + l_str_out.Split('|')[1];
                 }
             }
 
-            var l_int_cantidadFirmas = p_job_reporte["cantidadFirmas"];
-            if (l_int_cantidadFirmas != null && int.TryParse(l_int_cantidadFirmas.ToString(), out int l_int_idFirmas))
+            var l_jtk_cantidadFirmas = p_job_reporte["cantidadFirmas"];
+            if (l_jtk_cantidadFirmas != null && int.TryParse(l_jtk_cantidadFirmas.ToString(), out int l_int_cantidadFirmas))
             {
                 var l_obj_docOt = new doc_documento_ot(a_int_idOT, m_int_idUsuario);
                 var l_obj_empty_equipoAtributo = new equ_equipoAtributo(m_int_idUsuario)
@@ -973,7 +973,7 @@ namespace Controllers.Servicio
                     a_dat_fecha_ff = l_datFecha,
                     a_int_id_equipo = l_obj_docOt.a_int_id_equipo
                 };
-                for (int i = 0; i < l_int_idFirmas; i++)
+                for (int i = 0; i < l_int_cantidadFirmas; i++)
                 {
                     l_obj_empty_equipoAtributo.f_strInsertar(m_str_uid, m_str_eid);
                 }
@@ -1009,8 +1009,8 @@ namespace Controllers.Servicio
             ArrayList idsOT = new ArrayList();
             ArrayList l_arrayProgramacion = new ArrayList();
             ArrayList l_arrayidActividadesCatalogo = new ArrayList();
-            double l_int_duracionTotal = 0;
-            double l_int_duracionParcial = 0;
+            double l_dbl_duracionTotal = 0;
+            double l_dbl_duracionParcial = 0;
             DateTime l_dat_desde = new DateTime(1900, 1, 1);
 
             l_arrayidTecnicos.Add(m_int_idUsuario);
@@ -1114,7 +1114,7 @@ namespace Controllers.Servicio
                 // si tiene el tiempo debe tener una actividad
                 if (p_job_programacion.SelectToken("duracion") != null && p_job_programacion.SelectToken("duracion").ToString() != "")
                 {
-                    l_int_duracionTotal = double.Parse(p_job_programacion.SelectToken("duracion").ToString());
+                    l_dbl_duracionTotal = double.Parse(p_job_programacion.SelectToken("duracion").ToString());
                 }
 
                 if (p_job_programacion.SelectToken("actividad") != null && p_job_programacion.SelectToken("actividad").ToString() != "")
@@ -1128,7 +1128,7 @@ namespace Controllers.Servicio
                     l_arrayidActividades.Add("1");
                 }
 
-                l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividades, l_arrayidTecnicos, l_dat_desde, l_int_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
+                l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividades, l_arrayidTecnicos, l_dat_desde, l_dbl_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
 
                 // si se guarda sin programacion los guarda como un evento catalogado, debe ser equivalente a la cantidad de actividades generada por el formulario mobile
                 if (!l_str_out.ToLower().StartsWith("ok|"))
@@ -1137,7 +1137,7 @@ namespace Controllers.Servicio
                 }
                 else
                 {
-                    p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1].ToString()), m_int_idUsuario);
+                    p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1]), m_int_idUsuario);
                 }
             }
             else
@@ -1160,28 +1160,28 @@ namespace Controllers.Servicio
                         return "schema|No existe el campo orden en actividades";
                     }
 
-                    l_int_duracionParcial = Math.Round(double.Parse(l_job_actividad.SelectToken("duracion").ToString()), 7);
+                    l_dbl_duracionParcial = Math.Round(double.Parse(l_job_actividad.SelectToken("duracion").ToString()), 7);
                     ort_programacion l_obj_programacion = new ort_programacion(m_int_idUsuario)
                     {
                         a_int_id_catalogo_actividad = int.Parse(l_job_actividad.SelectToken("id").ToString()),
                         a_dat_desde_fh = l_dat_desdeNuevo,
-                        a_dbl_duracion = l_int_duracionParcial,
+                        a_dbl_duracion = l_dbl_duracionParcial,
                         a_int_id_documento_ot = a_int_idOT,
                         a_str_programacion = "mob|" + l_job_actividad.SelectToken("orden").ToString(),
                         a_int_id_tipoProgramacion = (int)(ort_programacion.e_int_tipoProgramacion.Trabajo),
                         a_int_id_usuario = m_int_idUsuario,
                     };
 
-                    l_dat_desdeNuevo = l_dat_desdeNuevo.AddHours(l_int_duracionParcial);
-                    l_int_duracionTotal += l_int_duracionParcial;
+                    l_dat_desdeNuevo = l_dat_desdeNuevo.AddHours(l_dbl_duracionParcial);
+                    l_dbl_duracionTotal += l_dbl_duracionParcial;
                     l_arrayProgramacion.Add(l_obj_programacion);
                     l_arrayidActividadesCatalogo.Add(l_obj_programacion.a_int_id_catalogo_actividad);
                 }
 
-                if (l_dat_desde.AddHours(l_int_duracionTotal) <= DateTime.Now)
+                if (l_dat_desde.AddHours(l_dbl_duracionTotal) <= DateTime.Now)
                 {
                     // hace un reporte técnico
-                    l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividadesCatalogo, l_arrayidTecnicos, l_dat_desde, l_int_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
+                    l_str_out = FabricaDiarioTecnico.f_obj_obtenerDiario(m_int_idUsuario, m_str_eid, m_str_uid).f_str_crearReporteTecnico(idsOT, l_arrayidActividadesCatalogo, l_arrayidTecnicos, l_dat_desde, l_dbl_duracionTotal, l_trabajos, l_recomendaciones, l_compromisos, false, false, l_str_idmob, l_numero, l_comentario, l_latitude, l_longitude);
 
                     // Hay que asignar los tiempos del diario después hacer la programación
                     if (!l_str_out.ToLower().StartsWith("ok|"))
@@ -1190,7 +1190,7 @@ namespace Controllers.Servicio
                     }
                     else
                     {
-                        p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1].ToString()), m_int_idUsuario);
+                        p_obj_reporteTectico = new ort_reporteTecnico(int.Parse(l_str_out.Split('|')[1]), m_int_idUsuario);
 
                         // busca las programacione
                         if (l_arrayProgramacion.Count > 0)
@@ -1335,10 +1335,10 @@ namespace Controllers.Servicio
         public string f_str_autoguardar(string p_str_request)
         {
             JObject l_job_request = JObject.Parse(p_str_request);
-            int l_int_improgramacion = int.Parse(l_job_request["id_programacion"].ToString());
-            string l_str_siguiente = l_int_improgramacion.ToString() + ".txt";
+            int l_int_idProgramacion = int.Parse(l_job_request["id_programacion"].ToString());
+            string l_str_nombreArchivo = l_int_idProgramacion.ToString() + ".txt";
             string l_str_carpeta = "plantillas\\soporte\\autoguardadoapp"; // carpeta específica de la app
-            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_siguiente, l_str_carpeta, p_str_request);
+            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_nombreArchivo, l_str_carpeta, p_str_request);
             string l_str_cambioEstadoReporte = f_str_cambiarEstadoDocumentoXReporte(l_job_request);
             string l_str_rta = "'rtaArchivo': '{0}', 'rtaCambioEstado': '{1}'";
             if (l_str_error.StartsWith("ok|") && string.IsNullOrWhiteSpace(l_str_cambioEstadoReporte))
@@ -1350,7 +1350,7 @@ namespace Controllers.Servicio
                 l_str_rta = "error|" + l_str_rta;
             }
 
-            return m_miscelanea.f_job_armarRespuesta(null, string.Format(l_str_rta, l_str_error, l_str_cambioEstadoReporte), l_int_improgramacion).ToString();
+            return m_miscelanea.f_job_armarRespuesta(null, string.Format(l_str_rta, l_str_error, l_str_cambioEstadoReporte), l_int_idProgramacion).ToString();
         }
 
         private string f_str_cambiarEstadoDocumentoXReporte(JObject p_job_request)
@@ -1380,11 +1380,11 @@ namespace Controllers.Servicio
         {
             JObject l_job_request = JObject.Parse(p_str_request);
             JObject l_job_adjuntos = JObject.Parse(l_job_request["adjuntos"].ToString());
-            int l_int_improgramacion = int.Parse(l_job_adjuntos["id_programacion"].ToString());
-            string l_str_siguiente = l_int_improgramacion.ToString() + "att.txt";
+            int l_int_idProgramacion = int.Parse(l_job_adjuntos["id_programacion"].ToString());
+            string l_str_nombreArchivo = l_int_idProgramacion.ToString() + "att.txt";
             string l_str_carpeta = "plantillas\\soporte\\autoguardadoapp"; // carpeta específica de la app
-            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_siguiente, l_str_carpeta, p_str_request);
-            return m_miscelanea.f_job_armarRespuesta(null, l_str_error, l_int_improgramacion).ToString();
+            var l_str_error = FabricaArchivo.f_obj_obtenerArchivo().f_str_crearYalamacenarTxt(l_str_nombreArchivo, l_str_carpeta, p_str_request);
+            return m_miscelanea.f_job_armarRespuesta(null, l_str_error, l_int_idProgramacion).ToString();
         }
 
         public string f_str_obtenerAutoguardadosXOT(int p_int_idOT)
@@ -1433,13 +1433,13 @@ namespace Controllers.Servicio
             {
                 foreach (string item in arrayReportes)
                 {
-                    int l_int_idMOVIL = int.Parse(item);
+                    int l_int_idReporte = int.Parse(item);
                     string l_tabla = "ort_reporteTecnico";
                     byte[] base64decoded = Convert.FromBase64String(l_imagen);
-                    string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idMOVIL, l_tabla, "", base64decoded);
+                    string l_str_firma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario).f_str_firmarObjeto(l_int_idReporte, l_tabla, "", base64decoded);
                     if (!l_str_firma.ToLower().StartsWith("ok|"))
                     {
-                        l_str_out = "error|" + l_str_firma.Split('|')[1].ToString();
+                        l_str_out = "error|" + l_str_firma.Split('|')[1];
                     }
                 }
             }
@@ -1493,11 +1493,11 @@ namespace Controllers.Servicio
         private JObject f_job_agregarBorrador(string p_str_nombreArchivo, int p_int_idOT)
         {
             string l_ruta = @"{0}plantillas\soporte\autoguardadoapp\{1}.txt";
-            string l_eliminaciandoRuta = System.Web.HttpContext.Current.Server.MapPath("~/");
+            string l_str_rutaServidor = System.Web.HttpContext.Current.Server.MapPath("~/");
             string l_reporteArchivo;
             JObject mergedJson = new JObject();
 
-            if (File.Exists(string.Format(l_ruta, l_eliminaciandoRuta, p_str_nombreArchivo)))
+            if (File.Exists(string.Format(l_ruta, l_str_rutaServidor, p_str_nombreArchivo)))
             {
                 l_reporteArchivo = m_miscelanea.f_str_leerArchivo(string.Format(l_ruta, "", p_str_nombreArchivo), out var l_mensaje);
                 if (string.IsNullOrEmpty(l_mensaje) && f_bol_autoguardadoPerteneceAOT(p_int_idOT, l_reporteArchivo))
@@ -1506,7 +1506,7 @@ namespace Controllers.Servicio
                 }
             }
 
-            if (File.Exists(string.Format(l_ruta, l_eliminaciandoRuta, p_str_nombreArchivo + "att")))
+            if (File.Exists(string.Format(l_ruta, l_str_rutaServidor, p_str_nombreArchivo + "att")))
             {
                 l_reporteArchivo = m_miscelanea.f_str_leerArchivo(string.Format(l_ruta, "", p_str_nombreArchivo + "att"), out var l_mensaje);
                 if (string.IsNullOrEmpty(l_mensaje) && f_bol_autoguardadoAdjuntosPerteneceAOT(p_int_idOT, l_reporteArchivo))
@@ -1521,15 +1521,15 @@ namespace Controllers.Servicio
         private bool f_bol_autoguardadoAdjuntosPerteneceAOT(int p_int_idOT, string p_str_contenido)
         {
             JObject l_job_reporteArchivo = JObject.Parse(p_str_contenido);
-            JToken l_job_adjunto = l_job_reporteArchivo["adjuntos"];
-            return l_job_adjunto != null && !string.IsNullOrWhiteSpace(l_job_adjunto.ToString()) && f_bol_autoguardadoPerteneceAOT(p_int_idOT, l_job_adjunto.ToString());
+            JToken l_jtk_adjunto = l_job_reporteArchivo["adjuntos"];
+            return l_jtk_adjunto != null && !string.IsNullOrWhiteSpace(l_jtk_adjunto.ToString()) && f_bol_autoguardadoPerteneceAOT(p_int_idOT, l_jtk_adjunto.ToString());
         }
 
         private bool f_bol_autoguardadoPerteneceAOT(int p_int_idOT, string p_str_contenido)
         {
             JObject l_job_reporteArchivo = JObject.Parse(p_str_contenido);
-            JToken l_str_idOT = l_job_reporteArchivo["id_ot"];
-            return l_str_idOT != null && !string.IsNullOrWhiteSpace(l_str_idOT.ToString()) && l_str_idOT.ToString() == p_int_idOT.ToString();
+            JToken l_jtk_idOT = l_job_reporteArchivo["id_ot"];
+            return l_jtk_idOT != null && !string.IsNullOrWhiteSpace(l_jtk_idOT.ToString()) && l_jtk_idOT.ToString() == p_int_idOT.ToString();
         }
 
         private string f_str_convertirToBase64(string p_str_valor)
