@@ -270,7 +270,7 @@ namespace Controllers.Clientes
         public virtual void f_generarLog(string p_str_nombre, string p_str_contenido)
         {
             String l_str_fecha = DateTime.Now.ToString("yyyyMMdd");
-            String l_str_hora = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==>";
+            String l_str_hora = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==>";
             String l_str_nombArchLog = p_str_nombre + "_" + l_str_fecha + "_" + this.m_int_idUsuario.ToString() + ".txt";
             String l_str_pathFile = HttpContext.Current.Server.MapPath("~/") + "plantillas\\logs\\Sincronizacion\\";
 

@@ -445,7 +445,7 @@ namespace Controllers.Clientes.Sincronizacion
                     }
                     else
                     {
-                        strCodigo = ((doc_documento)new doc_documento_solicitud(o_documento.a_int_id_documento)).a_str_documento_codigo;
+                        strCodigo = new doc_documento_solicitud(o_documento.a_int_id_documento).a_str_documento_codigo;
                         idSol = o_documento.a_int_id_documento;
                     }
                     if (strCodigo != "" && idSol > 0 && !f_bln_existePDF(idSol))

@@ -63,7 +63,7 @@ namespace Controllers.Clientes.Sincronizacion
                 stream.Close();
 
                 //Response  
-                using WebResponse response = (WebResponse)httpWebRequest.GetResponse();
+                using WebResponse response = httpWebRequest.GetResponse();
 
                 //Debug
                 Console.WriteLine(((HttpWebResponse)response).StatusDescription);
