@@ -216,8 +216,7 @@ namespace Controllers.Clientes
 
         private string f_str_mascara(string p_str_json)
         {
-            ConsultaBD a_consultaBD = new ConsultaBD();          
-            var l_dtt_result = a_consultaBD.f_dtt_datosXtabla("syn_puntoIntegracion", $"id={m_int_idPuntoIntegracion}", "mascaraJSON", m_str_eid);
+            var l_dtt_result = new ConsultaBD().f_dtt_datosXtabla("syn_puntoIntegracion", $"id={m_int_idPuntoIntegracion}", "mascaraJSON", m_str_eid);
             string l_str_json = string.Join(Environment.NewLine, l_dtt_result.Rows.OfType<DataRow>().Select(x => string.Join(" ; ", x.ItemArray)));
             if (l_str_json != "")
             {

@@ -428,7 +428,6 @@ namespace Controllers.Clientes.Sincronizacion
             string s_path = tmp_info.f_str_pathReporteDocumento(p_int_idOT, new ConsultaBD().f_int_buscarValor("reporte_codigo", p_str_rdlc, "rep_reporte"), m_str_eid);
             if (File.Exists(s_path))
             {
-                string s_strpath = s_path;
                 string nombreSistema = new syn_puntoIntegracion(IDPUNTOINTEGRACION).a_str_puntoIntegracion;
                 doc_documento o_general = new doc_documento(p_int_idOT);
                 if (o_general.a_int_id_documento > 0)
@@ -450,10 +449,10 @@ namespace Controllers.Clientes.Sincronizacion
                     }
                     if (strCodigo != "" && idSol > 0 && !f_bln_existePDF(idSol))
                     {
-                        s_adjuntarEnSol(s_strpath, idSol);
+                        s_adjuntarEnSol(s_path, idSol);
                         // The path must contain \archivos\temp; when it does not, IndexOf returns
                         // -1 and Remove throws.
-                        return s_strpath.Remove(0, s_strpath.IndexOf(@"\archivos\temp"));
+                        return s_path.Remove(0, s_path.IndexOf(@"\archivos\temp"));
                     }
                 }
             }
@@ -463,12 +462,10 @@ namespace Controllers.Clientes.Sincronizacion
 
         private bool f_bln_existePDF(int idSolicitud)
         {
-            bool retorna = false;
             IArchivo ar = FabricaArchivo.f_obj_obtenerArchivo();
             // The DESC_PDF description is the marker that prevents the same PDF from being
             // uploaded twice.
-            retorna = ar.p_dtt_archivosXTabla("doc_documento_solicitud", idSolicitud).Select("descripcion='" + DESC_PDF + "'").Length > 0;
-            return retorna;
+            return ar.p_dtt_archivosXTabla("doc_documento_solicitud", idSolicitud).Select("descripcion='" + DESC_PDF + "'").Length > 0;
         }
 
         private void s_adjuntarEnSol(string p_str_ar, int p_idSol)
