@@ -305,7 +305,7 @@ namespace Controllers.Clientes.Sincronizacion
             int i_OTenvío = 0;
 
             //hay que validar que  m_int_idObjetoSAMM no sea un documento de COTClaro
-            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == 2))
+            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == (int)enu_tipoDocumento.ot))
             {
                 i_OTenvío = m_int_idObjetoSAMM;
             }
@@ -437,7 +437,7 @@ namespace Controllers.Clientes.Sincronizacion
                     string strCodigo = ""; int idSol = 0;
                     // When the parent is itself type 1, it is the request. Otherwise the request
                     // is the parent's own parent.
-                    if (o_documento.a_int_id_tipodocumento() == 1)
+                    if (o_documento.a_int_id_tipodocumento() == (int)enu_tipoDocumento.solicitud)
                     {
                         strCodigo = o_documento.a_str_documento_codigo;
                         idSol = o_documento.a_int_id;
@@ -504,7 +504,7 @@ namespace Controllers.Clientes.Sincronizacion
             int i_OT = 0;
             bool b_retorna = false;
             //hay que validar que  m_int_idObjetoSAMM no sea un documento de COTClaro
-            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == 2))
+            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == (int)enu_tipoDocumento.ot))
             {
                 i_OT = m_int_idObjetoSAMM;
             }

@@ -219,7 +219,7 @@ namespace Controllers.Clientes.Sincronizacion
             bool t_bol_esGarantia = f_bol_esGarantia(a_dts_datos);
             if (!t_bol_esGarantia &&
                 a_int_reintetos < a_int_reintetosPermitidos &&
-                p_obj_documento.a_int_id_tipodocumento() == 2)
+                p_obj_documento.a_int_id_tipodocumento() == (int)enu_tipoDocumento.ot)
             {
                 // The counter goes up before the resend, so the nested f_manejarRespuesta cannot
                 // retry again.
