@@ -37,7 +37,7 @@ namespace Controllers.Clientes.Sincronizacion
             // A single Sincronizacion is reused; each item sets the object and point ids before
             // running.
             JArray l_jry_codigos = JArray.Parse(p_str_request);
-            JArray l_jrq_request = new JArray();
+            JArray l_jry_respuesta = new JArray();
             Sincronizacion l_cls_sincronizacion = new Sincronizacion(m_int_idUsuario, m_str_eid, m_str_uid);
             p_str_cod = "";
             string l_str_rta;
@@ -67,7 +67,7 @@ namespace Controllers.Clientes.Sincronizacion
                 }
 
                 l_job_codigo.Add("rta", l_str_rta);
-                l_jrq_request.Add(l_job_codigo);
+                l_jry_respuesta.Add(l_job_codigo);
             }
 
             if (p_str_cod != "")
@@ -75,13 +75,13 @@ namespace Controllers.Clientes.Sincronizacion
                 p_str_cod = p_str_cod.Substring(0, p_str_cod.Length - 1);
             }
 
-            return l_jrq_request.ToString();
+            return l_jry_respuesta.ToString();
         }
 
         public string f_str_sincronizar(string p_str_request, ref string p_str_codigos)
         {
             string l_str_rta = string.Empty;
-            JArray l_jrq_request = new JArray();
+            JArray l_jry_respuesta = new JArray();
             List<String> l_lis_codigos = new List<string>();
             JArray l_jry_codigos = JArray.Parse(p_str_request);
             Sincronizacion l_cls_sincronizacion = new Sincronizacion(m_int_idUsuario, m_str_eid, m_str_uid);
@@ -107,18 +107,18 @@ namespace Controllers.Clientes.Sincronizacion
                 }
 
                 l_job_codigo.Add ("rta", l_str_rta);
-                l_jrq_request.Add (l_job_codigo);
+                l_jry_respuesta.Add (l_job_codigo);
             }
 
             p_str_codigos = String.Join(",", l_lis_codigos.ToArray());
 
-            return l_jrq_request.ToString();
+            return l_jry_respuesta.ToString();
         }
 
         public string f_str_sincronizar(string p_str_codigoPuntoIntegracion, string p_str_request, ref string p_str_codigos)
         {
             string l_str_rta = string.Empty;
-            JArray l_jrq_request = new JArray();
+            JArray l_jry_respuesta = new JArray();
             List<string> l_lis_codigos = new List<string>();
             JArray l_jry_codigos = JArray.Parse(p_str_request);
             Sincronizacion l_cls_sincronizacion = new Sincronizacion(m_int_idUsuario, m_str_eid, m_str_uid);
@@ -149,7 +149,7 @@ namespace Controllers.Clientes.Sincronizacion
                         }
                     }
 
-                    l_jrq_request.Add (new JObject()
+                    l_jry_respuesta.Add (new JObject()
                     {
                         { "id_puntoIntegracion", int.Parse(l_dtr_registros["id"].ToString()) },
                         { "idObjeto", l_int_codigo },
@@ -160,7 +160,7 @@ namespace Controllers.Clientes.Sincronizacion
 
             p_str_codigos = String.Join(",", l_lis_codigos.ToArray());
 
-            return l_jrq_request.ToString();
+            return l_jry_respuesta.ToString();
         }
 
         /// <summary>
@@ -172,10 +172,10 @@ namespace Controllers.Clientes.Sincronizacion
             List<DocumentosASincronizar> l_doc_documentos = FabricaDocumentos.obtenerDocumentoServicio(m_int_idUsuario, m_str_eid, m_str_uid).f_objV_obtenerDocumentosASincronizar();
             string l_str_respuesta = f_str_cambiarEstado(JsonConvert.SerializeObject(l_doc_documentos), out string l_str_codigos);
             
-            JObject l_jrq_request = MiscelaneaWS.f_job_definirRespuesta(l_str_codigos, "ok|", 0);
-            l_jrq_request.Add ("datos", JArray.Parse (l_str_respuesta));
+            JObject l_job_respuesta = MiscelaneaWS.f_job_definirRespuesta(l_str_codigos, "ok|", 0);
+            l_job_respuesta.Add ("datos", JArray.Parse (l_str_respuesta));
 
-            return l_jrq_request;
+            return l_job_respuesta;
         }
     }
 }

@@ -17,11 +17,11 @@ namespace Controllers.Clientes.Sincronizacion
         private string f_str_getRepuestos()
         {
             string l_str_manejoRespuesta = string.Empty;
-            JObject l_jrq_request = JObject.Parse(m_webService.m_str_bodyResponse);
+            JObject l_job_respuesta = JObject.Parse(m_webService.m_str_bodyResponse);
             bool l_bol_rta;
 
-            if (l_jrq_request["state"] != null && Boolean.TryParse(l_jrq_request["state"].ToString(), out l_bol_rta) && l_bol_rta
-                && l_jrq_request["data"] is JArray l_jry_datos)
+            if (l_job_respuesta["state"] != null && Boolean.TryParse(l_job_respuesta["state"].ToString(), out l_bol_rta) && l_bol_rta
+                && l_job_respuesta["data"] is JArray l_jry_datos)
             {
                 samcore.ICatalogo l_ica_catalogo = samcore.FabricaCatalogo.f_obj_crearcata(m_int_idUsuario, m_str_eid, m_str_uid);
 

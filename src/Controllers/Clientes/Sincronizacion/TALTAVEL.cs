@@ -79,19 +79,19 @@ namespace Controllers.Clientes.Sincronizacion
         {
             string l_str_manejoRespuesta = string.Empty;
             string l_str_rta = string.Empty;
-            JObject l_jrq_request = JObject.Parse(m_webService.m_str_bodyResponse);
+            JObject l_job_respuesta = JObject.Parse(m_webService.m_str_bodyResponse);
             bool l_bol_rta;
 
             // Only a "state" that parses as true is processed; a missing or non-boolean state
             // yields an empty result.
-            if (l_jrq_request["state"] != null && Boolean.TryParse(l_jrq_request["state"].ToString(), out l_bol_rta) && l_bol_rta)
+            if (l_job_respuesta["state"] != null && Boolean.TryParse(l_job_respuesta["state"].ToString(), out l_bol_rta) && l_bol_rta)
             {
-                if (l_jrq_request["data"] == null || l_jrq_request["data"].ToString () == String.Empty)
+                if (l_job_respuesta["data"] == null || l_job_respuesta["data"].ToString () == String.Empty)
                 {
                     return l_str_manejoRespuesta;
                 }
 
-                JArray l_jry_datos = JArray.Parse (l_jrq_request["data"].ToString ());
+                JArray l_jry_datos = JArray.Parse (l_job_respuesta["data"].ToString ());
                 IBodega l_ibo_bodega = FabricaBodega.f_obj_obtenerBodega(m_int_idUsuario, m_str_eid, m_str_uid);
                 cat_catalogo_bodega l_obj_catalogo_bodega = null;
 
@@ -197,17 +197,17 @@ namespace Controllers.Clientes.Sincronizacion
         {
             string l_str_manejoRespuesta = string.Empty;
             string l_str_rta = string.Empty;
-            JObject l_jrq_request = JObject.Parse(m_webService.m_str_bodyResponse);
+            JObject l_job_respuesta = JObject.Parse(m_webService.m_str_bodyResponse);
             bool l_bol_rta;
 
-            if (l_jrq_request["state"] != null && Boolean.TryParse(l_jrq_request["state"].ToString(), out l_bol_rta) && l_bol_rta)
+            if (l_job_respuesta["state"] != null && Boolean.TryParse(l_job_respuesta["state"].ToString(), out l_bol_rta) && l_bol_rta)
             {
-                if (l_jrq_request["data"] == null || l_jrq_request["data"].ToString () == String.Empty)
+                if (l_job_respuesta["data"] == null || l_job_respuesta["data"].ToString () == String.Empty)
                 {
                     return l_str_manejoRespuesta;
                 }
 
-                JArray l_jry_datos = JArray.Parse (l_jrq_request["data"].ToString ());
+                JArray l_jry_datos = JArray.Parse (l_job_respuesta["data"].ToString ());
                 Iclientes l_icl_cliente = Fabricacliente.obtenerCliente(m_int_idUsuario, m_str_eid, m_str_uid);
                 ConsultaBD l_cbd_consultaBD = new ConsultaBD();
                 ter_tercero l_obj_tercero = null;
