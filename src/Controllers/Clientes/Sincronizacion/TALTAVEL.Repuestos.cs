@@ -11,8 +11,8 @@ namespace Controllers.Clientes.Sincronizacion
         /// <summary>
         /// Loads spare parts from the reply {state, data:[…]}: each item's camelCase keys become the snake_case
         /// columns of cat_catalogo (idSubTipoCatalogo → id_subTipoCatalogo), and the item, matched by its
-        /// codigoInventario, is added or updated by the catalogue service (samcore.ICatalogo), as the catalogue
-        /// jobs do. One "result|id|" line per item, as its siblings.
+        /// codigoInventario, is added or updated by the catalogue service (samcore.ICatalogo), as
+        /// Controllers.Inventario.Catalogo does. One "result|id|" line per item, as the handlers in TALTAVEL.cs.
         /// </summary>
         private string f_str_getRepuestos()
         {
