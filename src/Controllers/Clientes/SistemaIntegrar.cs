@@ -237,11 +237,11 @@ namespace Controllers.Clientes
         /// Busca la parametrizacion para cambiar el estado del documento de aplicacion
         /// </summary>
         /// <param name="p_int_idPuntoIntegracion">Id de la tabla syn_puntoIntegracion</param>
-        /// <param name="t_bol_exitoso"></param>
-        public void f_manejarRespuestaEstadoDocumento(int p_int_idPuntoIntegracion, bool t_bol_exitoso)
+        /// <param name="p_bol_exitoso"></param>
+        public void f_manejarRespuestaEstadoDocumento(int p_int_idPuntoIntegracion, bool p_bol_exitoso)
         {
             var l_dtt_resultado = this.a_consultaDB.f_dtt_datosXtabla("syn_puntoIntegracion_estadoTipoDocumento",
-                $"id_puntoIntegracion = {p_int_idPuntoIntegracion} and idRolEstado = {(t_bol_exitoso ? 1 : 2)}",
+                $"id_puntoIntegracion = {p_int_idPuntoIntegracion} and idRolEstado = {(p_bol_exitoso ? 1 : 2)}",
                 "id, id_estadoTipoDocumento", this.m_str_eid);
 
             if (l_dtt_resultado.Rows.Count > 0)

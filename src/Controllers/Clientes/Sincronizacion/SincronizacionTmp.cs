@@ -243,15 +243,15 @@ namespace Controllers.Clientes.Sincronizacion
         /// All three fixed phrases must appear. The double space in mensaje1 has to match the
         /// service text exactly.
         /// </summary>
-        private bool f_bol_esCasoYaCreado(string t_str_message)
+        private bool f_bol_esCasoYaCreado(string p_str_mensaje)
         {
             const string mensaje1 = "Error actualizando el numero de OT, ya se encuentra un  caso:";
             const string mensaje2 = "y numero de autorizacion:";
             const string mensaje3 = "para este numero de OT:";
 
-            bool t_bol_mensaje1 = t_str_message.Contains(mensaje1);
-            bool t_bol_mensaje2 = t_str_message.Contains(mensaje2);
-            bool t_bol_mensaje3 = t_str_message.Contains(mensaje3);
+            bool t_bol_mensaje1 = p_str_mensaje.Contains(mensaje1);
+            bool t_bol_mensaje2 = p_str_mensaje.Contains(mensaje2);
+            bool t_bol_mensaje3 = p_str_mensaje.Contains(mensaje3);
 
             return t_bol_mensaje1 && t_bol_mensaje2 && t_bol_mensaje3;
         }
