@@ -280,8 +280,7 @@ namespace Controllers.Clientes.Sincronizacion
                             attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar??""));
                             listItem.AttachmentFiles.Add(attInfo);
-                            AttachmentCollection a = listItem.AttachmentFiles;
-                            ctx.Load(a);
+                            ctx.Load(listItem.AttachmentFiles);
                         }
                         // All attachments are sent in one batch, so one failing file makes the
                         // whole ExecuteQuery fail.
@@ -368,8 +367,7 @@ namespace Controllers.Clientes.Sincronizacion
                             attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar ?? ""));
                             listItem.AttachmentFiles.Add(attInfo);
-                            AttachmentCollection a = listItem.AttachmentFiles;
-                            ctx.Load(a);
+                            ctx.Load(listItem.AttachmentFiles);
                         }
                         ctx.ExecuteQuery();
                     }
