@@ -216,8 +216,7 @@ namespace Controllers.Clientes
 
         private string f_str_mascara(string p_str_json)
         {
-            ConsultaBD a_consultaBD = new ConsultaBD();          
-            var l_dtt_result = a_consultaBD.f_dtt_datosXtabla("syn_puntoIntegracion", $"id={m_int_idPuntoIntegracion}", "mascaraJSON", m_str_eid);
+            var l_dtt_result = new ConsultaBD().f_dtt_datosXtabla("syn_puntoIntegracion", $"id={m_int_idPuntoIntegracion}", "mascaraJSON", m_str_eid);
             string l_str_json = string.Join(Environment.NewLine, l_dtt_result.Rows.OfType<DataRow>().Select(x => string.Join(" ; ", x.ItemArray)));
             if (l_str_json != "")
             {
@@ -238,11 +237,11 @@ namespace Controllers.Clientes
         /// Busca la parametrizacion para cambiar el estado del documento de aplicacion
         /// </summary>
         /// <param name="p_int_idPuntoIntegracion">Id de la tabla syn_puntoIntegracion</param>
-        /// <param name="t_bol_exitoso"></param>
-        public void f_manejarRespuestaEstadoDocumento(int p_int_idPuntoIntegracion, bool t_bol_exitoso)
+        /// <param name="p_bol_exitoso"></param>
+        public void f_manejarRespuestaEstadoDocumento(int p_int_idPuntoIntegracion, bool p_bol_exitoso)
         {
             var l_dtt_resultado = this.a_consultaDB.f_dtt_datosXtabla("syn_puntoIntegracion_estadoTipoDocumento",
-                $"id_puntoIntegracion = {p_int_idPuntoIntegracion} and idRolEstado = {(t_bol_exitoso ? 1 : 2)}",
+                $"id_puntoIntegracion = {p_int_idPuntoIntegracion} and idRolEstado = {(p_bol_exitoso ? 1 : 2)}",
                 "id, id_estadoTipoDocumento", this.m_str_eid);
 
             if (l_dtt_resultado.Rows.Count > 0)
@@ -270,7 +269,7 @@ namespace Controllers.Clientes
         public virtual void f_generarLog(string p_str_nombre, string p_str_contenido)
         {
             String l_str_fecha = DateTime.Now.ToString("yyyyMMdd");
-            String l_str_hora = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==>";
+            String l_str_hora = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==>";
             String l_str_nombArchLog = p_str_nombre + "_" + l_str_fecha + "_" + this.m_int_idUsuario.ToString() + ".txt";
             String l_str_pathFile = HttpContext.Current.Server.MapPath("~/") + "plantillas\\logs\\Sincronizacion\\";
 

@@ -280,8 +280,7 @@ namespace Controllers.Clientes.Sincronizacion
                             attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar??""));
                             listItem.AttachmentFiles.Add(attInfo);
-                            AttachmentCollection a = listItem.AttachmentFiles;
-                            ctx.Load(a);
+                            ctx.Load(listItem.AttachmentFiles);
                         }
                         // All attachments are sent in one batch, so one failing file makes the
                         // whole ExecuteQuery fail.
@@ -305,7 +304,7 @@ namespace Controllers.Clientes.Sincronizacion
             int i_OTenvío = 0;
 
             //hay que validar que  m_int_idObjetoSAMM no sea un documento de COTClaro
-            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == 2))
+            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == (int)enu_tipoDocumento.ot))
             {
                 i_OTenvío = m_int_idObjetoSAMM;
             }
@@ -368,8 +367,7 @@ namespace Controllers.Clientes.Sincronizacion
                             attInfo.FileName = s_ar.Substring(s_ar.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                             attInfo.ContentStream = new MemoryStream(File.ReadAllBytes(s_ar ?? ""));
                             listItem.AttachmentFiles.Add(attInfo);
-                            AttachmentCollection a = listItem.AttachmentFiles;
-                            ctx.Load(a);
+                            ctx.Load(listItem.AttachmentFiles);
                         }
                         ctx.ExecuteQuery();
                     }
@@ -428,7 +426,6 @@ namespace Controllers.Clientes.Sincronizacion
             string s_path = tmp_info.f_str_pathReporteDocumento(p_int_idOT, new ConsultaBD().f_int_buscarValor("reporte_codigo", p_str_rdlc, "rep_reporte"), m_str_eid);
             if (File.Exists(s_path))
             {
-                string s_strpath = s_path;
                 string nombreSistema = new syn_puntoIntegracion(IDPUNTOINTEGRACION).a_str_puntoIntegracion;
                 doc_documento o_general = new doc_documento(p_int_idOT);
                 if (o_general.a_int_id_documento > 0)
@@ -438,22 +435,22 @@ namespace Controllers.Clientes.Sincronizacion
                     string strCodigo = ""; int idSol = 0;
                     // When the parent is itself type 1, it is the request. Otherwise the request
                     // is the parent's own parent.
-                    if (o_documento.a_int_id_tipodocumento() == 1)
+                    if (o_documento.a_int_id_tipodocumento() == (int)enu_tipoDocumento.solicitud)
                     {
                         strCodigo = o_documento.a_str_documento_codigo;
                         idSol = o_documento.a_int_id;
                     }
                     else
                     {
-                        strCodigo = ((doc_documento)new doc_documento_solicitud(o_documento.a_int_id_documento)).a_str_documento_codigo;
+                        strCodigo = new doc_documento_solicitud(o_documento.a_int_id_documento).a_str_documento_codigo;
                         idSol = o_documento.a_int_id_documento;
                     }
                     if (strCodigo != "" && idSol > 0 && !f_bln_existePDF(idSol))
                     {
-                        s_adjuntarEnSol(s_strpath, idSol);
+                        s_adjuntarEnSol(s_path, idSol);
                         // The path must contain \archivos\temp; when it does not, IndexOf returns
                         // -1 and Remove throws.
-                        return s_strpath.Remove(0, s_strpath.IndexOf(@"\archivos\temp"));
+                        return s_path.Remove(0, s_path.IndexOf(@"\archivos\temp"));
                     }
                 }
             }
@@ -463,12 +460,10 @@ namespace Controllers.Clientes.Sincronizacion
 
         private bool f_bln_existePDF(int idSolicitud)
         {
-            bool retorna = false;
             IArchivo ar = FabricaArchivo.f_obj_obtenerArchivo();
             // The DESC_PDF description is the marker that prevents the same PDF from being
             // uploaded twice.
-            retorna = ar.p_dtt_archivosXTabla("doc_documento_solicitud", idSolicitud).Select("descripcion='" + DESC_PDF + "'").Length > 0;
-            return retorna;
+            return ar.p_dtt_archivosXTabla("doc_documento_solicitud", idSolicitud).Select("descripcion='" + DESC_PDF + "'").Length > 0;
         }
 
         private void s_adjuntarEnSol(string p_str_ar, int p_idSol)
@@ -507,7 +502,7 @@ namespace Controllers.Clientes.Sincronizacion
             int i_OT = 0;
             bool b_retorna = false;
             //hay que validar que  m_int_idObjetoSAMM no sea un documento de COTClaro
-            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == 2))
+            if (m_int_idObjetoSAMM > 0 && (new doc_documento(m_int_idObjetoSAMM).a_int_id_tipodocumento() == (int)enu_tipoDocumento.ot))
             {
                 i_OT = m_int_idObjetoSAMM;
             }

@@ -63,7 +63,7 @@ namespace Controllers.Clientes.Sincronizacion
                 stream.Close();
 
                 //Response  
-                using WebResponse response = (WebResponse)httpWebRequest.GetResponse();
+                using WebResponse response = httpWebRequest.GetResponse();
 
                 //Debug
                 Console.WriteLine(((HttpWebResponse)response).StatusDescription);
@@ -219,7 +219,7 @@ namespace Controllers.Clientes.Sincronizacion
             bool t_bol_esGarantia = f_bol_esGarantia(a_dts_datos);
             if (!t_bol_esGarantia &&
                 a_int_reintetos < a_int_reintetosPermitidos &&
-                p_obj_documento.a_int_id_tipodocumento() == 2)
+                p_obj_documento.a_int_id_tipodocumento() == (int)enu_tipoDocumento.ot)
             {
                 // The counter goes up before the resend, so the nested f_manejarRespuesta cannot
                 // retry again.
@@ -243,15 +243,15 @@ namespace Controllers.Clientes.Sincronizacion
         /// All three fixed phrases must appear. The double space in mensaje1 has to match the
         /// service text exactly.
         /// </summary>
-        private bool f_bol_esCasoYaCreado(string t_str_message)
+        private bool f_bol_esCasoYaCreado(string p_str_mensaje)
         {
             const string mensaje1 = "Error actualizando el numero de OT, ya se encuentra un  caso:";
             const string mensaje2 = "y numero de autorizacion:";
             const string mensaje3 = "para este numero de OT:";
 
-            bool t_bol_mensaje1 = t_str_message.Contains(mensaje1);
-            bool t_bol_mensaje2 = t_str_message.Contains(mensaje2);
-            bool t_bol_mensaje3 = t_str_message.Contains(mensaje3);
+            bool t_bol_mensaje1 = p_str_mensaje.Contains(mensaje1);
+            bool t_bol_mensaje2 = p_str_mensaje.Contains(mensaje2);
+            bool t_bol_mensaje3 = p_str_mensaje.Contains(mensaje3);
 
             return t_bol_mensaje1 && t_bol_mensaje2 && t_bol_mensaje3;
         }
