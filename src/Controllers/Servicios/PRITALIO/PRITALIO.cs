@@ -37,7 +37,7 @@ namespace Controllers.Servicios.PRITALIO
         {
             JArray t_arr_respuesta = new JArray();
             JObject t_job_llamadas = JObject.Parse(p_str_request);
-            int t_int_idSolicitud = 0;
+            int t_int_idSucursal = 0;
             string t_str_prefijo = "SOL";
             string t_str_respuesta, t_str_telefono, t_str_direccion, t_str_contacto;
             DataTable t_dtt_tercero, t_dtt_sucursal, t_dtt_departamento = null, t_dtt_atributo = null;
@@ -102,7 +102,7 @@ namespace Controllers.Servicios.PRITALIO
                         //Si existe la sucursal para este tercero se define la informacion de este.
                         if (t_dtt_sucursal.Rows.Count > 0)
                         {
-                            t_int_idSolicitud =  Int32.Parse(t_dtt_sucursal.Rows[0]["id"].ToString());
+                            t_int_idSucursal =  Int32.Parse(t_dtt_sucursal.Rows[0]["id"].ToString());
                             //Si no se envio el teléfono y la sucursal tiene, se asigna el de la sucursal.
                             if (t_str_telefono == String.Empty && t_dtt_sucursal.Rows[0]["telefono"].ToString() != "")
                             { t_str_telefono = t_dtt_sucursal.Rows[0]["telefono"].ToString(); } 
@@ -117,7 +117,7 @@ namespace Controllers.Servicios.PRITALIO
                         //Si la sucursal no se encuentra definida al tercero
                         else
                         {
-                            t_int_idSolicitud = 0;
+                            t_int_idSucursal = 0;
                             //se define el telefono
                             if (t_str_telefono == String.Empty)
                             { t_str_telefono = t_dtt_tercero.Rows[0]["telefono"].ToString(); }                            
@@ -135,7 +135,7 @@ namespace Controllers.Servicios.PRITALIO
                         , a_int_id_subtipoDocumento = t_int_idTipoDocSolicitud
                         , a_int_id_prioridadDocumento = f_int_obtenerPrioridad(ref t_dtt_prioridad)
                         , a_int_id_tercero_cliente = Int32.Parse(t_dtt_tercero.Rows[0]["id"].ToString())
-                        , a_int_id_sucursal = t_int_idSolicitud
+                        , a_int_id_sucursal = t_int_idSucursal
                         , a_int_id_equipo = 0
                         , a_str_telefono = t_str_telefono
                         , a_str_direccion = t_str_direccion
