@@ -5,6 +5,6 @@ namespace Controllers.Servicios.PRITALIO
         /// <summary>
         /// Este metodo es donde se crea la solicitud apartir del json recibido.
         /// </summary>
-        string f_str_crearSolicitudLlamada(string p_job_llamadas);
+        string f_str_crearSolicitudLlamada(string p_str_request);
     }
 }
