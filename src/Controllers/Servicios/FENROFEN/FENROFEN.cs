@@ -57,13 +57,13 @@ namespace Controllers.Servicios.FENROFEN
                                                                         orderby x.Key.id_contrato
                                                                         select (int.Parse(x.Max(r => r["id_visita"]).ToString()),int.Parse(x.Key.id_contrato.ToString()), int.Parse(x.Key.id_equipo.ToString()))).ToList();
 
-            List<int> t_str_contratos = new List<int>();
+            List<int> t_lst_contratos = new List<int>();
             t_lst_visitas.ForEach(x => {
-                if (!t_str_contratos.Contains(x.id_contrato))
-                    t_str_contratos.Add(x.id_contrato);
+                if (!t_lst_contratos.Contains(x.id_contrato))
+                    t_lst_contratos.Add(x.id_contrato);
             });
 
-            DataTable t_dtt_contratos = a_consultaDB.f_dtt_datosXtabla("cnt_contrato", $"id in ({string.Join(", ", t_str_contratos.ToArray()) }) and id_subtipoDocumento > 0", "id", a_str_eid);
+            DataTable t_dtt_contratos = a_consultaDB.f_dtt_datosXtabla("cnt_contrato", $"id in ({string.Join(", ", t_lst_contratos.ToArray()) }) and id_subtipoDocumento > 0", "id", a_str_eid);
 
             foreach (var v_element in t_lst_visitas)
             {
