@@ -252,9 +252,9 @@ namespace Controllers.Servicios.Asisb
         {
             JObject jRequest = JObject.Parse(t_str_request);
             int p_int_idOT = (int)jRequest["idOT"];
-            string documento_codigo = capadatos.samm_datos.doc_documento_ot.f_dttdoc_documento_otes(string.Format("id = {0}",p_int_idOT), string.Empty, "ort_departamentoSolicitud_departamentoSolicitud_codigo departamentoSolicitud_codigo", this.m_str_eid).Rows[0]["departamentoSolicitud_codigo"].ToString();
+            string t_str_departamentoSolicitud = capadatos.samm_datos.doc_documento_ot.f_dttdoc_documento_otes(string.Format("id = {0}",p_int_idOT), string.Empty, "ort_departamentoSolicitud_departamentoSolicitud_codigo departamentoSolicitud_codigo", this.m_str_eid).Rows[0]["departamentoSolicitud_codigo"].ToString();
             JObject jDocumentoOT = JObject.Parse(jRequest["doc_documento_ot"].ToString());
-            jDocumentoOT.Add("departamentoSolicitud", documento_codigo);
+            jDocumentoOT.Add("departamentoSolicitud", t_str_departamentoSolicitud);
             jRequest["doc_documento_ot"].Replace(jDocumentoOT);
 
             // Consultar el código del catálogo de Actividad de Garantía
