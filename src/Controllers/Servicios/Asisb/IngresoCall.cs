@@ -272,7 +272,7 @@ namespace Controllers.Servicios.Asisb
             if (respuestaOT.Contains("|") && respuestaOT.Split('|').Length == 3) // todo bien
             {
                 string[] respuesta = respuestaOT.Split('|');
-                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], respuestaOT, int.Parse(respuesta[2].ToString())).ToString();
+                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], respuestaOT, int.Parse(respuesta[2])).ToString();
             }
             return a_miscelaneaWS.f_job_armarRespuesta(string.Empty, respuestaOT, 0).ToString();
         }
@@ -397,7 +397,7 @@ namespace Controllers.Servicios.Asisb
                 p_dtt_tabla.Rows.Add(p_dtt_tabla.NewRow());
                 for (JToken jNextCampo = p_job_json.First; jNextCampo != null; jNextCampo = jNextCampo.Next)
                 {
-                    string p_name = ((JProperty)jNextCampo).Name.ToString();
+                    string p_name = ((JProperty)jNextCampo).Name;
                     if (!p_dtt_tabla.Columns.Contains(p_name))
                     {
                         p_dtt_tabla.Columns.Add(p_name);
@@ -462,7 +462,7 @@ namespace Controllers.Servicios.Asisb
             {
                 s_cambiarestadoOT(p_str_respuestaSoap);
                 string[] respuesta = p_str_respuestaSoap.Split('|');
-                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], p_str_respuestaSoap, int.Parse(respuesta[2].ToString()));
+                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], p_str_respuestaSoap, int.Parse(respuesta[2]));
             }
             return a_miscelaneaWS.f_job_armarRespuesta(string.Empty, p_str_respuestaSoap, 0);
         }

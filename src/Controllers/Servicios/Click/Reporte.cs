@@ -66,7 +66,7 @@ namespace Controllers.Servicios.Click
             string rta = "";
             JObject job_request = JObject.Parse(p_str_request);
             p_str_codigo = "";
-            switch (((JProperty)job_request.First).Name.ToString())
+            switch (((JProperty)job_request.First).Name)
             {
                 case "UpdateAsset":
                     rta = f_str_crearReporte(JObject.Parse(job_request.SelectToken("UpdateAsset").ToString()), out p_str_codigo);
@@ -417,7 +417,7 @@ namespace Controllers.Servicios.Click
                     string respuestaFirma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario)
                         .f_str_firmarReporteTecnico(p_int_idReporte, jtk_fullSignature.ToString(), false, "Click-Software");
 
-                    if(!respuestaFirma.ToString().StartsWith("ok|"))
+                    if(!respuestaFirma.StartsWith("ok|"))
                     {
                         rta = respuestaFirma;
                     }
@@ -892,7 +892,7 @@ namespace Controllers.Servicios.Click
                     string p_str_resp = "";
                     //Actualizar el costo de la cotizacion
                     string[] n_resp = rta.Split('|');
-                    DataTable job_doc_itemDocs = doc_itemDocumento.f_dttdoc_itemDocumentos("id_documento = " + n_resp[2].ToString(), "", "id", m_str_eid);
+                    DataTable job_doc_itemDocs = doc_itemDocumento.f_dttdoc_itemDocumentos("id_documento = " + n_resp[2], "", "id", m_str_eid);
                     if (job_doc_itemDocs.Rows.Count > 0)
                     {
                         if (task.SelectToken("SubTotalCotizacion") == null || task.SelectToken("SubTotalCotizacion").ToString() == "")
@@ -1901,7 +1901,7 @@ namespace Controllers.Servicios.Click
 
                 var request = new GetPreSignedUrlRequest()
                 {
-                    BucketName = _awsBucket.ToString(),
+                    BucketName = _awsBucket,
                     Expires = DateTime.Now.AddMinutes(5)
                 };
 
