@@ -295,7 +295,7 @@ namespace Controllers.Servicios.Asisb
             {
                 samm_logica.Documento documentoService = new samm_logica.Documento();
                 capadatos.samm_datos.doc_documento documentoWS = new capadatos.samm_datos.doc_documento(p_int_idDocumento, this.m_int_idUsuario);
-                documentoWS.a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento(jRequest["estado"].ToString(), 2, this.m_str_eid); // aprueba cliente
+                documentoWS.a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento(jRequest["estado"].ToString(), (int)enu_tipoDocumento.OT, this.m_str_eid); // aprueba cliente
                 p_respuesta = documentoService.f_str_cambiarEstadoDocumentoAPI(ref documentoWS, documentoWS.a_int_id_estadoTipoDocumento,
                     this.m_str_eid, this.m_str_uid, this.m_int_idUsuario, string.Empty, string.Empty, false,
                     jRequest.SelectToken("notas").ToString(), DateTime.MinValue, false, null, null, null, false,
@@ -472,7 +472,7 @@ namespace Controllers.Servicios.Asisb
             if (p_str_respuestaSoap.Split('|')[1].StartsWith("OTT")) // Es ot
             {
                 samm_logica.Documento.f_str_cambiarEstadoDocumentoyReplicarItems(new capadatos.samm_datos.doc_documento(int.Parse(p_str_respuestaSoap.Split('|')[2]), m_int_idUsuario)
-                { a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento("NUE", 2, m_str_eid) }, m_str_eid, m_str_eid, m_str_eid, m_str_uid, m_int_idUsuario);
+                { a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento("NUE", (int)enu_tipoDocumento.OT, m_str_eid) }, m_str_eid, m_str_eid, m_str_eid, m_str_uid, m_int_idUsuario);
 
             }
         }

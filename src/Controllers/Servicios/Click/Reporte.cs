@@ -107,7 +107,7 @@ namespace Controllers.Servicios.Click
             string idProyecto = new syn_puntoIntegracion(6).a_str_puntoIntegracion;
            
             doc_documento doc = new doc_documento(new doc_documento(t_int_idOT).a_int_id_documento);
-            if (doc.a_int_id_tipodocumento() == 1)
+            if (doc.a_int_id_tipodocumento() == (int)enu_tipoDocumento.SOLICITUD)
             {
                 ticketnumber = doc.a_str_documento_codigo;
             }
@@ -117,7 +117,7 @@ namespace Controllers.Servicios.Click
                 doc = new doc_documento(doc.a_int_id_documento);
             }
 
-            if (doc.a_int_id_tipodocumento() == 1)
+            if (doc.a_int_id_tipodocumento() == (int)enu_tipoDocumento.SOLICITUD)
             {
                 ticketnumber = doc.a_str_documento_codigo;
             }
@@ -390,7 +390,7 @@ namespace Controllers.Servicios.Click
                 {
                     int p_int_idOrigen = int.Parse(dtt_OT.Rows[0]["id_documento"].ToString());
                     doc_documento doc = new doc_documento(p_int_idOrigen, m_int_idUsuario);
-                    if (doc.a_int_id_tipodocumento() != 1)
+                    if (doc.a_int_id_tipodocumento() != (int)enu_tipoDocumento.SOLICITUD)
                     {
                         p_int_idOrigen = doc.a_int_id_documento;
                     }
@@ -998,7 +998,7 @@ namespace Controllers.Servicios.Click
                 doc_documento_estadoTipoDocumento historico;
                 DataView dvw_historico = new DataView(config.f_dtt_datosXtabla("doc_documento_estadoTipoDocumento",
                     "id_documento = " + t_int_idOtHija.ToString(), "id, id_estadoTipoDocumento", m_str_eid));
-                int t_int_idEstado = Documento.f_int_estadoDocumento("NUEXITOSO", 2, m_str_eid);
+                int t_int_idEstado = Documento.f_int_estadoDocumento("NUEXITOSO", (int)enu_tipoDocumento.OT, m_str_eid);
                 if (t_int_idEstado > 0)
                 {
                     int t_int_idMotivo = config.f_int_buscarValor("motivoestado_codigo = 'CREACLICK' and id_estadoTipoDocumento", t_int_idEstado.ToString(), "doc_motivoestado", true);
@@ -1396,7 +1396,7 @@ namespace Controllers.Servicios.Click
         private string f_str_cambiarEstadoDocumento(int p_int_idDocumento, string p_str_estadoCodigo)
         {
             doc_documento p_doc_documento = new doc_documento(p_int_idDocumento, m_int_idUsuario);
-            int p_int_idEstado = Documento.f_int_estadoDocumento(p_str_estadoCodigo, 2, m_str_eid);
+            int p_int_idEstado = Documento.f_int_estadoDocumento(p_str_estadoCodigo, (int)enu_tipoDocumento.OT, m_str_eid);
             string[] arr_rutasReportes = f_strV_reporteRegla(p_doc_documento);
             return new Documento().f_str_cambiarEstadoDocumento(ref p_doc_documento, p_int_idEstado, m_str_eid,
                     m_str_uid, m_int_idUsuario, m_str_eid, m_str_eid, "Desde Click Software", DateTime.Parse("1900/01/01"), true, null, arr_rutasReportes);
