@@ -975,7 +975,7 @@ namespace Controllers.Servicios.Click
             {
                 return "Falta el campo NumeroOT en Task";
             }
-            string job_CallId2 = task.SelectToken("NumeroOT").ToString();
+            string job_NumeroOT = task.SelectToken("NumeroOT").ToString();
 
             //VALIDA EL TASK.NUMEROLLAMADA
             if (task.SelectToken("NumeroLlamada") == null || task.SelectToken("NumeroLlamada").ToString() == "")
@@ -992,7 +992,7 @@ namespace Controllers.Servicios.Click
             //validar que exista la OT hija
             string documentoCodigo = job_CallId + "-" + job_NumeroLlamadaName;
             ConsultaBD config = new ConsultaBD();
-            int t_int_idOtHija = config.f_int_buscarValor("documento_codigo = '" + f_str_escaparSql(documentoCodigo) + "' and documento_numero", job_CallId2, "doc_documento", true);
+            int t_int_idOtHija = config.f_int_buscarValor("documento_codigo = '" + f_str_escaparSql(documentoCodigo) + "' and documento_numero", job_NumeroOT, "doc_documento", true);
             if (t_int_idOtHija > 0)
             {
                 doc_documento_estadoTipoDocumento historico;
@@ -1057,11 +1057,11 @@ namespace Controllers.Servicios.Click
             }
             else if (t_int_idOtHija == 0)
             {
-                rta = "No existe el documento OT con el numero: " + job_CallId2 + " y/o con documento_codigo: " + documentoCodigo;
+                rta = "No existe el documento OT con el numero: " + job_NumeroOT + " y/o con documento_codigo: " + documentoCodigo;
             }
             else if (t_int_idOtHija == -1)
             {
-                rta = "El documento OT con el numero: " + job_CallId2 + " y/o con documento_codigo: " + documentoCodigo + " se encuentra repetido";
+                rta = "El documento OT con el numero: " + job_NumeroOT + " y/o con documento_codigo: " + documentoCodigo + " se encuentra repetido";
             }
 
             return rta;
