@@ -1631,21 +1631,21 @@ namespace Controllers.Servicios.Click
 
         private string f_str_requestCompleted(int p_intIdOt)
         {
-            string cs_numberOt = "";
-            string cs_year = "";
+            string cs_callId = "";
+            string cs_number = "";
 
             DataTable dt_NumberOT = doc_documentoAtributo.f_dttdoc_documentoAtributos("id_documento=" + p_intIdOt.ToString() +
                 " and cat_atributo_atributo_codigo='CS_NUMBER'", "", "id,documentoAtributo Number,doc_documento_documento_codigo documentoCodigo", m_str_eid);
 
             if (dt_NumberOT.Rows.Count > 0)
             {
-                cs_numberOt = dt_NumberOT.Rows[0]["documentoCodigo"].ToString().Split('-')[0];
-                cs_year = dt_NumberOT.Rows[0]["Number"].ToString();
+                cs_callId = dt_NumberOT.Rows[0]["documentoCodigo"].ToString().Split('-')[0];
+                cs_number = dt_NumberOT.Rows[0]["Number"].ToString();
             }
 
 
-            return "{ \"Task\":{\"CallID\":\"" + cs_numberOt + "\"," +
-                "\"Number\": " + cs_year + "}}";
+            return "{ \"Task\":{\"CallID\":\"" + cs_callId + "\"," +
+                "\"Number\": " + cs_number + "}}";
         }
 
         private string f_str_actualizarNombreArchivo(string p_str_nombre, int p_int_id)
