@@ -404,15 +404,15 @@ namespace Controllers.Servicios.Click
                 
                 //Guardar fallas de servicio por acceso
                 int p_int_idReporte = 0;
-                bool fallasGuaratizadas = rta.ToLower().StartsWith("ok|") && int.TryParse(rta.Split('|')[1], out p_int_idReporte);
-                if (fallasGuaratizadas)
+                bool t_bol_reporteCreado = rta.ToLower().StartsWith("ok|") && int.TryParse(rta.Split('|')[1], out p_int_idReporte);
+                if (t_bol_reporteCreado)
                 {
                     f_guardarFallas(task["FallasServicio"], p_int_idReporte, p_int_idOt);
                 }
 
                 //firmar reporte segun firma digital
                 JToken jtk_fullSignature = task["FullSignature"];
-                if (fallasGuaratizadas && jtk_fullSignature != null && jtk_fullSignature.ToString() != string.Empty)
+                if (t_bol_reporteCreado && jtk_fullSignature != null && jtk_fullSignature.ToString() != string.Empty)
                 {
                     string respuestaFirma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario)
                         .f_str_firmarReporteTecnico(p_int_idReporte, jtk_fullSignature.ToString(), false, "Click-Software");
