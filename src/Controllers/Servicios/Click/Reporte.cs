@@ -151,7 +151,7 @@ namespace Controllers.Servicios.Click
             DateTime p_dat_fechaI = DateTime.Parse(task.SelectToken("AssignmentStart").ToString());
             DateTime p_dat_fechaF = DateTime.Parse(task.SelectToken("AssignmentFinish").ToString());
             TimeSpan t_ts_diferencia = p_dat_fechaF.Subtract(p_dat_fechaI);
-            double p_dbl_tiempoServicio = t_ts_diferencia.TotalHours; f_vod_ajustarFechas(ref p_dat_fechaI, ref p_dat_fechaF);
+            double p_dbl_tiempoServicio = t_ts_diferencia.TotalHours; s_ajustarFechas(ref p_dat_fechaI, ref p_dat_fechaF);
             //Status
             if (task.SelectToken("Status") == null || task.SelectToken("Status").ToString() == "")
             {
@@ -407,7 +407,7 @@ namespace Controllers.Servicios.Click
                 bool t_bol_reporteCreado = rta.ToLower().StartsWith("ok|") && int.TryParse(rta.Split('|')[1], out p_int_idReporte);
                 if (t_bol_reporteCreado)
                 {
-                    f_guardarFallas(task["FallasServicio"], p_int_idReporte, p_int_idOt);
+                    s_guardarFallas(task["FallasServicio"], p_int_idReporte, p_int_idOt);
                 }
 
                 //firmar reporte segun firma digital
@@ -436,7 +436,7 @@ namespace Controllers.Servicios.Click
             return rta;
         }
 
-        private void f_guardarFallas(JToken p_jtk_fallasServicio, int p_int_idReporte, int p_int_idOT)
+        private void s_guardarFallas(JToken p_jtk_fallasServicio, int p_int_idReporte, int p_int_idOT)
         {
             if (p_jtk_fallasServicio == null || p_jtk_fallasServicio.Type != JTokenType.Array)
                 return;
@@ -1114,7 +1114,7 @@ namespace Controllers.Servicios.Click
         /// </summary>
         /// <param name="p_dat_fechaI">ref p_dat_fechaI</param>
         /// <param name="p_dat_fechaF">ref p_dat_fechaF</param>
-        private static void f_vod_ajustarFechas(ref DateTime p_dat_fechaI, ref DateTime p_dat_fechaF)
+        private static void s_ajustarFechas(ref DateTime p_dat_fechaI, ref DateTime p_dat_fechaF)
         {
             if (p_dat_fechaI < DateTime.Parse("1900/01/01"))
             {
