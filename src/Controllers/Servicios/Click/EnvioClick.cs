@@ -310,7 +310,7 @@ namespace Controllers.Servicios.Click
                 String m_str_creadenciales = m_str_tokenClick + ":" + m_str_llaveClick;
                 m_str_creadenciales = Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(m_str_creadenciales));
                 request.Headers["Authorization"] = "Basic " + m_str_creadenciales;
-                // Like line 160, this changes the protocol for the whole process. It happens
+                // Like s_envioConfirmacion, this changes the protocol for the whole process. It happens
                 // before GetResponse, so it applies to this token call.
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
