@@ -291,25 +291,25 @@ namespace Controllers.Servicios.Click
         /// <returns>Retorna el mensaje de error que pudo haber ocurrido.</returns>
         private String f_str_consultarCredencialesClick(int p_int_contador, ref String p_str_credencialesClick)
         {
-            String m_str_mensaje = "";
+            String t_str_mensaje = "";
             try
             {
-                String m_str_urlTokenClick = ConfigurationManager.AppSettings["urlTokenClick"];
-                String m_str_tokenClick = ConfigurationManager.AppSettings["userClick"];
-                String m_str_llaveClick = ConfigurationManager.AppSettings["passwordClick"];
+                String t_str_urlTokenClick = ConfigurationManager.AppSettings["urlTokenClick"];
+                String t_str_tokenClick = ConfigurationManager.AppSettings["userClick"];
+                String t_str_llaveClick = ConfigurationManager.AppSettings["passwordClick"];
 
 
                 // Missing settings return at once without a retry, because the retry path is only
                 // reached through an exception.
-                if (string.IsNullOrEmpty(m_str_urlTokenClick) || string.IsNullOrEmpty(m_str_tokenClick) || string.IsNullOrEmpty(m_str_llaveClick))
+                if (string.IsNullOrEmpty(t_str_urlTokenClick) || string.IsNullOrEmpty(t_str_tokenClick) || string.IsNullOrEmpty(t_str_llaveClick))
                 {
                     return "Las credenciales del token para el AWS son vacias o null";
                 }
                 // Realizar una llamada al token.                
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(m_str_urlTokenClick);
-                String m_str_creadenciales = m_str_tokenClick + ":" + m_str_llaveClick;
-                m_str_creadenciales = Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(m_str_creadenciales));
-                request.Headers["Authorization"] = "Basic " + m_str_creadenciales;
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(t_str_urlTokenClick);
+                String t_str_credenciales = t_str_tokenClick + ":" + t_str_llaveClick;
+                t_str_credenciales = Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(t_str_credenciales));
+                request.Headers["Authorization"] = "Basic " + t_str_credenciales;
                 // Like s_envioConfirmacion, this changes the protocol for the whole process. It happens
                 // before GetResponse, so it applies to this token call.
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
@@ -332,15 +332,15 @@ namespace Controllers.Servicios.Click
                 // plus retries at 1, 2 and 3. Only the fourth failure's message is returned.
                 if (p_int_contador <= 3)
                 {
-                    m_str_mensaje = f_str_consultarCredencialesClick(p_int_contador, ref p_str_credencialesClick);
+                    t_str_mensaje = f_str_consultarCredencialesClick(p_int_contador, ref p_str_credencialesClick);
                 }
                 else
                 {
-                    m_str_mensaje = "Error f_str_consultarCredencialesClick: " + ex.Message;
+                    t_str_mensaje = "Error f_str_consultarCredencialesClick: " + ex.Message;
                 }
             }
 
-            return m_str_mensaje;
+            return t_str_mensaje;
         }
     }
 }
