@@ -30,7 +30,7 @@ namespace Controllers.Servicios.Click
         {
             // The raw body is read as text before anything else, so the exact payload is what gets
             // logged and what Reporte parses.
-            string s = await Request.Content.ReadAsStringAsync();
+            string t_str_request = await Request.Content.ReadAsStringAsync();
             IUtilizacionServicios objUtilizacionServicios = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
 
             string UrlActual = HttpContext.Current.Request.Url.AbsoluteUri;
@@ -40,7 +40,7 @@ namespace Controllers.Servicios.Click
             IMiscelaneaWS objMiscelanea = new MiscelaneaWS();
             // The request is logged before processing, so a failed or throwing report still has a
             // row whose id later receives the outcome.
-            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "ort", "f_str_reportar-clickSoftware", s);
+            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "ort", "f_str_reportar-clickSoftware", t_str_request);
             // The request id is kept in a static field, so every concurrent request writes to the
             // same value.
             Global.g_int_idPeticion = rtaId;
@@ -50,7 +50,7 @@ namespace Controllers.Servicios.Click
             try
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                rta = objReporte.f_str_reportar(s, out json_errores);
+                rta = objReporte.f_str_reportar(t_str_request, out json_errores);
                 // This check ignores case, as the final mapping below does, so the log and the
                 // reply agree.
                 if (rta.ToLower().StartsWith("ok|"))
@@ -79,7 +79,7 @@ namespace Controllers.Servicios.Click
         [Route("reporte/archivo")]
         public async Task<string> f_str_reportarArchivo()
         {
-            string s = await Request.Content.ReadAsStringAsync();
+            string t_str_request = await Request.Content.ReadAsStringAsync();
             IUtilizacionServicios objUtilizacionServicios = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
 
             string UrlActual = HttpContext.Current.Request.Url.AbsoluteUri;
@@ -87,7 +87,7 @@ namespace Controllers.Servicios.Click
             int id = objUsuario.f_int_obtenerIdUsuario();
             int rtaId = 0;
             IMiscelaneaWS objMiscelanea = new MiscelaneaWS();
-            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "gen", "f_str_reportarArchivo-clickSoftware", s);
+            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "gen", "f_str_reportarArchivo-clickSoftware", t_str_request);
             Global.g_int_idPeticion = rtaId;
 
             string rta = "";
@@ -95,7 +95,7 @@ namespace Controllers.Servicios.Click
             try
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                rta = objReporte.f_str_reportar(s, out json_errores);
+                rta = objReporte.f_str_reportar(t_str_request, out json_errores);
                 // As in the plain report action, this prefix test ignores case, so the log and
                 // the reply always agree here.
                 if (rta.ToLower().StartsWith("ok|"))
