@@ -46,24 +46,24 @@ namespace Controllers.Servicios.Click
             Global.g_int_idPeticion = rtaId;
 
             string rta = "";
-            string json_errores = "";
+            string t_str_codigo = "";
             try
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                rta = objReporte.f_str_reportar(t_str_request, out json_errores);
+                rta = objReporte.f_str_reportar(t_str_request, out t_str_codigo);
                 // This check ignores case, as the final mapping below does, so the log and the
                 // reply agree.
                 if (rta.ToLower().StartsWith("ok|"))
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, t_str_codigo);
                 else
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, t_str_codigo);
             }
             catch (Exception e)
             {
                 // Only the exception message reaches the caller; the stack trace goes to the log
                 // alone.
                 rta = e.Message;
-                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, json_errores);
+                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, t_str_codigo);
             }
             // The scheduler gets XML: Status='1' only for an "ok|" result, otherwise the result or
             // message is wrapped, its markup characters escaped, in an Error element.
@@ -91,22 +91,22 @@ namespace Controllers.Servicios.Click
             Global.g_int_idPeticion = rtaId;
 
             string rta = "";
-            string json_errores = "";
+            string t_str_codigo = "";
             try
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                rta = objReporte.f_str_reportar(t_str_request, out json_errores);
+                rta = objReporte.f_str_reportar(t_str_request, out t_str_codigo);
                 // As in the plain report action, this prefix test ignores case, so the log and
                 // the reply always agree here.
                 if (rta.ToLower().StartsWith("ok|"))
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, t_str_codigo);
                 else
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, t_str_codigo);
             }
             catch (Exception e)
             {
                 rta = e.Message;
-                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, json_errores);
+                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, t_str_codigo);
             }
             if (rta.ToLower().StartsWith("ok|"))
                 rta = "<MessageResult Status='1'/>";
