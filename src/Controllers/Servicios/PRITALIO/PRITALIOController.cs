@@ -20,7 +20,7 @@ namespace Controllers.Servicios.PRITALIO
         public async Task<JObject> f_str_crearSolicitudLlamada()
         {
 
-            string output = await Request.Content.ReadAsStringAsync();
+            string t_str_request = await Request.Content.ReadAsStringAsync();
             IUtilizacionServicios objUtilizacionServicio = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
             string t_str_rutaSolicitada = HttpContext.Current.Request.Url.AbsoluteUri;
 
@@ -28,14 +28,14 @@ namespace Controllers.Servicios.PRITALIO
             int t_int_idUsuario = t_usuario.f_int_obtenerIdUsuario();
 
             IMiscelaneaWS t_miscelanea = new MiscelaneaWS();
-            int t_int_utilizacionServicios = objUtilizacionServicio.f_int_registrarPeticion(t_int_idUsuario, "[" + t_miscelanea.GetUserIP() + "] [" + t_str_rutaSolicitada + "]", "cli-pritalio", nameof(f_str_crearSolicitudLlamada), output);
+            int t_int_utilizacionServicios = objUtilizacionServicio.f_int_registrarPeticion(t_int_idUsuario, "[" + t_miscelanea.GetUserIP() + "] [" + t_str_rutaSolicitada + "]", "cli-pritalio", nameof(f_str_crearSolicitudLlamada), t_str_request);
 
             string t_error;
 
             try
             {
                 IPRITALIO objPRITALIO = new PRITALIO(t_int_idUsuario, t_usuario.f_str_obtenerEid(), t_usuario.f_str_obtenerUid());
-                t_error = objPRITALIO.f_str_crearSolicitudLlamada(output);
+                t_error = objPRITALIO.f_str_crearSolicitudLlamada(t_str_request);
                 objUtilizacionServicio.s_marcarRespuestaPeticion(t_int_utilizacionServicios, true, respuesta.ok + "|" + t_error);
             }
             catch (Exception e)
