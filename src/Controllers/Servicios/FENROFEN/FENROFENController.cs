@@ -31,21 +31,21 @@ namespace Controllers.Servicios.FENROFEN
             IMiscelaneaWS t_miscelanea = new MiscelaneaWS();
             int t_int_utilizacionServicios =objUtilizacionServicio.f_int_registrarPeticion(t_int_idUsuario, "[" + t_miscelanea.GetUserIP() + "] [" + t_str_rutaSolicitada + "]", "cli-fenrofen", nameof(f_str_generarOTsMensuales), string.Empty);
 
-            string t_error;
+            string t_str_respuesta;
 
             try
             {
                 ISEMGER objFENROFEN = new FENROFEN(t_int_idUsuario,t_usuario.f_str_obtenerEid(), t_usuario.f_str_obtenerUid());
-                t_error = objFENROFEN.f_str_generarOTsMensuales();
-                objUtilizacionServicio.s_marcarRespuestaPeticion(t_int_utilizacionServicios, true, respuesta.ok + "|" + t_error);
+                t_str_respuesta = objFENROFEN.f_str_generarOTsMensuales();
+                objUtilizacionServicio.s_marcarRespuestaPeticion(t_int_utilizacionServicios, true, respuesta.ok + "|" + t_str_respuesta);
             }
             catch (Exception e)
             {
-                t_error = t_miscelanea.f_job_armarRespuesta(null, e.Message, 0).ToString();
+                t_str_respuesta = t_miscelanea.f_job_armarRespuesta(null, e.Message, 0).ToString();
                 objUtilizacionServicio.s_marcarRespuestaPeticion(t_int_utilizacionServicios, false, respuesta.error + "|" + e.Message + "|" + e.StackTrace);
             }
 
-            return JObject.Parse(t_error);
+            return JObject.Parse(t_str_respuesta);
         }
     }
 }//end of namespace Controllers.Servicios.FENROFEN
