@@ -34,7 +34,7 @@ namespace Controllers.Servicios.SELVIRO
             var _l_str_request = await Request.Content.ReadAsStringAsync();
 
             var l_util = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
-            var l_request = HttpContext.Current.Request.Url.AbsoluteUri;
+            var l_url = HttpContext.Current.Request.Url.AbsoluteUri;
             IUsuario l_us = new Usuario();
             var l_idUsuario = l_us.f_int_obtenerIdUsuario();
             var l_id = 0;
@@ -44,7 +44,7 @@ namespace Controllers.Servicios.SELVIRO
             // throws.
             l_id =
                 l_util.f_int_registrarPeticion(l_idUsuario,
-                    "[" + l_misc.GetUserIP() + "] [" + l_request + "]",
+                    "[" + l_misc.GetUserIP() + "] [" + l_url + "]",
                     "gen", "f_str_crearCausas-selviro", _l_str_request);
 
             string l_str_result = "{}";
@@ -83,7 +83,7 @@ namespace Controllers.Servicios.SELVIRO
             var _l_str_request = await Request.Content.ReadAsStringAsync();
 
             var l_util = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
-            var l_request = HttpContext.Current.Request.Url.AbsoluteUri;
+            var l_url = HttpContext.Current.Request.Url.AbsoluteUri;
             IUsuario l_us = new Usuario();
             var l_idUsuario = l_us.f_int_obtenerIdUsuario();
             var l_id = 0;
@@ -91,7 +91,7 @@ namespace Controllers.Servicios.SELVIRO
             IMiscelaneaWS l_misc = new MiscelaneaWS();
             l_id =
                 l_util.f_int_registrarPeticion(l_idUsuario,
-                    "[" + l_misc.GetUserIP() + "] [" + l_request + "]",
+                    "[" + l_misc.GetUserIP() + "] [" + l_url + "]",
                     "gen", "f_str_crearServicios-selviro", _l_str_request);
 
             string l_str_result;
