@@ -252,9 +252,9 @@ namespace Controllers.Servicios.Asisb
         {
             JObject jRequest = JObject.Parse(t_str_request);
             int p_int_idOT = (int)jRequest["idOT"];
-            string documento_codigo = capadatos.samm_datos.doc_documento_ot.f_dttdoc_documento_otes(string.Format("id = {0}",p_int_idOT), string.Empty, "ort_departamentoSolicitud_departamentoSolicitud_codigo departamentoSolicitud_codigo", this.m_str_eid).Rows[0]["departamentoSolicitud_codigo"].ToString();
+            string t_str_departamentoSolicitud = capadatos.samm_datos.doc_documento_ot.f_dttdoc_documento_otes(string.Format("id = {0}",p_int_idOT), string.Empty, "ort_departamentoSolicitud_departamentoSolicitud_codigo departamentoSolicitud_codigo", this.m_str_eid).Rows[0]["departamentoSolicitud_codigo"].ToString();
             JObject jDocumentoOT = JObject.Parse(jRequest["doc_documento_ot"].ToString());
-            jDocumentoOT.Add("departamentoSolicitud", documento_codigo);
+            jDocumentoOT.Add("departamentoSolicitud", t_str_departamentoSolicitud);
             jRequest["doc_documento_ot"].Replace(jDocumentoOT);
 
             // Consultar el código del catálogo de Actividad de Garantía
@@ -272,7 +272,7 @@ namespace Controllers.Servicios.Asisb
             if (respuestaOT.Contains("|") && respuestaOT.Split('|').Length == 3) // todo bien
             {
                 string[] respuesta = respuestaOT.Split('|');
-                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], respuestaOT, int.Parse(respuesta[2].ToString())).ToString();
+                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], respuestaOT, int.Parse(respuesta[2])).ToString();
             }
             return a_miscelaneaWS.f_job_armarRespuesta(string.Empty, respuestaOT, 0).ToString();
         }
@@ -295,7 +295,7 @@ namespace Controllers.Servicios.Asisb
             {
                 samm_logica.Documento documentoService = new samm_logica.Documento();
                 capadatos.samm_datos.doc_documento documentoWS = new capadatos.samm_datos.doc_documento(p_int_idDocumento, this.m_int_idUsuario);
-                documentoWS.a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento(jRequest["estado"].ToString(), 2, this.m_str_eid); // aprueba cliente
+                documentoWS.a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento(jRequest["estado"].ToString(), (int)enu_tipoDocumento.OT, this.m_str_eid); // aprueba cliente
                 p_respuesta = documentoService.f_str_cambiarEstadoDocumentoAPI(ref documentoWS, documentoWS.a_int_id_estadoTipoDocumento,
                     this.m_str_eid, this.m_str_uid, this.m_int_idUsuario, string.Empty, string.Empty, false,
                     jRequest.SelectToken("notas").ToString(), DateTime.MinValue, false, null, null, null, false,
@@ -397,7 +397,7 @@ namespace Controllers.Servicios.Asisb
                 p_dtt_tabla.Rows.Add(p_dtt_tabla.NewRow());
                 for (JToken jNextCampo = p_job_json.First; jNextCampo != null; jNextCampo = jNextCampo.Next)
                 {
-                    string p_name = ((JProperty)jNextCampo).Name.ToString();
+                    string p_name = ((JProperty)jNextCampo).Name;
                     if (!p_dtt_tabla.Columns.Contains(p_name))
                     {
                         p_dtt_tabla.Columns.Add(p_name);
@@ -462,7 +462,7 @@ namespace Controllers.Servicios.Asisb
             {
                 s_cambiarestadoOT(p_str_respuestaSoap);
                 string[] respuesta = p_str_respuestaSoap.Split('|');
-                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], p_str_respuestaSoap, int.Parse(respuesta[2].ToString()));
+                return a_miscelaneaWS.f_job_armarRespuesta(respuesta[1], p_str_respuestaSoap, int.Parse(respuesta[2]));
             }
             return a_miscelaneaWS.f_job_armarRespuesta(string.Empty, p_str_respuestaSoap, 0);
         }
@@ -472,7 +472,7 @@ namespace Controllers.Servicios.Asisb
             if (p_str_respuestaSoap.Split('|')[1].StartsWith("OTT")) // Es ot
             {
                 samm_logica.Documento.f_str_cambiarEstadoDocumentoyReplicarItems(new capadatos.samm_datos.doc_documento(int.Parse(p_str_respuestaSoap.Split('|')[2]), m_int_idUsuario)
-                { a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento("NUE", 2, m_str_eid) }, m_str_eid, m_str_eid, m_str_eid, m_str_uid, m_int_idUsuario);
+                { a_int_id_estadoTipoDocumento = samm_logica.Documento.f_int_estadoDocumento("NUE", (int)enu_tipoDocumento.OT, m_str_eid) }, m_str_eid, m_str_eid, m_str_eid, m_str_uid, m_int_idUsuario);
 
             }
         }

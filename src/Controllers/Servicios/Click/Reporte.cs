@@ -66,7 +66,7 @@ namespace Controllers.Servicios.Click
             string rta = "";
             JObject job_request = JObject.Parse(p_str_request);
             p_str_codigo = "";
-            switch (((JProperty)job_request.First).Name.ToString())
+            switch (((JProperty)job_request.First).Name)
             {
                 case "UpdateAsset":
                     rta = f_str_crearReporte(JObject.Parse(job_request.SelectToken("UpdateAsset").ToString()), out p_str_codigo);
@@ -107,7 +107,7 @@ namespace Controllers.Servicios.Click
             string idProyecto = new syn_puntoIntegracion(6).a_str_puntoIntegracion;
            
             doc_documento doc = new doc_documento(new doc_documento(t_int_idOT).a_int_id_documento);
-            if (doc.a_int_id_tipodocumento() == 1)
+            if (doc.a_int_id_tipodocumento() == (int)enu_tipoDocumento.SOLICITUD)
             {
                 ticketnumber = doc.a_str_documento_codigo;
             }
@@ -117,7 +117,7 @@ namespace Controllers.Servicios.Click
                 doc = new doc_documento(doc.a_int_id_documento);
             }
 
-            if (doc.a_int_id_tipodocumento() == 1)
+            if (doc.a_int_id_tipodocumento() == (int)enu_tipoDocumento.SOLICITUD)
             {
                 ticketnumber = doc.a_str_documento_codigo;
             }
@@ -151,7 +151,7 @@ namespace Controllers.Servicios.Click
             DateTime p_dat_fechaI = DateTime.Parse(task.SelectToken("AssignmentStart").ToString());
             DateTime p_dat_fechaF = DateTime.Parse(task.SelectToken("AssignmentFinish").ToString());
             TimeSpan t_ts_diferencia = p_dat_fechaF.Subtract(p_dat_fechaI);
-            double p_dbl_tiempoServicio = t_ts_diferencia.TotalHours; f_vod_ajustarFechas(ref p_dat_fechaI, ref p_dat_fechaF);
+            double p_dbl_tiempoServicio = t_ts_diferencia.TotalHours; s_ajustarFechas(ref p_dat_fechaI, ref p_dat_fechaF);
             //Status
             if (task.SelectToken("Status") == null || task.SelectToken("Status").ToString() == "")
             {
@@ -390,7 +390,7 @@ namespace Controllers.Servicios.Click
                 {
                     int p_int_idOrigen = int.Parse(dtt_OT.Rows[0]["id_documento"].ToString());
                     doc_documento doc = new doc_documento(p_int_idOrigen, m_int_idUsuario);
-                    if (doc.a_int_id_tipodocumento() != 1)
+                    if (doc.a_int_id_tipodocumento() != (int)enu_tipoDocumento.SOLICITUD)
                     {
                         p_int_idOrigen = doc.a_int_id_documento;
                     }
@@ -404,20 +404,20 @@ namespace Controllers.Servicios.Click
                 
                 //Guardar fallas de servicio por acceso
                 int p_int_idReporte = 0;
-                bool fallasGuaratizadas = rta.ToLower().StartsWith("ok|") && int.TryParse(rta.Split('|')[1], out p_int_idReporte);
-                if (fallasGuaratizadas)
+                bool t_bol_reporteCreado = rta.ToLower().StartsWith("ok|") && int.TryParse(rta.Split('|')[1], out p_int_idReporte);
+                if (t_bol_reporteCreado)
                 {
-                    f_guardarFallas(task["FallasServicio"], p_int_idReporte, p_int_idOt);
+                    s_guardarFallas(task["FallasServicio"], p_int_idReporte, p_int_idOt);
                 }
 
                 //firmar reporte segun firma digital
                 JToken jtk_fullSignature = task["FullSignature"];
-                if (fallasGuaratizadas && jtk_fullSignature != null && jtk_fullSignature.ToString() != string.Empty)
+                if (t_bol_reporteCreado && jtk_fullSignature != null && jtk_fullSignature.ToString() != string.Empty)
                 {
                     string respuestaFirma = FabricaFirmas.f_obj_obtenerFirma(m_str_eid, m_int_idUsuario)
                         .f_str_firmarReporteTecnico(p_int_idReporte, jtk_fullSignature.ToString(), false, "Click-Software");
 
-                    if(!respuestaFirma.ToString().StartsWith("ok|"))
+                    if(!respuestaFirma.StartsWith("ok|"))
                     {
                         rta = respuestaFirma;
                     }
@@ -436,7 +436,7 @@ namespace Controllers.Servicios.Click
             return rta;
         }
 
-        private void f_guardarFallas(JToken p_jtk_fallasServicio, int p_int_idReporte, int p_int_idOT)
+        private void s_guardarFallas(JToken p_jtk_fallasServicio, int p_int_idReporte, int p_int_idOT)
         {
             if (p_jtk_fallasServicio == null || p_jtk_fallasServicio.Type != JTokenType.Array)
                 return;
@@ -892,7 +892,7 @@ namespace Controllers.Servicios.Click
                     string p_str_resp = "";
                     //Actualizar el costo de la cotizacion
                     string[] n_resp = rta.Split('|');
-                    DataTable job_doc_itemDocs = doc_itemDocumento.f_dttdoc_itemDocumentos("id_documento = " + n_resp[2].ToString(), "", "id", m_str_eid);
+                    DataTable job_doc_itemDocs = doc_itemDocumento.f_dttdoc_itemDocumentos("id_documento = " + n_resp[2], "", "id", m_str_eid);
                     if (job_doc_itemDocs.Rows.Count > 0)
                     {
                         if (task.SelectToken("SubTotalCotizacion") == null || task.SelectToken("SubTotalCotizacion").ToString() == "")
@@ -975,7 +975,7 @@ namespace Controllers.Servicios.Click
             {
                 return "Falta el campo NumeroOT en Task";
             }
-            string job_CallId2 = task.SelectToken("NumeroOT").ToString();
+            string job_NumeroOT = task.SelectToken("NumeroOT").ToString();
 
             //VALIDA EL TASK.NUMEROLLAMADA
             if (task.SelectToken("NumeroLlamada") == null || task.SelectToken("NumeroLlamada").ToString() == "")
@@ -992,13 +992,13 @@ namespace Controllers.Servicios.Click
             //validar que exista la OT hija
             string documentoCodigo = job_CallId + "-" + job_NumeroLlamadaName;
             ConsultaBD config = new ConsultaBD();
-            int t_int_idOtHija = config.f_int_buscarValor("documento_codigo = '" + f_str_escaparSql(documentoCodigo) + "' and documento_numero", job_CallId2, "doc_documento", true);
+            int t_int_idOtHija = config.f_int_buscarValor("documento_codigo = '" + f_str_escaparSql(documentoCodigo) + "' and documento_numero", job_NumeroOT, "doc_documento", true);
             if (t_int_idOtHija > 0)
             {
                 doc_documento_estadoTipoDocumento historico;
                 DataView dvw_historico = new DataView(config.f_dtt_datosXtabla("doc_documento_estadoTipoDocumento",
                     "id_documento = " + t_int_idOtHija.ToString(), "id, id_estadoTipoDocumento", m_str_eid));
-                int t_int_idEstado = Documento.f_int_estadoDocumento("NUEXITOSO", 2, m_str_eid);
+                int t_int_idEstado = Documento.f_int_estadoDocumento("NUEXITOSO", (int)enu_tipoDocumento.OT, m_str_eid);
                 if (t_int_idEstado > 0)
                 {
                     int t_int_idMotivo = config.f_int_buscarValor("motivoestado_codigo = 'CREACLICK' and id_estadoTipoDocumento", t_int_idEstado.ToString(), "doc_motivoestado", true);
@@ -1057,11 +1057,11 @@ namespace Controllers.Servicios.Click
             }
             else if (t_int_idOtHija == 0)
             {
-                rta = "No existe el documento OT con el numero: " + job_CallId2 + " y/o con documento_codigo: " + documentoCodigo;
+                rta = "No existe el documento OT con el numero: " + job_NumeroOT + " y/o con documento_codigo: " + documentoCodigo;
             }
             else if (t_int_idOtHija == -1)
             {
-                rta = "El documento OT con el numero: " + job_CallId2 + " y/o con documento_codigo: " + documentoCodigo + " se encuentra repetido";
+                rta = "El documento OT con el numero: " + job_NumeroOT + " y/o con documento_codigo: " + documentoCodigo + " se encuentra repetido";
             }
 
             return rta;
@@ -1114,7 +1114,7 @@ namespace Controllers.Servicios.Click
         /// </summary>
         /// <param name="p_dat_fechaI">ref p_dat_fechaI</param>
         /// <param name="p_dat_fechaF">ref p_dat_fechaF</param>
-        private static void f_vod_ajustarFechas(ref DateTime p_dat_fechaI, ref DateTime p_dat_fechaF)
+        private static void s_ajustarFechas(ref DateTime p_dat_fechaI, ref DateTime p_dat_fechaF)
         {
             if (p_dat_fechaI < DateTime.Parse("1900/01/01"))
             {
@@ -1396,7 +1396,7 @@ namespace Controllers.Servicios.Click
         private string f_str_cambiarEstadoDocumento(int p_int_idDocumento, string p_str_estadoCodigo)
         {
             doc_documento p_doc_documento = new doc_documento(p_int_idDocumento, m_int_idUsuario);
-            int p_int_idEstado = Documento.f_int_estadoDocumento(p_str_estadoCodigo, 2, m_str_eid);
+            int p_int_idEstado = Documento.f_int_estadoDocumento(p_str_estadoCodigo, (int)enu_tipoDocumento.OT, m_str_eid);
             string[] arr_rutasReportes = f_strV_reporteRegla(p_doc_documento);
             return new Documento().f_str_cambiarEstadoDocumento(ref p_doc_documento, p_int_idEstado, m_str_eid,
                     m_str_uid, m_int_idUsuario, m_str_eid, m_str_eid, "Desde Click Software", DateTime.Parse("1900/01/01"), true, null, arr_rutasReportes);
@@ -1631,21 +1631,21 @@ namespace Controllers.Servicios.Click
 
         private string f_str_requestCompleted(int p_intIdOt)
         {
-            string cs_numberOt = "";
-            string cs_year = "";
+            string cs_callId = "";
+            string cs_number = "";
 
             DataTable dt_NumberOT = doc_documentoAtributo.f_dttdoc_documentoAtributos("id_documento=" + p_intIdOt.ToString() +
                 " and cat_atributo_atributo_codigo='CS_NUMBER'", "", "id,documentoAtributo Number,doc_documento_documento_codigo documentoCodigo", m_str_eid);
 
             if (dt_NumberOT.Rows.Count > 0)
             {
-                cs_numberOt = dt_NumberOT.Rows[0]["documentoCodigo"].ToString().Split('-')[0];
-                cs_year = dt_NumberOT.Rows[0]["Number"].ToString();
+                cs_callId = dt_NumberOT.Rows[0]["documentoCodigo"].ToString().Split('-')[0];
+                cs_number = dt_NumberOT.Rows[0]["Number"].ToString();
             }
 
 
-            return "{ \"Task\":{\"CallID\":\"" + cs_numberOt + "\"," +
-                "\"Number\": " + cs_year + "}}";
+            return "{ \"Task\":{\"CallID\":\"" + cs_callId + "\"," +
+                "\"Number\": " + cs_number + "}}";
         }
 
         private string f_str_actualizarNombreArchivo(string p_str_nombre, int p_int_id)
@@ -1901,7 +1901,7 @@ namespace Controllers.Servicios.Click
 
                 var request = new GetPreSignedUrlRequest()
                 {
-                    BucketName = _awsBucket.ToString(),
+                    BucketName = _awsBucket,
                     Expires = DateTime.Now.AddMinutes(5)
                 };
 

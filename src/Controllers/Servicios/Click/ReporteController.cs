@@ -30,7 +30,7 @@ namespace Controllers.Servicios.Click
         {
             // The raw body is read as text before anything else, so the exact payload is what gets
             // logged and what Reporte parses.
-            string s = await Request.Content.ReadAsStringAsync();
+            string t_str_request = await Request.Content.ReadAsStringAsync();
             IUtilizacionServicios objUtilizacionServicios = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
 
             string UrlActual = HttpContext.Current.Request.Url.AbsoluteUri;
@@ -40,30 +40,30 @@ namespace Controllers.Servicios.Click
             IMiscelaneaWS objMiscelanea = new MiscelaneaWS();
             // The request is logged before processing, so a failed or throwing report still has a
             // row whose id later receives the outcome.
-            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "ort", "f_str_reportar-clickSoftware", s);
+            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "ort", "f_str_reportar-clickSoftware", t_str_request);
             // The request id is kept in a static field, so every concurrent request writes to the
             // same value.
             Global.g_int_idPeticion = rtaId;
 
             string rta = "";
-            string json_errores = "";
+            string t_str_codigo = "";
             try
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                rta = objReporte.f_str_reportar(s, out json_errores);
+                rta = objReporte.f_str_reportar(t_str_request, out t_str_codigo);
                 // This check ignores case, as the final mapping below does, so the log and the
                 // reply agree.
                 if (rta.ToLower().StartsWith("ok|"))
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, t_str_codigo);
                 else
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, t_str_codigo);
             }
             catch (Exception e)
             {
                 // Only the exception message reaches the caller; the stack trace goes to the log
                 // alone.
                 rta = e.Message;
-                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, json_errores);
+                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, t_str_codigo);
             }
             // The scheduler gets XML: Status='1' only for an "ok|" result, otherwise the result or
             // message is wrapped, its markup characters escaped, in an Error element.
@@ -79,7 +79,7 @@ namespace Controllers.Servicios.Click
         [Route("reporte/archivo")]
         public async Task<string> f_str_reportarArchivo()
         {
-            string s = await Request.Content.ReadAsStringAsync();
+            string t_str_request = await Request.Content.ReadAsStringAsync();
             IUtilizacionServicios objUtilizacionServicios = FabricaUtilizacionServicios.f_obtenerUtilizacionServicios();
 
             string UrlActual = HttpContext.Current.Request.Url.AbsoluteUri;
@@ -87,26 +87,26 @@ namespace Controllers.Servicios.Click
             int id = objUsuario.f_int_obtenerIdUsuario();
             int rtaId = 0;
             IMiscelaneaWS objMiscelanea = new MiscelaneaWS();
-            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "gen", "f_str_reportarArchivo-clickSoftware", s);
+            rtaId = objUtilizacionServicios.f_int_registrarPeticion(id, "[" + objMiscelanea.GetUserIP() + "] [" + UrlActual + "]", "gen", "f_str_reportarArchivo-clickSoftware", t_str_request);
             Global.g_int_idPeticion = rtaId;
 
             string rta = "";
-            string json_errores = "";
+            string t_str_codigo = "";
             try
             {
                 IReporte objReporte = new Reporte(id, objUsuario.f_str_obtenerEid(), objUsuario.f_str_obtenerUid());
-                rta = objReporte.f_str_reportar(s, out json_errores);
+                rta = objReporte.f_str_reportar(t_str_request, out t_str_codigo);
                 // As in the plain report action, this prefix test ignores case, so the log and
                 // the reply always agree here.
                 if (rta.ToLower().StartsWith("ok|"))
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, true, respuesta.ok.ToString() + "|" + rta, false, t_str_codigo);
                 else
-                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, json_errores);
+                    objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + rta, false, t_str_codigo);
             }
             catch (Exception e)
             {
                 rta = e.Message;
-                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, json_errores);
+                objUtilizacionServicios.s_marcarRespuestaPeticion(rtaId, false, respuesta.error.ToString() + "|" + e.Message + "|" + e.StackTrace, false, t_str_codigo);
             }
             if (rta.ToLower().StartsWith("ok|"))
                 rta = "<MessageResult Status='1'/>";
